@@ -1,0 +1,22 @@
+namespace App.Core
+{
+	internal enum SspAttribute
+	{
+		/// <summary>
+		/// Starts at 1; values 13 and 14 are unassigned, with the product version fixed at 15.
+		/// </summary>
+		kSSP_ATTR_REQUESTED_MINSSP = 1,
+		kSSP_ATTR_REQUESTED_MAXSSP,
+		kSSP_ATTR_SELECTED_SSP,
+		kSSP_ATTR_INFO_CLIENTTYPE,
+		kSSP_ATTR_INFO_CLIENTVERSION,
+		kSSP_ATTR_INFO_SERVERTYPE,
+		kSSP_ATTR_INFO_SERVERVERSION,
+		kSSP_ATTR_REQUESTED_TYPES,
+		kSSP_ATTR_SELECTED_TYPES,
+		kSSP_ATTR_INFO_CHARSET,
+		kSSP_ATTR_INFO_ENCRYPTION,
+		kSSP_ATTR_INFO_ENC_INITVECT,
+		kSSP_ATTR_INFO_CLIENTPRODVERSION = 15
+	}
+}

@@ -1,0 +1,768 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using BriveNia.SuiteAnalyticsConnect;
+using BriveNia.SuiteAnalyticsConnect.ssp;
+using App.Core;
+using App.Resources;
+using App.Connections;
+using ConnectionPooling;
+
+namespace App.Security
+{
+	internal class ServerConnection : RequestBase
+	{
+		private DataSourceSession conCtxt_;
+
+		private ConnectionStringBuilderBase ctxtAttr_;
+
+		private Hashtable pidCache_;
+
+		private object mapLongToDecimal_;
+
+		private object number0IsNumeric_;
+
+		private object allowBlockFetch_;
+
+		private ColumnDescriptorCollection cursorDescriptors_;
+
+		private ColumnDescriptorCollection paramDescriptors_;
+
+		private OpenAccessSession session_;
+
+		/// <summary>
+		/// Order matters: logon must finish before the optional stream switch, and server
+		/// properties must be cached before descriptors are built, because FetchDescriptors reads
+		/// name lengths from the property cache.
+		/// </summary>
+		internal ServerConnection(DataSourceSession A_1, ConnectionStringBuilderBase A_2, AttributeMap A_3, bool A_4, ErrorsHandler A_5, OpenAccessSession A_6)
+			: base(ReferenceKind.kSSP_REFNUM_SESSION)
+		{
+			conCtxt_ = A_1;
+			ctxtAttr_ = A_2;
+			session_ = A_6;
+			SetSsp(A_1.Ssp());
+			SetChain(base.Ssp().C());
+			Logon(A_3, A_4, A_5);
+			// After a logon over the secure channel the session drops back to the plain stream for
+			// all later traffic.
+			if (A_6.IsLogonSSL)
+			{
+				if (TraceLog.EnableTrace > 0)
+				{
+					TraceLog.WriteLine("Client is switching back to normal stream.");
+				}
+				conCtxt_.IsActive().CurrentRequest().A(false);
+				((IiopSession)conCtxt_.IsActive()).firstChannel_.a();
+			}
+			LoadServerProperties(A_5);
+			FetchDescriptors(A_5);
+		}
+
+		/// <summary>
+		/// Answers from the cache when possible; a miss costs one server round trip, and the result
+		/// is cached for later calls.
+		/// </summary>
+		internal int GetIntProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		{
+			object obj = pidCache_[A_1];
+			if (obj != null)
+			{
+				// The cast assumes the cached value for this id was stored as an int; a
+				// string-typed id here would throw InvalidCastException.
+				return (int)obj;
+			}
+			ProtocolParameter[] array = new ProtocolParameter[1]
+			{
+				new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_INT32)
+			};
+			DispatchPrepared(array, conCtxt_.IsActive(), A_2);
+			obj = array[0].GetIntValue();
+			pidCache_[A_1] = obj;
+			return (int)obj;
+		}
+
+		/// <summary>
+		/// The cache entry is dropped before sending, so the next read goes back to the server
+		/// instead of returning the old value.
+		/// </summary>
+		internal void SetIntProperty(ConnectionPropertyId A_1, int A_2, ErrorsHandler A_3)
+		{
+			pidCache_.Remove(A_1);
+			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1]
+			{
+				new ProtocolParameter(A_1, A_2)
+			};
+			Dispatch(ssspVars_, conCtxt_.IsActive(), A_3);
+		}
+
+		internal string GetStringProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		{
+			string text = (string)pidCache_[A_1];
+			if (text != null)
+			{
+				return text;
+			}
+			text = FetchStringProperty(A_1, A_2);
+			pidCache_[A_1] = text;
+			return text;
+		}
+
+		/// <summary>
+		/// Always asks the server and never reads or writes the cache; GetStringProperty adds the
+		/// caching.
+		/// </summary>
+		internal string FetchStringProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		{
+			ProtocolParameter y = new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_CHAR);
+			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1] { y };
+			DispatchPrepared(ssspVars_, conCtxt_.IsActive(), A_2);
+			return y.GetStringValue();
+		}
+
+		internal void SetStringProperty(ConnectionPropertyId A_1, string A_2, ErrorsHandler A_3)
+		{
+			pidCache_.Remove(A_1);
+			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1]
+			{
+				new ProtocolParameter(A_1, A_2)
+			};
+			Dispatch(ssspVars_, conCtxt_.IsActive(), A_3);
+		}
+
+		/// <summary>
+		/// Returns null when the server's protocol level was too low for this property to be
+		/// fetched at logon.
+		/// </summary>
+		internal string Chain()
+		{
+			return (string)pidCache_[ConnectionPropertyId.kRSRVC_PID_DEFAULT_DESCRIBEPARAM_ENCODING];
+		}
+
+		internal int IsActive()
+		{
+			return base.Reference();
+		}
+
+		internal ColumnDescriptorCollection Reference()
+		{
+			return cursorDescriptors_;
+		}
+
+		internal ColumnDescriptorCollection Ssp()
+		{
+			return paramDescriptors_;
+		}
+
+		/// <summary>
+		/// Pending messages are flushed first so this request is not batched with them, and the
+		/// active flag is cleared before the closing message is sent.
+		/// </summary>
+		internal override void Process(ErrorsHandler A_1)
+		{
+			base.Chain().flush(conCtxt_.IsActive(), A_1);
+			base.IsActive(false);
+			MessageBase obj = base.Ssp().b(this);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_1);
+		}
+
+		/// <summary>
+		/// Gets every capability in one batched round trip. The parameter list must be built and
+		/// read back in the same order and under the same version checks, because replies are
+		/// matched by position, not by id.
+		/// </summary>
+		private void LoadServerProperties(ErrorsHandler A_1)
+		{
+			ConnectionPropertyId[] array = new ConnectionPropertyId[16]
+			{
+				ConnectionPropertyId.kRSRVC_PID_READONLY,
+				ConnectionPropertyId.kRSRVC_PID_RSN_ODBC3,
+				ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT,
+				ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN,
+				ConnectionPropertyId.kRSRVC_PID_MAX_SCHEMA_NAME_LEN,
+				ConnectionPropertyId.kRSRVC_PID_MAX_PROCEDURE_NAME_LEN,
+				ConnectionPropertyId.kRSRVC_PID_MAX_CATALOG_NAME_LEN,
+				ConnectionPropertyId.kRSRVC_PID_MAX_TABLE_NAME_LEN,
+				ConnectionPropertyId.kRSRVC_PID_CATALOG_LOCATION,
+				ConnectionPropertyId.kRSRVC_PID_CATALOG_USAGE,
+				ConnectionPropertyId.kRSRVC_PID_SCHEMA_USAGE,
+				ConnectionPropertyId.kRSRVC_PID_TXN_CAPABLE,
+				ConnectionPropertyId.kRSRVC_PID_TXN_ISOLATION,
+				ConnectionPropertyId.kRSRVC_PID_TXN_ISOLATION_OPTION,
+				ConnectionPropertyId.kRSRVC_PID_IDENTIFIER_CASE,
+				ConnectionPropertyId.kRSRVC_PID_SUPPORTSQUERYTIMEOUT
+			};
+			ConnectionPropertyId[] array2 = new ConnectionPropertyId[5]
+			{
+				ConnectionPropertyId.kRSRVC_PID_DBMS_NAME,
+				ConnectionPropertyId.kRSRVC_PID_DBMS_VER,
+				ConnectionPropertyId.kRSRVC_PID_CATALOG_NAME_SEPARATOR,
+				ConnectionPropertyId.kRSRVC_PID_SCHEMA_NAME_SEPARATOR,
+				ConnectionPropertyId.kRSRVC_PID_IDENTIFIER_QUOTE_CHAR
+			};
+			ConnectionPropertyId[] array3 = new ConnectionPropertyId[3]
+			{
+				ConnectionPropertyId.kRSRVC_PID_SUPPORTSLOBS,
+				ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER,
+				ConnectionPropertyId.kRSRVC_PID_LOBLOCATORSIZE
+			};
+			ConnectionPropertyId[] array4 = new ConnectionPropertyId[1] { ConnectionPropertyId.kRSRVC_PID_DEFAULT_DESCRIBEPARAM_ENCODING };
+			// For example, 16 int and 5 string ids make 21 slots; the first version gate adds 3,
+			// giving 24, and the second adds 1, giving 25.
+			int num = array.Length + array2.Length;
+			if (base.Ssp().a() >= 84082688)
+			{
+				num += array3.Length;
+			}
+			if (base.Ssp().a() >= 84148224)
+			{
+				num += array4.Length;
+			}
+			int num2 = 0;
+			ProtocolParameter[] array5 = new ProtocolParameter[num];
+			for (int i = 0; i < array.Length; i++)
+			{
+				array5[num2++] = new ProtocolParameter(array[i], SspDataType.kSSP_TYPE_INT32);
+			}
+			for (int j = 0; j < array2.Length; j++)
+			{
+				array5[num2++] = new ProtocolParameter(array2[j], SspDataType.kSSP_TYPE_CHAR);
+			}
+			if (base.Ssp().a() >= 84082688)
+			{
+				for (int k = 0; k < array3.Length; k++)
+				{
+					array5[num2++] = new ProtocolParameter(array3[k], SspDataType.kSSP_TYPE_INT32);
+				}
+			}
+			if (base.Ssp().a() >= 84148224)
+			{
+				for (int l = 0; l < array4.Length; l++)
+				{
+					array5[num2++] = new ProtocolParameter(array4[l], SspDataType.kSSP_TYPE_CHAR);
+				}
+			}
+			// Autocommit is turned on in the same batch, ahead of the property query, so the value
+			// read back reflects it.
+			ProtocolParameter[] array6 = new ProtocolParameter[1]
+			{
+				new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT, 1)
+			};
+			MessageBase obj = base.Ssp().D(array6, this);
+			base.Chain().add(obj);
+			obj = base.Ssp().C(array5, this);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_1);
+			// The cache is only created here, so the property getters can't be used before this
+			// method has run.
+			pidCache_ = new Hashtable(100);
+			num2 = 0;
+			for (int m = 0; m < array.Length; m++)
+			{
+				ProtocolParameter y = array5[num2++];
+				pidCache_[y.GetPid()] = y.GetIntValue();
+			}
+			for (int n = 0; n < array2.Length; n++)
+			{
+				ProtocolParameter y2 = array5[num2++];
+				pidCache_[y2.GetPid()] = y2.GetStringValue();
+			}
+			if (base.Ssp().a() >= 84082688)
+			{
+				for (int num3 = 0; num3 < array3.Length; num3++)
+				{
+					ProtocolParameter y3 = array5[num2++];
+					pidCache_[y3.GetPid()] = y3.GetIntValue();
+				}
+				if (base.Ssp().a() >= 84148224)
+				{
+					for (int num4 = 0; num4 < array4.Length; num4++)
+					{
+						ProtocolParameter y4 = array5[num2++];
+						pidCache_[y4.GetPid()] = y4.GetStringValue();
+					}
+				}
+				// The second gate sits inside the first, which works because its threshold is the
+				// higher one.
+				return;
+			}
+			// Older servers don't report these three, so they are cached as 0. That makes
+			// RequestType false and stops the LOB and describe lookups from going to the server.
+			object value = 0;
+			for (int num5 = 0; num5 < array3.Length; num5++)
+			{
+				pidCache_[array3[num5]] = value;
+			}
+		}
+
+		/// <summary>
+		/// Catalog, schema, table and column name widths come from the cached server maxima; the
+		/// type name and encoding fields are fixed at 40.
+		/// </summary>
+		internal void FetchDescriptors(ErrorsHandler A_1)
+		{
+			cursorDescriptors_ = new ColumnDescriptorCollection();
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_AUTO_UNIQUE_VALUE));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_CASE_SENSITIVE));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_CATALOG_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_CATALOG_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_SCHEMA_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_SCHEMA_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_TABLE_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_TABLE_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_FIXED_PREC_SCALE));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_LABEL, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_LENGTH));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_NULLABLE));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_SCALE));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_SEARCHABLE));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_TYPE));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_TYPE_NAME, 40));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UNSIGNED));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UPDATABLE));
+			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_COLUMNFLAGS));
+			if (base.Ssp().a() >= 84148224)
+			{
+				cursorDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
+				// Parameter descriptors are only built when the server supports describing
+				// parameters; otherwise paramDescriptors_ stays null.
+				if (RequestType())
+				{
+					paramDescriptors_ = new ColumnDescriptorCollection();
+					paramDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_TYPE));
+					paramDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
+					MessageBase obj = base.Ssp().a(paramDescriptors_, this);
+					base.Chain().add(obj);
+				}
+			}
+			MessageBase obj2 = base.Ssp().A(cursorDescriptors_, this);
+			base.Chain().add(obj2);
+			base.Chain().send(conCtxt_.IsActive(), A_1);
+		}
+
+		/// <summary>
+		/// At most one credential pair is sent, chosen by attribute 77. Null or empty-marked user
+		/// and password values are left out, not sent blank.
+		/// </summary>
+		private void Logon(AttributeMap A_1, bool A_2, ErrorsHandler A_3)
+		{
+			AttributeMap obj = new AttributeMap();
+			if (A_1.A(77, (object)"DBMSLogon(UID,PWD)"))
+			{
+				if (TraceLog.EnableTrace > 0)
+				{
+					TraceLog.WriteLine("Current DataSource logon method is DBMSLogonMethods.UID_PWD");
+				}
+				ProtectedString g = ctxtAttr_.GetUserId();
+				if (g != null && !g.IsNull())
+				{
+					obj.A(3000, g);
+				}
+				ProtectedString g2 = ctxtAttr_.GetPassword();
+				if (g2 != null && !g2.IsNull())
+				{
+					obj.A(3001, g2);
+				}
+			}
+			else if (A_1.A(77, (object)"DBMSLogon(DBUID,DBPWD)"))
+			{
+				if (TraceLog.EnableTrace > 0)
+				{
+					TraceLog.WriteLine("Current DataSource logon method is DBMSLogonMethods.DBUID_DBPWD");
+				}
+				ProtectedString g3 = ((ConnectionSettings)ctxtAttr_).DBUser;
+				if (g3 != null && !g3.IsNull())
+				{
+					obj.A(3005, g3);
+				}
+				ProtectedString g4 = ((ConnectionSettings)ctxtAttr_).DBPassword;
+				if (g4 != null && !g4.IsNull())
+				{
+					obj.A(3006, g4);
+				}
+			}
+			else if (A_1.A(77, (object)"OSIntegrated"))
+			{
+				if (TraceLog.EnableTrace > 0)
+				{
+					TraceLog.WriteLine("Current DataSource logon method is DBMSLogonMethods.OS_INTEGRATED");
+				}
+			}
+			else if (TraceLog.EnableTrace > 0)
+			{
+				TraceLog.WriteLine("Current DataSource logon method is DBMSLogonMethods.Anonymous");
+			}
+			string text = ctxtAttr_.GetValue("database");
+			if (text != null)
+			{
+				obj.A(36, text);
+			}
+			// Flag 176 is 1 only when logon is not over the secure channel.
+			int v = ((!session_.IsLogonSSL) ? 1 : 0);
+			obj.A(176, v);
+			string str = ctxtAttr_.GetValue("CUSTOMPROPERTIES_SERVER");
+			Dictionary<string, string> val = new Dictionary<string, string>();
+			new QueryStringParser().ParseKeyValues(ref val, str);
+			Dictionary<string, string> val2 = new Dictionary<string, string>();
+			new QueryStringParser().ParseKeyValues(ref val2, ((ConnectionSettings)ctxtAttr_).CustomProperties);
+			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+			// Only keys listed in CUSTOMPROPERTIES_SERVER are sent. A value from the connection's
+			// own CustomProperties overrides the default for the same key, and keys that appear
+			// only there are dropped.
+			foreach (string key in val.Keys)
+			{
+				if (val2.ContainsKey(key))
+				{
+					stringBuilder.Append(string.Format("{0}={1};", key, val2[key]));
+				}
+				else
+				{
+					stringBuilder.Append(string.Format("{0}={1};", key, val[key]));
+				}
+			}
+			obj.A(291, stringBuilder.ToString());
+			MessageBase obj2 = base.Ssp().A(obj, this);
+			base.Chain().add(obj2);
+			base.Chain().send(conCtxt_.IsActive(), A_3);
+			base.IsActive(true);
+		}
+
+		/// <summary>
+		/// When A_1 is false the end message is only queued, and it goes out with the next send on
+		/// this chain.
+		/// </summary>
+		internal void SendEndTransaction(bool A_1, ErrorsHandler A_2)
+		{
+			MessageBase obj = base.Ssp().B(this);
+			base.Chain().add(obj);
+			if (A_1)
+			{
+				base.Chain().send(conCtxt_.IsActive(), A_2);
+			}
+		}
+
+		internal void SendBeginTransaction(ErrorsHandler A_1)
+		{
+			MessageBase obj = base.Ssp().C(this);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_1);
+		}
+
+		internal void SendGetStringOption(string A_1, ErrorsHandler A_2)
+		{
+			SavepointCall obj = base.Ssp().a(this, A_1);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_2);
+		}
+
+		internal void SendSetStringOption(string A_1, ErrorsHandler A_2)
+		{
+			SavepointCall obj = base.Ssp().A(this, A_1);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_2);
+		}
+
+		internal void SendCloseStatement(StatementHandle A_1, ErrorsHandler A_2)
+		{
+			GetLobLengthCall obj = base.Ssp().A(this, A_1);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_2);
+		}
+
+		internal int PutData(StatementHandle A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
+		{
+			GetLobDataCall obj = base.Ssp().A(this, A_1, A_3, A_4, A_2, A_5);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_6);
+			return obj.GetLengthRead();
+		}
+
+		internal int SetLobData(StatementHandle A_1, byte[] A_2, int A_3, uint A_4, int A_5, ErrorsHandler A_6)
+		{
+			SetLobDataCall obj = base.Ssp().a(this, A_1, A_2, A_3, A_4, A_5);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), A_6);
+			return obj.getLengthWritten();
+		}
+
+		internal object GetAttribute(string A_1)
+		{
+			return ctxtAttr_.GetValue(A_1);
+		}
+
+		internal bool RequestType()
+		{
+			return base.Ssp().a() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
+		}
+
+		/// <summary>
+		/// The result is computed once and then kept. A missing or non-integer setting gives false,
+		/// and any non-zero integer gives true.
+		/// </summary>
+		internal bool ShouldTreatNumber0AsNumeric()
+		{
+			if (number0IsNumeric_ == null)
+			{
+				number0IsNumeric_ = false;
+				try
+				{
+					string text = ctxtAttr_.GetValue("DATASOURCEORANUMBER0ISNUMERIC");
+					if (text != null)
+					{
+						number0IsNumeric_ = int.Parse(text) != 0;
+					}
+				}
+				catch
+				{
+				}
+			}
+			return (bool)number0IsNumeric_;
+		}
+
+		/// <summary>
+		/// A missing setting makes int.Parse throw, which lands in the catch and yields false.
+		/// </summary>
+		internal bool ShouldMapLongToDecimal()
+		{
+			if (mapLongToDecimal_ == null)
+			{
+				try
+				{
+					string text = ctxtAttr_.GetValue("DATASOURCEMSSMAPLONGTODECIMAL");
+					mapLongToDecimal_ = int.Parse(text) != 0;
+				}
+				catch (Exception)
+				{
+					mapLongToDecimal_ = false;
+				}
+			}
+			return (bool)mapLongToDecimal_;
+		}
+
+		/// <summary>
+		/// The logic is inverted: a setting of 0 allows block fetch, any other integer forbids it,
+		/// and a missing or unparsable setting allows it.
+		/// </summary>
+		internal bool IsBlockFetchAllowed()
+		{
+			if (allowBlockFetch_ == null)
+			{
+				try
+				{
+					string text = ctxtAttr_.GetValue("block fetch for update");
+					allowBlockFetch_ = int.Parse(text) == 0;
+				}
+				catch (Exception)
+				{
+					allowBlockFetch_ = true;
+				}
+			}
+			return (bool)allowBlockFetch_;
+		}
+
+		internal void XaOpen()
+		{
+			ValueSource obj = base.Ssp().c(this);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), null);
+			int xaRetCode = obj.getXaRetCode();
+			if (xaRetCode != 0)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XAOPEN_ERR, new string[] { xaRetCode.ToString() });
+			}
+		}
+
+		internal void XaClose()
+		{
+			ValueSource obj = base.Ssp().D(this);
+			base.Chain().add(obj);
+			base.Chain().send(conCtxt_.IsActive(), null);
+			int xaRetCode = obj.getXaRetCode();
+			if (xaRetCode != 0)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XACLOSE_ERR, new string[] { xaRetCode.ToString() });
+			}
+		}
+
+		internal void XaStart(XaIdentifier A_1, int A_2)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().A(this, A_1, A_2);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode a = obj.GetResultCode();
+			if (a != XaReturnCode.XA_OK)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { a.ToString() });
+			}
+		}
+
+		internal void XaEnd(XaIdentifier A_1, int A_2)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().a(this, A_1, A_2);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode a = obj.GetResultCode();
+			// Codes 100 to 107 are accepted along with XA_OK, so only results outside that range
+			// raise an error.
+			if (a != XaReturnCode.XA_OK && (100 > (int)a || (int)a > 107))
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { a.ToString() });
+			}
+		}
+
+		internal XaReturnCode XaPrepare(XaIdentifier A_1)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().A(this, A_1);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode result = obj.GetResultCode();
+			// Read-only and codes 100 to 107 are returned to the caller rather than thrown, so the
+			// caller can tell those outcomes apart.
+			switch (result)
+			{
+			case XaReturnCode.XA_OK:
+			case XaReturnCode.XA_RDONLY:
+				break;
+			default:
+				if (100 > (int)result || (int)result > 107)
+				{
+					throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { result.ToString() });
+				}
+				break;
+			}
+			return result;
+		}
+
+		internal void XaCommit(XaIdentifier A_1, int A_2)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().B(this, A_1, A_2);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode a = obj.GetResultCode();
+			if (a != XaReturnCode.XA_OK)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { a.ToString() });
+			}
+		}
+
+		internal void XaRollback(XaIdentifier A_1)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().a(this, A_1);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode a = obj.GetResultCode();
+			if (a != XaReturnCode.XA_OK)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { a.ToString() });
+			}
+		}
+
+		internal void XaForget(XaIdentifier A_1)
+		{
+			XaTransactionCall obj;
+			try
+			{
+				obj = base.Ssp().B(this, A_1);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+			XaReturnCode a = obj.GetResultCode();
+			if (a != XaReturnCode.XA_OK)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { a.ToString() });
+			}
+		}
+
+		/// <summary>
+		/// Recovery asks for the first batch with flag 16777216, then asks for more with 0 as long
+		/// as each reply fills a whole batch. Results are concatenated in order, and any failure is
+		/// wrapped as an XA error.
+		/// </summary>
+		internal IList Reference(int A_1)
+		{
+			try
+			{
+				XaIdentifier[] array = null;
+				int num = 16777216;
+				XaRecoverCall obj = base.Ssp().A(this, num);
+				base.Chain().add(obj);
+				base.Chain().send(conCtxt_.IsActive(), null);
+				int num2 = obj.GetXaRetCode();
+				if (num2 < 0)
+				{
+					throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { num2.ToString() });
+				}
+				array = obj.GetXids();
+				XaIdentifier[] array2 = array;
+				while (array.Length == obj.GetBatchSize())
+				{
+					num = 0;
+					obj = base.Ssp().A(this, num);
+					base.Chain().add(obj);
+					base.Chain().send(conCtxt_.IsActive(), null);
+					num2 = obj.GetXaRetCode();
+					if (num2 < 0)
+					{
+						throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { num2.ToString() });
+					}
+					array = obj.GetXids();
+					if (array.Length != 0)
+					{
+						XaIdentifier[] array3 = array2;
+						array2 = new XaIdentifier[array3.Length + array.Length];
+						Array.Copy(array3, 0, array2, 0, array3.Length);
+						Array.Copy(array, 0, array2, array3.Length, array.Length);
+					}
+				}
+				return array2;
+			}
+			catch (Exception ex)
+			{
+				throw OpenAccessException.FromCodeWithArgs(ErrorCode.CTX_XA_ERR, new string[] { ex.ToString() });
+			}
+		}
+	}
+}

@@ -1,0 +1,187 @@
+using System;
+using ListCounting;
+using NodeSearch;
+using App.Encryption;
+using App.Resources;
+using ConnectionPooling;
+
+namespace App.Security
+{
+	/// <summary>   Helper class to that defines/implements functionality like as function mapping, legal escape, parsing etc.
+	/// </summary>
+	class SqlFunctionRewriter : SqlTranslator
+	{
+
+        /// <summary>
+        /// Maps ODBC-style escapes to the server dialect.
+        /// </summary>
+        internal const string footprint = "$Revision$";
+
+		internal override int GetTranslationLevel(int type)
+		{
+			// Types 8208 and 8212 get translation level 1. All other types get level 2.
+			if (type == 8208 || type == 8212)
+				return 1;
+			else
+				return 2;
+		}
+
+		//------------ Override Helper Class interface --------------------------
+
+		internal override string TranslateRequest(FunctionExpression function)
+		{
+			Object id = function.B();
+			String desc = (id == null) ? null : id.ToString();
+			return desc + " " + function.getAllParameters();
+		}
+
+		internal override String TranslateRequest(DateTimeEscape dt)
+		{
+			String outbuf;
+
+			switch (((LiteralKind)dt).a())
+			{
+				case 0x2002: { // SQL_DATE_LITERAL
+						// For example, {d '2024-01-05'} becomes DATE('2024-01-05'), using the
+						// parts as parsed.
+						String Date = dt.B() + "-" + dt.b() + "-" + dt.fq();
+						outbuf = "DATE('" + Date + "')";
+					}
+					break;
+				case 0x2001: { // SQL_TIME_LITERAL
+						// The server dialect separates time parts with dots: 13:45:00 becomes
+						// TIME('13.45.00').
+						String time = dt.c() + "." + dt.D() + "." + dt.d();
+						outbuf = "TIME('" + time + "')";
+					}
+					break;
+				default: { // SQL_TIMESTAMP_LITERAL
+						String yearStr = dt.B();
+						String monthStr = dt.b();
+						String dayStr = dt.fq();
+						String hourStr = dt.c();
+						String minuteStr = dt.D();
+						String secondStr = dt.d();
+						String fractionStr = dt.E();
+						// The date and time parts are joined with a dash, as in
+						// 2024-01-05-13.45.00.
+						outbuf = "TIMESTAMP('" + yearStr + "-" + monthStr + "-" + dayStr + "-" +
+								hourStr + "." + minuteStr + "." + secondStr;
+						if (string.IsNullOrEmpty(fractionStr))
+							fractionStr = ".000000";
+						outbuf += fractionStr + "')";
+					}
+					break;
+			}
+			return outbuf;
+		}
+
+		internal override String TranslateRequest(FunctionCall dt)
+		{
+			String buf;
+			switch (dt.a())
+			{
+				case 8:
+					buf = "CHR(" + dt.getAllParameters() + ")";
+					break;
+				case 9:
+				case 10:
+					buf = "LENGTH(" + dt.getAllParameters() + ")";
+					break;
+				case 12:
+					String strDataType = dt.getParameter(2).ToString();
+					// Upper-cased with the invariant culture so type names do not depend on the
+					// current locale.
+					buf = "CAST(" + dt.getParameter(1) + " AS " + strDataType.ToUpper(System.Globalization.CultureInfo
+                        .InvariantCulture) + ")";
+					break;
+				case 14:
+					// Cotangent is computed as 1/TAN, so an argument whose tangent is 0 gives a
+					// division by zero on the server.
+					buf = "(1/TAN(" + dt.getAllParameters() + "))";
+					break;
+				case 15:
+				case 16:
+					buf = "CURRENT DATE";
+					break;
+				case 17:
+				case 19:
+					buf = "CURRENT TIME";
+					break;
+				case 18:
+					buf = "CURRENT TIMESTAMP";
+					break;
+				case 20:
+					buf = "CURRENT SERVER";
+					break;
+				case 21:
+					// DAYOFWEEK numbers days from 1 for Sunday to 7 for Saturday. Any other value
+					// maps to NULL.
+					buf = "CASE DAYOFWEEK(" + dt.getAllParameters() + ") WHEN 1 THEN 'Sunday' " +
+										"WHEN 2 THEN 'Monday' " +
+										"WHEN 3 THEN 'Tuesday' " +
+										"WHEN 4 THEN 'Wednesday' " +
+										"WHEN 5 THEN 'Thursday' " +
+										"WHEN 6 THEN 'Friday' " +
+										"WHEN 7 THEN 'Saturday' ELSE NULL END";
+					break;
+				case 22:
+					// Passed through as written.
+					buf = dt.b();
+					break;
+				case 31:
+					buf = dt.b();
+					break;
+				case 35:
+					buf = "LENGTH(RTRIM(" + dt.getAllParameters() + "))";
+					break;
+				case 37: // natural log
+					buf = "LN(" + dt.getAllParameters() + ")";
+					break;
+				case 43:
+					buf = "CASE MONTH(" + dt.getAllParameters() + ") WHEN 1 THEN 'January' " +
+										"WHEN 2 THEN 'February' " +
+										"WHEN 3 THEN 'March' " +
+										"WHEN 4 THEN 'April' " +
+										"WHEN 5 THEN 'May' " +
+										"WHEN 6 THEN 'June' " +
+										"WHEN 7 THEN 'July' " +
+										"WHEN 8 THEN 'August' " +
+										"WHEN 9 THEN 'September' " +
+										"WHEN 10 THEN 'October' " +
+										"WHEN 11 THEN 'November' " +
+										"WHEN 12 THEN 'December' ELSE NULL END";
+					break;
+				case 44:
+					buf = "CURRENT TIMESTAMP";
+					break;
+				case 46:
+					// PI is expressed as RADIANS(180), which equals pi.
+					buf = "RADIANS(180)";
+					break;
+				case 47:
+					// If there are more than  parameters, this is a native PSI
+					// escape clause which is
+					//{ fn position(<pattern1> IN <pattern2>, <start>)} which should
+					// be passed to the server as
+					// posstr(<pattern2>,<pattern1>).  That is why we change the
+					// order and syntax here.
+					if (((FunctionNode)dt).a() == 3 && (!StringComparer.InvariantCultureIgnoreCase.Equals(dt.getParameter(2).ToString(), "IN")))
+						buf = "POSSTR(" + dt.getParameter(3) + "," + dt.getParameter(1) + ")";
+					else
+						buf = dt.b();
+					break;
+				case 63:
+					buf = "SUBSTR(" + dt.getAllParameters() + ")";
+					break;
+				case 69:
+					buf = "USER";
+					break;
+				default:
+					buf = dt.b();
+					break;
+			}
+			return buf;
+		}
+	}
+}

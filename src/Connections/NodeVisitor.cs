@@ -1,0 +1,16 @@
+namespace Connections
+{
+	internal abstract class NodeVisitor
+	{
+		internal const string footprint = "$Revision$";
+
+		/// <summary>
+		/// The return value tells the walker whether to keep visiting.
+		/// </summary>
+		internal abstract bool Visit(SqlNode A_1, int A_2);
+
+		protected NodeVisitor()
+		{
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System;
+
+namespace Connections
+{
+	internal class TypedValue
+	{
+		internal const string footprint = "$Revision$";
+
+		private string m_value;
+
+		private int m_type;
+
+		internal int Type
+		{
+			get
+			{
+				return this.m_type;
+			}
+			set
+			{
+				this.m_type = value;
+			}
+		}
+
+		internal string Value
+		{
+			get
+			{
+				return this.m_value;
+			}
+			set
+			{
+				this.m_value = value;
+			}
+		}
+
+		internal bool EqualsValue(string A_1)
+		{
+			// The match ignores case. Two nulls count as equal, and null never equals a non-null
+			// string.
+			return string.Compare(A_1, this.m_value, true) == 0;
+		}
+	}
+}

@@ -1,0 +1,364 @@
+using System;
+using System.Collections;
+using System.Text;
+using Connections;
+
+namespace NodeSearch
+{
+    internal class ParameterFinder : NodeVisitor
+    {
+        internal const string footprint = "$Revision$";
+
+        private int m_paramNodeToSearch;
+        private ArrayList m_paramNodes = new ArrayList();
+
+        internal ParameterFinder(DatabaseVendor vendor)
+        {
+            if (SqlStatement.UsesAtMarkers(vendor))
+            {
+                m_paramNodeToSearch = 1049;
+                return;
+            }
+            if (SqlStatement.UsesColonMarkers(vendor))
+            {
+                m_paramNodeToSearch = 1050;
+                return;
+            }
+            m_paramNodeToSearch = 1018;
+        }
+
+        /// <summary>
+        /// Returns one list of type queries per marker, in marker order, or null if any marker lies
+        /// outside a predicate or anything throws.
+        /// </summary>
+        internal ArrayList CollectParameterSets(SqlNode root)
+        {
+            try
+            {
+                TreeWalker walker = new TreeWalker();
+                walker.A(this);
+                walker.Traverse(root);
+                ArrayList arrayList = new ArrayList();
+                int count = m_paramNodes.Count;
+                bool success = true;
+                // The non-short-circuit '&' still ends the loop once success is false, so the
+                // markers left after it get no entry.
+                for (int i = 0; i < count & success; i++)
+                {
+                    ArrayList types = new ArrayList();
+                    arrayList.Add(types);
+                    SqlNode paramNode = (SqlNode) m_paramNodes[i];
+                    SqlNode node = paramNode;
+                    // Climbs the ancestors to the nearest 1042 node, whose parent's type picks the
+                    // predicate kind handled below.
+                    int nodeType = 1016;
+                    do
+                    {
+                        node = node.c();
+                        if (node != null)
+                        {
+                            nodeType = node.A();
+                        }
+                    }
+                    while (node != null && nodeType != 1042);
+                    if (node == null)
+                    {
+                        success = false;
+                        continue;
+                    }
+                    node = node.D();
+                    int predicateType = node.A();
+                    switch (predicateType)
+                    {
+                        // Comparison: types the operand on the other side from the marker. With no
+                        // next sibling, the marker side is taken to be last.
+                        case 1043:
+                        {
+                            node = paramNode;
+                            do
+                            {
+                                node = node.c();
+                            }
+                            while (node.A() != 1047);
+                            if (node.d() == null)
+                            {
+                                node = node.c().D();
+                            }
+                            else
+                            {
+                                node = node.d().d();
+                            }
+                            string text = this.BuildTypeQuery(node);
+                            if (text == null)
+                            {
+                                success = false;
+                                continue;
+                            }
+                            types.Add(text);
+                            continue;
+                        }
+                        case 1044:
+                        {
+                            node = paramNode;
+                            do
+                            {
+                                node = node.c();
+                            }
+                            while (node.A() != 1047);
+                            bool checkOperand = false;
+                            bool checkLowerBound = false;
+                            bool checkUpperBound = false;
+                            // Range predicate. A marker with no next sibling is the upper bound,
+                            // so the operand and lower bound type it. A marker that is the first
+                            // child is the operand, so the two bounds type it. Otherwise the
+                            // marker is the lower bound, so the operand and upper bound type it.
+                            if (node.d() == null)
+                            {
+                                checkOperand = true;
+                                checkLowerBound = true;
+                            }
+                            else if (node == node.B().C())
+                            {
+                                checkLowerBound = true;
+                                checkUpperBound = true;
+                            }
+                            else
+                            {
+                                checkOperand = true;
+                                checkUpperBound = true;
+                            }
+                            node = node.B();
+                            string text;
+                            if (checkOperand)
+                            {
+                                text = this.BuildTypeQuery(node.C());
+                                if (text != null)
+                                {
+                                    types.Add(text);
+                                }
+                            }
+                            if (checkLowerBound)
+                            {
+                                SqlNode predicate = node;
+                                text = null;
+                                // Steps from the operand to the lower bound. One extra step covers
+                                // a token between them, for example NOT.
+                                node = node.C().b().b();
+                                if (node.A() != 1047)
+                                {
+                                    node = node.b();
+                                }
+                                if (node.A() == 1047)
+                                {
+                                    text = this.BuildTypeQuery(node);
+                                }
+                                if (text != null)
+                                {
+                                    types.Add(text);
+                                }
+                                node = predicate;
+                            }
+                            if (!checkUpperBound)
+                            {
+                                continue;
+                            }
+                            text = null;
+                            node = node.C().b().b().b();
+                            // Without a direct "and" at the expected place, one more token is
+                            // skipped first, for example for NOT BETWEEN.
+                            if (node.a() == null || !node.a("and"))
+                            {
+                                node = node.b();
+                            }
+                            node = node.b();
+                            if (node.A() == 1047)
+                            {
+                                text = this.BuildTypeQuery(node);
+                            }
+                            if (text == null)
+                            {
+                                continue;
+                            }
+                            types.Add(text);
+                            continue;
+                        }
+                        case 1045:
+                        {
+                            SqlNode predicate = node;
+                            bool checkOperand = false;
+                            bool checkList = false;
+                            node = paramNode;
+                            do
+                            {
+                                node = node.c();
+                            }
+                            while (node.A() != 1047);
+                            // With no "in" or "not" after the marker, the marker is the tested
+                            // value, so the tested operand types it.
+                            if (node.b() == null || (!node.b().a("in") && !node.b().a("not")))
+                            {
+                                checkOperand = true;
+                            }
+                            // checkList is always true here, so the list is scanned as well.
+                            checkList = true;
+                            string text = "";
+                            if (checkOperand)
+                            {
+                                text = this.BuildTypeQuery(predicate.C());
+                                // A query that still holds '?' contains another marker and cannot
+                                // resolve a type.
+                                if (text != null && text.IndexOf('?') == -1)
+                                {
+                                    types.Add(text);
+                                }
+                                else
+                                {
+                                    checkList = true;
+                                }
+                            }
+                            if (!checkList)
+                            {
+                                continue;
+                            }
+                            node = predicate.C();
+                            if (node.b().a("not"))
+                            {
+                                node = node.b().b().b();
+                            }
+                            else
+                            {
+                                node = node.b().b();
+                            }
+                            node = node.C().b();
+                            // Takes the first list item that builds a query without '?'. Items of
+                            // type 1019 are skipped and the last item is never examined.
+                            while (checkList && node.b() != null)
+                            {
+                                if (node.A() != 1019)
+                                {
+                                    text = this.BuildTypeQuery(node);
+                                    if (text != null && text.IndexOf('?') == -1)
+                                    {
+                                        checkList = false;
+                                        types.Add(text);
+                                    }
+                                }
+                                node = node.b();
+                            }
+                            continue;
+                        }
+                        case 1046:
+                        {
+                            break;
+                        }
+                        // Other predicate kinds add nothing, leaving an empty type list for this
+                        // marker.
+                        default:
+                        {
+                            continue;
+                        }
+                    }
+                    // Pattern predicate: "charish" always comes first. Then the other side types
+                    // the marker, either the pattern after LIKE or NOT LIKE, or the operand before
+                    // it.
+                    types.Add("charish");
+                    node = paramNode;
+                    do
+                    {
+                        node = node.c();
+                    }
+                    while (node.A() != 1047);
+                    string patternText = null;
+                    if (node.b() != null && (node.b().a("like") || node.b().a("not")))
+                    {
+                        if (node.b().a("not"))
+                        {
+                            node = node.b().b().b();
+                        }
+                        else
+                        {
+                            node = node.b().b();
+                        }
+                    }
+                    else
+                    {
+                        node = node.B().C();
+                    }
+                    patternText = this.BuildTypeQuery(node);
+                    if (patternText != null)
+                    {
+                        types.Add(patternText);
+                    }
+                }
+                if (success)
+                {
+                    return arrayList;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            // Any exception, including a null from walking up the ancestors, gives null instead of
+            // a partial result.
+            return null;
+        }
+
+        private string BuildTypeQuery(SqlNode node)
+        {
+            try
+            {
+                // A 1007 parent whose grandparent is 1022 is emitted whole by Q, in place of
+                // building a select.
+                SqlNode parent = node.D();
+                if (parent.A() == 1007)
+                {
+                    parent = parent.D().D();
+                    if (parent != null && parent.A() == 1022)
+                    {
+                        Q generator = new Q();
+                        return generator.A(parent);
+                    }
+                }
+                // Builds "select <expr> <source>", taking the source from the 1003 ancestor. It
+                // assumes that shape, and any other shape throws and returns null.
+                StringBuilder stringBuilder = new StringBuilder("select ");
+                Q queryGenerator = new Q();
+                stringBuilder.Append(queryGenerator.A(node, false));
+                stringBuilder.Append(' ');
+                do
+                {
+                    node = node.c();
+                }
+                while (node.A() != 1003);
+                node = node.D().D().d().d();
+                stringBuilder.Append(queryGenerator.A(node, false));
+                return stringBuilder.ToString();
+            }
+            catch (Exception)
+            {
+            }
+            return null;
+        }
+
+        internal override bool Visit(SqlNode node, int level)
+        {
+            if (node != null)
+            {
+                if (node.A() == 1018 && m_paramNodeToSearch == 1018)
+                {
+                    m_paramNodes.Add(node);
+                }
+                else if (node.A() == 1049 && m_paramNodeToSearch == 1049)
+                {
+                    m_paramNodes.Add(node);
+                }
+                else if (node.A() == 1050 && m_paramNodeToSearch == 1050)
+                {
+                    m_paramNodes.Add(node);
+                }
+            }
+            // Always continues, so every matching marker is collected.
+            return true;
+        }
+    }
+}

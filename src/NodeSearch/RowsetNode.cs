@@ -1,0 +1,37 @@
+namespace NodeSearch
+{
+	internal class RowsetNode : global::ConnectionPooling.LiteralKind
+	{
+		internal const string footprint = "$Revision$";
+
+		internal RowsetNode(global::Connections.SqlNode A_1) : base(A_1)
+		{
+		}
+
+		internal static bool IsRowsetSize(string A_0)
+		{
+			// The match ignores case. Null or any other text gives false.
+			if (string.Compare(A_0, "ROWSETSIZE", true) == 0)
+			{
+				return true;
+			}
+			return false;
+		}
+
+		internal string EscapeName
+		{
+			get
+			{
+				return this.escapeRoot.D().d().d().a();
+			}
+		}
+
+		internal string AltEscapeName
+		{
+			get
+			{
+				return this.escapeRoot.D().d().d().d().a();
+			}
+		}
+	}
+}
