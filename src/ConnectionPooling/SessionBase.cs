@@ -53,9 +53,9 @@ namespace ConnectionPooling
 
         protected abstract void CloseCore();
 
-        internal abstract string ServerVersion { get; }
+        internal abstract string ServerVersion();
 
-        internal abstract string DatabaseName { get; }
+        internal abstract string DatabaseName();
 
         internal abstract void ChangeDatabase(string databaseName);
 

@@ -34,11 +34,11 @@ namespace Connections
 
     abstract internal bool IsReady();
 
-    abstract internal ConnectionStringBuilderBase Settings { get; }
+    abstract internal ConnectionStringBuilderBase Settings();
 
-    abstract internal int ConnectionTimeout { set; }
+    abstract internal void ConnectionTimeout(int timeout);
 
-    abstract internal int SocketTimeout { set; }
+    abstract internal void SocketTimeout(int timeout);
 
     abstract internal RequestStream CurrentRequest();
 

@@ -1,6 +1,6 @@
 namespace App.Resources
 {
-	using Connections;
+	using global::Connections;
 	using System;
 	using System.Collections;
 	using System.Data.Common;

@@ -48,7 +48,7 @@ namespace App.Resources
 		/// </summary>
 		/// <param name="netSession"> the communication socket. </param>
 		/// <exception cref="BriveNia.SuiteAnalyticsConnect.OpenAccessException"> if an error occurs during the operation. </exception>
-		public void flush(Connections.ConnectionBase netSession, ErrorsHandler infoHandler)
+		public void flush(global::Connections.ConnectionBase netSession, ErrorsHandler infoHandler)
 		{
 			// An empty buffer is skipped here because EncodeCodecs throws IOException when there
 			// are no codecs.
@@ -65,14 +65,14 @@ namespace App.Resources
 		/// <exception cref="System.IO.IOException"> if an error occurs during the operation.
 		/// </exception>
 		/// <exception cref="BriveNia.SuiteAnalyticsConnect.OpenAccessException"> if the server set an error. </exception>
-		public virtual void send(Connections.ConnectionBase netSession, ErrorsHandler infoHandler)
+		public virtual void send(global::Connections.ConnectionBase netSession, ErrorsHandler infoHandler)
 		{
 			System.IO.Stream inBuffer = null;
 			try
 			{
 				// create the main body of the transmitted data
 				//
-				Connections.RequestStream dataBuffer = netSession.CurrentRequest();
+				global::Connections.RequestStream dataBuffer = netSession.CurrentRequest();
 				// Encoding fills the request buffer outside the lock. Only the exchange with the
 				// server is serialized.
 				sspWriter_.SetStream(dataBuffer);

@@ -2,7 +2,7 @@ namespace App.Security
 {
 	using App.Core;
 	using App.Resources;
-	using Connections;
+	using global::Connections;
 
 	/// <summary>
 	/// This class defines the SuiteAnalytics Connect driver's authentication messages.
