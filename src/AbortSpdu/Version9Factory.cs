@@ -21,24 +21,24 @@ namespace AbortSpdu
 			return 9;
 		}
 
-		internal override LogonCall CreateDetachedRowSet(AttributeMap attributes, RequestBase request)
+		internal override LogonCall OpenBulkReader(AttributeMap attributes, RequestBase request)
 		{
 			return new AsciiUserContextHandler(attributes, request);
 		}
 
-		internal override LogonForXaCall CreateRowSet(AttributeMap attributes, RequestBase request)
+		internal override LogonForXaCall OpenSchemaReader(AttributeMap attributes, RequestBase request)
 		{
 			return new UserNameHandler(attributes, request);
 		}
 
-		internal override GetLobLengthCall CreateBatch(RequestBase request, Statement statement)
+		internal override GetLobLengthCall OpenStatement(RequestBase request, LobLocator locator)
 		{
-			return new ClobEncodingHandler(request, statement);
+			return new ClobEncodingHandler(request, locator);
 		}
 
-		internal override GetLobDataCall CreateBinaryExecution(RequestBase request, Statement statement, byte[] data, int offset, uint length, int mode)
+		internal override GetLobDataCall SendPayload(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
 		{
-			return new ClobGetLobDataCall(request, statement, data, offset, length, mode);
+			return new ClobGetLobDataCall(request, locator, data, offset, length, mode);
 		}
 	}
 }

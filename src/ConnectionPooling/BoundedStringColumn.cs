@@ -16,25 +16,25 @@ namespace ConnectionPooling
 			encoding_ = encoding;
 		}
 		
-		public override void readObjectAndIndicatorFrom(global::App.Core.q reader)
+		public override void readObjectAndIndicatorFrom(global::App.Core.WireReader reader)
 		{
-			global::App.Core.h indicator = reader.d();
+			global::App.Core.SspIndicator indicator = reader.ReadIndicator();
 			// A non-negative indicator, or an unknown one, means a value follows on the wire and
 			// must be read to stay in step with the stream.
-			if (indicator.A() >= 0 || indicator == global::App.Core.h.kSSP_INDICATOR_UNKNOWN)
+			if (indicator.IndicatorValue() >= 0 || indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_UNKNOWN)
 			{
-				E().A(reader.A(encoding_, ColumnSize));
-				E().ValueType = global::App.Resources.DataTypeCode.String;
+				dataValue.Initialize(reader.GetString(encoding_, ColumnSize));
+				dataValue.ValueType = global::App.Resources.DataTypeCode.String;
 			}
-			else if (indicator == global::App.Core.h.kSSP_INDICATOR_NULL)
+			else if (indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL)
 			{
-				E().ValueType = global::App.Resources.DataTypeCode.DBNull;
+				dataValue.ValueType = global::App.Resources.DataTypeCode.DBNull;
 			}
 			else
 			{
 				// Any other negative indicator leaves no value to read and clears the stored
 				// value.
-				this.A((global::App.Resources.p) null);
+				this.SetData((global::App.Resources.DataValue) null);
 			}
 		}
 	}

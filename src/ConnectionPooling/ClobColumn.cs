@@ -19,21 +19,21 @@ namespace ConnectionPooling
 			encoding_ = encoding;
 		}
 		
-		internal override global::App.Resources.p GetValue()
+		internal override global::App.Resources.DataValue GetValue()
 		{
 			// The fetch happens only once, and later calls return the cached value.
-			if (!(E().IsInitialized))
+			if (!(dataValue.IsInitialized))
 			{
-				E().A(ReadClob());
-				E().ValueType = global::App.Resources.DataTypeCode.Single;
+				dataValue.Initialize(ReadClob());
+				dataValue.ValueType = global::App.Resources.DataTypeCode.String;
 			}
-			return E();
+			return dataValue;
 		}
 		
 		private string ReadClob()
 		{
-			global::App.Core.Q lob = new global::App.Core.Q(global::App.Core.LobType.kSSP_LOBTYPE_CLOB, E().B(), encoding_);
-			OpenAccessConnection connection = d().B().Connection;
+			global::App.Core.LobLocator lob = new global::App.Core.LobLocator(global::App.Core.LobType.kSSP_LOBTYPE_CLOB, dataValue.GetBytes(), encoding_);
+			OpenAccessConnection connection = GetCollection().GetCommand().Connection;
 			byte[] buffer = global::App.Core.BufferPool.GetBuffer();
 			try
 			{
@@ -45,7 +45,7 @@ namespace ConnectionPooling
 				{
 					// The offset is the byte position within the LOB, not within the buffer. Each
 					// call fills the buffer from index 0.
-					read = connection.session_.A(lob, (long) offset, buffer, 0, buffer.Length);
+					read = connection.session_.ReadLobChunk(lob, (long) offset, buffer, 0, buffer.Length);
 					if (read > 0)
 					{
 						// A stateful decoder carries a multi-byte character that is split across

@@ -279,7 +279,7 @@ namespace ConnectionPooling
             {
                 return global::App.Resources.EncryptionMode.SSL;
             }
-            throw ConnectionErrors.InvalidEncryptionMethod();
+            throw global::App.Security.ExceptionFactory.CreateInvalidOperationReadOnly();
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace ConnectionPooling
             }
             else
             {
-                throw ConnectionErrors.InvalidCertificateStoreLocation();
+                throw global::App.Security.ExceptionFactory.CreateInvalidOperationCommand();
             }
         }
 
@@ -350,7 +350,7 @@ namespace ConnectionPooling
                             ret |= SslProtocolsTls13;
                             break;
                         default:
-                            throw ConnectionErrors.InvalidCryptoProtocolVersion();
+                            throw global::App.Security.ExceptionFactory.CreateInvalidOperationParameter();
                     }
                 }
             }           

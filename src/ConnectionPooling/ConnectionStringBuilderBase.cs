@@ -231,8 +231,8 @@ namespace ConnectionPooling
 			while (num < A_1.Length)
 			{
 				bool flag = false;
-				int num2 = parser.A(num);
-				string text = parser.a();
+				int num2 = parser.ParseNext(num);
+				string text = parser.GetKey();
 				if (text.Length != 0)
 				{
 					string text2 = (string)s_validKeys[text];
@@ -250,17 +250,17 @@ namespace ConnectionPooling
 					// so that copy holds no password.
 					flag = IsSecureKey(text2);
 					// An empty value is not stored at all, so the default applies later.
-					if (parser.B().Length != 0)
+					if (parser.GetValue().Length != 0)
 					{
 						// Sensitive values such as user ids and passwords are stored wrapped in
 						// ProtectedString and not as plain strings.
 						if (IsSensitiveKey(text2))
 						{
-							SetSecureValue(text2, new ProtectedString(parser.b()));
+							SetSecureValue(text2, new ProtectedString(parser.GetSecureValue()));
 						}
 						else
 						{
-							SetValue(text2, parser.B());
+							SetValue(text2, parser.GetValue());
 						}
 					}
 				}
@@ -273,7 +273,7 @@ namespace ConnectionPooling
 				num += num2;
 			}
 			// The parser is closed only after the whole input has been consumed.
-			parser.A();
+			parser.Clear();
 			m_secureConnectionString = new ProtectedString(stringBuilder.ToString());
 		}
 

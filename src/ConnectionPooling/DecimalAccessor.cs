@@ -16,20 +16,20 @@ namespace ConnectionPooling
         {
         }
 
-        public override void readObjectAndIndicatorFrom(CommonDataReader reader)
+        public override void readObjectAndIndicatorFrom(WireReader reader)
         {
-            INDICATOR ind = reader.getIndicator();
+            SspIndicator ind = reader.ReadIndicator();
             // An unknown indicator reads a value the same way a data indicator does.
-            if (ind.isData() || ind == INDICATOR.kSSP_INDICATOR_UNKNOWN)
+            if (ind.isData() || ind == SspIndicator.kSSP_INDICATOR_UNKNOWN)
             {
                 // The text is stored as received, with no parsing, so a value with bad format only
                 // fails later when it is converted.
-                dataValue.decValue = reader.getDecimal();
+                dataValue.SetValue(reader.ReadDecimalText());
                 dataValue.ValueType = DataTypeCode.Decimal;
             }
             else
             {
-                if (ind == INDICATOR.kSSP_INDICATOR_NULL)
+                if (ind == SspIndicator.kSSP_INDICATOR_NULL)
                 {
                     dataValue.ValueType = DataTypeCode.DBNull;
                 }
@@ -46,9 +46,9 @@ namespace ConnectionPooling
         /// </summary>
         internal Object ToDecimalObject()
         {
-            if (!this.wasNull())
+            if (!this.IsNullValue())
             {
-                String num = dataValue.getString();
+                String num = dataValue.GetString();
                 OpenAccessDecimal bgDec = OpenAccessDecimal.Parse(num);
                 // A value whose parsed form does not print back as exactly the same text is
                 // treated as overflow, so any change in digits or format raises the overflow

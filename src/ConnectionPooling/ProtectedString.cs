@@ -24,7 +24,7 @@ sealed class ProtectedString {
    static ProtectedString() {
        try
         {
-            isSecure = MiviTra.Common.CommonSettings.c();
+            isSecure = MiviTra.Common.CommonSettings.EnableSecureString();
               
             if (TraceLog.EnableTrace > 0)
             {

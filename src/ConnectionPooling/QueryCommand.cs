@@ -20,28 +20,24 @@ namespace ConnectionPooling
 		{
 		}
 
-		internal DbCommand Command
+		internal DbCommand GetCommand()
 		{
-			get
-			{
-				return m_command;
-			}
-			set
-			{
-				m_command = value;
-			}
+			return m_command;
 		}
 
-		internal int[] ColumnMapping
+		internal void SetCommand(DbCommand command)
 		{
-			get
-			{
-				return m_columnMapping;
-			}
-			set
-			{
-				m_columnMapping = value;
-			}
+			m_command = command;
+		}
+
+		internal int[] GetColumnMapping()
+		{
+			return m_columnMapping;
+		}
+
+		internal void SetColumnMapping(int[] columnMapping)
+		{
+			m_columnMapping = columnMapping;
 		}
 	}
 }

@@ -70,7 +70,7 @@ namespace ConnectionPooling
 			m_queries = new QueryCommand[1];
 			QueryCommand query = new QueryCommand();
 			m_queries[0] = query;
-			query.Command = m_connection.CreateCommand();
+			query.SetCommand(m_connection.CreateCommand());
 			return query;
 		}
 
@@ -124,7 +124,7 @@ namespace ConnectionPooling
 			for (int i = 0; i < num2; i++)
 			{
 				// A mapping shorter than target throws IndexOutOfRangeException.
-				int[] numArray  = query.ColumnMapping;
+				int[] numArray  = query.GetColumnMapping();
 				if (numArray == null)
 				{
 					target[i] = source[i];
@@ -161,8 +161,8 @@ namespace ConnectionPooling
 					{
 						// The timeout is read from the session options again for each query, so
 						// m_session must be set.
-						query.Command.CommandTimeout = m_session.GetOptions().GetCommandTimeout();
-						m_dataReader = query.Command.ExecuteReader();
+						query.GetCommand().CommandTimeout = m_session.GetOptions().GetSchemaCollectionTimeout();
+						m_dataReader = query.GetCommand().ExecuteReader();
 						// Only for a collection name that matched no standard layout: the table
 						// then takes the first query's own result columns and types. Later queries
 						// reuse them, so they must return a compatible shape.

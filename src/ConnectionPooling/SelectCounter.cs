@@ -14,14 +14,14 @@ namespace ConnectionPooling
 		internal bool CountSelectsIn(SqlNode A_1)
 		{
 			TreeWalker walker = new TreeWalker();
-			walker.A(this);
-			walker.A(A_1);
+			walker.SetVisitor(this);
+			walker.Traverse(A_1);
 			return nrSelect > 1;
 		}
 
 		internal override bool Visit(SqlNode A_1, int A_2)
 		{
-			if (A_1.A() == 1003)
+			if (A_1.NodeType == 1003)
 			{
 				nrSelect++;
 			}

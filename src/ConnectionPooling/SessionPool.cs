@@ -22,14 +22,14 @@ namespace ConnectionPooling {
         private bool m_waiting = false;
 
         private readonly ConnectionStringBuilderBase m_connectionOptions;
-        private readonly i m_identity;
+        private readonly ClientIdentity m_identity;
         private readonly ConnectionPoolManager m_sessionFactory;
         private readonly CommonCounters m_counters;
         private readonly List <SessionBase> m_sessionList;
         private readonly TransactionSessionMap m_transactedSessionPool;
         private readonly List <SessionBase> m_inUseList;
 
-        internal SessionPool(ConnectionStringBuilderBase connectionOptions, i identity, ConnectionPoolManager sessionFactory) {
+        internal SessionPool(ConnectionStringBuilderBase connectionOptions, ClientIdentity identity, ConnectionPoolManager sessionFactory) {
             this.m_connectionOptions = connectionOptions;
             this.m_identity = identity;
             this.m_sessionFactory = sessionFactory;
@@ -93,7 +93,7 @@ namespace ConnectionPooling {
                     this.m_sessionList.Remove(expiredSession);
                     this.m_sessionsCreated--;
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                        this.m_counters.CurrentNumberOfPooledConnections.A();
+                        this.m_counters.CurrentNumberOfPooledConnections.Decrement();
                     }
 
                     // The destroyed session is activated only after it has left the list and the
@@ -110,7 +110,7 @@ namespace ConnectionPooling {
         /// </summary>
         /// <param name="connectionOptions">The connection options to match.</param>
         /// <param name="identity">The identity the pooled sessions were opened with.</param>
-        internal bool MatchesOptionsAndIdentity(ConnectionStringBuilderBase connectionOptions, i identity) {
+        internal bool MatchesOptionsAndIdentity(ConnectionStringBuilderBase connectionOptions, ClientIdentity identity) {
             // Matching is by reference, so equal but separate option or identity objects never
             // share a pool.
             if (ReferenceEquals(this.m_connectionOptions, connectionOptions) == true &&
@@ -150,7 +150,7 @@ namespace ConnectionPooling {
                         availableSession = this.m_transactedSessionPool.TakeSessionForTransaction(transaction);
                         if (availableSession != null) {
                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                                this.m_counters.CurrentNumberOfPooledConnections.A();
+                                this.m_counters.CurrentNumberOfPooledConnections.Decrement();
                             }
                         }
                     }
@@ -222,8 +222,8 @@ namespace ConnectionPooling {
             }
 
             if (pooled == true && RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                this.m_counters.CurrentNumberOfPooledConnections.B();
-                this.m_counters.PeakNumberOfPooledConnections.A(this.m_counters.CurrentNumberOfPooledConnections);
+                this.m_counters.CurrentNumberOfPooledConnections.Increment();
+                this.m_counters.PeakNumberOfPooledConnections.RaiseTo(this.m_counters.CurrentNumberOfPooledConnections);
             }
 
             return pooled;
@@ -236,8 +236,8 @@ namespace ConnectionPooling {
             }
 
             if (pooled == true && RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                this.m_counters.CurrentNumberOfPooledConnections.B();
-                this.m_counters.PeakNumberOfPooledConnections.A(this.m_counters.CurrentNumberOfPooledConnections);
+                this.m_counters.CurrentNumberOfPooledConnections.Increment();
+                this.m_counters.PeakNumberOfPooledConnections.RaiseTo(this.m_counters.CurrentNumberOfPooledConnections);
             }
         }
         #endregion Public methods
@@ -266,7 +266,7 @@ namespace ConnectionPooling {
                 foreach (SessionBase session in this.m_sessionList) {
                     this.m_sessionsCreated--;
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                        this.m_counters.CurrentNumberOfPooledConnections.A();
+                        this.m_counters.CurrentNumberOfPooledConnections.Decrement();
                     }
 
                     removedSessions.Add(session);
@@ -388,7 +388,7 @@ namespace ConnectionPooling {
                 session = this.m_sessionList[0];
                 this.m_sessionList.Remove(session);
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                    this.m_counters.CurrentNumberOfPooledConnections.A();
+                    this.m_counters.CurrentNumberOfPooledConnections.Decrement();
                 }
 
                 if (session.IsDoomed()) {

@@ -63,7 +63,7 @@ namespace ConnectionPooling
 				// always has the IPv4 length.
 				array = new byte[4];
 			}
-			return s.A(array, array.Length);
+			return App.Resources.ByteUtil.ToHexString(array, array.Length);
 		}
 
 		[SpecialName]

@@ -143,7 +143,7 @@ namespace ConnectionPooling
 		/// </summary>
 		internal void Translate(SqlNode A_1, string A_2)
 		{
-			int num = A_1.A();
+			int num = A_1.NodeType;
 			if (num == 8193 || num == 8194 || num == 8196)
 			{
 				DateTimeLiteral o = new DateTimeLiteral(A_1);
@@ -203,8 +203,8 @@ namespace ConnectionPooling
 		/// </summary>
 		internal virtual string TranslateRequest(RowsetNode A_1)
 		{
-			string text = A_1.EscapeName();
-			string value = A_1.AltEscapeName();
+			string text = A_1.EscapeName;
+			string value = A_1.AltEscapeName;
 			if (string.Compare(text, "ROWSETSIZE", ignoreCase: true) == 0)
 			{
 				try

@@ -487,7 +487,7 @@ namespace ConnectionPooling
                 byte[] bytes = (byte[])value;
                 // Whole byte arrays are written in hex, so large binary parameters make equally
                 // large trace lines.
-                return "0x" + ByteUtility.ToHexString(bytes, bytes.Length);
+                return "0x" + App.Resources.ByteUtil.ToHexString(bytes, bytes.Length);
             }
             if (value is DateTime) {
                 return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -520,9 +520,9 @@ namespace ConnectionPooling
 
         // Return whether tracing is enabled.
 
-    protected internal static bool IsTracing()
+    protected internal static bool IsTracing
     {
-      return EnableTrace > 0;
+      get { return EnableTrace > 0; }
     }
 
         // Enable tracing
@@ -769,7 +769,7 @@ namespace ConnectionPooling
 
         internal static void TraceRethrow(Exception exception) {
             try {
-                if (IsTracing()) {
+                if (IsTracing) {
                     lock (TraceLock) {
                         m_writer.WriteLine("Rethrowing exception.  Stack Trace for rethrow:");
                         StackTrace stackTrace = new StackTrace();

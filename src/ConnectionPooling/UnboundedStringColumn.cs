@@ -14,23 +14,23 @@ namespace ConnectionPooling
 			encoding_ = encoding;
 		}
 		
-		public override void readObjectAndIndicatorFrom(global::App.Core.q reader)
+		public override void readObjectAndIndicatorFrom(global::App.Core.WireReader reader)
 		{
-			global::App.Core.h indicator = reader.d();
+			global::App.Core.SspIndicator indicator = reader.ReadIndicator();
 			// Uses the same indicator rules as BoundedStringColumn, but the value is read without
 			// a length bound.
-			if (indicator.A() >= 0 || indicator == global::App.Core.h.kSSP_INDICATOR_UNKNOWN)
+			if (indicator.IndicatorValue() >= 0 || indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_UNKNOWN)
 			{
-				E().A(reader.a(encoding_));
-				E().ValueType = global::App.Resources.DataTypeCode.String;
+				dataValue.Initialize(reader.GetVarString(encoding_));
+				dataValue.ValueType = global::App.Resources.DataTypeCode.String;
 			}
-			else if (indicator == global::App.Core.h.kSSP_INDICATOR_NULL)
+			else if (indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL)
 			{
-				E().ValueType = global::App.Resources.DataTypeCode.DBNull;
+				dataValue.ValueType = global::App.Resources.DataTypeCode.DBNull;
 			}
 			else
 			{
-				this.A((global::App.Resources.p) null);
+				this.SetData((global::App.Resources.DataValue) null);
 			}
 		}
 	}

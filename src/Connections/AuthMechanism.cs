@@ -50,7 +50,7 @@ namespace Connections
 					// The Kerberos provider needs the target name before credentials are acquired.
 					if (provider_ is BriveNia.SuiteAnalyticsConnect.auth.KerberosProvider)
 					{
-						((KerberosProvider)provider_).SetTargetName(targetName);
+						((KerberosProvider)provider_).PrincipalName(targetName);
 					}
 					// Credentials and context are created only on the first call. Context
 					// attributes passed on later calls are ignored.

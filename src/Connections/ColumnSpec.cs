@@ -50,13 +50,13 @@ namespace Connections
             for (int i = 0; i < this.columnSpec.Count; i++)
             {
                 string text = (string) this.columnSpec[i];
-                // Elements that CharHelper.C accepts are skipped; an empty element would throw
+                // Elements that CharHelper.IsWhitespace accepts are skipped; an empty element would throw
                 // here, so every element must be non-empty.
-                if (!CharHelper.C(text[0]))
+                if (!CharHelper.IsWhitespace(text[0]))
                 {
                     // Only the first element must pass the dialect-specific check; later elements
                     // are judged only by their leading '(' or '*'.
-                    if (i == 0 && !CharHelper.A(this.m_dialect, text[0]))
+                    if (i == 0 && !CharHelper.IsIdentifierStart(this.m_dialect, text[0]))
                     {
                         return false;
                     }
@@ -81,7 +81,7 @@ namespace Connections
             for (int i = 0; i < this.columnSpec.Count; i++)
             {
                 string text = (string) this.columnSpec[i];
-                // A star anywhere sets the result, but any later '(' or element that CharHelper.C
+                // A star anywhere sets the result, but any later '(' or element that CharHelper.IsWhitespace
                 // rejects still turns it false.
                 if (text[0] == '*')
                 {
@@ -93,13 +93,13 @@ namespace Connections
                     {
                         return false;
                     }
-                    if (!CharHelper.C(text[0]))
+                    if (!CharHelper.IsWhitespace(text[0]))
                     {
                         return false;
                     }
                 }
             }
-            // An empty list, or one holding only elements that CharHelper.C accepts, gives false
+            // An empty list, or one holding only elements that CharHelper.IsWhitespace accepts, gives false
             // because no star was seen.
             return result;
         }
@@ -124,9 +124,9 @@ namespace Connections
                         // and a column were already seen.
                         return false;
                     }
-                    if (!CharHelper.C(text[0]))
+                    if (!CharHelper.IsWhitespace(text[0]))
                     {
-                        // Only elements that CharHelper.C rejects count as columns; those it
+                        // Only elements that CharHelper.IsWhitespace rejects count as columns; those it
                         // accepts are ignored.
                         hasColumn = true;
                     }

@@ -100,7 +100,7 @@ namespace Connections
 				throw OpenAccessException.FromCodeWithInner(ErrorCode.TREP_PORT, inner);
 			}
 			System.Collections.Hashtable properties = new System.Collections.Hashtable();
-			string text = ((settings.EncryptionMethod == EncryptionMethod.NONE) ? "socket" : "ssl");
+			string text = ((settings.EncryptionMethod == EncryptionMode.NoEncryption) ? "socket" : "ssl");
 			if (text != null)
 			{
 				properties["encrypted"] = text;
@@ -110,7 +110,7 @@ namespace Connections
 			{
 				properties["connecttimeout"] = text;
 			}
-			string socketType = ((settings.EncryptionMethod == EncryptionMethod.NONE) ? "socket" : "ssl");
+			string socketType = ((settings.EncryptionMethod == EncryptionMode.NoEncryption) ? "socket" : "ssl");
 			endPoint_ = ConnectionFactory.MakeEndPoint(socketType, settings.Host, port, properties, settings);
 			try
 			{
@@ -181,7 +181,7 @@ namespace Connections
 					int read = reader_.Read(buffer, offset + total, length - total);
 					if (read == 0)
 					{
-						throw App.Security.ConnectionErrors.ConnectionClosed();
+						throw App.Security.ExceptionFactory.CreateArgumentOutOfRange();
 					}
 					total += read;
 				}

@@ -88,7 +88,7 @@ namespace Connections
 			this.scanner = new CharHelper();
 			// The scanner gets the SQL text, a single quote as the string delimiter, the caller's
 			// identifier quote character, and the dialect.
-			this.scanner.A(sql, '\'', quoteChar, this.m_sqlDialect);
+			this.scanner.Init(sql, '\'', quoteChar, this.m_sqlDialect);
 			// Leading whitespace is consumed and then discarded, so it never appears in the tree.
 			SkipLeadingWhitespace();
 			if ( ParseRoot() )
@@ -131,8 +131,8 @@ namespace Connections
 			{
 				SqlNode treeNode = new SqlNode( 1006 );
 				// Level 0 wraps the scanner's text unchanged in a single pass-through node.
-				treeNode.C(new SqlNode(1016, this.scanner.A()));
-				node.C( treeNode );
+				treeNode.AppendChild(new SqlNode(1016, this.scanner.GetText()));
+				node.AppendChild( treeNode );
 				this.nodeSubParse = node;
 				success = true;
 			}
@@ -140,7 +140,7 @@ namespace Connections
 			{
 				if (ParsePassThrough())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -150,7 +150,7 @@ namespace Connections
 				// Every other level goes through the statement list. It is treated as successful
 				// even if the list leaves a null result.
 				ParseStatementList();
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
@@ -178,7 +178,7 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1002);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
@@ -195,7 +195,7 @@ namespace Connections
 		 */
 		private void ParseStatementList()
 		{
-			// Builds a sibling chain with D(): statement, separator, statement, and so on, ending
+			// Builds a sibling chain with AppendSibling: statement, separator, statement, and so on, ending
 			// with the end-of-input node. The first statement node is the head of the chain.
 			bool success = false;
 
@@ -215,16 +215,16 @@ namespace Connections
 					else
 					{
 						// Later statements are appended to the head as siblings, not as children.
-						first.D(this.nodeSubParse);
+						first.AppendSibling(this.nodeSubParse);
 					}
 					if ( ParseStatementSeparator () )
 					{
-						first.D(this.nodeSubParse);
+						first.AppendSibling(this.nodeSubParse);
 						// End of input is only checked after a separator. Separators always
 						// succeed, so the loop keeps trying statements until the input is used up.
 						if ( MatchEndOfInput() )
 						{
-							first.D(this.nodeSubParse);
+							first.AppendSibling(this.nodeSubParse);
 							success = true;
 							flag = false;
 						}
@@ -257,7 +257,7 @@ namespace Connections
 			if ( MatchSeparator() )
 			{
 				SqlNode node = new SqlNode(1015);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 			return true;
@@ -278,12 +278,12 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1039);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// The whole remainder is taken as tokens with keywords allowed. Column definitions
 				// are not parsed further.
 				if ( ParseTokens (true, true, null) )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -312,13 +312,13 @@ namespace Connections
 			if ( this.ParseSelect() )
 			{
 				SqlNode node = new SqlNode(1003);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (ParseOrderByClause())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if (ParseForClause())
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -368,28 +368,28 @@ namespace Connections
 				}
 				SqlNode node = new SqlNode(1022);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// The select list is required. An empty list after SELECT fails the statement.
 				if (this.ParseTokenList())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// Each optional clause returns true when absent, so only a clause that is
 					// present but malformed breaks the chain.
 					if (this.ParseFromClause())
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if (this.ParseWhereClause())
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if (this.ParseGroupByClause())
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								if (this.ParseHavingClause())
 								{
-									node.C(this.nodeSubParse);
+									node.AppendChild(this.nodeSubParse);
 									if (this.ParseSetOperation())
 									{
-										node.C(this.nodeSubParse);
+										node.AppendChild(this.nodeSubParse);
 										this.nodeSubParse = node;
 										flag = true;
 									}
@@ -430,19 +430,19 @@ namespace Connections
 				{
 					SqlNode node = new SqlNode(1048);
 
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// FROM is optional. Both "DELETE FROM t" and "DELETE t" are accepted.
 					if ( this.MatchFrom() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 					if ( this.ParseTableName() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						// WHERE is optional because ParseWhereClause succeeds with an empty node.
 						if ( this.ParseWhereClause() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							this.nodeSubParse = node;
 							flag = true;
 						}
@@ -476,7 +476,7 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1005);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseTableName() )
 				{
 					// The table node is handed to sqlProcessor as soon as it is parsed, before the
@@ -485,10 +485,10 @@ namespace Connections
 					{
 						this.sqlProcessor.SetUpdateTableNode(this.nodeSubParse);
 					}
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.MatchSet() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						// The SET list is kept as a flat token list. Name = value pairs are not
 						// split apart.
 						if ( this.ParseTokenList() )
@@ -497,10 +497,10 @@ namespace Connections
 							{
 								this.sqlProcessor.SetUpdateNameValuesNode(this.nodeSubParse);
 							}
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if ( this.ParseWhereClause() )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								flag = true;
 							}
@@ -536,7 +536,7 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1004);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// When INTO is absent and intoIsOptional is true, no INTO node is added to the
 				// tree.
 				bool flag2 = MatchInto();
@@ -544,7 +544,7 @@ namespace Connections
 				{
 					if (flag2)
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 					if ( this.ParseTableName() )
 					{
@@ -552,7 +552,7 @@ namespace Connections
 						{
 							this.sqlProcessor.SetUpdateTableNode(this.nodeSubParse);
 						}
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						// The column list is optional. This step always succeeds and leaves null
 						// when there is no "(".
 						if ( this.ParseOptionalColumnList() )
@@ -561,35 +561,35 @@ namespace Connections
 							{
 								this.sqlProcessor.SetUpdateNamesNode(this.nodeSubParse);
 							}
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							// Three forms are tried in this order: VALUES (...), a parenthesized
 							// SELECT, and DEFAULT VALUES.
 							if ( this.MatchValues() )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								if ( this.ParseParenthesizedTokens() )
 								{
 									if (this.sqlProcessor != null)
 									{
 										this.sqlProcessor.SetUpdateValuesNode(this.nodeSubParse);
 									}
-									node.C(this.nodeSubParse);
+									node.AppendChild(this.nodeSubParse);
 									this.nodeSubParse = node;
 									flag = true;
 								}
 							}
 							else if ( this.ParseSubquery() )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								flag = true;
 							}
 							else if (MatchDefault() == true)
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								if ( this.MatchValues() )
 								{
-									node.C(this.nodeSubParse);
+									node.AppendChild(this.nodeSubParse);
 									this.nodeSubParse = node;
 									flag = true;
 								}
@@ -620,23 +620,23 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1016);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				bool complete = true;
 				// Dotted name parts. Repeated periods are accepted together, so "cat..tab" parses.
 				// A trailing period with no identifier after it fails the whole name.
 				while (MatchPeriod())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					while (MatchPeriod())
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 					if (!MatchIdentifier(false))
 					{
 						complete = false;
 						break;
 					}
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 
 				if (complete)
@@ -645,9 +645,9 @@ namespace Connections
 					// become part of the name node.
 					if ( this.MatchSeparator())
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						ConsumeToken();
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -675,7 +675,7 @@ namespace Connections
 			SqlNode node = new SqlNode(1006);
 
 			this.ParsePassThroughText();
-			node.C(this.nodeSubParse);
+			node.AppendChild(this.nodeSubParse);
 			
 			this.nodeSubParse = node;
 			return true;
@@ -710,11 +710,11 @@ namespace Connections
 					{
 						if (last == null)
 						{
-							first.D(this.nodeSubParse);
+							first.AppendSibling(this.nodeSubParse);
 						}
 						else
 						{
-							last.D(this.nodeSubParse);
+							last.AppendSibling(this.nodeSubParse);
 						}
 						last = this.nodeSubParse;
 					}
@@ -732,11 +732,11 @@ namespace Connections
 					{
 						if (last == null)
 						{
-							first.D(this.nodeSubParse);
+							first.AppendSibling(this.nodeSubParse);
 						}
 						else
 						{
-							last.D(this.nodeSubParse);
+							last.AppendSibling(this.nodeSubParse);
 						}
 						last = this.nodeSubParse;
 					}
@@ -759,11 +759,11 @@ namespace Connections
 					{
 						if (last == null)
 						{
-							first.D(this.nodeSubParse);
+							first.AppendSibling(this.nodeSubParse);
 						}
 						else
 						{
-							last.D(this.nodeSubParse);
+							last.AppendSibling(this.nodeSubParse);
 						}
 						last = this.nodeSubParse;
 					}
@@ -782,7 +782,7 @@ namespace Connections
 			if ( ParseTokens(true, false, null))
 			{
 				SqlNode node = new SqlNode(1014);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
@@ -814,12 +814,12 @@ namespace Connections
 				{
 					num = this.tableInfo.Count;
 				}
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// A structured FROM (outer join escape or table reference list) is only tried with
 				// bit 16. Otherwise, or if it fails, FROM takes a flat token list.
 				if ((this.processLevel & 16) != 0 && ( this.ParseOuterJoinEscape() || this.ParseTableReference() ))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -831,7 +831,7 @@ namespace Connections
 					}
 					if ( this.ParseTokenList() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -863,10 +863,10 @@ namespace Connections
 
 			if ( MatchWhere() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseCondition() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -906,17 +906,17 @@ namespace Connections
 			{
 				if ( MatchNot() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 				if ( this.ParsePredicate() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 					// Success is set before the tail. A dangling AND/OR does not undo the
 					// predicate that was already matched.
 					if ( ParseConditionTail() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 				}
 				else
@@ -926,17 +926,17 @@ namespace Connections
 					this.scanner.scanPosition = num;
 					if (MatchOpenParen())
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( this.ParseCondition() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if ( MatchCloseParen() )
 							{
 								success = true;
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								if ( ParseConditionTail() )
 								{
-									node.C(this.nodeSubParse);
+									node.AppendChild(this.nodeSubParse);
 								}
 							}
 						}
@@ -977,15 +977,15 @@ namespace Connections
 
 			if ( this.ParseIsTruthValue() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				success = true;
 			}
 			if ( MatchAnd() || MatchOr() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseCondition() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 				}
 				else
@@ -1020,24 +1020,24 @@ namespace Connections
 
 			if ( MatchIs() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 				if ( MatchTrue() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 				}
 				else if ( MatchFalse() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 				}
 				else if ( MatchUnknown() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 				}
 			}
@@ -1071,7 +1071,7 @@ namespace Connections
 			// one starts from the same saved position.
 			if ( this.ParseComparison() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				success = true;
 			}
 			else
@@ -1079,7 +1079,7 @@ namespace Connections
 				this.scanner.scanPosition = num;
 				if ( this.ParseBetween() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 				}
 				else
@@ -1087,7 +1087,7 @@ namespace Connections
 					this.scanner.scanPosition = num;
 					if ( this.ParseInList() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						success = true;
 					}
 					else
@@ -1095,12 +1095,12 @@ namespace Connections
 						this.scanner.scanPosition = num;
 						if ( this.ParseLike() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							success = true;
 						}
 						else if ( this.ParseIsNull() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							success = true;
 						}
 					}
@@ -1135,17 +1135,17 @@ namespace Connections
 			if ( this.ParseOperand(what))
 			{
 				node = new SqlNode(1016);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchIs() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchNot() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 					if ( MatchNull() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						success = true;
 					}
 				}
@@ -1177,14 +1177,14 @@ namespace Connections
 			if ( this.ParseOperand(what) )
 			{
 				SqlNode node = new SqlNode(1043);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchComparisonOperator() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					object[] op = { 13 };
 					if ( this.ParseOperand(op) )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						success = true;
 					}
 				}
@@ -1215,25 +1215,25 @@ namespace Connections
 			if ( this.ParseOperand(what) )
 			{
 				SqlNode node = new SqlNode(1044);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 				if ( MatchBetween() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					object[] op = { "and" };
 					if ( this.ParseOperand(op) )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( MatchAnd() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							object[] op2 = { 13 };
 							if ( this.ParseOperand(op2) )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								success = true;
 							}
@@ -1264,24 +1264,24 @@ namespace Connections
 			if ( this.ParseOperand(what) )
 			{
 				node = new SqlNode(1045);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 				if ( MatchIn() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// A subquery is tried first, then an explicit value list.
 					if ( this.ParseSubquery() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 					else if ( MatchOpenParen() )
 					{
 						SqlNode node2 = new SqlNode(1007);
-						node.C(node2);
-						node2.C(this.nodeSubParse);
+						node.AppendChild(node2);
+						node2.AppendChild(this.nodeSubParse);
 						// Each list item stops at "," (type 1) or ")" (type 13).
 						object[] objArray2 = { 1, 13 };
 
@@ -1295,14 +1295,14 @@ namespace Connections
 						{
 							if ( this.ParseOperand(objArray2) )
 							{
-								node2.C(this.nodeSubParse);
+								node2.AppendChild(this.nodeSubParse);
 								if ( MatchComma() )
 								{
-									node2.C(this.nodeSubParse);
+									node2.AppendChild(this.nodeSubParse);
 								}
 								else if ( MatchCloseParen() )
 								{
-									node2.C(this.nodeSubParse);
+									node2.AppendChild(this.nodeSubParse);
 									flag = false;
 								}
 								else
@@ -1344,25 +1344,25 @@ namespace Connections
 			if ( this.ParseOperand(what) )
 			{
 				node = new SqlNode(1046);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 				}
 				if ( MatchLike() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// The pattern operand stops before ESCAPE or ")". The single token after
 					// ESCAPE is taken as the escape character, whatever its type.
 					object[] op = { "escape", 13 };
 					if ( this.ParseOperand(op) )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( MatchEscape() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							ConsumeToken();
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 						}
 						success = true;
 					}
@@ -1394,7 +1394,7 @@ namespace Connections
 
 			if ( this.ParseTokens(true, false, stopTokens) )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				success = true;
 			}
 			if (!success)
@@ -1420,12 +1420,12 @@ namespace Connections
 			if ( this.MatchGroupBy() )
 			{
 				SqlNode node = new SqlNode(1010);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// GROUP BY and ORDER BY lists are required flat token lists. An empty list after
 				// the keywords fails the clause.
 				if ( this.ParseTokens(true, false, null))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -1454,11 +1454,11 @@ namespace Connections
 			if ( this.MatchHaving() )
 			{
 				SqlNode node = new SqlNode(1013);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// HAVING uses the same condition grammar as WHERE.
 				if ( this.ParseCondition() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -1489,18 +1489,18 @@ namespace Connections
 			if ( MatchFor() )
 			{
 				SqlNode node = new SqlNode(1040);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// Accepted forms: FOR UPDATE, FOR UPDATE OF <list>, and FOR READ ONLY. The
 				// matching flag is set on sqlProcessor only when the form is complete.
 				if ( MatchUpdate() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchOf() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( this.ParseTokenList() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							this.nodeSubParse = node;
 							this.sqlProcessor.SetHasForUpdate(true);
 							success = true;
@@ -1516,10 +1516,10 @@ namespace Connections
 				}
 				else if ( MatchRead() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchOnly() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						this.sqlProcessor.SetReadOnly(true);
 						success = true;
@@ -1553,16 +1553,16 @@ namespace Connections
 			if ( this.ParseSetOperator() )
 			{
 				SqlNode node = new SqlNode(1011);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseAllQuantifier() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseCorresponding() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( this.ParseSetOperand() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							this.nodeSubParse = node;
 							success = true;
 						}
@@ -1593,10 +1593,10 @@ namespace Connections
 			if ( MatchCorresponding() )
 			{
 				SqlNode node = new SqlNode(1016);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseCorrespondingColumns() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -1624,10 +1624,10 @@ namespace Connections
 			if ( MatchBy() )
 			{
 				SqlNode node = new SqlNode(1016);
-				node.C(nodeSubParse);
+				node.AppendChild(nodeSubParse);
 				if ( this.ParseParenthesizedTokens() )
 				{
-					node.C(nodeSubParse);
+					node.AppendChild(nodeSubParse);
 					nodeSubParse = node;
 					success = true;
 				}
@@ -1659,14 +1659,14 @@ namespace Connections
 			if ( this.ParseSelect() )
 			{
 				SqlNode node = new SqlNode(1016);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
 			else if (this.ParseTokens (true, false, null) )
 			{
 				SqlNode node2 = new SqlNode(1016);
-				node2.C(this.nodeSubParse);
+				node2.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node2;
 				success = true;
 			}
@@ -1689,10 +1689,10 @@ namespace Connections
 			if ( this.MatchOrderBy() )
 			{
 				SqlNode node = new SqlNode(1012);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseTokens(true, false, null))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -1721,7 +1721,7 @@ namespace Connections
 			if ( MatchAll() )
 			{
 				SqlNode node = new SqlNode(1016);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 
@@ -1739,7 +1739,7 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1016);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 
@@ -1833,7 +1833,7 @@ namespace Connections
 						}
 						else
 						{
-							node.D(this.nodeSubParse);
+							node.AppendSibling(this.nodeSubParse);
 						}
 						success = true;
 					}
@@ -1876,17 +1876,17 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1007);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// The inner tokens become children of the "(" token node, not of the group node.
 				// The group node then holds "(" and ")".
 				SqlNode node2 = this.nodeSubParse;
 				// Keywords are allowed inside parentheses, and an empty "()" is accepted.
 				if ( this.ParseTokens(false, true, null))
 				{
-					node2.C(this.nodeSubParse);
+					node2.AppendChild(this.nodeSubParse);
 					if ( MatchCloseParen() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -1916,16 +1916,16 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1007);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				SqlNode node2 = this.nodeSubParse;
 				// Only a SELECT inside the parentheses counts. Anything else rewinds the scanner
 				// so that ParseParenthesizedTokens can try it.
 				if ( this.ParseSelect() )
 				{
-					node2.C(this.nodeSubParse);
+					node2.AppendChild(this.nodeSubParse);
 					if ( MatchCloseParen() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -1999,19 +1999,19 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(8214);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchExt() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseRowsetName() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( MatchNumber() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if (this.MatchCloseBrace(escapeType))
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								flag = true;
 							}
@@ -2038,7 +2038,7 @@ namespace Connections
 
 			int position = this.scanner.scanPosition;
 
-			TypedValue token = this.scanner.a();
+			TypedValue token = this.scanner.NextToken();
 
 			// Only a keyword-type token (type 9) is accepted, and only when
 			// NodeSearch.RowsetNode.IsRowsetSize accepts its text.
@@ -2053,7 +2053,7 @@ namespace Connections
 				}
 				else
 				{
-					node.C(nodeSubParse);
+					node.AppendChild(nodeSubParse);
 					nodeSubParse = node;
 				}
 				success = true;
@@ -2085,10 +2085,10 @@ namespace Connections
 			if (this.MatchOpenBrace(escapeType))
 			{
 				SqlNode node = new SqlNode(8193);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (this.MatchT(escapeType))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseEscapeValue(node, escapeType))
 					{
 						this.nodeSubParse = node;
@@ -2120,10 +2120,10 @@ namespace Connections
 			if (this.MatchOpenBrace(escapeType))
 			{
 				SqlNode node = new SqlNode(8194);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (this.MatchD(escapeType))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseEscapeValue(node, escapeType))
 					{
 						this.nodeSubParse = node;
@@ -2154,10 +2154,10 @@ namespace Connections
 			if (this.MatchOpenBrace(escapeType))
 			{
 				SqlNode node = new SqlNode(8196);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (this.MatchTs(escapeType))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseEscapeValue(node, escapeType))
 					{
 						this.nodeSubParse = node;
@@ -2191,10 +2191,10 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(8212);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (MatchEscape())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseEscapeValue(node, escapeType))
 					{
 						this.nodeSubParse = node;
@@ -2227,10 +2227,10 @@ namespace Connections
 			{
 				if ( MatchStringLiteral() )
 				{
-					escapeNode.C(this.nodeSubParse);
+					escapeNode.AppendChild(this.nodeSubParse);
 					if (MatchCloseBrace(escapeFormat))
 					{
-						escapeNode.C(this.nodeSubParse);
+						escapeNode.AppendChild(this.nodeSubParse);
 						success = true;
 					}
 				}
@@ -2238,9 +2238,9 @@ namespace Connections
 			else
 			{
 				this.ParseEscapeBody(escapeFormat);
-				escapeNode.C(this.nodeSubParse);
+				escapeNode.AppendChild(this.nodeSubParse);
 				// Marks the escape node with 1016 when its body was kept as raw text.
-				escapeNode.A(1016);
+				escapeNode.NodeType = 1016;
 				success = true;
 			}
 
@@ -2269,23 +2269,23 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(8200);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (this.MatchFn(escapeType))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// With format 2 the form is a function name, an optional argument list, then
 					// "}". Other formats keep the body as raw text.
 					if (escapeType == 2)
 					{
 						if ( MatchFunctionName() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if ( ParseArgumentList() )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								if (MatchCloseBrace(escapeType))
 								{
-									node.C(this.nodeSubParse);
+									node.AppendChild(this.nodeSubParse);
 									this.nodeSubParse = node;
 									success = true;
 								}
@@ -2295,9 +2295,9 @@ namespace Connections
 					else
 					{
 						this.ParseEscapeBody(escapeType);
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
-						node.A(1016);
+						node.NodeType = 1016;
 						success = true;
 					}
 				}
@@ -2331,16 +2331,16 @@ namespace Connections
 			if (this.MatchOpenBrace(num))
 			{
 				node = new SqlNode(8210);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchParameterMarker() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchEquals() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( MatchCall () )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if (this.ParseCallEscapeBody(node, num))
 							{
 								this.nodeSubParse = node;
@@ -2361,10 +2361,10 @@ namespace Connections
 				if (this.MatchOpenBrace(num))
 				{
 					node = new SqlNode(8209);
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchCall () )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if (this.ParseCallEscapeBody(node, num))
 						{
 							this.nodeSubParse = node;
@@ -2397,13 +2397,13 @@ namespace Connections
 				// "cat.sch.proc" and dotted parts are accepted.
 				if ( this.ParseTableName() )
 				{
-					escapeNode.C(this.nodeSubParse);
+					escapeNode.AppendChild(this.nodeSubParse);
 					if ( ParseArgumentList() )
 					{
-						escapeNode.C(this.nodeSubParse);
+						escapeNode.AppendChild(this.nodeSubParse);
 						if (MatchCloseBrace(escapeFormat))
 						{
-							escapeNode.C(this.nodeSubParse);
+							escapeNode.AppendChild(this.nodeSubParse);
 							success = true;
 						}
 					}
@@ -2412,8 +2412,8 @@ namespace Connections
 			else
 			{
 				this.ParseEscapeBody(escapeFormat);
-				escapeNode.C(this.nodeSubParse);
-				escapeNode.A(1016);
+				escapeNode.AppendChild(this.nodeSubParse);
+				escapeNode.NodeType = 1016;
 				success = true;
 			}
 
@@ -2449,18 +2449,18 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(8208);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if (this.MatchOj(escapeType))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if (escapeType == 2)
 					{
 						if (this.ParseOuterJoin())
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if (this.MatchCloseBrace(escapeType))
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								success = true;
 							}
@@ -2469,9 +2469,9 @@ namespace Connections
 					else
 					{
 						this.ParseEscapeBody(escapeType);
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
-						node.A(1016);
+						node.NodeType = 1016;
 						success = true;
 					}
 				}
@@ -2506,23 +2506,23 @@ namespace Connections
 			if ( ParseTableReference() )
 			{
 				SqlNode node = new SqlNode(1016);
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				// The join type is recorded on the join node (1035, 1036 or 1037) as well as in
 				// the keyword tokens.
 				if (this.ParseJoinType(node))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					// The right side may itself be an outer join, so "a LEFT OUTER JOIN b LEFT
 					// OUTER JOIN c ON ..." nests to the right.
 					if ( this.ParseJoinedTable() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						if ( MatchOn() )
 						{
-							node.C(this.nodeSubParse);
+							node.AppendChild(this.nodeSubParse);
 							if ( ParseJoinCondition() )
 							{
-								node.C(this.nodeSubParse);
+								node.AppendChild(this.nodeSubParse);
 								this.nodeSubParse = node;
 								success = true;
 							}
@@ -2585,20 +2585,20 @@ namespace Connections
 
 			if (MatchLeft())
 			{
-				joinNode.A(1035);
-				node.C(this.nodeSubParse);
+				joinNode.NodeType = 1035;
+				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
 			else if (MatchRight())
 			{
-				joinNode.A(1036);
-				node.C(this.nodeSubParse);
+				joinNode.NodeType = 1036;
+				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
 			else if (MatchFull())
 			{
-				joinNode.A(1037);
-				node.C(this.nodeSubParse);
+				joinNode.NodeType = 1037;
+				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
 
@@ -2608,10 +2608,10 @@ namespace Connections
 				// OUTER and JOIN are both required. A bare "LEFT JOIN" fails.
 				if (this.MatchKeyword("outer", false))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if (this.MatchKeyword("join", false))
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						result = true;
 					}
@@ -2640,7 +2640,7 @@ namespace Connections
 			{
 				SqlNode node = new SqlNode(1023);
 
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 
 				object[] objArray = null;
 
@@ -2655,7 +2655,7 @@ namespace Connections
 				// ParseTableAlias always succeeds, so a table name alone makes a valid reference.
 				if ( this.ParseTableAlias() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					success = true;
 					if (this.tableInfo != null && objArray != null && !IsJoinKeywordAhead())
 					{
@@ -2666,10 +2666,10 @@ namespace Connections
 				// comma leaves the comma in the tree.
 				if ((this.processLevel & 16) != 0 && MatchComma())
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseTableReference() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 					}
 				}
 				if (success)
@@ -2710,7 +2710,7 @@ namespace Connections
 			// The token is consumed so its text can be compared. The position is rewound below.
 			if ( MatchToken(9, 1016, false) )
 			{
-				if ( nodeSubParse.a("CROSS") || nodeSubParse.a("LEFT") || nodeSubParse.a("RIGHT") || nodeSubParse.a("FULL") || nodeSubParse.a("INNER") || nodeSubParse.a("ON") )
+				if ( nodeSubParse.MatchesValue("CROSS") || nodeSubParse.MatchesValue("LEFT") || nodeSubParse.MatchesValue("RIGHT") || nodeSubParse.MatchesValue("FULL") || nodeSubParse.MatchesValue("INNER") || nodeSubParse.MatchesValue("ON") )
 				{
 					success = true;
 				}
@@ -2764,7 +2764,7 @@ namespace Connections
 			// The ON condition is kept as a flat token list.
 			if ( this.ParseTokens(true, false, null))
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
@@ -2795,22 +2795,22 @@ namespace Connections
 			// gives a node with only the two parentheses.
 			if ( MatchOpenParen() )
 			{
-				node.C(this.nodeSubParse);
+				node.AppendChild(this.nodeSubParse);
 				if ( MatchCloseParen() )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
 				else
 				{
-					// The arguments are chained to the "(" node with D() calls and then attached
+					// The arguments are chained to the "(" node with AppendSibling calls and then attached
 					// as one child.
 					ParseArgumentItems();
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					if ( MatchCloseParen() )
 					{
-						node.C(this.nodeSubParse);
+						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
 						success = true;
 					}
@@ -2844,9 +2844,9 @@ namespace Connections
 			SqlNode node = this.nodeSubParse;
 			if ( MatchComma() )
 			{
-				node.D(this.nodeSubParse);
+				node.AppendSibling(this.nodeSubParse);
 				ParseArgumentItems();
-				node.D(this.nodeSubParse);
+				node.AppendSibling(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 			else
@@ -2864,7 +2864,7 @@ namespace Connections
 
 			SqlNode node = new SqlNode(1024);
 			ParseArgumentTokens();
-			node.C(this.nodeSubParse);
+			node.AppendChild(this.nodeSubParse);
 			this.nodeSubParse = node;
 		}
 
@@ -2881,7 +2881,7 @@ namespace Connections
 			{
 				SqlNode node = this.nodeSubParse;
 				ParseArgumentTokens();
-				node.D(this.nodeSubParse);
+				node.AppendSibling(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 		}
@@ -2905,7 +2905,7 @@ namespace Connections
 				}
 				else
 				{
-					node.D(this.nodeSubParse);
+					node.AppendSibling(this.nodeSubParse);
 				}
 				this.nodeSubParse = null;
 			}
@@ -2918,7 +2918,7 @@ namespace Connections
 				}
 				else
 				{
-					node.D(this.nodeSubParse);
+					node.AppendSibling(this.nodeSubParse);
 				}
 				this.nodeSubParse = node;
 			}
@@ -2936,10 +2936,10 @@ namespace Connections
 				}
 				else
 				{
-					node.D(this.nodeSubParse);
+					node.AppendSibling(this.nodeSubParse);
 				}
 				this.ParseEscapeBody(escapeFormat);
-				node.D(this.nodeSubParse);
+				node.AppendSibling(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
 		}
@@ -2987,7 +2987,7 @@ namespace Connections
 				SqlNode node = this.nodeSubParse;
 				if ( this.MatchKeyword ("by", false))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -3057,7 +3057,7 @@ namespace Connections
 				SqlNode node = this.nodeSubParse;
 				if ( this.MatchKeyword ("by", false))
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -3118,7 +3118,7 @@ namespace Connections
 				SqlNode node = this.nodeSubParse;
 				if ( this.MatchKeyword("table", false) )
 				{
-					node.C(this.nodeSubParse);
+					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
 					success = true;
 				}
@@ -3360,8 +3360,8 @@ namespace Connections
 			// happens for FN, D, T, TS and for braces.
 			if (success && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return success;
 		}
@@ -3390,8 +3390,8 @@ namespace Connections
 			bool success = MatchKeyword ("FN", false);
 			if (success && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return success;
 		}
@@ -3404,8 +3404,8 @@ namespace Connections
 			bool success = this.MatchKeyword ("D", false);
 			if (success && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return success;
 		}
@@ -3418,8 +3418,8 @@ namespace Connections
 			bool success = this.MatchKeyword ("T", false);
 			if (success && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return success;
 		}
@@ -3432,8 +3432,8 @@ namespace Connections
 			bool success = this.MatchKeyword ("TS", false);
 			if (success && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return success;
 		}
@@ -3456,13 +3456,13 @@ namespace Connections
 
 			int position = this.scanner.scanPosition;
 
-			TypedValue token = this.scanner.a();
+			TypedValue token = this.scanner.NextToken();
 
 			if (token.Type() == 9)
 			{
-				// The node type comes from ListCounting.FunctionCall.A applied to the function
+				// The node type comes from ListCounting.FunctionCall.LookupFunctionId applied to the function
 				// name.
-				SqlNode node = new SqlNode(global::ListCounting.FunctionCall.A(token.Value()), token.Value());
+				SqlNode node = new SqlNode(global::ListCounting.FunctionCall.LookupFunctionId(token.Value()), token.Value());
 				ParseWhitespace();
 				
 				if (nodeSubParse == null)
@@ -3471,7 +3471,7 @@ namespace Connections
 				}
 				else
 				{
-					node.C(nodeSubParse);
+					node.AppendChild(nodeSubParse);
 					nodeSubParse = node;
 				}
 				success = true;
@@ -3495,7 +3495,7 @@ namespace Connections
 
 			int position = this.scanner.scanPosition;
 
-			TypedValue token = this.scanner.a();
+			TypedValue token = this.scanner.NextToken();
 
 			if (token.Type() == 14)
 			{
@@ -3508,7 +3508,7 @@ namespace Connections
 				}
 				else
 				{
-					node.C(nodeSubParse);
+					node.AppendChild(nodeSubParse);
 					nodeSubParse = node;
 				}
 				success = true;
@@ -3533,7 +3533,7 @@ namespace Connections
 			
 			int position = scanner.scanPosition;
 
-			TypedValue token = scanner.a();
+			TypedValue token = scanner.NextToken();
 
 			// Token types 9 and 4 are both accepted as identifiers.
 			if (token.Type() == 9 || token.Type() == 4 )
@@ -3557,7 +3557,7 @@ namespace Connections
 					}
 					else
 					{
-						node.C(nodeSubParse);
+						node.AppendChild(nodeSubParse);
 						nodeSubParse = node;
 					}
 					success = true;
@@ -3581,7 +3581,7 @@ namespace Connections
 
 			int position = this.scanner.scanPosition;
 
-			TypedValue token = this.scanner.a();
+			TypedValue token = this.scanner.NextToken();
 
 			if (token.Type() == 16)
 			{
@@ -3594,7 +3594,7 @@ namespace Connections
 				}
 				else
 				{
-					node.C(nodeSubParse);
+					node.AppendChild(nodeSubParse);
 					nodeSubParse = node;
 				}
 				success = true;
@@ -3618,7 +3618,7 @@ namespace Connections
 			
 			int position = scanner.scanPosition;
 
-			TypedValue token = scanner.a();
+			TypedValue token = scanner.NextToken();
 
 			if (token.Type() == tokenType)
 			{
@@ -3638,7 +3638,7 @@ namespace Connections
 					}
 					else
 					{
-						node.C(nodeSubParse);
+						node.AppendChild(nodeSubParse);
 						nodeSubParse = node;
 					}
 				}
@@ -3723,8 +3723,8 @@ namespace Connections
 			bool result = this.MatchToken(10, 1016, false);
 			if (result && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return result;
 		}
@@ -3737,8 +3737,8 @@ namespace Connections
 			bool result = this.MatchToken(12, 1016, false);
 			if (result && escapeFormat == 1)
 			{
-				this.nodeSubParse.A(" ");
-				this.nodeSubParse.A(1020);
+				this.nodeSubParse.NodeValue = " ";
+				this.nodeSubParse.NodeType = 1020;
 			}
 			return result;
 		}
@@ -3760,7 +3760,7 @@ namespace Connections
 
 			// Type 6 is end of input. When this is not the end, the scanner is rewound to before
 			// the whitespace.
-			if (this.scanner.a().Type() == 6)
+			if (this.scanner.NextToken().Type() == 6)
 			{
 				this.nodeSubParse = new SqlNode(1016, null);
 				success = true;
@@ -3781,7 +3781,7 @@ namespace Connections
 		{
 			// The token is taken whatever its type, with its trailing whitespace as a child. At
 			// end of input this still builds a node from the end token.
-			TypedValue token = this.scanner.a();
+			TypedValue token = this.scanner.NextToken();
 
 			SqlNode nodeTemp = new SqlNode(1016, token.Value());
 
@@ -3791,7 +3791,7 @@ namespace Connections
 				this.nodeSubParse = nodeTemp;
 				return;
 			}
-			nodeTemp.C(this.nodeSubParse);
+			nodeTemp.AppendChild(this.nodeSubParse);
 			this.nodeSubParse = nodeTemp;
 		}
 
@@ -3806,7 +3806,7 @@ namespace Connections
 			
 			int position = scanner.scanPosition;
 
-			TypedValue token = scanner.a();
+			TypedValue token = scanner.NextToken();
 
 			// The match is on keyword tokens (type 9) only, through EqualsValue. A quoted
 			// identifier of another type never matches.
@@ -3827,7 +3827,7 @@ namespace Connections
 					}
 					else
 					{
-						node.C(nodeSubParse);
+						node.AppendChild(nodeSubParse);
 						nodeSubParse = node;
 					}
 				}
@@ -3852,17 +3852,17 @@ namespace Connections
 
 			int position = scanner.scanPosition;
 
-			TypedValue token = scanner.a();
+			TypedValue token = scanner.NextToken();
 
 			// Type 17 gives a 1020 node and type 2 gives a 1021 node. A run of whitespace becomes
-			// a chain through c(), built by recursion. The slot is null when there is none.
+			// a chain through SetNextSibling, built by recursion. The slot is null when there is none.
 			if (token.Type() == 17)
 			{
 				SqlNode node = new SqlNode(1020, token.Value() );
 				ParseWhitespace();
 				if (this.nodeSubParse != null)
 				{
-					node.c(this.nodeSubParse);
+					node.SetNextSibling(this.nodeSubParse);
 				}
 				this.nodeSubParse = node;
 				success = true;
@@ -3873,7 +3873,7 @@ namespace Connections
 				ParseWhitespace();
 				if (this.nodeSubParse != null)
 				{
-					node2.c(this.nodeSubParse);
+					node2.SetNextSibling(this.nodeSubParse);
 				}
 				this.nodeSubParse = node2;
 				success = true;
@@ -3900,7 +3900,7 @@ namespace Connections
 			while (!flag2)
 			{
 				int n = this.scanner.scanPosition;
-				TypedValue token = this.scanner.a();
+				TypedValue token = this.scanner.NextToken();
 				if (token.Type() == 6)
 				{
 					// End of input and stop tokens are pushed back so the caller can handle them.

@@ -126,8 +126,8 @@ namespace Connections
 
         internal void RewriteTree()
         {
-            TreeRewriter rewriter = new TreeRewriter();
-            rewriter.A(treeRoot);
+            DepthFirstWalker rewriter = new DepthFirstWalker();
+            rewriter.Traverse(treeRoot);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Connections
             if (escapeTranslator != null && hasEscape)
             {
                 EscapeRewriter rewriter = new EscapeRewriter(m_dialect);
-                rewriter.A(treeRoot, escapeTranslator);
+                rewriter.RewriteEscapes(treeRoot, escapeTranslator);
             }
             this.ClassifyStatement();
             // CollectParameters also returns 0 for CREATE statements (types 2 and 7), even when
@@ -216,7 +216,7 @@ namespace Connections
             try
             {
                 SqlGenerator generator = new SqlGenerator();
-                return generator.A(treeRoot, true);
+                return generator.GenerateSql(treeRoot, true);
             }
             catch (Exception)
             {
@@ -239,24 +239,24 @@ namespace Connections
             if ((processLevel & 4) != 0)
             {
                 SqlNode node = treeRoot;
-                if (node.A() == 1001)
+                if (node.NodeType == 1001)
                 {
-                    node = node.D();
+                    node = node.FirstChild();
                     int statementCount = 0;
                     while (node != null)
                     {
-                        if (node.A() == 1002)
+                        if (node.NodeType == 1002)
                         {
                             if (++statementCount > 1)
                             {
                                 return false;
                             }
-                            if (node.D() != null && node.D().A() != 1004)
+                            if (node.FirstChild() != null && node.FirstChild().NodeType != 1004)
                             {
                                 return false;
                             }
                         }
-                        node = node.d();
+                        node = node.NextSibling();
                     }
                     return true;
                 }
@@ -271,16 +271,16 @@ namespace Connections
         private bool IsCallStatement()
         {
             SqlNode node = treeRoot;
-            if (node.A() == 1001)
+            if (node.NodeType == 1001)
             {
-                node = node.D();
-                if (node.A() == 1002)
+                node = node.FirstChild();
+                if (node.NodeType == 1002)
                 {
-                    node = node.D();
-                    if (node.A() == 1006)
+                    node = node.FirstChild();
+                    if (node.NodeType == 1006)
                     {
-                        node = node.D();
-                        if (node.A() == 8210 || node.A() == 8209)
+                        node = node.FirstChild();
+                        if (node.NodeType == 8210 || node.NodeType == 8209)
                         {
                             return true;
                         }
@@ -295,7 +295,7 @@ namespace Connections
             try
             {
                 SqlGenerator generator = new SqlGenerator();
-                return generator.A(treeRoot, false);
+                return generator.GenerateSql(treeRoot, false);
             }
             catch (Exception)
             {
@@ -317,7 +317,7 @@ namespace Connections
             if (this.GetStatementType() == 1)
             {
                 SqlGenerator generator = new SqlGenerator();
-                return generator.A(treeRoot);
+                return generator.GenerateSql(treeRoot);
             }
             return null;
         }
@@ -329,7 +329,7 @@ namespace Connections
         internal void SetSelectList(string selectList)
         {
             selectListManipulator = new SelectListManipulator(m_dialect);
-            selectListManipulator.A(treeRoot, selectList);
+            selectListManipulator.ReplaceList(treeRoot, selectList);
             selectListManipulator = null;
         }
 
@@ -364,7 +364,7 @@ namespace Connections
                 if (updateTableRootNode != null)
                 {
                     SqlGenerator generator = new SqlGenerator();
-                    tableSql = generator.A(updateTableRootNode, false);
+                    tableSql = generator.GenerateSql(updateTableRootNode, false);
                 }
             }
             catch (Exception)
@@ -389,7 +389,7 @@ namespace Connections
                     if (updateNameValuesRootNode != null && updateNameValues == null)
                     {
                         updateNameValues = new SelectListManipulator(m_dialect);
-                        updateNamesValuesCount = updateNameValues.A(updateNameValuesRootNode);
+                        updateNamesValuesCount = updateNameValues.CountColumns(updateNameValuesRootNode);
                     }
                     if (index <= updateNamesValuesCount)
                     {
@@ -401,7 +401,7 @@ namespace Connections
                         // 1018, the loop stops on "c=?". The text before "=" is then returned.
                         while (found < index && position < updateNamesValuesCount)
                         {
-                            nameValue = updateNameValues.a(position);
+                            nameValue = updateNameValues.GetElementNodes(position);
                             if (this.ContainsNodeType(nameValue, 1018))
                             {
                                 found++;
@@ -533,9 +533,9 @@ namespace Connections
         public int getStatementCount()
         {
             int count = 0;
-            for (SqlNode node = treeRoot.D(); node != null; node = node.d())
+            for (SqlNode node = treeRoot.FirstChild(); node != null; node = node.NextSibling())
             {
-                if (node.A() == 1002)
+                if (node.NodeType == 1002)
                 {
                     count++;
                 }
@@ -550,7 +550,7 @@ namespace Connections
         {
             if (parameterNodes != null && index >= 0)
             {
-                ((SqlNode)parameterNodes[index]).A(value);
+                ((SqlNode)parameterNodes[index]).NodeValue = value;
             }
         }
 
@@ -562,7 +562,7 @@ namespace Connections
         {
             if (m_cachedParameterMarkerNames == null)
             {
-                return ((SqlNode)parameterNodes[index]).a();
+                return ((SqlNode)parameterNodes[index]).NodeValue;
             }
             return m_cachedParameterMarkerNames[index];
         }
@@ -579,7 +579,7 @@ namespace Connections
                 m_cachedParameterMarkerNames = new string[count];
                 for (int i = 0; i < count; i++)
                 {
-                    m_cachedParameterMarkerNames[i] = ((SqlNode)parameterNodes[i]).a();
+                    m_cachedParameterMarkerNames[i] = ((SqlNode)parameterNodes[i]).NodeValue;
                 }
             }
         }
@@ -595,14 +595,14 @@ namespace Connections
             if (this.GetParameterCount() > 0)
             {
                 SqlNode node = (SqlNode)parameterNodes[index];
-                node = node.E();
-                while (node != null && node.A() == 1020)
+                node = node.PreviousSibling();
+                while (node != null && node.NodeType == 1020)
                 {
-                    node = node.E();
+                    node = node.PreviousSibling();
                 }
                 if (node != null)
                 {
-                    value = node.a();
+                    value = node.NodeValue;
                 }
             }
             return value;
@@ -733,17 +733,17 @@ namespace Connections
 
         internal ArrayList GetResultColumns(ArrayList specifications, int index)
         {
-            return ((ResultColumns)specifications[0]).A(index);
+            return ((SelectListManipulator)specifications[0]).GetElementText(index);
         }
 
         internal ArrayList GetResultColumnNames(ArrayList specifications, int index)
         {
-            return ((ResultColumns)specifications[0]).a(index);
+            return ((SelectListManipulator)specifications[0]).GetElementNodes(index);
         }
 
         internal void SetResultColumn(ArrayList specifications, int index, string text)
         {
-            ((ResultColumns)specifications[0]).A(index, text + " ");
+            ((SelectListManipulator)specifications[0]).SetElementText(index, text + " ");
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace Connections
                 return -1;
             }
             selectListManipulator = new SelectListManipulator(m_dialect);
-            return selectListManipulator.A(treeRoot);
+            return selectListManipulator.CountColumns(treeRoot);
         }
 
         /// <summary>
@@ -807,7 +807,7 @@ namespace Connections
             {
                 return null;
             }
-            return selectListManipulator.A(index);
+            return selectListManipulator.GetElementText(index);
         }
 
         internal void SetSelectColumn(int index, string text)
@@ -817,7 +817,7 @@ namespace Connections
                 return;
             }
             // A trailing space is appended to the replacement text, as in SetResultColumn.
-            selectListManipulator.A(index, text + " ");
+            selectListManipulator.SetElementText(index, text + " ");
         }
 
         internal bool ContainsText(ArrayList items, string text)
@@ -836,7 +836,7 @@ namespace Connections
         {
             for (int count = nodes.Count, i = 0; i < count; i++)
             {
-                if (nodeType == ((SqlNode)nodes[i]).A())
+                if (nodeType == ((SqlNode)nodes[i]).NodeType)
                 {
                     return true;
                 }
@@ -852,13 +852,13 @@ namespace Connections
             for (int i = 0; i < count; i++)
             {
                 node = (SqlNode)nodes[i];
-                if (node.a() != null)
+                if (node.NodeValue != null)
                 {
-                    if (stopText != null && stopText.Equals(node.a()))
+                    if (stopText != null && stopText.Equals(node.NodeValue))
                     {
                         break;
                     }
-                    builder.Append(node.a());
+                    builder.Append(node.NodeValue);
                 }
             }
             return builder.ToString();
@@ -958,7 +958,7 @@ namespace Connections
 
         internal bool HasOrderByClause()
         {
-            return this.HasNodeType(1010);
+            return this.HasNodeType(1012);
         }
 
         internal bool HasWhereClause()
@@ -975,7 +975,7 @@ namespace Connections
                         SqlNode whereNode = finder.FindNodeOfType(treeRoot, 1009);
                         // A WHERE node only counts when it has a child, so an empty WHERE
                         // placeholder does not report a clause.
-                        if (whereNode != null && whereNode.C() != null)
+                        if (whereNode != null && whereNode.LeftMostChild != null)
                         {
                             hasWhere = true;
                         }
@@ -1000,12 +1000,12 @@ namespace Connections
 
         internal bool HasGroupByClause()
         {
-            return this.HasNodeType(1013);
+            return this.HasNodeType(1010);
         }
 
         internal bool HasHavingClause()
         {
-            return this.HasNodeType(1011);
+            return this.HasNodeType(1013);
         }
 
         internal bool HasIntoClause()
@@ -1127,16 +1127,16 @@ namespace Connections
                             // reference, whose children are the name parts. Element 1 is the
                             // correlation name node, which may be null.
                             SqlNode node = (SqlNode)((object[])tableInfo[i])[0];
-                            node = node.C();
+                            node = node.LeftMostChild;
                             while (node != null)
                             {
-                                nameParts.AddPart(node.a());
-                                node = node.b();
+                                nameParts.AddPart(node.NodeValue);
+                                node = node.RightSibling;
                             }
                             node = (SqlNode)((object[])tableInfo[i])[1];
                             if (node != null)
                             {
-                                nameParts.SetCorrelation(node.a());
+                                nameParts.SetCorrelation(node.NodeValue);
                             }
                             tables.Add(nameParts);
                         }

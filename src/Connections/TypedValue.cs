@@ -10,28 +10,20 @@ namespace Connections
 
 		private int m_type;
 
-		internal int Type
+		internal TypedValue(int type, string value)
 		{
-			get
-			{
-				return this.m_type;
-			}
-			set
-			{
-				this.m_type = value;
-			}
+			this.m_type = type;
+			this.m_value = value;
 		}
 
-		internal string Value
+		internal int Type()
 		{
-			get
-			{
-				return this.m_value;
-			}
-			set
-			{
-				this.m_value = value;
-			}
+			return this.m_type;
+		}
+
+		internal string Value()
+		{
+			return this.m_value;
 		}
 
 		internal bool EqualsValue(string A_1)

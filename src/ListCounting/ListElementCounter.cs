@@ -3,7 +3,7 @@ using NodeSearch;
 
 namespace ListCounting
 {
-    internal class ListElementCounter : ListVisitor
+    internal class ListElementCounter : SelectListManipulator
     {
         internal const string footprint = "$Revision$";
 
@@ -17,12 +17,12 @@ namespace ListCounting
 
         internal int CountListElements(SqlNode root)
         {
-            TreeWalker walker = new TreeWalker();
+            DepthFirstWalker walker = new DepthFirstWalker();
             // Starts at -1 so the first '(' brings the level to 0, the level at which commas split
             // elements.
             this.parenNestingLevel = -1;
             this.listElementCount = 0;
-            walker.A(this);
+            walker.SetVisitor(this);
             walker.Traverse(root);
             // An opening parenthesis sets the count to one, so a list with nothing recorded in it,
             // such as "()", is reported as zero elements.
@@ -37,9 +37,9 @@ namespace ListCounting
         {
             bool continueWalk = true;
             bool recordElement = true;
-            if (node.a() != null)
+            if (node.NodeValue != null)
             {
-                char first = node.a()[0];
+                char first = node.NodeValue[0];
                 if (first == '(')
                 {
                     this.parenNestingLevel++;

@@ -15,7 +15,7 @@ namespace NodeSearch
         {
             TreeWalker walker = new TreeWalker();
             this.fromLevel = 0;
-            walker.A(this);
+            walker.SetVisitor(this);
             walker.Traverse(root);
         }
 
@@ -45,9 +45,9 @@ namespace NodeSearch
         {
             bool result = true;
             // Nodes of type 1020, and text starting with ';', are ignored entirely.
-            if (node.a() != null && node.A() != 1020 && node.a()[0] != ';')
+            if (node.NodeValue != null && node.NodeType != 1020 && node.NodeValue[0] != ';')
             {
-                if (node.a("FROM"))
+                if (node.MatchesValue("FROM"))
                 {
                     // A second FROM clears the result and stops the walk, so ObjectCount returns 0
                     // for such statements.
@@ -72,7 +72,7 @@ namespace NodeSearch
                     }
                     else
                     {
-                        this.objectsInSpecification.Add(node.a());
+                        this.objectsInSpecification.Add(node.NodeValue);
                     }
                 }
             }

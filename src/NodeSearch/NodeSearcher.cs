@@ -10,13 +10,13 @@ namespace NodeSearch
 
 		internal bool SearchFor(global::Connections.SqlNode A_1, global::Connections.SqlNode A_2)
 		{
-			global::NodeSearch.r l_3 = new global::NodeSearch.r();
+			global::NodeSearch.TreeWalker l_3 = new global::NodeSearch.TreeWalker();
 			// Both fields are reset on each call, so one searcher can be reused for several
 			// searches.
 			this.searchNode = A_2;
 			this.searchNodeFound = false;
-			l_3.A(this);
-			l_3.A(A_1);
+			l_3.SetVisitor(this);
+			l_3.Traverse(A_1);
 			return this.searchNodeFound;
 		}
 

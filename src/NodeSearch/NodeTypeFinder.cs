@@ -18,7 +18,7 @@ namespace NodeSearch
             TreeWalker walker = new TreeWalker();
             this.foundNode = null;
             this.searchNodeType = nodeType;
-            walker.A(this);
+            walker.SetVisitor(this);
             walker.Traverse(root);
             return this.foundNode;
         }
@@ -26,7 +26,7 @@ namespace NodeSearch
         internal override bool Visit(SqlNode node, int level)
         {
             bool result = true;
-            if (node.A() == this.searchNodeType)
+            if (node.NodeType == this.searchNodeType)
             {
                 // Returning false stops the walk, so later matches are never recorded.
                 result = false;

@@ -26,9 +26,9 @@ namespace NodeSearch {
         /// position on their first request.
         /// </summary>
         internal OuterJoinReader(SqlNode node) : base(node) {
-            this.ojRoot = node.D();
-            this.ojRoot = this.ojRoot.d();
-            this.ojRoot = this.ojRoot.d();
+            this.ojRoot = node.FirstChild();
+            this.ojRoot = this.ojRoot.NextSibling();
+            this.ojRoot = this.ojRoot.NextSibling();
         }
 
         /// <summary>
@@ -41,24 +41,24 @@ namespace NodeSearch {
             // the walk starts at the innermost join.
             if (this.firstOuterJoinRequest) {
                 this.ojCursor = this.ojRoot;
-                while (this.IsOuterJoinOperator(this.ojCursor.A())) {
-                    this.ojCursor = this.ojCursor.D();
-                    this.ojCursor = this.ojCursor.d();
-                    this.ojCursor = this.ojCursor.d();
+                while (this.IsOuterJoinOperator(this.ojCursor.NodeType)) {
+                    this.ojCursor = this.ojCursor.FirstChild();
+                    this.ojCursor = this.ojCursor.NextSibling();
+                    this.ojCursor = this.ojCursor.NextSibling();
                 }
                 this.firstOuterJoinRequest = false;
             }
-            this.ojCursor = this.ojCursor.d();
+            this.ojCursor = this.ojCursor.NextSibling();
             // A "}" token marks the end of the join list.
-            if (this.ojCursor.a().Equals("}")) {
+            if (this.ojCursor.NodeValue.Equals("}")) {
                 found = false;
             }
             if (found) {
-                this.currentSearchConditionNode = this.ojCursor.d();
-                this.ojCursor = this.ojCursor.c();
+                this.currentSearchConditionNode = this.ojCursor.NextSibling();
+                this.ojCursor = this.ojCursor.GetParent();
                 // The operator is read only after stepping to the search condition's sibling, so
                 // it belongs to the join just found.
-                this.joinOperator = this.ojCursor.A();
+                this.joinOperator = this.ojCursor.NodeType;
             } else {
                 this.currentSearchConditionNode = null;
                 // 1016 is stored as the operator once the joins are used up, so GetJoinOperator
@@ -79,21 +79,21 @@ namespace NodeSearch {
             // as the join operator.
             if (this.firstTableReferenceRequest) {
                 this.trCursor = this.ojRoot;
-                this.joinOperator = this.trCursor.A();
-                this.trCursor = this.trCursor.D();
+                this.joinOperator = this.trCursor.NodeType;
+                this.trCursor = this.trCursor.FirstChild();
                 this.currentTableNameNode = this.trCursor;
                 this.firstTableReferenceRequest = false;
             } else {
-                this.trCursor = this.trCursor.d();
-                this.trCursor = this.trCursor.d();
+                this.trCursor = this.trCursor.NextSibling();
+                this.trCursor = this.trCursor.NextSibling();
                 // Kind 1023 is taken as the table reference itself; an outer-join node is entered
                 // one level down to reach its reference.
-                if (this.trCursor.A() == 1023) {
+                if (this.trCursor.NodeType == 1023) {
                     this.currentTableNameNode = this.trCursor;
-                } else if (this.IsOuterJoinOperator(this.trCursor.A())) {
-                    this.trCursor = this.trCursor.D();
+                } else if (this.IsOuterJoinOperator(this.trCursor.NodeType)) {
+                    this.trCursor = this.trCursor.FirstChild();
                     this.currentTableNameNode = this.trCursor;
-                } else if (this.trCursor.A() == 1038) {
+                } else if (this.trCursor.NodeType == 1038) {
                     found = false;
                     this.currentTableNameNode = null;
                 }
@@ -114,7 +114,7 @@ namespace NodeSearch {
                 return null;
             }
             try {
-                return this.generator.A(this.currentSearchConditionNode, false);
+                return this.generator.GenerateSql(this.currentSearchConditionNode, false);
             } catch (Exception) {
                 return null;
             }
@@ -129,9 +129,9 @@ namespace NodeSearch {
         /// returned false dereferences null.
         /// </summary>
         internal string GetTableName() {
-            SqlNode nameNode = this.currentTableNameNode.D();
+            SqlNode nameNode = this.currentTableNameNode.FirstChild();
             try {
-                return this.generator.A(nameNode, false);
+                return this.generator.GenerateSql(nameNode, false);
             } catch (Exception) {
                 return null;
             }
@@ -142,13 +142,13 @@ namespace NodeSearch {
         /// alias, and null is returned.
         /// </summary>
         internal string GetTableAlias() {
-            SqlNode aliasNode = this.currentTableNameNode.D();
-            aliasNode = aliasNode.d();
+            SqlNode aliasNode = this.currentTableNameNode.FirstChild();
+            aliasNode = aliasNode.NextSibling();
             if (aliasNode == null) {
                 return null;
             }
             try {
-                return this.generator.A(aliasNode, false);
+                return this.generator.GenerateSql(aliasNode, false);
             } catch (Exception) {
                 return null;
             }

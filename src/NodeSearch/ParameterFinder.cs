@@ -36,7 +36,7 @@ namespace NodeSearch
             try
             {
                 TreeWalker walker = new TreeWalker();
-                walker.A(this);
+                walker.SetVisitor(this);
                 walker.Traverse(root);
                 ArrayList arrayList = new ArrayList();
                 int count = m_paramNodes.Count;
@@ -49,15 +49,15 @@ namespace NodeSearch
                     arrayList.Add(types);
                     SqlNode paramNode = (SqlNode) m_paramNodes[i];
                     SqlNode node = paramNode;
-                    // Climbs the ancestors to the nearest 1042 node, whose parent's type picks the
+                    // Climbs the ancestors to the nearest 1042 node, whose first child's type picks the
                     // predicate kind handled below.
                     int nodeType = 1016;
                     do
                     {
-                        node = node.c();
+                        node = node.GetParent();
                         if (node != null)
                         {
-                            nodeType = node.A();
+                            nodeType = node.NodeType;
                         }
                     }
                     while (node != null && nodeType != 1042);
@@ -66,8 +66,8 @@ namespace NodeSearch
                         success = false;
                         continue;
                     }
-                    node = node.D();
-                    int predicateType = node.A();
+                    node = node.FirstChild();
+                    int predicateType = node.NodeType;
                     switch (predicateType)
                     {
                         // Comparison: types the operand on the other side from the marker. With no
@@ -77,16 +77,16 @@ namespace NodeSearch
                             node = paramNode;
                             do
                             {
-                                node = node.c();
+                                node = node.GetParent();
                             }
-                            while (node.A() != 1047);
-                            if (node.d() == null)
+                            while (node.NodeType != 1047);
+                            if (node.NextSibling() == null)
                             {
-                                node = node.c().D();
+                                node = node.GetParent().FirstChild();
                             }
                             else
                             {
-                                node = node.d().d();
+                                node = node.NextSibling().NextSibling();
                             }
                             string text = this.BuildTypeQuery(node);
                             if (text == null)
@@ -102,9 +102,9 @@ namespace NodeSearch
                             node = paramNode;
                             do
                             {
-                                node = node.c();
+                                node = node.GetParent();
                             }
-                            while (node.A() != 1047);
+                            while (node.NodeType != 1047);
                             bool checkOperand = false;
                             bool checkLowerBound = false;
                             bool checkUpperBound = false;
@@ -112,12 +112,12 @@ namespace NodeSearch
                             // so the operand and lower bound type it. A marker that is the first
                             // child is the operand, so the two bounds type it. Otherwise the
                             // marker is the lower bound, so the operand and upper bound type it.
-                            if (node.d() == null)
+                            if (node.NextSibling() == null)
                             {
                                 checkOperand = true;
                                 checkLowerBound = true;
                             }
-                            else if (node == node.B().C())
+                            else if (node == node.Parent.LeftMostChild)
                             {
                                 checkLowerBound = true;
                                 checkUpperBound = true;
@@ -127,11 +127,11 @@ namespace NodeSearch
                                 checkOperand = true;
                                 checkUpperBound = true;
                             }
-                            node = node.B();
+                            node = node.Parent;
                             string text;
                             if (checkOperand)
                             {
-                                text = this.BuildTypeQuery(node.C());
+                                text = this.BuildTypeQuery(node.LeftMostChild);
                                 if (text != null)
                                 {
                                     types.Add(text);
@@ -143,12 +143,12 @@ namespace NodeSearch
                                 text = null;
                                 // Steps from the operand to the lower bound. One extra step covers
                                 // a token between them, for example NOT.
-                                node = node.C().b().b();
-                                if (node.A() != 1047)
+                                node = node.LeftMostChild.RightSibling.RightSibling;
+                                if (node.NodeType != 1047)
                                 {
-                                    node = node.b();
+                                    node = node.RightSibling;
                                 }
-                                if (node.A() == 1047)
+                                if (node.NodeType == 1047)
                                 {
                                     text = this.BuildTypeQuery(node);
                                 }
@@ -163,15 +163,15 @@ namespace NodeSearch
                                 continue;
                             }
                             text = null;
-                            node = node.C().b().b().b();
+                            node = node.LeftMostChild.RightSibling.RightSibling.RightSibling;
                             // Without a direct "and" at the expected place, one more token is
                             // skipped first, for example for NOT BETWEEN.
-                            if (node.a() == null || !node.a("and"))
+                            if (node.NodeValue == null || !node.MatchesValue("and"))
                             {
-                                node = node.b();
+                                node = node.RightSibling;
                             }
-                            node = node.b();
-                            if (node.A() == 1047)
+                            node = node.RightSibling;
+                            if (node.NodeType == 1047)
                             {
                                 text = this.BuildTypeQuery(node);
                             }
@@ -190,12 +190,12 @@ namespace NodeSearch
                             node = paramNode;
                             do
                             {
-                                node = node.c();
+                                node = node.GetParent();
                             }
-                            while (node.A() != 1047);
+                            while (node.NodeType != 1047);
                             // With no "in" or "not" after the marker, the marker is the tested
                             // value, so the tested operand types it.
-                            if (node.b() == null || (!node.b().a("in") && !node.b().a("not")))
+                            if (node.RightSibling == null || (!node.RightSibling.MatchesValue("in") && !node.RightSibling.MatchesValue("not")))
                             {
                                 checkOperand = true;
                             }
@@ -204,7 +204,7 @@ namespace NodeSearch
                             string text = "";
                             if (checkOperand)
                             {
-                                text = this.BuildTypeQuery(predicate.C());
+                                text = this.BuildTypeQuery(predicate.LeftMostChild);
                                 // A query that still holds '?' contains another marker and cannot
                                 // resolve a type.
                                 if (text != null && text.IndexOf('?') == -1)
@@ -220,21 +220,21 @@ namespace NodeSearch
                             {
                                 continue;
                             }
-                            node = predicate.C();
-                            if (node.b().a("not"))
+                            node = predicate.LeftMostChild;
+                            if (node.RightSibling.MatchesValue("not"))
                             {
-                                node = node.b().b().b();
+                                node = node.RightSibling.RightSibling.RightSibling;
                             }
                             else
                             {
-                                node = node.b().b();
+                                node = node.RightSibling.RightSibling;
                             }
-                            node = node.C().b();
+                            node = node.LeftMostChild.RightSibling;
                             // Takes the first list item that builds a query without '?'. Items of
                             // type 1019 are skipped and the last item is never examined.
-                            while (checkList && node.b() != null)
+                            while (checkList && node.RightSibling != null)
                             {
-                                if (node.A() != 1019)
+                                if (node.NodeType != 1019)
                                 {
                                     text = this.BuildTypeQuery(node);
                                     if (text != null && text.IndexOf('?') == -1)
@@ -243,7 +243,7 @@ namespace NodeSearch
                                         types.Add(text);
                                     }
                                 }
-                                node = node.b();
+                                node = node.RightSibling;
                             }
                             continue;
                         }
@@ -265,24 +265,24 @@ namespace NodeSearch
                     node = paramNode;
                     do
                     {
-                        node = node.c();
+                        node = node.GetParent();
                     }
-                    while (node.A() != 1047);
+                    while (node.NodeType != 1047);
                     string patternText = null;
-                    if (node.b() != null && (node.b().a("like") || node.b().a("not")))
+                    if (node.RightSibling != null && (node.RightSibling.MatchesValue("like") || node.RightSibling.MatchesValue("not")))
                     {
-                        if (node.b().a("not"))
+                        if (node.RightSibling.MatchesValue("not"))
                         {
-                            node = node.b().b().b();
+                            node = node.RightSibling.RightSibling.RightSibling;
                         }
                         else
                         {
-                            node = node.b().b();
+                            node = node.RightSibling.RightSibling;
                         }
                     }
                     else
                     {
-                        node = node.B().C();
+                        node = node.Parent.LeftMostChild;
                     }
                     patternText = this.BuildTypeQuery(node);
                     if (patternText != null)
@@ -307,31 +307,31 @@ namespace NodeSearch
         {
             try
             {
-                // A 1007 parent whose grandparent is 1022 is emitted whole by Q, in place of
+                // A first child 1007 whose first grandchild is 1022 (a subquery) is emitted whole, in place of
                 // building a select.
-                SqlNode parent = node.D();
-                if (parent.A() == 1007)
+                SqlNode parent = node.FirstChild();
+                if (parent.NodeType == 1007)
                 {
-                    parent = parent.D().D();
-                    if (parent != null && parent.A() == 1022)
+                    parent = parent.FirstChild().FirstChild();
+                    if (parent != null && parent.NodeType == 1022)
                     {
-                        Q generator = new Q();
-                        return generator.A(parent);
+                        SqlGenerator generator = new SqlGenerator();
+                        return generator.GenerateSql(parent);
                     }
                 }
                 // Builds "select <expr> <source>", taking the source from the 1003 ancestor. It
                 // assumes that shape, and any other shape throws and returns null.
                 StringBuilder stringBuilder = new StringBuilder("select ");
-                Q queryGenerator = new Q();
-                stringBuilder.Append(queryGenerator.A(node, false));
+                SqlGenerator queryGenerator = new SqlGenerator();
+                stringBuilder.Append(queryGenerator.GenerateSql(node, false));
                 stringBuilder.Append(' ');
                 do
                 {
-                    node = node.c();
+                    node = node.GetParent();
                 }
-                while (node.A() != 1003);
-                node = node.D().D().d().d();
-                stringBuilder.Append(queryGenerator.A(node, false));
+                while (node.NodeType != 1003);
+                node = node.FirstChild().FirstChild().NextSibling().NextSibling();
+                stringBuilder.Append(queryGenerator.GenerateSql(node, false));
                 return stringBuilder.ToString();
             }
             catch (Exception)
@@ -344,15 +344,15 @@ namespace NodeSearch
         {
             if (node != null)
             {
-                if (node.A() == 1018 && m_paramNodeToSearch == 1018)
+                if (node.NodeType == 1018 && m_paramNodeToSearch == 1018)
                 {
                     m_paramNodes.Add(node);
                 }
-                else if (node.A() == 1049 && m_paramNodeToSearch == 1049)
+                else if (node.NodeType == 1049 && m_paramNodeToSearch == 1049)
                 {
                     m_paramNodes.Add(node);
                 }
-                else if (node.A() == 1050 && m_paramNodeToSearch == 1050)
+                else if (node.NodeType == 1050 && m_paramNodeToSearch == 1050)
                 {
                     m_paramNodes.Add(node);
                 }

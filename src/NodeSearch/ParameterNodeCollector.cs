@@ -34,7 +34,7 @@ namespace NodeSearch
         internal ArrayList CollectParameterNodes(SqlNode root)
         {
             TreeWalker walker = new TreeWalker();
-            walker.A(this);
+            walker.SetVisitor(this);
             walker.Traverse(root);
             // Returns the collector's own list, and it is not cleared between calls, so a second
             // call appends to the first result.
@@ -43,15 +43,15 @@ namespace NodeSearch
 
         internal override bool Visit(SqlNode node, int level)
         {
-            if (node.A() == 1018 && m_paramNodeToSearch == 1018)
+            if (node.NodeType == 1018 && m_paramNodeToSearch == 1018)
             {
                 m_paramNodes.Add(node);
             }
-            else if (node.A() == 1049 && m_paramNodeToSearch == 1049)
+            else if (node.NodeType == 1049 && m_paramNodeToSearch == 1049)
             {
                 m_paramNodes.Add(node);
             }
-            else if (node.A() == 1050 && m_paramNodeToSearch == 1050)
+            else if (node.NodeType == 1050 && m_paramNodeToSearch == 1050)
             {
                 m_paramNodes.Add(node);
             }

@@ -22,7 +22,7 @@ namespace NodeSearch
 		{
 			get
 			{
-				return this.escapeRoot.D().d().d().a();
+				return this.escapeRoot.FirstChild().NextSibling().NextSibling().NodeValue;
 			}
 		}
 
@@ -30,7 +30,7 @@ namespace NodeSearch
 		{
 			get
 			{
-				return this.escapeRoot.D().d().d().d().a();
+				return this.escapeRoot.FirstChild().NextSibling().NextSibling().NextSibling().NodeValue;
 			}
 		}
 	}

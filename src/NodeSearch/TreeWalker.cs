@@ -16,13 +16,13 @@ namespace NodeSearch
 			this.level = this.level + 1;
 			if (A_1 != null && l_2)
 			{
-				A_1 = A_1.D();
+				A_1 = A_1.FirstChild();
 				while (A_1 != null && l_2)
 				{
 					l_2 = this.Traverse(A_1);
 					// The depth passed here is the current call's level, not the child's.
-					l_2 = this.A(A_1, this.level);
-					A_1 = A_1.d();
+					l_2 = this.VisitNode(A_1, this.level);
+					A_1 = A_1.NextSibling();
 				}
 			}
 			this.level--;

@@ -35,7 +35,7 @@ namespace App.Connections
 		{
 		}
 
-		public ISecurityToken unstreamToken(q stream)
+		public ISecurityToken unstreamToken(WireReader stream)
 		{
 			return null;
 		}

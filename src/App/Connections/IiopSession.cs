@@ -153,11 +153,11 @@ namespace App.Connections
                 this.reqIdCnt_ += 1;
                 if (this.enc_ != null)
                 {
-                    int length = (int) (request.Position - request.b());
-                    int encryptedLength = this.enc_.Encrypt(null, request.b(), length);
-                    request.ij(request.b() + encryptedLength);
-                    this.enc_.Encrypt(request.ij(), request.b(), length);
-                    request.Position = (long) (request.b() + encryptedLength);
+                    int length = (int) (request.Position - request.GetBeginOffset());
+                    int encryptedLength = this.enc_.Encrypt(null, request.GetBeginOffset(), length);
+                    request.EnsureCapacity(request.GetBeginOffset() + encryptedLength);
+                    this.enc_.Encrypt(request.GetBuffer(), request.GetBeginOffset(), length);
+                    request.Position = (long) (request.GetBeginOffset() + encryptedLength);
                 }
                 int capacity = checked((int) request.Length);
                 Spdu spdu2 = new Spdu(SessionConstants.SpduKind.kSINGLE_GDT, this.sessionKey_);
@@ -309,7 +309,7 @@ namespace App.Connections
             {
                 this.iiopOperationTarget_ = this.ToAsciiBytes(str2);
             }
-            string strA = (((ConnectionSettings) settings).EncryptionMethod == EncryptionMode.None) ? "socket" : "ssl";
+            string strA = (((ConnectionSettings) settings).EncryptionMethod == EncryptionMode.NoEncryption) ? "socket" : "ssl";
             if (string.Compare(strA, "socket", true) == 0)
             {
                 this.SetCancelEnabled(true);
@@ -593,7 +593,7 @@ namespace App.Connections
             {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
             }
-            if (iiop.GetReplyStatus() != IiopMessage.ReplyStatus.kNO_EXCEPTION)
+            if (iiop.GetReplyStatus() != IiopMessage.ReplyStatus.kREPLY_NO_EXCEPTION)
             {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
             }
@@ -746,7 +746,7 @@ namespace App.Connections
 
         private void SendRequest(RequestStream request, RequestMessage message, Spdu spdu, int bodyLength)
         {
-            Stream stream = request.A();
+            Stream stream = request.GetPreambleStream();
             int num;
             try
             {
@@ -769,7 +769,7 @@ namespace App.Connections
             }
             try
             {
-                this.firstChannel_.Send(request.ij(), 0, (num + num2) + bodyLength);
+                this.firstChannel_.Send(request.GetBuffer(), 0, (num + num2) + bodyLength);
             }
             catch (Exception)
             {

@@ -146,7 +146,7 @@ namespace App.Connections {
                 }
                 // The address has the form host:port, for example db1:1708.
                 String addr = this.attributes_.Host+":"+this.attributes_.Port;
-                byte[] data = ConnectSession(this.handle_, addr, os.ij(), ((int)(os.Length)));
+                byte[] data = ConnectSession(this.handle_, addr, os.GetBuffer(), ((int)(os.Length)));
                 // No reply data counts as a network failure.
                 if (data != null) {
                     this.connected_ = true;
@@ -194,18 +194,18 @@ namespace App.Connections {
                 // Encrypt the buffer if an encryptor is set.
                 if (this.enc_ != null) {
                     // Only bytes after the request's start mark are encrypted.
-                    int len = ((int)((request.Position-request.b())));
+                    int len = ((int)((request.Position-request.GetBeginOffset())));
                     // The first call, with no buffer, asks for the encrypted size, so the stream
                     // can be resized before the second call writes.
-                    int encSize = enc_.Encrypt(null, request.b(), len);
-                    request.ij(request.b()+encSize);
-                    this.enc_.Encrypt(request.ij(), request.b(), len);
+                    int encSize = enc_.Encrypt(null, request.GetBeginOffset(), len);
+                    request.EnsureCapacity(request.GetBeginOffset()+encSize);
+                    this.enc_.Encrypt(request.GetBuffer(), request.GetBeginOffset(), len);
                     // The position is moved to the end of the encrypted data so the sent length
                     // matches.
-                    request.Position = request.b()+encSize;
+                    request.Position = request.GetBeginOffset()+encSize;
                 }
                 // A true result from the send is treated as failure here.
-                if (SendData(handle_, request.ij(), ((int)(request.Length)))) {
+                if (SendData(handle_, request.GetBuffer(), ((int)(request.Length)))) {
                     throw OpenAccessException.FromCode(ErrorCode.SESSION_NETWORK);
                 }
             } finally {
@@ -254,22 +254,16 @@ namespace App.Connections {
             return true;
         }
         
-        internal override ConnectionStringBuilderBase Settings {
-            get {
-                return this.attributes_;
-            }
+        internal override ConnectionStringBuilderBase Settings() {
+            return this.attributes_;
         }
         
-        internal override int ConnectionTimeout {
-            set {
-                this.connectTimeout_ = value;
-            }
+        internal override void ConnectionTimeout(int value) {
+            this.connectTimeout_ = value;
         }
         
-        internal override int SocketTimeout {
-            set {
-                this.receiveTimeout_ = value;
-            }
+        internal override void SocketTimeout(int value) {
+            this.receiveTimeout_ = value;
         }
         
         /// <summary>

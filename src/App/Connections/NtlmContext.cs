@@ -41,7 +41,7 @@ namespace App.Connections
         int status = SspiNative.GetMaxTokenSize("NTLM", out maxTokenSize);
         if (status < 0)
         {
-          throw OpenAccessException.CreateFromCodeWithArgs(ErrorCode.SSPI_QUERY_SPINFO_ERR, new string[]
+          throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSPI_QUERY_SPINFO_ERR, new string[]
           {
             StatusText.Format(status)
           });
@@ -86,7 +86,7 @@ namespace App.Connections
         status = SspiNative.InitializeSecurityContext(((NtlmCredential)credential).CredentialHandle(), ctxtValid() ? hctxt_ : null, null, 0, 0, 16, inputDesc, 0, hctxt_, outputDesc, out contextAttributes, tsExpiry_);
         if (status < 0)
         {
-          throw OpenAccessException.CreateFromCodeWithArgs(ErrorCode.SSPI_INIT_CONTEXT_ERR, new string[]
+          throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSPI_INIT_CONTEXT_ERR, new string[]
           {
             StatusText.Format(status)
           });
@@ -98,7 +98,7 @@ namespace App.Connections
           status = SspiNative.CompleteAuthToken(hctxt_, outputDesc);
           if (status < 0)
           {
-            throw OpenAccessException.CreateFromCodeWithArgs(ErrorCode.SSPI_COMPLETE_TOKEN_ERR, new string[]
+            throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSPI_COMPLETE_TOKEN_ERR, new string[]
             {
               StatusText.Format(status)
             });

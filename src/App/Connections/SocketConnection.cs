@@ -207,7 +207,7 @@ namespace App.Connections
                 }
                 catch (AuthenticationException e)
                 {
-                    throw NativeExceptionFactory.Create(542, e);
+                    throw global::App.Security.ExceptionFactory.CreateExceptionFromCode(542, e);
                 }
                 catch (IOException e)
                 {
@@ -217,9 +217,9 @@ namespace App.Connections
                         // an invalid attempt to connect, a connection attempt
                         // failed because the connected party did not properly
                         // respond after a period of time
-                        throw NativeExceptionFactory.Create(12170, e);
+                        throw global::App.Security.ExceptionFactory.CreateExceptionFromCode(12170, e);
                     }
-                    throw NativeExceptionFactory.Create(e);
+                    throw global::App.Security.ExceptionFactory.CreateCommunicationLinkFailure(e);
                 }
                 SetStream(sslStream);
                 return socket_;
@@ -336,8 +336,8 @@ namespace App.Connections
         public bool isTimeoutException(System.Exception ex)
         {
             return (ex.InnerException is SocketException &&
-                ((ex.InnerException as SocketException).NativeErrorCode == 10060 ||
-                    (ex.InnerException as SocketException).NativeErrorCode == 10035));
+                ((ex.InnerException as SocketException).ErrorCode == 10060 ||
+                    (ex.InnerException as SocketException).ErrorCode == 10035));
         }
     }
 }

@@ -30,6 +30,31 @@ namespace App.Core
 			return decimal.Parse(toString(bcd_));
 		}
 
+		/// <summary>Packs "-123.45" style text ('.' or ',' separator) into the layout toString reads.</summary>
+		public static byte[] FromString(string text)
+		{
+			bool negative = text.StartsWith("-");
+			string[] parts = text.TrimStart('-', '+').Replace(',', '.').Split('.');
+			string fraction = parts.Length > 1 ? parts[1] : "";
+			string digits = parts[0].TrimStart('0') + fraction;
+			if (digits.Length == 0)
+			{
+				digits = "0";
+			}
+			int ln = digits.Length;
+			byte[] bcd = new byte[2 + ln / 2 + 1];
+			bcd[0] = (byte)ln;
+			bcd[1] = (byte)fraction.Length;
+			int nibble = (ln % 2 == 0) ? 1 : 0;
+			foreach (char c in digits + (char)('0' + (negative ? 0xD : 0xC)))
+			{
+				int value = c - '0';
+				bcd[2 + nibble / 2] |= (byte)(nibble % 2 == 0 ? value << 4 : value);
+				nibble++;
+			}
+			return bcd;
+		}
+
 		public static string toString(byte[] bcd_)
 		{
 			string decimalSep = LocaleSettings.culture.NumberFormat.NumberDecimalSeparator;

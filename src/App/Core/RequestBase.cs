@@ -9,7 +9,7 @@ namespace App.Core
   internal abstract class RequestBase
   {
     private ProviderBase ssp_;
-    private MessageChain chain_;
+    private SspSession chain_;
     private int reference_;
     private ReferenceKind type_;
     private bool isActive_;
@@ -22,7 +22,7 @@ namespace App.Core
     }
 
     ///<summary>Set the BriveNia messsage chain.</summary>
-    internal void SetChain(MessageChain chain)
+    internal void SetChain(SspSession chain)
     {
       chain_ = chain;
     }
@@ -34,25 +34,20 @@ namespace App.Core
     }
 
     ///<summary>Return the chain.</summary>
-    internal MessageChain Chain
+    internal SspSession Chain()
     {
-      get
-      {
-        return chain_;
-      }
+      return chain_;
     }
 
     ///<summary>Return or set whether the context is active.</summary>
-    internal bool IsActive
+    internal bool IsActive()
     {
-      get
-      {
-        return isActive_;
-      }
-      set
-      {
-        isActive_ = value;
-      }
+      return isActive_;
+    }
+
+    internal void IsActive(bool value)
+    {
+      isActive_ = value;
     }
 
     ///<summary>Return or set the object handle reference.</summary>
@@ -69,12 +64,9 @@ namespace App.Core
     }
 
     ///<summary>Return the driver.</summary>
-    internal ProviderBase Ssp
+    internal ProviderBase Ssp()
     {
-      get
-      {
-        return ssp_;
-      }
+      return ssp_;
     }
 
     ///<summary>Return the BriveNia message type.</summary>
@@ -94,7 +86,7 @@ namespace App.Core
       // The message is added to the chain before send, so it goes out with any messages already
       // queued on the chain; SetChain and SetSsp must have been called first.
       MessageBase message = ssp_.DetachParameters(parameters, this);
-      chain_.add(message);
+      chain_.AddCodec(message);
       chain_.send(connection, errors);
     }
 
@@ -106,7 +98,7 @@ namespace App.Core
       // Same as Dispatch except the parameters are passed through UnbindParameters, for prepared
       // statements.
       MessageBase message = ssp_.UnbindParameters(parameters, this);
-      chain_.add(message);
+      chain_.AddCodec(message);
       chain_.send(connection, errors);
     }
   }

@@ -27,7 +27,7 @@ namespace App.Core
 			try
 			{
 				stream = netSession.CreateResult(session);
-				PacketReader reader = new PacketReader(asciiEncoding);
+				WireReader reader = new WireReader(asciiEncoding);
 				reader.SetStream(stream);
 				return ReadServerAttributes(reader, netSession);
 			}
@@ -43,22 +43,28 @@ namespace App.Core
 		internal static void WriteClientAttributes(WireWriter writer)
 		{
 			writer.WritePreamble();
-			writer.WriteInt(6);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MINSSP, 7).WriteTo(writer);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MAXSSP, 9).WriteTo(writer);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTTYPE, 16).WriteTo(writer);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTVERSION, 1).WriteTo(writer);
+			StringPacket productVersion = null;
 			try
 			{
-				new StringPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTPRODVERSION, GetProductVersion()).WriteTo(writer);
+				productVersion = new StringPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTPRODVERSION, GetProductVersion());
 			}
 			catch (Exception)
 			{
 			}
+			// The count covers the version packet only when the version could be read.
+			writer.WriteInt(productVersion != null ? 6 : 5);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MINSSP, 7).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MAXSSP, 9).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTTYPE, 16).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTVERSION, 1).WriteTo(writer);
+			if (productVersion != null)
+			{
+				productVersion.WriteTo(writer);
+			}
 			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_TYPES, 2047).WriteTo(writer);
 		}
 
-		private static ProviderBase ReadServerAttributes(PacketReader reader, ConnectionBase connection)
+		private static ProviderBase ReadServerAttributes(WireReader reader, ConnectionBase connection)
 		{
 			int serverVersion = 0;
 			int sspVersion = 0;
@@ -188,11 +194,11 @@ namespace App.Core
 			}
 			if (sspVersion == 8)
 			{
-				return new Ssp8Provider(charset, serverVersion);
+				return new Version8Factory(charset, serverVersion);
 			}
 			if (sspVersion == 9)
 			{
-				return new AbortSpdu.Ssp9Provider(charset, serverVersion);
+				return new AbortSpdu.Version9Factory(charset, serverVersion);
 			}
 			throw OpenAccessException.FromCode(ErrorCode.SSP_CONNECT_INCOMPATIBLE);
 		}
@@ -223,7 +229,7 @@ namespace App.Core
 			}
 		}
 
-		private static void VerifyPreamble(PacketReader reader)
+		private static void VerifyPreamble(WireReader reader)
 		{
 			int length = WireWriter.Preamble.Length;
 			byte[] array = reader.ReadBytes(length);

@@ -7,7 +7,7 @@ namespace App.Encryption {
     /// </summary>
     internal class ClobGetLobDataCall : GetLobDataCall {
         
-        internal ClobGetLobDataCall(RequestBase context, Q lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToRead) : 
+        internal ClobGetLobDataCall(RequestBase context, LobLocator lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToRead) : 
                 base(context, lob, buffer, bufferOffset, lobOffset, lengthToRead) {
         }
 

@@ -43,12 +43,12 @@ namespace App.Encryption {
             }
         }
         protected override void ReadHeader() {
-            this.consolidatedUpdateCount_ = this.sis.A(true);
-            int count = this.sis.c();
+            this.consolidatedUpdateCount_ = this.sis.ReadRowCount(true);
+            int count = this.sis.ReadCompactInt();
             // The array is sized from the server's count, not from the number of sets sent.
             this.updateCounts_ = new int[count];
             for (int i = 0; i < count; i++) {
-                this.updateCounts_[i] = this.sis.c();
+                this.updateCounts_[i] = this.sis.ReadCompactInt();
             }
         }
     }

@@ -39,9 +39,9 @@ namespace App.Encryption {
         
         protected override void ReadHeader() {
             // Row count, result kind and transaction value must be read in this order.
-            this.rowCount_ = this.sis.A(true);
-            this.resultAvailable_ = ((SspResultKind)(sis.E()));
-            this.transaction_ = sis.E();
+            this.rowCount_ = this.sis.ReadRowCount(true);
+            this.resultAvailable_ = ((SspResultKind)(sis.ReadKind()));
+            this.transaction_ = sis.ReadKind();
         }
         
         protected override void ReadPayload() {

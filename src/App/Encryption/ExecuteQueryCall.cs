@@ -30,9 +30,9 @@ namespace App.Encryption {
         }
         
         protected override void ReadHeader() {
-            rowCount = this.sis.A(true);
-            this.resultAvailable = ((SspResultKind)(sis.E()));
-            this.transaction = sis.E();
+            rowCount = this.sis.ReadRowCount(true);
+            this.resultAvailable = ((SspResultKind)(sis.ReadKind()));
+            this.transaction = sis.ReadKind();
         }
         
         protected override void ReadPayload() {

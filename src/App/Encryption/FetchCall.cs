@@ -31,8 +31,8 @@ namespace App.Encryption {
         protected override void ReadHeader() {
             // The false argument differs from the execute messages, which pass true to the same
             // reader.
-            rowCount_ = this.sis.A(false);
-            fetchFlag_ = (FetchStatus)sis.C();
+            rowCount_ = this.sis.ReadRowCount(false);
+            fetchFlag_ = (FetchStatus)sis.ReadStatus();
         }
         
         protected override void ReadPayload() {

@@ -17,20 +17,20 @@ namespace App.Encryption
         {
         }
 
-        public override void readObjectAndIndicatorFrom(CommonDataReader reader)
+        public override void readObjectAndIndicatorFrom(WireReader reader)
         {
-            INDICATOR ind = reader.getIndicator();
+            SspIndicator ind = reader.ReadIndicator();
             // An unknown indicator is handled like data, so a value is still read from the stream.
-            if (ind.isData() || ind == INDICATOR.kSSP_INDICATOR_UNKNOWN)
+            if (ind.isData() || ind == SspIndicator.kSSP_INDICATOR_UNKNOWN)
             {
                 // The decimal text is parsed and then truncated toward zero, e.g. "12.9" gives 12
                 // and "-12.9" gives -12; a value outside the Int64 range throws OverflowException.
-                dataValue.longValue = decimal.ToInt64(decimal.Parse(reader.getDecimal()));
+                dataValue.SetValue(decimal.ToInt64(decimal.Parse(reader.ReadDecimalText())));
                 dataValue.ValueType = DataTypeCode.Int64;
             }
             else
             {
-                if (ind == INDICATOR.kSSP_INDICATOR_NULL)
+                if (ind == SspIndicator.kSSP_INDICATOR_NULL)
                 {
                     dataValue.ValueType = DataTypeCode.DBNull;
                 }

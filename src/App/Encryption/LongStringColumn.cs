@@ -14,9 +14,9 @@ namespace App.Encryption
 		
 		private global::App.Core.ServerEncoding encoding_;
 		
-		public override int readLongData(global::App.Core.q sis, byte[] bytes, int offset, int length)
+		public override int readLongData(global::App.Core.WireReader sis, byte[] bytes, int offset, int length)
 		{
-			return sis.a(bytes, offset, length);
+			return sis.ReadCharChunk(bytes, offset, length);
 		}
 		
 		internal LongStringColumn(global::App.Resources.ColumnCollection columns, int ordinal, global::App.Core.ICredential credential, int sqlType, int precision, int scale, global::App.Core.ServerEncoding encoding) : base(columns, ordinal, credential, sqlType, precision, scale)
@@ -26,7 +26,7 @@ namespace App.Encryption
 		
 		internal override bool IsNullValue()
 		{
-			if (!(E().IsInitialized))
+			if (!(dataValue.IsInitialized))
 			{
 				return ReadLength() < 0;
 			}
@@ -35,7 +35,7 @@ namespace App.Encryption
 		
 		protected override object ReadValue()
 		{
-			OpenAccessCommand command = d().B();
+			OpenAccessCommand command = GetCollection().GetCommand();
 			// The null shortcut applies only once a length has been fetched. Otherwise this goes
 			// straight to reading chunks.
 			if (HasLength() && IsNullValue())
@@ -48,13 +48,13 @@ namespace App.Encryption
 				StringBuilder builder = new StringBuilder();
 				int offset = 0;
 				int read;
-				global::App.Core.h indicator;
+				global::App.Core.SspIndicator indicator;
 				Decoder decoder = encoding_.realEncoding.GetDecoder();
 				do
 				{
 					// Each chunk is written to the buffer from index 0. The offset tracks the
 					// position in the column data.
-					indicator = command.A(this, offset, buffer, 0, buffer.Length, out read);
+					indicator = command.ReadLongData(this, offset, buffer, 0, buffer.Length, out read);
 					if (read > 0)
 					{
 						offset += read;
@@ -65,11 +65,11 @@ namespace App.Encryption
 						builder.Append(chars);
 					}
 				}
-				while (read > 0 && indicator != global::App.Core.h.kSSP_INDICATOR_OK);
+				while (read > 0 && indicator != global::App.Core.SspIndicator.kSSP_INDICATOR_OK);
 				object result;
 				// The server can still report NULL on the final indicator, and that takes
 				// precedence over any text gathered.
-				if (indicator == global::App.Core.h.kSSP_INDICATOR_NULL)
+				if (indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL)
 				{
 					result = System.DBNull.Value;
 				}

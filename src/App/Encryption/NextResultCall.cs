@@ -21,9 +21,9 @@ namespace App.Encryption {
         }
         
         protected override void ReadHeader() {
-            this.rowCount_ = this.sis.A(true);
+            this.rowCount_ = this.sis.ReadRowCount(true);
             // Unlike the execute messages, no transaction value follows the status.
-            this.resultAvailable_ = ((SspResultStatus)(sis.E()));
+            this.resultAvailable_ = ((SspResultStatus)(sis.ReadKind()));
         }
         
         protected override void ReadPayload() {

@@ -6,7 +6,7 @@ namespace App.Encryption
 {
     internal class ClobEncodingHandler : GetLobLengthCall
     {
-        internal ClobEncodingHandler(RequestBase request, CallContext callContext) : base(request, callContext)
+        internal ClobEncodingHandler(RequestBase request, LobLocator callContext) : base(request, callContext)
         {
         }
 
@@ -22,7 +22,7 @@ namespace App.Encryption
             //
             if (lob_.lobType == LobType.kSSP_LOBTYPE_CLOB)
             {
-                sos.setFromString(lob_.encoding.serverName, ServerEncoding.AsciiEncoding);
+                sos.WriteStringWithEncoding(lob_.encoding.serverName, ServerEncoding.AsciiEncoding);
             }
         }
     }
@@ -41,7 +41,7 @@ namespace App.Encryption
 
             // Decoded as ASCII, unlike UserNameHandler, which reads its string with the default
             // getString.
-            string propValue = sis.getString(ServerEncoding.AsciiEncoding);
+            string propValue = sis.ReadString(ServerEncoding.AsciiEncoding);
             context.Ssp().SetCursorName(propValue);
         }
     }
@@ -57,7 +57,7 @@ namespace App.Encryption
             base.ReadPayload();
 
             ProviderBase provider = context.Ssp();
-            string paramName = sis.getString();
+            string paramName = sis.ReadString();
             provider.SetCursorName(paramName);
         }
     }

@@ -79,7 +79,7 @@ namespace App.Resources
 				}
 				break;
 				default:
-					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_1);
+					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_1);
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace App.Resources
 					break;
 				}
 				default:
-					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_2);
+					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_2);
 			}
 		}
 

@@ -38,6 +38,12 @@ namespace App.Resources
 			return (byteArray);
 		}
 
+		/// <summary>Uppercase hex of the first length bytes, no separators (e.g. {0x1F, 0x90} gives "1F90").</summary>
+		public static string ToHexString(byte[] data, int length)
+		{
+			return System.Convert.ToHexString(data, 0, length);
+		}
+
 		/// <summary>
 		/// This method mimics the Java >>> operator for integers. </summary>
 		/// <param name="number"> an integer number </param>

@@ -316,13 +316,14 @@ namespace App.Resources {
                         {
                             return OpenAccessTypeMetaType[0x11];
                         }
+                        // Streams are sent as LOBs: a TextReader as Clob, a Stream as Blob.
                         if (value is TextReader)
                         {
-                            return OpenAccessTypeMetaType[0x7dd];
+                            return OpenAccessDbTypeMetaType[19];
                         }
                         if (value is Stream)
                         {
-                            return OpenAccessTypeMetaType[0x7dc];
+                            return OpenAccessDbTypeMetaType[18];
                         }
                         break;
                 }

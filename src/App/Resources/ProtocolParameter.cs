@@ -84,21 +84,21 @@ namespace App.Resources {
         }
         
         // Read an object from the server.
-        public void readObject(q reader) {
+        public void readObject(WireReader reader) {
             // Only binary, character and 32-bit integer types can be read; any other type throws
             // not-supported.
             switch (this.type_) {
                 case SspDataType.kSSP_TYPE_BINARY:
-                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_BINARY).B();
+                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_BINARY).GetBytes();
                     break;
                 case SspDataType.kSSP_TYPE_CHAR:
-                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_CHAR).g();
+                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_CHAR).GetString();
                     break;
                 case SspDataType.kSSP_TYPE_INT32:
-                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_INTEGER).F();
+                    this.data_ = ProviderBase.ReadValue(reader, this.type_, ICredential.kRSRVC_TYPE_INTEGER).GetInt32();
                     break;
                 default:
-                    throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateNotSupported(ErrorCode.INVALID_SQLNKDBTYPE);
+                    throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INVALID_SQLNKDBTYPE);
             }
         }
 

@@ -21,7 +21,7 @@ namespace App.Resources
 
 		internal abstract int GetParameterCount();
 
-		internal abstract ResultReader GetRowReader();
+		internal abstract WireReader GetRowReader();
 
 		internal abstract WireWriter GetValueWriter();
 
@@ -31,7 +31,7 @@ namespace App.Resources
 
 		internal abstract byte[] GetBinaryValue(string name);
 
-		internal abstract ResultInfo GetResultInfo();
+		internal abstract SspSession GetResultInfo();
 
 		internal abstract CommandInfo PrepareCommand(RequestBase request, ArrayList items);
 
@@ -183,7 +183,7 @@ namespace App.Resources
 					return SspDataType.kSSP_TYPE_BINARY;
 
 				default:
-					throw OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_5);
+					throw OpenAccessException.FromCode(ErrorCode.INTERNALERR_5);
 			}
 		}
 
@@ -251,7 +251,7 @@ namespace App.Resources
 		/// shares BCD. The value type starts as DBNull but is overwritten on every path that does
 		/// not throw.
 		/// </summary>
-		internal static DataValue ReadValue(ResultReader reader, SspDataType sspType, ICredential rsrvcType)
+		internal static DataValue ReadValue(WireReader reader, SspDataType sspType, ICredential rsrvcType)
 		{
 			DataValue w = new DataValue();
 			w.ValueType = DataTypeCode.DBNull;
@@ -264,14 +264,14 @@ namespace App.Resources
 					{
 						// Only a byte equal to 1 reads as true. Any other value, such as 2, reads
 						// as false.
-						w.SetObject(v == 1);
+						w.SetValue(v == 1);
 						w.ValueType = DataTypeCode.Boolean;
 					}
 					else
 					{
 						// The read value is cast to Byte, so it keeps only the low 8 bits of what
 						// ReadByte returned.
-						w.SetObject((Byte)v);
+						w.SetValue((Byte)v);
 						w.ValueType = DataTypeCode.Byte;
 					}
 					break;
@@ -281,14 +281,14 @@ namespace App.Resources
 					break;
 				case SspDataType.kSSP_TYPE_INT32:
 					w.SetValue(reader.ReadInt());
-					w.ValueType = DataTypeCode.Int16;
+					w.ValueType = DataTypeCode.Int32;
 					break;
 				case SspDataType.kSSP_TYPE_CHAR:
 					w.SetValue(reader.ReadString());
 					w.ValueType = DataTypeCode.String;
 					break;
 				case SspDataType.kSSP_TYPE_BINARY:
-					w.SetValue(reader.ReadBinary());
+					w.SetValue(reader.ReadBytes());
 					w.ValueType = DataTypeCode.ByteArray;
 					break;
 				case SspDataType.kSSP_TYPE_REAL:
@@ -384,7 +384,7 @@ namespace App.Resources
 				// TIME_T and BOOLEAN cannot be written. They throw INTERNALERR_6.
 				case SspDataType.kSSP_TYPE_TIME_T:
 				default:
-					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_6);
+					throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_6);
 			}
 		}
 	}

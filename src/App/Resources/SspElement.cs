@@ -37,7 +37,7 @@ namespace App.Resources
 		internal virtual void Deserialize(WireReader sis)
 		{
 			// Descriptors are only ever sent, never read.
-			throw  BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_4);
+			throw  BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_4);
 		}
 		/// <summary>
 		/// This constructor leaves the id at its default value and the length at 0.

@@ -31,13 +31,13 @@ namespace App.Resources
         }
 
         /// <summary>
-        /// Reads one value of the given type from source, which must be a ValueReader or the cast
+        /// Reads one value of the given type from source, which must be a DataValue or the cast
         /// throws InvalidCastException. The read method has to match what the server wrote for that
         /// type, or every later value from the same reader is misread.
         /// </summary>
         internal static object ReadValue(BriveNia.SuiteAnalyticsConnect.OpenAccessDbType dbType, object source)
         {
-            ValueReader reader = (ValueReader)source;
+            DataValue reader = (DataValue)source;
             switch (dbType)
             {
                 // All four binary types share one length-aware byte reader.
@@ -45,11 +45,11 @@ namespace App.Resources
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.LVarBinary:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.VarBinary:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Binary:
-                    return reader.ReadBytes();
+                    return reader.GetBytes();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Byte:
-                    return reader.ReadByte();
+                    return reader.GetByte();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Bit:
-                    return reader.ReadBoolean();
+                    return reader.GetBoolean();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Char:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.VarChar:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.NChar:
@@ -57,27 +57,27 @@ namespace App.Resources
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Clob:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.LVarChar:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.NLVarChar:
-                    return reader.ReadString();
-                // Time is read as a DateTime here, even though ToClrType reports TimeSpan for
-                // Time.
-                case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Date:
+                    return reader.GetString();
+                // Time stays the TimeSpan the wire gives, as ToClrType reports for Time.
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Time:
+                    return reader.GetObject();
+                case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Date:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.TimeStamp:
-                    return reader.ReadDateTime();
+                    return reader.GetDateTime();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Numeric:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Decimal:
-                    return reader.ReadDecimal();
+                    return reader.GetDecimal();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Float:
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Double:
-                    return reader.ReadDouble();
+                    return reader.GetDouble();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Single:
-                    return reader.ReadSingle();
+                    return reader.GetFloat();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.SmallInt:
-                    return reader.ReadInt16();
+                    return reader.GetInt16();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.BigInt:
-                    return reader.ReadInt64();
+                    return reader.GetInt64();
                 case BriveNia.SuiteAnalyticsConnect.OpenAccessDbType.Int:
-                    return reader.ReadInt32();
+                    return reader.GetInt32();
                 // Types with no case here, such as UniqueIdentifier and Unknown, return DBNull
                 // without calling the reader at all.
                 default:
@@ -418,7 +418,7 @@ namespace App.Resources
                 case (BriveNia.SuiteAnalyticsConnect.OpenAccessDbType)ICredential.kRSRVC_TYPE_UNIQUEIDENTIFIER:
                     return DbType.Object;
                 default:
-                    throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_10);
+                    throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_10);
             }
         }
 

@@ -13,7 +13,7 @@ namespace App.Resources
 	{
 		internal const string footprint = "$Revision$";
 		
-		internal static n Union;
+		internal static Int32Union Union;
 		
 		internal const int MaxIdentifierLength = 512;
 		
@@ -224,7 +224,7 @@ namespace App.Resources
 				default: break;
 			}
 			
-			throw new System.ArgumentOutOfRangeException("OpenAccessDbType", i.a(9537));
+			throw new System.ArgumentOutOfRangeException("OpenAccessDbType", global::App.Security.ExceptionFactory.GetCodeMessage(9537, null));
 		}
 		
 		/// <summary>

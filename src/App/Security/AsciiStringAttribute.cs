@@ -3,7 +3,7 @@ using App.Resources;
 
 namespace App.Security
 {
-	internal class AsciiStringAttribute : DescriptorAttribute
+	internal class AsciiStringAttribute : SspElement
 	{
 		public AsciiStringAttribute(ColumnDescriptorId id, int length)
 			: base(SspDataType.kSSP_TYPE_CHAR, id, length)
@@ -12,14 +12,14 @@ namespace App.Security
 
 		public override object Clone()
 		{
-			AsciiStringAttribute clone = new AsciiStringAttribute(GetId(), GetLength());
-			clone.SetValue(GetValue());
+			AsciiStringAttribute clone = new AsciiStringAttribute(GetElementId(), GetLength());
+			clone.SetPayload(GetPayload());
 			return clone;
 		}
 
-		internal override void ReadFrom(PacketReader reader)
+		internal override void Deserialize(WireReader reader)
 		{
-			SetValue(reader.ReadString(ServerEncoding.AsciiEncoding));
+			SetPayload(reader.ReadString(ServerEncoding.AsciiEncoding));
 		}
 	}
 }

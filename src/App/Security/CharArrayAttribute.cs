@@ -3,7 +3,7 @@ using App.Resources;
 
 namespace App.Security
 {
-	internal class CharArrayAttribute : DescriptorAttribute
+	internal class CharArrayAttribute : SspElement
 	{
 		public CharArrayAttribute(ColumnDescriptorId id, int length)
 			: base(SspDataType.kSSP_TYPE_CHAR, id, length)
@@ -12,14 +12,14 @@ namespace App.Security
 
 		public override object Clone()
 		{
-			CharArrayAttribute clone = new CharArrayAttribute(GetId(), GetLength());
-			clone.SetValue(GetValue());
+			CharArrayAttribute clone = new CharArrayAttribute(GetElementId(), GetLength());
+			clone.SetPayload(GetPayload());
 			return clone;
 		}
 
-		internal override void ReadFrom(PacketReader reader)
+		internal override void Deserialize(WireReader reader)
 		{
-			SetValue(reader.ReadCharArray());
+			SetPayload(reader.ReadCharArray());
 		}
 	}
 }

@@ -103,7 +103,7 @@ namespace App.Security
 
                 // Attribute 77 is added after the defaults so that it is requested together with
                 // them in the same round trip.
-                entityParams.A(1, 77);
+                entityParams.AddInteger(1, 77);
 
                 AttributeRequest attributeParam = new AttributeRequest(ServiceOperation.ENTITYFINDATTRIB_THISCONN, 0, null, entityParams);
                 ArrayList attributeParams = new ArrayList();
@@ -112,10 +112,10 @@ namespace App.Security
                 MessageBase msg = Ssp().PrepareCommand(this, attributeParams);
                 // The message is queued and then sent. The reply fills attributeParam, so it can
                 // only be read after send returns.
-                base.Chain().add(msg);
+                base.Chain().AddCodec(msg);
                 base.Chain().send(IsActive(), sspSocket);
 
-                dsAttributes_ = attributeParam.A();
+                dsAttributes_ = attributeParam.GetAttributes();
 
                 // Server replies are copied back into the caller's settings. See
                 // ApplyConnectProperties for which local values take priority.
@@ -131,7 +131,7 @@ namespace App.Security
             // nothing.
             if (!String.IsNullOrEmpty( ((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID))
             {
-                A( ((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID,((SessionBase)session).GetOptions());
+                SendCloseRequest(((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID, sspSocket);
             }
 
             if (setEnv)
@@ -287,7 +287,7 @@ namespace App.Security
             msg = sspConn.DetachParameters( opUnlockArray, this);
             // The unlock message is only queued here. It goes out with the attribute request in
             // the single send below.
-            base.Chain().add(msg);
+            base.Chain().AddCodec(msg);
             if (TraceLog.EnableTrace > 0)
             {
                 TraceLog.WriteLine("Trying to Authenticate to service.");
@@ -295,21 +295,21 @@ namespace App.Security
 
             AttributeMap interParam = new AttributeMap();
             // Attribute 76 asks the server for the authentication methods it supports.
-            interParam.A(1, 76);
+            interParam.AddInteger(1, 76);
 
             AttributeRequest attributeParam = new AttributeRequest(ServiceOperation.ENTITYFINDATTRIB_THISCONN, 0, null, interParam);
             ArrayList attributeParams = new ArrayList();
             attributeParams.Add(attributeParam);
 
             msg = sspConn.PrepareCommand(this, attributeParams);
-            base.Chain().add(msg);
+            base.Chain().AddCodec(msg);
             //Serialize message to server
             base.Chain().send(session, sspSocket);
 
             // The reply map replaces the request map, so later reads see only server values.
-            interParam = attributeParam.A();
+            interParam = attributeParam.GetAttributes();
             
-            String[] supprotedModes = interParam.c(76);
+            String[] supprotedModes = interParam.GetAllStrings(76);
             if (TraceLog.EnableTrace > 0)
             {
                 TraceLog.WriteLine("Following Authentication Methods are supported by Service :");
@@ -318,7 +318,7 @@ namespace App.Security
                     TraceLog.WriteLine(mode);
                 }
             }
-            String dbatype = interParam.A(276);
+            String dbatype = interParam.GetString(276);
             
             // Fails before any data-source traffic if none of the supported methods has a local
             // provider.
@@ -388,23 +388,23 @@ namespace App.Security
 
                     if (TraceLog.EnableTrace > 0)
                     {
-                        TraceLog.WriteLine("Trying to use {0} as Service Authentication Mechanism.", authStrategy.a());
+                        TraceLog.WriteLine("Trying to use {0} as Service Authentication Mechanism.", authStrategy.GetMechanism());
                     }
 
                     ISecurityToken out_val = null;
 
                     // Tokens are exchanged in rounds until the mechanism reports completion. Each
                     // server reply token becomes the input for the next round.
-                    while (!authStrategy.A())
+                    while (!authStrategy.IsEstablished())
                     {
-                        out_val = authStrategy.A((StringBuilder)null, dbatype, out_val, hostUIDPasswordTable);
+                        out_val = authStrategy.NegotiateToken((StringBuilder)null, dbatype, out_val, hostUIDPasswordTable);
 
                         // A null token means nothing is sent this round, and the next round starts
                         // again with null.
                         if (out_val != null)
                         {
                             PreparedQuery authMessage = Ssp().PrepareQuery(this, authStrategy, out_val, 0);
-                            base.Chain().add(authMessage);
+                            base.Chain().AddCodec(authMessage);
                             base.Chain().send(IsActive(), sspSocket);
 
                             out_val = authMessage.getInputToken();
@@ -432,7 +432,7 @@ namespace App.Security
                 ProtocolParameter[] nameValues = new ProtocolParameter[1];
                 nameValues[0] = new ProtocolParameter(ConnectionPropertyId.kSSP_PID_DATASOURCENAME, ds);
                 msg = Ssp().DetachParameters(nameValues, this);
-                base.Chain().add(msg);
+                base.Chain().AddCodec(msg);
             }
 
             // The application name is sent only when the server's parameter count reaches this
@@ -446,7 +446,7 @@ namespace App.Security
                 appNames[0] = new ProtocolParameter(ConnectionPropertyId.kSSP_PID_APPLICATIONNAME, appName);
 
                 msg = Ssp().DetachParameters(appNames, this);
-                base.Chain().add(msg);
+                base.Chain().AddCodec(msg);
             }
         }
 
@@ -462,42 +462,42 @@ namespace App.Security
             if (connectAttribs.GetValue("QUERYTIMEOUT") == null)
             {
                 // Query timeout is requested with kind 0, while the others use kind 1.
-                connProp.A(0, 292);
+                connProp.AddInteger(0, 292);
             }
 
             if (connectAttribs.DatabaseName == null)
             {
-                connProp.A(1, 36);
+                connProp.AddInteger(1, 36);
             }
 
             if (connectAttribs.BlockFetchForUpdate == ConnectionSettings.ConnectionDefaults.BlockFetchForUpdate)
             {
-                connProp.A(1, 72);
+                connProp.AddInteger(1, 72);
             }
 
             if (connectAttribs.GetValue("DATASOURCEORANUMBER0ISNUMERIC") == null)
             {
-                connProp.A(1, 173);
+                connProp.AddInteger(1, 173);
             }
 
             if (connectAttribs.GetValue("DATASOURCEMSSMAPLONGTODECIMAL") == null)
             {
-                connProp.A(1, 174);
+                connProp.AddInteger(1, 174);
             }
 
             if (connectAttribs.GetValue("DATASOURCEDEFERDESCRIBEPARAM") == null)
             {
-                connProp.A(1, 236);
+                connProp.AddInteger(1, 236);
             }
 
             if (connectAttribs.GetValue("SERVICE_SSLENABLED") == null)
             {
-                connProp.A(1, 176);
+                connProp.AddInteger(1, 176);
             }
 
             // Attributes 112 and 291 are always requested.
-            connProp.A(1, 112);
-            connProp.A(1, 291);
+            connProp.AddInteger(1, 112);
+            connProp.AddInteger(1, 291);
 
             return connProp;
         }
@@ -510,7 +510,7 @@ namespace App.Security
         {
             ConnectionSettings connectAttribs = (ConnectionSettings)cntxtAttr;
 
-            Object o = connProp.B(292);
+            Object o = connProp.FindObject(292);
             if (o != null)
             {
                 // These casts assume the server returns the values as int. Any other type throws
@@ -518,7 +518,7 @@ namespace App.Security
                 connectAttribs.SetValue("QUERYTIMEOUT", ((int)o).ToString());
             }
 
-            string catalog = connProp.A(36);
+            string catalog = connProp.GetString(36);
             // The server catalog becomes the current database only if no database name was given
             // locally.
             if (connectAttribs.DatabaseName == null && catalog != null)
@@ -526,31 +526,31 @@ namespace App.Security
                 session.currentDatabase = catalog;
             }
 
-            o = connProp.B(72);
+            o = connProp.FindObject(72);
             if (o != null)
             {
                 connectAttribs.BlockFetchForUpdate = (int)o;
             }
 
-            o = connProp.B(173);
+            o = connProp.FindObject(173);
             if (connectAttribs.GetValue("DATASOURCEORANUMBER0ISNUMERIC") == null && o != null)
             {
                 connectAttribs.SetValue("DATASOURCEORANUMBER0ISNUMERIC", ((int)o).ToString());
             }
 
-            o = connProp.B(174);
+            o = connProp.FindObject(174);
             if (connectAttribs.GetValue("DATASOURCEMSSMAPLONGTODECIMAL") == null && o != null)
             {
                 connectAttribs.SetValue("DATASOURCEMSSMAPLONGTODECIMAL", ((int)o).ToString());
             }
 
-            o = connProp.B(236);
+            o = connProp.FindObject(236);
             if (connectAttribs.GetValue("DATASOURCEDEFERDESCRIBEPARAM") == null && o != null)
             {
                 connectAttribs.SetValue("DATASOURCEDEFERDESCRIBEPARAM", ((int)o).ToString());
             }
 
-            o = connProp.B(176);
+            o = connProp.FindObject(176);
             // Logon-only SSL applies only when the client asked for SSL and the server reports 0
             // for attribute 176.
             if (connectAttribs.EncryptionMethod == EncryptionMode.SSL && o != null && (int)o == 0)
@@ -565,14 +565,14 @@ namespace App.Security
                 session.IsLogonSSL = true;
             }
 
-            o = connProp.A(112);
+            o = connProp.GetObject(112);
             if (o != null)
             {
                 connectAttribs.SetValue("SOCKET_MSSCURSORTYPE", (string)o);
             }
 
             // Stored even when the server returns null.
-            connectAttribs.SetValue("CUSTOMPROPERTIES_SERVER",connProp.A(291));
+            connectAttribs.SetValue("CUSTOMPROPERTIES_SERVER",connProp.GetString(291));
         }
 
         const String BrandedPrefixEyeCatcher = "OpenAccessBrandedPrefixNQ";

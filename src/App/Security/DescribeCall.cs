@@ -31,18 +31,18 @@ namespace App.Security {
         }
         
         protected override void ReadPayload() {
-            this.nrDescribes_ = sis.c();
+            this.nrDescribes_ = sis.ReadCompactInt();
             this.descriptors_ = new ColumnDescriptorCollection[nrDescribes_];
             for (int i = 0; i < this.nrDescribes_; i = i + 1) {
                 this.descriptors_[i] = new ColumnDescriptorCollection();
-                foreach (v desTmp in describeDef_) {
+                foreach (SspElement desTmp in describeDef_) {
                         // Each set gets clones of the templates, so the templates are never filled
                         // from the reply.
-                        v des = ((v)(desTmp.Clone()));
+                        SspElement des = ((SspElement)(desTmp.Clone()));
                         // Added before its fields are read, so a read failure leaves a partly
                         // filled entry in the collection.
                         this.descriptors_[i].Add(des);
-                        des.A(this.sis);
+                        des.Deserialize(this.sis);
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace App.Security
     /// leaves the message as is. Every exception is traced here before it is returned, and callers
     /// throw the result.
     /// </summary>
-    private static OpenAccessException CreateException(string message, int number, int errorClass, int lineNumber, string sqlState, Exception inner)
+    internal static OpenAccessException CreateException(string message, int number, int errorClass, int lineNumber, string sqlState, Exception inner)
     {
       if (number != 0)
         message = string.Format(CultureInfo.InvariantCulture, "[{0}] {1}", number, message);
@@ -67,7 +67,7 @@ namespace App.Security
     /// The message comes from the error collection, so no number prefix is added; the exception is
     /// still traced.
     /// </summary>
-    internal static Exception CreateExceptionFromErrors(OpenAccessErrorCollection errors)
+    internal static OpenAccessException CreateExceptionFromErrors(OpenAccessErrorCollection errors)
     {
       OpenAccessException exception = new OpenAccessException(errors);
       TraceLog.TraceThrow(exception);
@@ -79,42 +79,42 @@ namespace App.Security
     /// </summary>
     internal static InvalidOperationException CreateInvalidOperation(int value)
     {
-      return ADP.CreateInvalidOperationMessage(string.Format(global::App.Resources.ResourceStrings.EncryptionMethodMismatch(), value.ToString()));
+      return ADP.CreateInvalidOperationMessage(string.Format(global::App.Resources.ResourceStrings.EncryptionMethodMismatch, value.ToString()));
     }
 
     internal static InvalidOperationException CreateInvalidOperationDefault2()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadIsolationLevel());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadIsolationLevel);
     }
 
     internal static InvalidOperationException CreateNotSupported()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterCountMismatch());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterCountMismatch);
     }
 
     internal static InvalidOperationException CreateArgument()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterMissing());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterMissing);
     }
 
     internal static InvalidOperationException CreateNullReference()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.SpParameterCountMismatch());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.SpParameterCountMismatch);
     }
 
     internal static InvalidOperationException CreateOverflow()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadParameterDirection());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadParameterDirection);
     }
 
     internal static InvalidOperationException CreateArgumentNull()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTextNotSp());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTextNotSp);
     }
 
     internal static InvalidOperationException CreateInvalidCast()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTypeNotSp());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTypeNotSp);
     }
 
     /// <summary>
@@ -122,12 +122,12 @@ namespace App.Security
     /// </summary>
     internal static ArgumentOutOfRangeException CreateInvalidOperation()
     {
-      return ADP.CreateArgumentOutOfRangeFormat(nameof (OpenAccessDbType), global::App.Resources.ResourceStrings.BadDataType());
+      return ADP.CreateArgumentOutOfRangeFormat(nameof (OpenAccessDbType), global::App.Resources.ResourceStrings.BadDataType);
     }
 
     internal static OpenAccessException CreateIndexOutOfRange()
     {
-      return CreateException(global::App.Resources.ResourceStrings.UserCanceledOperation(), 1013);
+      return CreateException(global::App.Resources.ResourceStrings.UserCanceledOperation, 1013);
     }
 
     /// <summary>
@@ -136,109 +136,122 @@ namespace App.Security
     /// </summary>
     internal static OpenAccessException CreateArgumentOutOfRange()
     {
-      return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure(), CommunicationLinkFailureNumber, "08S01");
+      return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure, CommunicationLinkFailureNumber, "08S01");
     }
 
     internal static OpenAccessException CreateCommunicationLinkFailure(Exception inner)
     {
-      return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure(), CommunicationLinkFailureNumber, "08S01", inner);
+      return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure, CommunicationLinkFailureNumber, "08S01", inner);
     }
 
     internal static InvalidOperationException CreateInvalidOperationWrapped(Exception inner)
     {
-      return ADP.CreateInvalidOperationWithInner(global::App.Resources.ResourceStrings.UnableToParseTnsnamesFile(), null, inner);
+      return ADP.CreateInvalidOperationWithInner(global::App.Resources.ResourceStrings.UnableToParseTnsnamesFile, null, inner);
     }
 
     internal static InvalidOperationException CreateInvalidOperationDefault()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CannotUseOutParmsWithArrayBind());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CannotUseOutParmsWithArrayBind);
     }
 
     internal static InvalidOperationException CreateInvalidOperationPending()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ProcedureNotFound());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ProcedureNotFound);
     }
 
     internal static InvalidOperationException CreateInvalidOperationClosed()
     {
-      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CantConvert());
+      return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CantConvert);
     }
 
     internal static ArgumentException CreateInvalidOperationNotOpen()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCommitBehavior());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCommitBehavior);
     }
 
     internal static ArgumentException InvalidArgumentValue()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedUserIdPrivilege());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedUserIdPrivilege);
     }
 
     internal static ArgumentException CreateInvalidOperationTransaction()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedAuthenticationMethod());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedAuthenticationMethod);
     }
 
     internal static ArgumentException CreateInvalidOperationReadOnly()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedEncryptionMethod());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedEncryptionMethod);
     }
 
     internal static ArgumentException CreateInvalidOperationConnection()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedServiceSslEnable());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedServiceSslEnable);
     }
 
     internal static ArgumentException CreateInvalidOperationCommand()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCertificateStoreLocation());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCertificateStoreLocation);
     }
 
     internal static ArgumentException CreateInvalidOperationReader()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedBatchUpdateBehavior());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedBatchUpdateBehavior);
     }
 
     internal static ArgumentException CreateInvalidOperationParameter()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCryptoProtocolVersion());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCryptoProtocolVersion);
     }
 
     internal static ArgumentException CreateIndexOutOfRangeDefault()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UidAndPwdRequired());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UidAndPwdRequired);
     }
 
     internal static NotSupportedException CreateIndexOutOfRangeUnchecked()
     {
-      return ADP.CreateNotSupportedMessage(global::App.Resources.ResourceStrings.DataTypeNotSupported());
+      return ADP.CreateNotSupportedMessage(global::App.Resources.ResourceStrings.DataTypeNotSupported);
     }
 
     /// <summary>
-    /// The resource key is the code's decimal text. When no such resource exists, the GENERIC
-    /// format is used with the code filling {0}, so that resource must exist. Unlike the short
-    /// overloads, lineNumber is 0 here, and a nonzero code still gets the "[code] " prefix.
+    /// Unlike the short overloads, lineNumber is 0 here, and a nonzero code still gets the
+    /// "[code] " prefix.
     /// </summary>
     internal static OpenAccessException CreateExceptionFromCode(int code, Exception inner)
     {
-      string key = code.ToString();
+      return CreateException(GetCodeMessage(code, null), code, 0, 0, null, inner);
+    }
+
+    /// <summary>
+    /// The resource key is "err.msg." and the code's decimal text; args, when given, fill its
+    /// placeholders. When no such resource exists, the GENERIC format is used with the code
+    /// filling {0}, so that resource must exist.
+    /// </summary>
+    internal static string GetCodeMessage(int code, string[] args)
+    {
+      string key = "err.msg." + code.ToString();
       string message = global::App.Resources.ResourceStrings.Resources.GetString(key);
       if (message == null)
       {
         message = global::App.Resources.ResourceStrings.Resources.GetString("GENERIC");
         message = string.Format(CultureInfo.InvariantCulture, message, code);
       }
-      return CreateException(message, code, 0, 0, null, inner);
+      else if (args != null)
+      {
+        message = string.Format(CultureInfo.InvariantCulture, message, args);
+      }
+      return message;
     }
 
     internal static ArgumentException CreateArgumentEmpty()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedScaleValue());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedScaleValue);
     }
 
     internal static ArgumentException CreateArgumentUnknown()
     {
-      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedPrecisionValue());
+      return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedPrecisionValue);
     }
   }
 }

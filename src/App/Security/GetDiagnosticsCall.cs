@@ -56,7 +56,7 @@ namespace App.Security
 		protected override void WriteContext()
 		{
 			// This codec only receives data, so it must never be queued for sending.
-			throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_3);
+			throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(ErrorCode.INTERNALERR_3);
 		}
 		/// <summary>
 		/// This method decodes SSP free variable codec.  The ID of the message is

@@ -7,7 +7,7 @@ namespace App.Security {
     /// Message that reads part of a large object into a caller buffer.
     /// </summary>
     internal class GetLobDataCall : MessageBase {
-        protected Q lob_;
+        protected LobLocator lob_;
 
         protected byte[] buffer_;
 
@@ -19,7 +19,7 @@ namespace App.Security {
 
         protected int lengthRead_;
         
-        internal GetLobDataCall(RequestBase context, Q lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToRead) : base(SspFunction.kSSP_FUNC_GETLOBDATA, context) {
+        internal GetLobDataCall(RequestBase context, LobLocator lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToRead) : base(SspFunction.kSSP_FUNC_GETLOBDATA, context) {
             this.lob_ = lob;
             this.buffer_ = buffer;
             this.bufferOffset_ = bufferOffset;
@@ -38,20 +38,20 @@ namespace App.Security {
         }
 
         protected override void ReadPayload() {
-            h indicator = sis.d();
+            SspIndicator indicator = sis.ReadIndicator();
             // The locator follows the indicator even when the value is null, so it must always be
             // read.
-            lob_.locator = sis.H();
-            if (indicator != h.kSSP_INDICATOR_NULL) {
-                this.lob_.moreToCome = (FetchStatus)sis.c();
+            lob_.locator = sis.ReadLob();
+            if (indicator != SspIndicator.kSSP_INDICATOR_NULL) {
+                this.lob_.moreToCome = (FetchStatus)sis.ReadCompactInt();
 
                 // If its a CLOB, read as a CString.
                 if (this.lob_.lobType == LobType.kSSP_LOBTYPE_CLOB) {
                     // Character objects are read in the compact string form, the others as plain
                     // bytes; both return the count actually read.
-                    lengthRead_ = sis.a(buffer_, bufferOffset_, lengthToRead_);
+                    lengthRead_ = sis.ReadCharChunk(buffer_, bufferOffset_, lengthToRead_);
                 } else {
-                    lengthRead_ = sis.A(buffer_, bufferOffset_, lengthToRead_);
+                    lengthRead_ = sis.ReadChunk(buffer_, bufferOffset_, lengthToRead_);
                 }
             } else {
                 // A null value ends the read with zero bytes, so callers see end of data.

@@ -7,9 +7,9 @@ namespace App.Security {
     /// Message that asks for the length of a large object.
     /// </summary>
     internal class GetLobLengthCall : MessageBase {
-        protected Q lob_;
+        protected LobLocator lob_;
 
-        internal GetLobLengthCall(RequestBase context, Q lob) : 
+        internal GetLobLengthCall(RequestBase context, LobLocator lob) : 
                 base(SspFunction.kSSP_FUNC_GETLOBLENGTH, context) {
             lob_ = lob;
         }
@@ -22,10 +22,10 @@ namespace App.Security {
         }
 
         protected override void ReadPayload() {
-            h indicator = sis.d();
+            SspIndicator indicator = sis.ReadIndicator();
             // A null indicator gives length 0; a length above int.MaxValue goes negative through
             // the int cast.
-            lob_.lobLength = (uint)(indicator != h.kSSP_INDICATOR_NULL ? (int)sis.D() : 0);
+            lob_.lobLength = (uint)(indicator != SspIndicator.kSSP_INDICATOR_NULL ? (int)sis.ReadLobLength() : 0);
         }
     }
 }

@@ -3,7 +3,7 @@ using App.Resources;
 
 namespace App.Security
 {
-	internal class Int32Attribute : DescriptorAttribute
+	internal class Int32Attribute : SspElement
 	{
 		internal Int32Attribute(ColumnDescriptorId id)
 			: base(SspDataType.kSSP_TYPE_INT32, id, 4)
@@ -12,14 +12,14 @@ namespace App.Security
 
 		public override object Clone()
 		{
-			Int32Attribute clone = new Int32Attribute(GetId());
-			clone.SetValue(GetValue());
+			Int32Attribute clone = new Int32Attribute(GetElementId());
+			clone.SetPayload(GetPayload());
 			return clone;
 		}
 
-		internal override void ReadFrom(PacketReader reader)
+		internal override void Deserialize(WireReader reader)
 		{
-			SetValue(reader.ReadInt());
+			SetPayload(reader.ReadInt());
 		}
 	}
 }

@@ -16,13 +16,13 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            logonParameters_.A(sos);
+            logonParameters_.Serialize(sos);
         }
 
         protected override void ReadPayload() {
             // The server's reply becomes the reference that later messages on this context send
             // first.
-            context.Reference = sis.F();
+            context.Reference = sis.ReadReference();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            logonParameters_.A(sos);
+            logonParameters_.Serialize(sos);
             // An empty string and two zero values follow the attributes; the server expects these
             // fields.
             sos.WriteString("");
@@ -28,8 +28,8 @@ namespace App.Security {
 
         protected override void ReadPayload() {
             // The reference is read before the return code, matching the reply layout.
-            context.Reference = sis.F();
-            xaRetCode_ = sis.c();
+            context.Reference = sis.ReadReference();
+            xaRetCode_ = sis.ReadCompactInt();
         }
         
         internal int GetXaRetCode() {

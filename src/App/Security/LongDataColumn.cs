@@ -28,16 +28,16 @@ namespace App.Security
 		
 		public virtual void writeObjectOn(global::App.Core.WireWriter writer, int length)
 		{
-			writer.WriteCompactInt(this.f());
-			writer.WriteCompact((int) base.c());
+			writer.WriteCompactInt(this.GetOrdinal());
+			writer.WriteCompact((int) base.GetWireType());
 			writer.WriteCompactInt(length);
 			// Sends an empty string after the type, kind and length fields.
 			writer.WriteString("");
 		}
 		
-		public virtual int readLongData(global::App.Core.q sis, byte[] bytes, int offset, int length)
+		public virtual int readLongData(global::App.Core.WireReader sis, byte[] bytes, int offset, int length)
 		{
-			return sis.A(bytes, offset, length);
+			return sis.ReadChunk(bytes, offset, length);
 		}
 		
 		public override bool isLong()
@@ -50,18 +50,18 @@ namespace App.Security
 			IsLong = global::ConnectionPooling.TriState.TRUE;
 		}
 		
-		internal override global::App.Resources.p GetValue()
+		internal override global::App.Resources.DataValue GetValue()
 		{
-			if (!(E().IsInitialized))
+			if (!(dataValue.IsInitialized))
 			{
-				E().a(ReadValue());
+				dataValue.Initialize(ReadValue());
 			}
 			return base.GetValue();
 		}
 		
 		internal override bool IsNullValue()
 		{
-			if (!(E().IsInitialized))
+			if (!(dataValue.IsInitialized))
 			{
 				return ReadLength() < 0;
 			}
@@ -83,10 +83,10 @@ namespace App.Security
 		
 		protected virtual object ReadValue()
 		{
-			OpenAccessCommand command = d().B();
+			OpenAccessCommand command = GetCollection().GetCommand();
 			int offset = 0;
 			int read;
-			global::App.Core.h indicator;
+			global::App.Core.SspIndicator indicator;
 			int remaining = ReadLength();
 			if (remaining > 0)
 			{
@@ -96,7 +96,7 @@ namespace App.Security
 				byte[] data = new byte[remaining];
 				do
 				{
-					indicator = command.A(this, offset, data, position, remaining, out read);
+					indicator = command.ReadLongData(this, offset, data, position, remaining, out read);
 					if (read > 0)
 					{
 						offset += read;
@@ -104,8 +104,8 @@ namespace App.Security
 						remaining -= read;
 					}
 				}
-				while (read > 0 && indicator != global::App.Core.h.kSSP_INDICATOR_OK);
-				if (indicator == global::App.Core.h.kSSP_INDICATOR_NULL)
+				while (read > 0 && indicator != global::App.Core.SspIndicator.kSSP_INDICATOR_OK);
+				if (indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL)
 				{
 					return System.DBNull.Value;
 				}
@@ -137,8 +137,8 @@ namespace App.Security
 				int read;
 				// A zero-length read asks the server only for the indicator, which carries the
 				// value's length.
-				global::App.Core.h indicator = d().B().A(this, 0, (byte[]) null, 0, 0, out read);
-				length_ = indicator == global::App.Core.h.kSSP_INDICATOR_NULL ? - 1 : indicator.A();
+				global::App.Core.SspIndicator indicator = GetCollection().GetCommand().ReadLongData(this, 0, (byte[]) null, 0, 0, out read);
+				length_ = indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL ? - 1 : indicator.IndicatorValue();
 			}
 			return (int) length_;
 		}

@@ -39,10 +39,12 @@ namespace App.Security {
         /// and retry count and delay are fixed for the life of the session.
         /// </summary>
         internal OpenAccessSession(global::ConnectionPooling.ConnectionSettings options, int sessionNumber) : base(SuiteDriver.SingletonInstance,  options,  sessionNumber) {
-			DescriptorList = new ServerList(options.Host, options.Port, options.ServerDataSource, options.AlternateServers, options.LoadBalancing, options.GetConnectionRetryCount(), options.GetConnectionRetryDelay());
+			// The primary is read from the connection string itself: EstablishSession overwrites Host,
+			// Port and ServerDataSource of these shared settings with the server it last tried.
+			DescriptorList = new ServerList(options.GetStringValue("host", global::ConnectionPooling.ConnectionSettings.ConnectionDefaults.HostName), options.GetIntValue("port", global::ConnectionPooling.ConnectionSettings.ConnectionDefaults.Port), options.GetStringValue("server data source", global::ConnectionPooling.ConnectionSettings.ConnectionDefaults.ServerDataSource), options.AlternateServers, options.LoadBalancing, options.GetConnectionRetryCount(), options.GetConnectionRetryDelay());
 			string licenseInfo;
 			string brandInfo;
-			global::ConnectionPooling.a.A(out licenseInfo, out brandInfo);
+			global::ConnectionPooling.LicenseManager.GetLicenseInfo(out licenseInfo, out brandInfo);
 			// A session is branded when brandInfo is not null; EstablishSession compares this
 			// against the branded field and rebuilds the data source session when they differ.
 			branded_ = ((brandInfo) != null);
@@ -345,6 +347,10 @@ namespace App.Security {
 						}
 						break;
 					}
+					// A successful retry ends the search; no other server is tried.
+					if ((SessionContext != null)) {
+						break;
+					}
 					if( ((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).LoadBalancing ) {
 						// If the least-used server has changed since this pass began, the loop
 						// goes round again and tries it.
@@ -439,7 +445,7 @@ namespace App.Security {
 		/// </summary>
 		internal override string ServerVersion() {
 			if ((strVersion == null)) {			
-				TypeMapping.Union.Int32 = ConnectionContext.Ssp().a();
+				TypeMapping.Union.Int32 = ConnectionContext.Ssp().GetParameterCount();
 				byte[] versionBytes = new byte[]{TypeMapping.Union.B3, TypeMapping.Union.B2, TypeMapping.Union.B1, TypeMapping.Union.B0};
 				System.Text.StringBuilder builder = new System.Text.StringBuilder("00.00.0000");
 				int index = 0;
@@ -458,7 +464,7 @@ namespace App.Security {
 		}
 		
 		internal override string DatabaseName() {
-			return this.ServerVersion();
+			return this.GetCurrentDatabase();
 		}
 		
 		internal override void ChangeDatabase(string databaseName) {

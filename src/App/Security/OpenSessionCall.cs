@@ -25,7 +25,7 @@ namespace App.Security {
         }
 
         protected override void ReadPayload() {
-            context.Reference = sis.F();
+            context.Reference = sis.ReadReference();
         }
 
         /// <summary>

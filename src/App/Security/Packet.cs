@@ -20,7 +20,7 @@ namespace App.Security
             ostream.WriteBytes(data);
         }
 
-        override internal void ReadFrom(PacketReader istream)
+        override internal void ReadFrom(WireReader istream)
         {
             data = istream.ReadBytes();
             length = data.Length + 4;

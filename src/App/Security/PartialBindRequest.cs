@@ -19,7 +19,7 @@ namespace App.Security
 		/// </summary>
 		protected override void WriteContext()
 		{
-			base.sos.d(base.context.Reference());
+			base.sos.WriteLength(base.context.Reference);
 			strVar_.writePartialObjectOn(sos);
 		}
 	}

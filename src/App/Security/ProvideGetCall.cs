@@ -34,7 +34,7 @@ namespace App.Security {
         }
 
         protected override void ReadPayload() {
-            nrProvides = sis.C();
+            nrProvides = sis.ReadStatus();
             // Make sure that this is the same number we expected to receive.
             if (nrProvides != provides_.Count) {
                 throw OpenAccessException.FromCode(ErrorCode.SSP_UNEXPECTED_VALUE);

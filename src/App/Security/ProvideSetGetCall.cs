@@ -36,7 +36,7 @@ namespace App.Security {
 
         protected override void ReadPayload() {
             // A count different from the sent collection throws before any values are read.
-            nrProvides = sis.C();
+            nrProvides = sis.ReadStatus();
             // The server must answer every provide that was sent.
             if (nrProvides != provides_.Count) {
                 throw OpenAccessException.FromCode(ErrorCode.SSP_UNEXPECTED_VALUE);

@@ -147,7 +147,7 @@ namespace App.Security
                     try
                     {
                         OpenAccessCommand command = query.GetCommand() as OpenAccessCommand;
-                        command.CommandTimeout = m_session.GetOptions().GetCommandTimeout();
+                        command.CommandTimeout = m_session.GetOptions().GetSchemaCollectionTimeout();
                         m_dataReader = command.ExecuteSchemaReader(OnRowsLoaded(), AddCatalogColumns());
 
                         // The first query to run defines the table's columns from its reader
@@ -575,7 +575,7 @@ namespace App.Security
                 return typeof(Object);
             }
 
-            return OpenAccessTypeMap.GetTypeInfo(dbType).BaseType;
+            return OpenAccessTypeMap.FromOpenAccessDbType(dbType).BaseType;
         }
 
         /// <summary>
@@ -585,9 +585,9 @@ namespace App.Security
         {
             if (dbType == OpenAccessDbType.Unknown)
             {
-                return OpenAccessTypeMap.GetDefaultTypeInfo().DbType;
+                return OpenAccessTypeMap.DefaultStringMetadata().DbType;
             }
-            return OpenAccessTypeMap.GetTypeInfo(dbType).DbType;
+            return OpenAccessTypeMap.FromOpenAccessDbType(dbType).DbType;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace App.Security
 			ctxtAttr_ = A_2;
 			session_ = A_6;
 			SetSsp(A_1.Ssp());
-			SetChain(base.Ssp().C());
+			SetChain(base.Ssp().GetResultInfo());
 			Logon(A_3, A_4, A_5);
 			// After a logon over the secure channel the session drops back to the plain stream for
 			// all later traffic.
@@ -52,8 +52,8 @@ namespace App.Security
 				{
 					TraceLog.WriteLine("Client is switching back to normal stream.");
 				}
-				conCtxt_.IsActive().CurrentRequest().A(false);
-				((IiopSession)conCtxt_.IsActive()).firstChannel_.a();
+				conCtxt_.IsActive().CurrentRequest().SetSslEnabled(false);
+				((IiopSession)conCtxt_.IsActive()).firstChannel_.UpgradeToSsl();
 			}
 			LoadServerProperties(A_5);
 			FetchDescriptors(A_5);
@@ -141,7 +141,7 @@ namespace App.Security
 
 		internal int IsActive()
 		{
-			return base.Reference();
+			return base.Reference;
 		}
 
 		internal ColumnDescriptorCollection Reference()
@@ -162,8 +162,8 @@ namespace App.Security
 		{
 			base.Chain().flush(conCtxt_.IsActive(), A_1);
 			base.IsActive(false);
-			MessageBase obj = base.Ssp().b(this);
-			base.Chain().add(obj);
+			MessageBase obj = base.Ssp().GetTransactionState(this);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_1);
 		}
 
@@ -211,11 +211,11 @@ namespace App.Security
 			// For example, 16 int and 5 string ids make 21 slots; the first version gate adds 3,
 			// giving 24, and the second adds 1, giving 25.
 			int num = array.Length + array2.Length;
-			if (base.Ssp().a() >= 84082688)
+			if (base.Ssp().GetParameterCount() >= 84082688)
 			{
 				num += array3.Length;
 			}
-			if (base.Ssp().a() >= 84148224)
+			if (base.Ssp().GetParameterCount() >= 84148224)
 			{
 				num += array4.Length;
 			}
@@ -229,14 +229,14 @@ namespace App.Security
 			{
 				array5[num2++] = new ProtocolParameter(array2[j], SspDataType.kSSP_TYPE_CHAR);
 			}
-			if (base.Ssp().a() >= 84082688)
+			if (base.Ssp().GetParameterCount() >= 84082688)
 			{
 				for (int k = 0; k < array3.Length; k++)
 				{
 					array5[num2++] = new ProtocolParameter(array3[k], SspDataType.kSSP_TYPE_INT32);
 				}
 			}
-			if (base.Ssp().a() >= 84148224)
+			if (base.Ssp().GetParameterCount() >= 84148224)
 			{
 				for (int l = 0; l < array4.Length; l++)
 				{
@@ -249,10 +249,10 @@ namespace App.Security
 			{
 				new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT, 1)
 			};
-			MessageBase obj = base.Ssp().D(array6, this);
-			base.Chain().add(obj);
-			obj = base.Ssp().C(array5, this);
-			base.Chain().add(obj);
+			MessageBase obj = base.Ssp().DetachParameters(array6, this);
+			base.Chain().AddCodec(obj);
+			obj = base.Ssp().UnbindParameters(array5, this);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_1);
 			// The cache is only created here, so the property getters can't be used before this
 			// method has run.
@@ -268,14 +268,14 @@ namespace App.Security
 				ProtocolParameter y2 = array5[num2++];
 				pidCache_[y2.GetPid()] = y2.GetStringValue();
 			}
-			if (base.Ssp().a() >= 84082688)
+			if (base.Ssp().GetParameterCount() >= 84082688)
 			{
 				for (int num3 = 0; num3 < array3.Length; num3++)
 				{
 					ProtocolParameter y3 = array5[num2++];
 					pidCache_[y3.GetPid()] = y3.GetIntValue();
 				}
-				if (base.Ssp().a() >= 84148224)
+				if (base.Ssp().GetParameterCount() >= 84148224)
 				{
 					for (int num4 = 0; num4 < array4.Length; num4++)
 					{
@@ -320,7 +320,7 @@ namespace App.Security
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UNSIGNED));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UPDATABLE));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_COLUMNFLAGS));
-			if (base.Ssp().a() >= 84148224)
+			if (base.Ssp().GetParameterCount() >= 84148224)
 			{
 				cursorDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
 				// Parameter descriptors are only built when the server supports describing
@@ -330,12 +330,12 @@ namespace App.Security
 					paramDescriptors_ = new ColumnDescriptorCollection();
 					paramDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_TYPE));
 					paramDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
-					MessageBase obj = base.Ssp().a(paramDescriptors_, this);
-					base.Chain().add(obj);
+					MessageBase obj = base.Ssp().PrepareBatch(paramDescriptors_, this);
+					base.Chain().AddCodec(obj);
 				}
 			}
-			MessageBase obj2 = base.Ssp().A(cursorDescriptors_, this);
-			base.Chain().add(obj2);
+			MessageBase obj2 = base.Ssp().ExecuteBatch(cursorDescriptors_, this);
+			base.Chain().AddCodec(obj2);
 			base.Chain().send(conCtxt_.IsActive(), A_1);
 		}
 
@@ -346,7 +346,7 @@ namespace App.Security
 		private void Logon(AttributeMap A_1, bool A_2, ErrorsHandler A_3)
 		{
 			AttributeMap obj = new AttributeMap();
-			if (A_1.A(77, (object)"DBMSLogon(UID,PWD)"))
+			if (A_1.ContainsValue(77, (object)"DBMSLogon(UID,PWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -355,15 +355,15 @@ namespace App.Security
 				ProtectedString g = ctxtAttr_.GetUserId();
 				if (g != null && !g.IsNull())
 				{
-					obj.A(3000, g);
+					obj.AddEncryptedString(3000, g);
 				}
 				ProtectedString g2 = ctxtAttr_.GetPassword();
 				if (g2 != null && !g2.IsNull())
 				{
-					obj.A(3001, g2);
+					obj.AddEncryptedString(3001, g2);
 				}
 			}
-			else if (A_1.A(77, (object)"DBMSLogon(DBUID,DBPWD)"))
+			else if (A_1.ContainsValue(77, (object)"DBMSLogon(DBUID,DBPWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -372,15 +372,15 @@ namespace App.Security
 				ProtectedString g3 = ((ConnectionSettings)ctxtAttr_).DBUser;
 				if (g3 != null && !g3.IsNull())
 				{
-					obj.A(3005, g3);
+					obj.AddEncryptedString(3005, g3);
 				}
 				ProtectedString g4 = ((ConnectionSettings)ctxtAttr_).DBPassword;
 				if (g4 != null && !g4.IsNull())
 				{
-					obj.A(3006, g4);
+					obj.AddEncryptedString(3006, g4);
 				}
 			}
-			else if (A_1.A(77, (object)"OSIntegrated"))
+			else if (A_1.ContainsValue(77, (object)"OSIntegrated"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -394,11 +394,11 @@ namespace App.Security
 			string text = ctxtAttr_.GetValue("database");
 			if (text != null)
 			{
-				obj.A(36, text);
+				obj.AddString(36, text);
 			}
 			// Flag 176 is 1 only when logon is not over the secure channel.
 			int v = ((!session_.IsLogonSSL) ? 1 : 0);
-			obj.A(176, v);
+			obj.AddInteger(176, v);
 			string str = ctxtAttr_.GetValue("CUSTOMPROPERTIES_SERVER");
 			Dictionary<string, string> val = new Dictionary<string, string>();
 			new QueryStringParser().ParseKeyValues(ref val, str);
@@ -419,9 +419,9 @@ namespace App.Security
 					stringBuilder.Append(string.Format("{0}={1};", key, val[key]));
 				}
 			}
-			obj.A(291, stringBuilder.ToString());
-			MessageBase obj2 = base.Ssp().A(obj, this);
-			base.Chain().add(obj2);
+			obj.AddString(291, stringBuilder.ToString());
+			MessageBase obj2 = base.Ssp().OpenBulkReader(obj, this);
+			base.Chain().AddCodec(obj2);
 			base.Chain().send(conCtxt_.IsActive(), A_3);
 			base.IsActive(true);
 		}
@@ -432,8 +432,8 @@ namespace App.Security
 		/// </summary>
 		internal void SendEndTransaction(bool A_1, ErrorsHandler A_2)
 		{
-			MessageBase obj = base.Ssp().B(this);
-			base.Chain().add(obj);
+			MessageBase obj = base.Ssp().GetMetadata(this);
+			base.Chain().AddCodec(obj);
 			if (A_1)
 			{
 				base.Chain().send(conCtxt_.IsActive(), A_2);
@@ -442,44 +442,44 @@ namespace App.Security
 
 		internal void SendBeginTransaction(ErrorsHandler A_1)
 		{
-			MessageBase obj = base.Ssp().C(this);
-			base.Chain().add(obj);
+			MessageBase obj = base.Ssp().GetPrimaryKey(this);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_1);
 		}
 
 		internal void SendGetStringOption(string A_1, ErrorsHandler A_2)
 		{
-			SavepointCall obj = base.Ssp().a(this, A_1);
-			base.Chain().add(obj);
+			SavepointCall obj = base.Ssp().GetNamedObject(this, A_1);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_2);
 		}
 
 		internal void SendSetStringOption(string A_1, ErrorsHandler A_2)
 		{
-			SavepointCall obj = base.Ssp().A(this, A_1);
-			base.Chain().add(obj);
+			SavepointCall obj = base.Ssp().LookupObjectByName(this, A_1);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_2);
 		}
 
-		internal void SendCloseStatement(StatementHandle A_1, ErrorsHandler A_2)
+		internal void SendCloseStatement(LobLocator A_1, ErrorsHandler A_2)
 		{
-			GetLobLengthCall obj = base.Ssp().A(this, A_1);
-			base.Chain().add(obj);
+			GetLobLengthCall obj = base.Ssp().OpenStatement(this, A_1);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_2);
 		}
 
-		internal int PutData(StatementHandle A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
+		internal int PutData(LobLocator A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
 		{
-			GetLobDataCall obj = base.Ssp().A(this, A_1, A_3, A_4, A_2, A_5);
-			base.Chain().add(obj);
+			GetLobDataCall obj = base.Ssp().SendPayload(this, A_1, A_3, A_4, A_2, A_5);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_6);
 			return obj.GetLengthRead();
 		}
 
-		internal int SetLobData(StatementHandle A_1, byte[] A_2, int A_3, uint A_4, int A_5, ErrorsHandler A_6)
+		internal int SetLobData(LobLocator A_1, byte[] A_2, int A_3, uint A_4, int A_5, ErrorsHandler A_6)
 		{
-			SetLobDataCall obj = base.Ssp().a(this, A_1, A_2, A_3, A_4, A_5);
-			base.Chain().add(obj);
+			SetLobDataCall obj = base.Ssp().ReceivePayload(this, A_1, A_2, A_3, A_4, A_5);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), A_6);
 			return obj.getLengthWritten();
 		}
@@ -491,7 +491,7 @@ namespace App.Security
 
 		internal bool RequestType()
 		{
-			return base.Ssp().a() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
+			return base.Ssp().GetParameterCount() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
 		}
 
 		/// <summary>
@@ -561,8 +561,8 @@ namespace App.Security
 
 		internal void XaOpen()
 		{
-			ValueSource obj = base.Ssp().c(this);
-			base.Chain().add(obj);
+			ValueSource obj = base.Ssp().CreateValueSource(this);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), null);
 			int xaRetCode = obj.getXaRetCode();
 			if (xaRetCode != 0)
@@ -573,8 +573,8 @@ namespace App.Security
 
 		internal void XaClose()
 		{
-			ValueSource obj = base.Ssp().D(this);
-			base.Chain().add(obj);
+			ValueSource obj = base.Ssp().CreateValueReader(this);
+			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.IsActive(), null);
 			int xaRetCode = obj.getXaRetCode();
 			if (xaRetCode != 0)
@@ -588,8 +588,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().A(this, A_1, A_2);
-				base.Chain().add(obj);
+				obj = base.Ssp().SetDataAt(this, A_1, A_2);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -608,8 +608,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().a(this, A_1, A_2);
-				base.Chain().add(obj);
+				obj = base.Ssp().WriteDataAt(this, A_1, A_2);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -630,8 +630,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().A(this, A_1);
-				base.Chain().add(obj);
+				obj = base.Ssp().ReadDataAll(this, A_1);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -661,8 +661,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().B(this, A_1, A_2);
-				base.Chain().add(obj);
+				obj = base.Ssp().FetchDataAt(this, A_1, A_2);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -681,8 +681,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().a(this, A_1);
-				base.Chain().add(obj);
+				obj = base.Ssp().WriteDataAll(this, A_1);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -701,8 +701,8 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().B(this, A_1);
-				base.Chain().add(obj);
+				obj = base.Ssp().GetDataLength(this, A_1);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 			}
 			catch (Exception ex)
@@ -727,8 +727,8 @@ namespace App.Security
 			{
 				XaIdentifier[] array = null;
 				int num = 16777216;
-				XaRecoverCall obj = base.Ssp().A(this, num);
-				base.Chain().add(obj);
+				XaRecoverCall obj = base.Ssp().GetStatementInfo(this, num);
+				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.IsActive(), null);
 				int num2 = obj.GetXaRetCode();
 				if (num2 < 0)
@@ -740,8 +740,8 @@ namespace App.Security
 				while (array.Length == obj.GetBatchSize())
 				{
 					num = 0;
-					obj = base.Ssp().A(this, num);
-					base.Chain().add(obj);
+					obj = base.Ssp().GetStatementInfo(this, num);
+					base.Chain().AddCodec(obj);
 					base.Chain().send(conCtxt_.IsActive(), null);
 					num2 = obj.GetXaRetCode();
 					if (num2 < 0)

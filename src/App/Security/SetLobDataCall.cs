@@ -8,7 +8,7 @@ namespace App.Security {
     /// </summary>
     internal class SetLobDataCall : MessageBase {
     
-        private Q lob;
+        private LobLocator lob;
     
         private byte[] buffer;
     
@@ -23,7 +23,7 @@ namespace App.Security {
     
         private int lengthWritten;
 
-        public SetLobDataCall(RequestBase context, Q lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToWrite) : 
+        public SetLobDataCall(RequestBase context, LobLocator lob, byte[] buffer, int bufferOffset, uint lobOffset, int lengthToWrite) : 
                 base(SspFunction.kSSP_FUNC_SETLOBDATA, context) {
             this.lob = lob;
             this.buffer = buffer;
@@ -40,9 +40,9 @@ namespace App.Security {
             // A null buffer is sent as a null indicator with no data, and the written length stays
             // 0.
             if (buffer == null) {
-                sos.WriteTag(h.kSSP_INDICATOR_NULL);
+                sos.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
             } else {
-                sos.WriteTag(h.kSSP_INDICATOR_OK);
+                sos.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
                 // If its a CLOB, write it as a CString.
                 if (lob.lobType == LobType.kSSP_LOBTYPE_CLOB) {
                     // Character objects use the compact counted form, the others the plain counted
@@ -60,7 +60,7 @@ namespace App.Security {
 
         protected override void ReadPayload() {
             // The server may return a new locator, which later calls must use.
-            lob.locator = (sis.H());
+            lob.locator = (sis.ReadLob());
 
         }
         

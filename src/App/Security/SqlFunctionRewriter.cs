@@ -30,39 +30,39 @@ namespace App.Security
 
 		internal override string TranslateRequest(FunctionExpression function)
 		{
-			Object id = function.B();
+			Object id = function.GetProcedureName();
 			String desc = (id == null) ? null : id.ToString();
 			return desc + " " + function.getAllParameters();
 		}
 
-		internal override String TranslateRequest(DateTimeEscape dt)
+		internal override String TranslateRequest(DateTimeLiteral dt)
 		{
 			String outbuf;
 
-			switch (((LiteralKind)dt).a())
+			switch (((LiteralKind)dt).GetEscapeType())
 			{
 				case 0x2002: { // SQL_DATE_LITERAL
 						// For example, {d '2024-01-05'} becomes DATE('2024-01-05'), using the
 						// parts as parsed.
-						String Date = dt.B() + "-" + dt.b() + "-" + dt.fq();
+						String Date = dt.GetYear() + "-" + dt.GetMonth() + "-" + dt.GetDay();
 						outbuf = "DATE('" + Date + "')";
 					}
 					break;
 				case 0x2001: { // SQL_TIME_LITERAL
 						// The server dialect separates time parts with dots: 13:45:00 becomes
 						// TIME('13.45.00').
-						String time = dt.c() + "." + dt.D() + "." + dt.d();
+						String time = dt.GetHour() + "." + dt.GetMinute() + "." + dt.GetSecond();
 						outbuf = "TIME('" + time + "')";
 					}
 					break;
 				default: { // SQL_TIMESTAMP_LITERAL
-						String yearStr = dt.B();
-						String monthStr = dt.b();
-						String dayStr = dt.fq();
-						String hourStr = dt.c();
-						String minuteStr = dt.D();
-						String secondStr = dt.d();
-						String fractionStr = dt.E();
+						String yearStr = dt.GetYear();
+						String monthStr = dt.GetMonth();
+						String dayStr = dt.GetDay();
+						String hourStr = dt.GetHour();
+						String minuteStr = dt.GetMinute();
+						String secondStr = dt.GetSecond();
+						String fractionStr = dt.GetFraction();
 						// The date and time parts are joined with a dash, as in
 						// 2024-01-05-13.45.00.
 						outbuf = "TIMESTAMP('" + yearStr + "-" + monthStr + "-" + dayStr + "-" +
@@ -79,7 +79,7 @@ namespace App.Security
 		internal override String TranslateRequest(FunctionCall dt)
 		{
 			String buf;
-			switch (dt.a())
+			switch (dt.GetFunctionId())
 			{
 				case 8:
 					buf = "CHR(" + dt.getAllParameters() + ")";
@@ -127,10 +127,10 @@ namespace App.Security
 					break;
 				case 22:
 					// Passed through as written.
-					buf = dt.b();
+					buf = dt.GetOriginalText();
 					break;
 				case 31:
-					buf = dt.b();
+					buf = dt.GetOriginalText();
 					break;
 				case 35:
 					buf = "LENGTH(RTRIM(" + dt.getAllParameters() + "))";
@@ -166,10 +166,10 @@ namespace App.Security
 					// be passed to the server as
 					// posstr(<pattern2>,<pattern1>).  That is why we change the
 					// order and syntax here.
-					if (((FunctionNode)dt).a() == 3 && (!StringComparer.InvariantCultureIgnoreCase.Equals(dt.getParameter(2).ToString(), "IN")))
+					if (((FunctionNode)dt).GetParameterCount() == 3 && (!StringComparer.InvariantCultureIgnoreCase.Equals(dt.getParameter(2).ToString(), "IN")))
 						buf = "POSSTR(" + dt.getParameter(3) + "," + dt.getParameter(1) + ")";
 					else
-						buf = dt.b();
+						buf = dt.GetOriginalText();
 					break;
 				case 63:
 					buf = "SUBSTR(" + dt.getAllParameters() + ")";
@@ -178,7 +178,7 @@ namespace App.Security
 					buf = "USER";
 					break;
 				default:
-					buf = dt.b();
+					buf = dt.GetOriginalText();
 					break;
 			}
 			return buf;

@@ -27,7 +27,7 @@ namespace App.Security {
         
         internal void ReadOutputParameters() {
             // Is there any data to read?
-            if (sis.C() == 1) {
+            if (sis.ReadStatus() == 1) {
                 OpenAccessParameterCollection.ReadOutputValues(this.parameters_, sis);
             }
         }

@@ -35,11 +35,11 @@ namespace App.Security
 			conCtxt_ = A_1;
 			sesCtxt_ = A_2;
 			SetSsp(A_1.Ssp());
-			SetChain(base.Ssp().C());
+			SetChain(base.Ssp().GetResultInfo());
 			// Opening the server-side statement is queued on the chain but not sent here. It goes
 			// out with the next send.
-			OpenSessionCall y2 = base.Ssp().A(A_2.IsActive(), this, new OpenSessionCall.OpenFinishedHandler(IsActive));
-			base.Chain().add(y2);
+			OpenSessionCall y2 = base.Ssp().FetchRows(A_2.IsActive(), this, new OpenSessionCall.OpenFinishedHandler(IsActive));
+			base.Chain().AddCodec(y2);
 			useDescribeParam_ = A_2.RequestType();
 		}
 
@@ -61,13 +61,13 @@ namespace App.Security
 			// fetch fresh ones and do not return metadata from the previous statement.
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			MessageBase v2 = base.Ssp().A(A_1, this);
-			base.Chain().add(v2);
+			MessageBase v2 = base.Ssp().CreateReaderFor(A_1, this);
+			base.Chain().AddCodec(v2);
 			DescribeCall y2 = null;
 			if (A_2 && useDescribeParam_)
 			{
-				y2 = base.Ssp().b(sesCtxt_.Ssp(), this);
-				base.Chain().add(y2);
+				y2 = base.Ssp().BindValues(sesCtxt_.Ssp(), this);
+				base.Chain().AddCodec(y2);
 			}
 			// One send carries the execute and the optional describe, so the parameter descriptors
 			// are read only after it returns.
@@ -84,8 +84,8 @@ namespace App.Security
 		{
 			if (base.IsActive())
 			{
-				MessageBase v2 = base.Ssp().a(this);
-				base.Chain().add(v2);
+				MessageBase v2 = base.Ssp().GetCommandText(this);
+				base.Chain().AddCodec(v2);
 				base.Chain().send(conCtxt_.IsActive(), A_1);
 			}
 			// The bound flags are reset even when the statement is inactive and nothing was sent.
@@ -99,8 +99,8 @@ namespace App.Security
 			base.Chain().removeAllCodecs();
 			if (base.IsActive())
 			{
-				MessageBase v2 = base.Ssp().A(this);
-				base.Chain().add(v2);
+				MessageBase v2 = base.Ssp().GetSchemaTable(this);
+				base.Chain().AddCodec(v2);
 				lock (conCtxt_.IsActive())
 				{
 					base.Chain().send(conCtxt_.IsActive(), A_1);
@@ -115,13 +115,13 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteQueryCall y = base.Ssp().A(this, A_2);
-			base.Chain().add(y);
+			ExecuteQueryCall y = base.Ssp().ExecuteNonQuery(this, A_2);
+			base.Chain().AddCodec(y);
 			DescribeCall y2 = null;
 			if (A_1)
 			{
-				y2 = base.Ssp().B(sesCtxt_.Reference(), this);
-				base.Chain().add(y2);
+				y2 = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				base.Chain().AddCodec(y2);
 			}
 			base.Chain().send(conCtxt_.IsActive(), A_5);
 			A_4 = y.getResultAvailable();
@@ -137,8 +137,8 @@ namespace App.Security
 
 		internal int[] ExecuteBatch(int A_1, OpenAccessParameter[] A_2, ErrorsHandler A_3)
 		{
-			ExecuteArrayCall y = base.Ssp().A(this, A_1, A_2);
-			base.Chain().add(y);
+			ExecuteArrayCall y = base.Ssp().ExecuteWithTimeout(this, A_1, A_2);
+			base.Chain().AddCodec(y);
 			base.Chain().send(conCtxt_.IsActive(), A_3);
 			int num = -1;
 			int num2 = y.SendParameters();
@@ -173,13 +173,13 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteDirectCall y = base.Ssp().A(A_1, "", this, A_3);
-			base.Chain().add(y);
+			ExecuteDirectCall y = base.Ssp().ExecuteQueryWithName(A_1, "", this, A_3);
+			base.Chain().AddCodec(y);
 			DescribeCall y2 = null;
 			if (A_2)
 			{
-				y2 = base.Ssp().B(sesCtxt_.Reference(), this);
-				base.Chain().add(y2);
+				y2 = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				base.Chain().AddCodec(y2);
 			}
 			base.Chain().send(conCtxt_.IsActive(), A_6);
 			A_5 = y.getResultAvailable();
@@ -195,8 +195,8 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteRsnCall y = base.Ssp().A(this, A_1, A_2);
-			base.Chain().add(y);
+			ExecuteRsnCall y = base.Ssp().ExecuteStoredProcedure(this, A_1, A_2);
+			base.Chain().AddCodec(y);
 			// The call is only queued here and not sent. The outputs default to a cursor with an
 			// unknown (-1) row count.
 			A_3 = -1;
@@ -206,8 +206,8 @@ namespace App.Security
 
 		internal void BindParameters(OpenAccessParameter[] A_1, ColumnCollection A_2, ErrorsHandler A_3)
 		{
-			MessageBase y = base.Ssp().A(A_1, A_2, this);
-			base.Chain().add(y);
+			MessageBase y = base.Ssp().ExecuteReader(A_1, A_2, this);
+			base.Chain().AddCodec(y);
 			if (A_1 != null)
 			{
 				parametersAreBound_ = true;
@@ -220,12 +220,12 @@ namespace App.Security
 
 		internal bool FetchRows(int A_1, ColumnCollection A_2, OpenAccessParameter[] A_3, out int A_4, ErrorsHandler A_5)
 		{
-			FetchCall y = base.Ssp().A(A_1, A_2, A_3, this);
+			FetchCall y = base.Ssp().ExecuteWithFlags(A_1, A_2, A_3, this);
 			// The queueing, the send and the read of the row count all happen under the connection
 			// lock, so another fetch cannot interleave on the same connection.
 			lock (conCtxt_.IsActive())
 			{
-				base.Chain().add(y);
+				base.Chain().AddCodec(y);
 				base.Chain().send(conCtxt_.IsActive(), A_5);
 				A_4 = y.getRowCount();
 				columnsAreBound_ = true;
@@ -238,17 +238,17 @@ namespace App.Security
 		{
 			// A close-all request while parameters are bound releases both parameters and columns.
 			// Any other request only releases columns, and only if they are bound.
-			if (parametersAreBound_ && A_1 == SspBindKind.kSSPP_CLOSE_ALL)
+			if (parametersAreBound_ && A_1 == SspBindKind.kSSP_KIND_ALL)
 			{
-				MessageBase y = base.Ssp().A(A_1, this);
-				base.Chain().add(y);
+				MessageBase y = base.Ssp().CreateRowContext(A_1, this);
+				base.Chain().AddCodec(y);
 				columnsAreBound_ = false;
 				parametersAreBound_ = false;
 			}
 			else if (columnsAreBound_)
 			{
-				MessageBase y = base.Ssp().A(A_1, this);
-				base.Chain().add(y);
+				MessageBase y = base.Ssp().CreateRowContext(A_1, this);
+				base.Chain().AddCodec(y);
 				columnsAreBound_ = false;
 			}
 		}
@@ -259,8 +259,8 @@ namespace App.Security
 			// clears the cache.
 			if (cursorDescriptors_ == null)
 			{
-				DescribeCall y = base.Ssp().B(sesCtxt_.Reference(), this);
-				base.Chain().add(y);
+				DescribeCall y = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				base.Chain().AddCodec(y);
 				base.Chain().send(conCtxt_.IsActive(), A_1);
 				cursorDescriptors_ = y.getDescribe();
 			}
@@ -273,8 +273,8 @@ namespace App.Security
 			// the cached value, which may be null.
 			if (paramDescriptors_ == null && useDescribeParam_)
 			{
-				DescribeCall y = base.Ssp().b(sesCtxt_.Ssp(), this);
-				base.Chain().add(y);
+				DescribeCall y = base.Ssp().BindValues(sesCtxt_.Ssp(), this);
+				base.Chain().AddCodec(y);
 				base.Chain().send(conCtxt_.IsActive(), A_1);
 				paramDescriptors_ = y.getDescribe();
 			}
@@ -296,8 +296,8 @@ namespace App.Security
 		internal bool TryExecuteNext(OpenAccessParameter[] A_1, out int A_2, out SspResultKind A_3, ErrorsHandler A_4)
 		{
 			cursorDescriptors_ = null;
-			NextResultCall y = base.Ssp().a(this, A_1);
-			base.Chain().add(y);
+			NextResultCall y = base.Ssp().ExecuteUpdate(this, A_1);
+			base.Chain().AddCodec(y);
 			lock (Chain().IsActive())
 			{
 				base.Chain().send(conCtxt_.IsActive(), A_4);
@@ -322,7 +322,7 @@ namespace App.Security
 		{
 			ProtocolParameter y = new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_QUERYTIMEOUT, A_1);
 			ProtocolParameter[] collection = new ProtocolParameter[1] { y };
-			MessageBase request = base.Ssp().D(collection, this);
+			MessageBase request = base.Ssp().DetachParameters(collection, this);
 			EnqueueRequest(request);
 			SendRequest(A_2);
 		}
@@ -332,11 +332,11 @@ namespace App.Security
 			// The max-rows parameter is sent only when the protocol value reaches this threshold
 			// and the value has changed. The last value sent is cached to avoid repeat round
 			// trips.
-			if (base.Ssp().a() >= 100663299 && A_1 != curr_MaxRows)
+			if (base.Ssp().GetParameterCount() >= 100663299 && A_1 != curr_MaxRows)
 			{
 				ProtocolParameter y = new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_MAX_ROWS, A_1);
 				ProtocolParameter[] collection = new ProtocolParameter[1] { y };
-				MessageBase request = base.Ssp().D(collection, this);
+				MessageBase request = base.Ssp().DetachParameters(collection, this);
 				EnqueueRequest(request);
 				SendRequest(A_2);
 				curr_MaxRows = A_1;
@@ -364,7 +364,7 @@ namespace App.Security
 
 		internal void EnqueueRequest(MessageBase A_1)
 		{
-			base.Chain().add(A_1);
+			base.Chain().AddCodec(A_1);
 		}
 
 		internal void SendRequest(ErrorsHandler A_1)

@@ -45,7 +45,7 @@ namespace App.Security
 
         }
 
-        protected override SessionBase CreateConnection(ConnectionStringBuilderBase settings, PoolGroupOptions poolOptions, int connectionNumber)
+        protected override SessionBase CreateConnection(ConnectionStringBuilderBase settings, ClientIdentity poolOptions, int connectionNumber)
         {
             // The "as" cast gives null if the settings did not come from ParseOptions below.
             return new OpenAccessSession(settings as global::ConnectionPooling.ConnectionSettings, connectionNumber);

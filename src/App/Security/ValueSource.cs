@@ -14,16 +14,16 @@ namespace App.Security
         protected override void WriteContext()
         {
             // Field order is fixed: reference, empty text, then two zero extended ints.
-            sos.setInt(context.Reference());
-            sos.setFromString("");
-            sos.setXInt(0);
-            sos.setXInt(0);
+            sos.WriteLength(context.Reference);
+            sos.WriteString("");
+            sos.WriteCompactInt(0);
+            sos.WriteCompactInt(0);
         }
 
         protected override void ReadHeader()
         {
             // Until this runs, getXaRetCode returns 0.
-            xaRetCode = sis.getXInt();
+            xaRetCode = sis.ReadCompactInt();
         }
 
         public virtual int getXaRetCode()

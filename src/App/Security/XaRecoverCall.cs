@@ -32,12 +32,12 @@ namespace App.Security {
         }
 
         protected override void ReadHeader() {
-            xaRetCode_ = sis.c();
+            xaRetCode_ = sis.ReadCompactInt();
             // A negative return code is an error; the identifier array then stays null.
             if (xaRetCode_ >= 0) {
                 xids_ = new BriveNia.SuiteAnalyticsConnect.ssp.XaIdentifier[xaRetCode_];
                 for (int i = 0; xaRetCode_>i; i = i+1) {
-                    xids_[i] = sis.i();
+                    xids_[i] = sis.ReadXid();
                 }
             }
         }

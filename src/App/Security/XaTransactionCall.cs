@@ -30,7 +30,7 @@ namespace App.Security {
         }
         
         protected override void ReadHeader() {
-            xaRetCode = sis.c();
+            xaRetCode = sis.ReadCompactInt();
         }
         
         /// <summary>

@@ -86,7 +86,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		/// <summary>
 		/// Requires a command on an open connection with CommandType.StoredProcedure. Existing
-		/// parameters are cleared before d() runs.
+		/// parameters are cleared before DeriveParameters runs.
 		/// </summary>
 		public static void DeriveParameters(OpenAccessCommand command) {
 			if (command == null) {
@@ -102,7 +102,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			}
 
 			command.Parameters.Clear();
-			command.d();
+			command.DeriveParameters();
 		}
 
 		public OpenAccessCommand GetDeleteCommand() {
@@ -211,7 +211,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			if (value is System.DBNull) {
 				value = row["DataType", DataRowVersion.Default];
 				Type ptype = (Type)value;
-				param.OpenAccessDbType = global::App.Resources.OpenAccessTypeMap.A(ptype, 0).OpenAccessDbType;
+				param.OpenAccessDbType = global::App.Resources.OpenAccessTypeMap.FromClrValue(ptype, 0).OpenAccessDbType;
 			}
 			else {
 				short providerNum;
@@ -235,9 +235,9 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		protected override string GetParameterPlaceholder(int parameterOrdinal) {
 			// Needs DataAdapter, its SelectCommand and that command's Connection. Gives the
-			// positional "?" when GetCharacterSet() returns dc.IN_PROCESS, and @P<ordinal>
+			// positional "?" when GetCharacterSet() returns BindingMode.ANSI, and @P<ordinal>
 			// otherwise.
-			if (DataAdapter.SelectCommand.Connection.GetCharacterSet() == dc.IN_PROCESS) {
+			if (DataAdapter.SelectCommand.Connection.GetCharacterSet() == global::ConnectionPooling.BindingMode.ANSI) {
 				return "?";
 			}
 			else {

@@ -34,7 +34,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         {
             // Sets the default trace file name and the helper assembly identity once per process,
             // before any connection is used.
-            global::ConnectionPooling.TraceLog.DefaultTraceFile("SuiteAnalyticsConnect.txt");
+            global::ConnectionPooling.TraceLog.DefaultTraceFile = "SuiteAnalyticsConnect.txt";
             global::ConnectionPooling.SecurityHelper.AssemblyName = "JalroNia.OpenAccessHelper";
             global::ConnectionPooling.SecurityHelper.AssemblyPublicKeyToken = "9f0928b6ea506bde";
             EventInfoMessage = new object();
@@ -282,7 +282,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                     connectionOptions = (global::ConnectionPooling.ConnectionSettings)sessionFactory.GetCachedOptions(new StringBuilder(value));
                     global::ConnectionPooling.TraceLog.InitializeTraceLevel(connectionOptions);
                     if ((global::ConnectionPooling.TraceLog.EnableTrace > 0) ) {
-                       OpenAccessTrace.A();
+                       OpenAccessTrace.TraceAssemblyInfo();
                     }
                 }
                 previouslyOpened = false;

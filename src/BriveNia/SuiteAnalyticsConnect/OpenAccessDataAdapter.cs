@@ -46,7 +46,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				OpenAccessRowUpdatingEventHandler handler = (OpenAccessRowUpdatingEventHandler)this.Events[EventRowUpdating];
 				if ((handler != null) && (value != null) && (value.Target is OpenAccessCommandBuilder)) {
 
-					OpenAccessRowUpdatingEventHandler eDelegate = (OpenAccessRowUpdatingEventHandler)global::ConnectionPooling.s.A(handler); 
+					OpenAccessRowUpdatingEventHandler eDelegate = (OpenAccessRowUpdatingEventHandler)global::ConnectionPooling.DelegateUtility.FindBuilder(handler); 
 					if (eDelegate != null) {
 						Events.RemoveHandler(EventRowUpdating, eDelegate);
 					}

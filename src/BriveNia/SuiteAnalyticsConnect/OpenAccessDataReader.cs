@@ -519,7 +519,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
                 Column column = Columns.GetColumn(ordinal);
                 // Only columns exposed as byte arrays, and not null, can be read in chunks.
-                if (column.ExposedType != typeof(byte[]) || column.IsNull())
+                if (column.ExposedType != typeof(byte[]) || column.IsNullValue())
                     throw ExceptionFactory.CreateInvalidCast();
 
                 if (length < 0)
@@ -592,7 +592,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
                 Column column = Columns.GetColumn(ordinal);
                 // Unlike GetBytes, any column type that is not null is passed to ReadData here.
-                if (column.IsNull())
+                if (column.IsNullValue())
                     throw ExceptionFactory.CreateInvalidCast();
 
                 if (length < 0)
@@ -1200,7 +1200,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 if (!m_rowValid)
                     throw ExceptionFactory.CreateInvalidOperationNoValue();
 
-                retVal = Columns.GetColumn(ordinal).IsNull();
+                retVal = Columns.GetColumn(ordinal).IsNullValue();
             }
             finally {
                 if (footPId != 0)
@@ -1318,8 +1318,8 @@ namespace BriveNia.SuiteAnalyticsConnect
 
         private static void SetTrinaryValue(DataRow dataRow, string name, TriState trinaryVal)
         {
-            // A NONE value leaves the cell as DBNull, so "unknown" is kept apart from false.
-            if (trinaryVal != TriState.NONE) {
+            // A NULL value leaves the cell as DBNull, so "unknown" is kept apart from false.
+            if (trinaryVal != TriState.NULL) {
                 dataRow[name] = (trinaryVal == TriState.TRUE);
             }
         }

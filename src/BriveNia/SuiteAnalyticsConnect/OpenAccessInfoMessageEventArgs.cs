@@ -17,7 +17,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             // Takes the first error's message as the summary, so the collection must hold at least
             // one error.
             SetMessage(o[0].Message);
-            SetSource(ResourceStrings.SourceName());
+            SetSource(ResourceStrings.SourceName);
         }
 
         /// <summary>
@@ -27,11 +27,11 @@ namespace BriveNia.SuiteAnalyticsConnect
         {
             var e = new OpenAccessErrorCollection();
             var err = new OpenAccessError();
-            err.MessageText = message;
-            e.Add(err);
+            err.Message = message;
+            e.AddError(err);
             SetErrors(e);
             SetMessage(err.Message);
-            SetSource(ResourceStrings.SourceName());
+            SetSource(ResourceStrings.SourceName);
         }
 
         OpenAccessErrorCollection errors;

@@ -7,6 +7,7 @@ using App.Core;
 using App.Resources;
 using App.Security;
 using ConnectionPooling;
+using ExceptionFactory = ConnectionPooling.ExceptionFactory;
 
 namespace BriveNia.SuiteAnalyticsConnect
 {
@@ -198,7 +199,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				// the cached map.
 				if(metaType == null || metaType.OpenAccessDbType != value) 
 				{
-					metaType = OpenAccessTypeMap.Parse(value);
+					metaType = OpenAccessTypeMap.FromOpenAccessDbType(value);
 				}
 				sqlnkType_ = TypeConversion.ValidateDbType(metaType.OpenAccessDbType);
 			}
@@ -272,7 +273,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 							break;
 
 						default:
-							throw ExceptionFactory.CreateParameterDirectionOutOfRange(value);
+							throw ConnectionPooling.ExceptionFactory.CreateParameterDirectionOutOfRange(value);
 					}
 				}
 			}
@@ -361,7 +362,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				{
 					// -1 is allowed, and any value below it is rejected.
 					if (value < -1)
-						throw ExceptionFactory.CreateInvalidArgumentIndex(value);
+						throw ConnectionPooling.ExceptionFactory.CreateInvalidArgumentIndex(value);
 					Size_ = value;
 				}
 			}
@@ -416,7 +417,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 						sourceVersion_ = value;
 						break;
 					default:
-						throw ExceptionFactory.CreateDataRowVersionOutOfRange(value);
+						throw ConnectionPooling.ExceptionFactory.CreateDataRowVersionOutOfRange(value);
 				}
 			}
         }
@@ -449,7 +450,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 			{
 				if(metaType == null || metaType.DbType != value) 
 				{
-					metaType = OpenAccessTypeMap.Parse(value);
+					metaType = OpenAccessTypeMap.FromDbType(value);
 				}
 			}
 		}
@@ -459,7 +460,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 		/// </summary>
 		internal void BindValue(WireReader reader)
 		{
-			SspIndicator tag = reader.ValueTag();
+			SspIndicator tag = reader.ReadIndicator();
 			// A non-negative indicator, or an unknown one, means a value follows. An explicit null
 			// tag maps to DBNull.Value. Any other tag leaves the previous value in place.
 			if (tag.IndicatorValue() >= 0 || tag == SspIndicator.kSSP_INDICATOR_UNKNOWN)
@@ -529,12 +530,12 @@ namespace BriveNia.SuiteAnalyticsConnect
 
 		internal void WriteObjectUnsupported(WireWriter writer, int positionInArray)
 		{
-			throw OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_14);
+			throw OpenAccessException.FromCode(ErrorCode.INTERNALERR_14);
 		}
 
 		internal int ReadLongDataUnsupported(WireReader reader, byte[] bytes, int offset, int length)
 		{
-			throw OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_15);
+			throw OpenAccessException.FromCode(ErrorCode.INTERNALERR_15);
 		}
 
 		internal object SwapParentReference(object value, object check)
@@ -585,7 +586,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				}
 				default:
 				{
-					throw OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_12);
+					throw OpenAccessException.FromCode(ErrorCode.INTERNALERR_12);
 				}
 			}				
 		}
@@ -919,11 +920,11 @@ namespace BriveNia.SuiteAnalyticsConnect
 					// precision above 8 ("hh:mm:ss"), is rejected before writing.
 					if (scale_ > 0)
 					{
-						throw ValidationErrors.CreateTimeScaleNotSupported();
+						throw App.Security.ExceptionFactory.CreateArgumentEmpty();
 					}
 					if (precision_ > 8)
 					{
-						throw ValidationErrors.CreateTimePrecisionOutOfRange();
+						throw App.Security.ExceptionFactory.CreateArgumentUnknown();
 					}
 					if (value_ is TimeSpan)
 					{
@@ -934,7 +935,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 						TimeSpan wholeSeconds = new TimeSpan(timeValue.Hours, timeValue.Minutes, timeValue.Seconds);
 						if ((timeValue - wholeSeconds).Ticks > 0)
 						{
-							throw ExceptionFactory.CreateOverflow();
+							throw ConnectionPooling.ExceptionFactory.CreateOverflow();
 						}
 					}
 					return GetValueAt(arrayIndex);
@@ -970,9 +971,9 @@ namespace BriveNia.SuiteAnalyticsConnect
 					// factScale counts the digits after the culture's decimal separator. Example:
 					// "123.45" has the separator at index 3 and length 6, so factScale is 6 - 3 -
 					// 1 = 2. With no separator it stays 0.
-					if (strValue.IndexOf(Culture.culture.NumberFormat.NumberDecimalSeparator) != -1)
+					if (strValue.IndexOf(LocaleSettings.culture.NumberFormat.NumberDecimalSeparator) != -1)
 					{
-						factScale = strValue.Length - strValue.IndexOf(Culture.culture.NumberFormat.NumberDecimalSeparator) - 1;
+						factScale = strValue.Length - strValue.IndexOf(LocaleSettings.culture.NumberFormat.NumberDecimalSeparator) - 1;
 					}
 					if (Scale != 0 && Scale > factScale)
 					{
@@ -986,7 +987,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 						// rejected as an overflow instead of being silently changed.
 						if (!string.Equals(SqlDecimal.Parse(fakeStr).ToString(), fakeStr))
 						{
-							throw ExceptionFactory.CreateOverflow();
+							throw ConnectionPooling.ExceptionFactory.CreateOverflow();
 						}
 						retValue = SqlDecimal.Parse(strValue);
 						// The rounding runs only when the value has more fractional digits than
@@ -1004,7 +1005,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 						{
 							if (!string.Equals(decimal.Parse(fakeStr).ToString(), fakeStr))
 							{
-								throw ExceptionFactory.CreateOverflow();
+								throw ConnectionPooling.ExceptionFactory.CreateOverflow();
 							}
 							retValue = decimal.Parse(strValue);
 							if (Scale != 0 && Scale < factScale)
@@ -1017,7 +1018,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 							// Text that decimal cannot parse falls back to a pattern check. A
 							// comma separator is first turned into '.' so the pattern and the '.'
 							// count below match.
-							if (Culture.culture.NumberFormat.NumberDecimalSeparator == ",")
+							if (LocaleSettings.culture.NumberFormat.NumberDecimalSeparator == ",")
 								strValue = strValue.Replace(",", ".");
 							string pattern = @"\d+(?:\.\d+)?";
 							bool valid = System.Text.RegularExpressions.Regex.Match(strValue, pattern).Success;
@@ -1028,7 +1029,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 							if (valid && !OutOfrange)
 								retValue = strValue;
 							else
-								throw ExceptionFactory.CreateArgument();
+								throw ConnectionPooling.ExceptionFactory.CreateArgument();
 						}
 					}
 					return retValue;
@@ -1174,13 +1175,10 @@ namespace BriveNia.SuiteAnalyticsConnect
 			}
 		}
 
-		internal bool IsVariableLength
+		internal bool IsVariableLength()
 		{
-			get
-			{
-				return ProviderBase.IsLongType(TypeConversion.ToServiceType(this.OpenAccessDbType)) 
-						|| ProviderBase.IsLargeObjectType(TypeConversion.ToServiceType(this.OpenAccessDbType));
-			}
+			return ProviderBase.IsLongType(TypeConversion.ToServiceType(this.OpenAccessDbType)) 
+					|| ProviderBase.IsLargeObjectType(TypeConversion.ToServiceType(this.OpenAccessDbType));
 		}
 
 		internal IStreamableValue CreateLongDataAccessor()
@@ -1207,12 +1205,12 @@ namespace BriveNia.SuiteAnalyticsConnect
 			{
 				if(value != null && !Convert.IsDBNull(value)) 
 				{
-					metaType = OpenAccessTypeMap.Parse(value, written);
+					metaType = OpenAccessTypeMap.FromClrValue(value, written);
 				}
 				else 
 				{
 					// A null or DBNull value falls back to the default type mapping.
-					metaType = OpenAccessTypeMap.Parse();
+					metaType = OpenAccessTypeMap.DefaultStringMetadata();
 				}
 			}
 			return metaType;
@@ -1303,13 +1301,13 @@ namespace BriveNia.SuiteAnalyticsConnect
 				case ICredential.kRSRVC_TYPE_WCHAR:
 				case ICredential.kRSRVC_TYPE_GRAPHIC:
 				{
-					dbType_base.SetObject(reader.GetString(this.encoding_, this.Size_));
+					dbType_base.SetValue(reader.GetString(this.encoding_, this.Size_));
 					dbType_base.ValueType = DataTypeCode.String;
 					break;
 				}
 				case ICredential.kRSRVC_TYPE_BINARY:
 				{
-					dbType_base.SetObject(reader.GetBinary(this.Size_));
+					dbType_base.SetValue(reader.GetBinary(this.Size_));
 					dbType_base.ValueType = DataTypeCode.ByteArray;
 					break;
 				}
@@ -1317,7 +1315,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				case ICredential.kRSRVC_TYPE_VARGRAPHIC:
 				case ICredential.kRSRVC_TYPE_WVARCHAR:
 				{
-					dbType_base.SetObject(reader.GetVarString(this.encoding_));
+					dbType_base.SetValue(reader.GetVarString(this.encoding_));
 					dbType_base.ValueType = DataTypeCode.String;
 					break;
 				}
@@ -1336,7 +1334,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 		/// </summary>
 		private static int GetParameterSize(object value)
 		{
-			if (!ExceptionFactory.IsNullOrDBNull(value))
+			if (!ConnectionPooling.ExceptionFactory.IsNullOrDBNull(value))
 			{
 				string svalue = value as string;
 				if (null != svalue)

@@ -368,7 +368,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// Reads values back for output and input-output parameters, in the same array order used
         /// when binding.
         /// </summary>
-        internal static void ReadOutputValues(OpenAccessParameter[] parameters, ISSPValueReader value)
+        internal static void ReadOutputValues(OpenAccessParameter[] parameters, WireReader value)
         {
             for (int count = 0; count < parameters.Length; ++count)
             {

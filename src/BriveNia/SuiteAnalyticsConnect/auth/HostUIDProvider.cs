@@ -57,15 +57,15 @@ namespace BriveNia.SuiteAnalyticsConnect.auth
 			}
 			if (string.Compare("OSLogon(Huid,Hpwd)", mechanism, true) == 0)
 			{
-				return new ListCounting.HuidHpwdContext();
+				return new ListCounting.HostUidPwdContext();
 			}
 			if (string.Compare("OSLogon(Uid,Pwd,Npwd)", mechanism, true) == 0)
 			{
-				return new AbortSpdu.UidPwdNewPwdContext();
+				return new AbortSpdu.UidPwdNewContext();
 			}
 			if (string.Compare("OSLogon(Huid,Hpwd,Npwd)", mechanism, true) == 0)
 			{
-				return new AbortSpdu.HuidHpwdNewPwdContext();
+				return new AbortSpdu.HostUidPwdNewContext();
 			}
 			throw new AuthException(ErrorCode.AUTH_BAD_MECH);
 		}

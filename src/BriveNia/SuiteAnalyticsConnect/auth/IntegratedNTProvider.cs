@@ -34,13 +34,13 @@ namespace BriveNia.SuiteAnalyticsConnect.auth
         break;
       default:
         // Any other usage value is an internal error.
-        throw OpenAccessException.CreateFromCode(ErrorCode.INTERNALERR_7);
+        throw OpenAccessException.FromCode(ErrorCode.INTERNALERR_7);
       }
       NtlmCredential credential = new NtlmCredential();
       int status = SspiNative.AcquireCredentialsHandle(null, PACKAGE_NAME, credentialUse, 0, null, 0, 0, credential.CredentialHandle(), credential.Expiry());
       if (status < 0)
       {
-        throw OpenAccessException.CreateFromCodeWithArgs(ErrorCode.SSPI_ACQUIRE_CRED_ERR, new string[]
+        throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSPI_ACQUIRE_CRED_ERR, new string[]
         {
           StatusText.Format(status)
         });

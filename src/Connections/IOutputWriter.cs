@@ -1,0 +1,10 @@
+namespace Connections
+{
+	/// <summary>
+	/// Destination for generated SQL bytes (SqlStatement.WriteSql).
+	/// </summary>
+	internal interface IOutputWriter
+	{
+		void Write(byte[] buffer, int offset, int count);
+	}
+}
