@@ -113,11 +113,13 @@ namespace Connections
 			return address.GetAddressBytes();
 		}
 		/// <summary>
-		/// Casts to IPEndPoint, so other endpoint types throw InvalidCastException.
+		/// Casts to IPEndPoint, so other endpoint types throw InvalidCastException. A dual-mode
+		/// socket's IPv4-mapped address is given as IPv4, so an IPv4 connection keeps 6-byte selectors.
 		/// </summary>
 		internal static System.Net.IPAddress GetIPAddress(System.Net.EndPoint endPoint)
 		{
-			return ((System.Net.IPEndPoint)endPoint).Address;
+			System.Net.IPAddress address = ((System.Net.IPEndPoint)endPoint).Address;
+			return address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
 		}
 		internal static int GetPort(System.Net.EndPoint endPoint)
 		{

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using App.Core;
 using Xunit;
@@ -6,21 +7,45 @@ namespace BackEnd.Tests
 {
     public class WireEncodingTests
     {
+        // protocol.md §3.6: big-endian int32-counted strings (-1 null), int32 indicators, int16 date/time parts,
+        // uint32 nanoseconds, self-delimiting BCD (ndigits, scale, packed digits + sign nibble).
         [Fact]
-        public void BigEndianWriterAndReaderRoundTripMostSignificantByteFirst()
+        public void WireWriterAndReaderRoundTripThePrimitivesInTheSettledLayout()
         {
-            var stream = new MemoryStream();
-            var writer = new BigEndianWriter(stream);
-            writer.Write((short)-2);
-            writer.Write(0x01020304);
-            writer.Write(1.5d);
-            writer.Flush();
-            Assert.Equal(new byte[] { 0xFF, 0xFE, 1, 2, 3, 4 }, stream.ToArray()[..6]);
+            MemoryStream stream = new MemoryStream();
+            WireWriter writer = new WireWriter(ServerEncoding.AsciiEncoding);
+            writer.SetStream(stream);
+            DateTime stamp = new DateTime(2024, 2, 29, 23, 59, 58).AddTicks(1234567);
+            writer.WriteString("abc");
+            writer.WriteString(null);
+            writer.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+            writer.WriteTag(SspIndicator.FromValue(5));
+            writer.WriteDate(stamp);
+            writer.WriteTimeSpan(stamp.TimeOfDay);
+            writer.WriteTimestamp(stamp);
+            writer.WriteDecimal(-123.45m);
+            writer.WriteDecimal(7L);
+            Assert.Equal(new byte[] {
+                0, 0, 0, 3, (byte)'a', (byte)'b', (byte)'c', 0xFF, 0xFF, 0xFF, 0xFF,
+                0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 5,
+                0x07, 0xE8, 0, 2, 0, 29, 0, 23, 0, 59, 0, 58,
+                0x07, 0xE8, 0, 2, 0, 29, 0, 23, 0, 59, 0, 58, 0x07, 0x5B, 0xCC, 0xBC,
+                5, 2, 0x12, 0x34, 0x5D, 1, 0, 0x7C }, stream.ToArray());
             stream.Position = 0;
-            var reader = new BigEndianReader(stream, true);
-            Assert.Equal(-2, reader.ReadInt16());
-            Assert.Equal(0x01020304, reader.ReadInt32());
-            Assert.Equal(1.5d, reader.ReadDouble());
+            WireReader reader = new WireReader(ServerEncoding.AsciiEncoding);
+            reader.SetStream(stream);
+            Assert.Equal("abc", reader.ReadString());
+            Assert.Null(reader.ReadString());
+            Assert.Same(SspIndicator.kSSP_INDICATOR_NULL, reader.ReadIndicator());
+            SspIndicator data = reader.ReadIndicator();
+            Assert.True(data.isData());
+            Assert.Equal(5, data.IndicatorValue());
+            Assert.Equal(stamp.Date, reader.ReadDate());
+            Assert.Equal(new TimeSpan(23, 59, 58), reader.ReadTime());
+            Assert.Equal(stamp, reader.ReadTimestamp());
+            Assert.Equal(-123.45m, reader.ReadDecimal());
+            Assert.Equal(7L, reader.ReadBigInt());
+            Assert.Equal(stream.Length, reader.GetPosition());
         }
     }
 }

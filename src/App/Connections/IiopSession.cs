@@ -620,7 +620,7 @@ namespace App.Connections
             this.Transition(SpduIndication.kSCONneg_cnf, false);
             this.firstChannel_.Close2();
             this.firstChannel_ = null;
-            throw OpenAccessException.FromCode(ErrorCode.SESSION_REFUSE);
+            throw OpenAccessException.FromError(new OpenAccessError(this.GetDiagnosticCode()));
         }
 
         private void HandleAbort(Stream input, Spdu spdu)

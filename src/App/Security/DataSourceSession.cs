@@ -465,7 +465,7 @@ namespace App.Security
                 connProp.AddInteger(0, 292);
             }
 
-            if (connectAttribs.DatabaseName == null)
+            if (string.IsNullOrEmpty(connectAttribs.DatabaseName))
             {
                 connProp.AddInteger(1, 36);
             }
@@ -521,7 +521,7 @@ namespace App.Security
             string catalog = connProp.GetString(36);
             // The server catalog becomes the current database only if no database name was given
             // locally.
-            if (connectAttribs.DatabaseName == null && catalog != null)
+            if (string.IsNullOrEmpty(connectAttribs.DatabaseName) && catalog != null)
             {
                 session.currentDatabase = catalog;
             }

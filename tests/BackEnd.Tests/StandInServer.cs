@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Starts the stand-in server (stubs/StandInServer) on a free local port against the local
+    /// PostgreSQL that .ci/postgres sets up, and stops it when the tests are done.
+    /// </summary>
+    public sealed class StandInServer : IDisposable
+    {
+        private readonly Process process_;
+        public readonly int Port;
+
+        public StandInServer() : this("") { }
+
+        internal StandInServer(string options)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "BackEnd.slnx")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            string server = Path.Combine(dir, "stubs", "StandInServer", "bin", configuration, "net10.0", "StandInServer.dll");
+            process_ = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" " + Port + " " + options) { RedirectStandardError = true, UseShellExecute = false });
+            process_.ErrorDataReceived += (sender, e) => { };
+            process_.BeginErrorReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", Port)) { return; }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new InvalidOperationException("the stand-in server did not start");
+        }
+
+        public string ConnectionString(string extra = "")
+        {
+            return "host=127.0.0.1;port=" + Port + ";user id=backend;password=backend;" + extra;
+        }
+
+        public void Dispose()
+        {
+            if (!process_.HasExited)
+            {
+                process_.Kill();
+            }
+            process_.WaitForExit();
+            process_.Dispose();
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<StandInServer> { }
+}
