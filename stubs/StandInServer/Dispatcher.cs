@@ -593,6 +593,7 @@ namespace StandInServer
 			case ColumnDescriptorId.kRSRVC_DID_PROVIDERTYPES_NATIVETYPENAME: return column.TypeName;
 			case ColumnDescriptorId.kRSRVC_DID_UNSIGNED: return column.Type.Ssp == SspDataType.kSSP_TYPE_CHAR || column.Type.Ssp == SspDataType.kSSP_TYPE_BINARY ? 1 : 0;
 			case ColumnDescriptorId.kRSRVC_DID_UPDATABLE: return 2;
+			case ColumnDescriptorId.kRSRVC_DID_COLUMNFLAGS: return column.IsKey ? DriverFlags.kRSRVC_DID_COLUMNFLAGS_ISROWID : 0;
 			case ColumnDescriptorId.kRSRVC_DID_ENCODING: return Options.Charset;
 			case ColumnDescriptorId.kRSRVC_DID_PARAMMODE: return 1;
 			default: return 0;

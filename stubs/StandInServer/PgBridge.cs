@@ -75,7 +75,9 @@ namespace StandInServer
 		public string Name, Table = "", Schema = "", Catalog = "", TypeName;
 		public TypeInfo Type;
 		public int Length, Precision, Scale, Nullable = 2;
-		public bool AutoIncrement;
+		public bool AutoIncrement, IsKey;
+		public uint TableOid;
+		public short Attnum;
 	}
 
 	/// <summary>A row count or a materialized cursor.</summary>
@@ -226,7 +228,59 @@ namespace StandInServer
 					running_ = null;
 				}
 			}
+			DescribeTableColumns(cursors);
 			return results;
+		}
+
+		/// <summary>
+		/// Columns taken from a table, in one catalog query: base table and schema, nullability, primary-key membership,
+		/// and the blob/clob/lo domain of an oid column (result rows carry only the domain's base type).
+		/// </summary>
+		private void DescribeTableColumns(List<Result> cursors)
+		{
+			List<uint> tables = new List<uint>();
+			List<short> numbers = new List<short>();
+			cursors.ForEach(r => r.Columns.FindAll(c => c.TableOid != 0).ForEach(c => { tables.Add(c.TableOid); numbers.Add(c.Attnum); }));
+			if (tables.Count == 0)
+			{
+				return;
+			}
+			const string sql = "SELECT a.attrelid, a.attnum, c.relname::text, n.nspname::text, a.attnotnull, "
+				+ "EXISTS (SELECT 1 FROM pg_index i WHERE i.indrelid = a.attrelid AND i.indisprimary AND a.attnum = ANY (i.indkey)), "
+				+ "(SELECT t.typname::text FROM pg_type t WHERE t.oid = a.atttypid AND t.typtype = 'd' AND t.typbasetype = 'oid'::regtype) "
+				+ "FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid JOIN pg_namespace n ON n.oid = c.relnamespace "
+				+ "WHERE (a.attrelid, a.attnum) IN (SELECT * FROM unnest($1::oid[], $2::int2[]))";
+			using (NpgsqlCommand command = new NpgsqlCommand(sql, Connection, transaction_))
+			{
+				command.Parameters.Add(new NpgsqlParameter { Value = tables.ToArray(), NpgsqlDbType = NpgsqlDbType.Array | NpgsqlDbType.Oid });
+				command.Parameters.Add(new NpgsqlParameter { Value = numbers.ToArray(), NpgsqlDbType = NpgsqlDbType.Array | NpgsqlDbType.Smallint });
+				using (NpgsqlDataReader reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						uint table = reader.GetFieldValue<uint>(0);
+						short number = reader.GetInt16(1);
+						string domain = reader.IsDBNull(6) ? null : reader.GetString(6);
+						foreach (Result cursor in cursors)
+						{
+							foreach (ResultColumn column in cursor.Columns.FindAll(c => c.TableOid == table && c.Attnum == number))
+							{
+								column.Table = reader.GetString(2);
+								column.Schema = reader.GetString(3);
+								column.Nullable = reader.GetBoolean(4) ? 0 : 1;
+								column.IsKey = reader.GetBoolean(5);
+								if (domain == "blob" || domain == "clob" || domain == "lo")
+								{
+									column.Type = new TypeInfo(domain == "clob" ? 2005 : 2004, SspDataType.kSSP_TYPE_BINARY, int.MaxValue);
+									column.Type.Lob = domain == "clob" ? LobType.kSSP_LOBTYPE_CLOB : LobType.kSSP_LOBTYPE_BLOB;
+									column.TypeName = domain;
+									column.Length = column.Precision = int.MaxValue;
+								}
+							}
+						}
+					}
+				}
+			}
 		}
 
 		private static bool IsQuery(Npgsql.StatementType type)
@@ -247,14 +301,13 @@ namespace StandInServer
 				described.Catalog = column.BaseCatalogName ?? "";
 				PostgresType type = column.PostgresType;
 				described.TypeName = type != null ? type.Name : column.DataTypeName;
-				PostgresDomainType domain = type as PostgresDomainType;
-				string baseName = domain != null ? domain.BaseType.InternalName : type != null ? type.InternalName : "";
+				string baseName = type != null ? type.InternalName : "";
 				int size = column.ColumnSize ?? -1;
 				described.Type = TypeInfo.For(baseName, size);
-				if (domain != null && (domain.Name == "blob" || domain.Name == "clob" || domain.Name == "lo") && baseName == "oid")
+				if (column.TableOID != 0 && column.ColumnAttributeNumber != null)
 				{
-					described.Type = new TypeInfo(domain.Name == "clob" ? 2005 : 2004, SspDataType.kSSP_TYPE_BINARY, int.MaxValue);
-					described.Type.Lob = domain.Name == "clob" ? LobType.kSSP_LOBTYPE_CLOB : LobType.kSSP_LOBTYPE_BLOB;
+					described.TableOid = column.TableOID;
+					described.Attnum = column.ColumnAttributeNumber.Value;
 				}
 				described.Length = size > 0 ? size : described.Type.Length;
 				described.Precision = column.NumericPrecision ?? described.Length;
@@ -496,7 +549,7 @@ namespace StandInServer
 			case SspDataType.kSSP_TYPE_BINARY: writer.WriteBytes(value as byte[] ?? writer.GetEncoding().realEncoding.GetBytes(Text(value))); break;
 			case SspDataType.kSSP_TYPE_REAL: writer.WriteFloat(Convert.ToSingle(value, inv)); break;
 			case SspDataType.kSSP_TYPE_FLOAT: writer.WriteDouble(Convert.ToDouble(value, inv)); break;
-			case SspDataType.kSSP_TYPE_TIME: writer.WriteTimeSpan(value is TimeSpan ? (TimeSpan)value : value is DateTime ? ((DateTime)value).TimeOfDay : TimeSpan.Parse(Text(value), inv)); break;
+			case SspDataType.kSSP_TYPE_TIME: writer.WriteTimeSpan(value is TimeSpan ? (TimeSpan)value : value is TimeOnly ? ((TimeOnly)value).ToTimeSpan() : value is DateTime ? ((DateTime)value).TimeOfDay : TimeSpan.Parse(Text(value), inv)); break;
 			case SspDataType.kSSP_TYPE_DATE: writer.WriteDate(DateValue(value)); break;
 			case SspDataType.kSSP_TYPE_TIMESTAMP: writer.WriteTimestamp(DateValue(value)); break;
 			case SspDataType.kSSP_TYPE_BCD: writer.WriteDecimal(value is string ? value : Convert.ToDecimal(value, inv)); break;

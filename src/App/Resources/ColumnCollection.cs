@@ -31,6 +31,8 @@ namespace App.Resources
 				int length = IntOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_LENGTH));
 				ServerEncoding encoding = command.Connection.session_.ConnectionContext.ResolveHandle(TextOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_ENCODING)));
 				Column column = CreateColumn(i + 1, type, length, IntOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_SCALE)), encoding);
+				// The schema table holds the precision as Int16; long columns report an int32 length.
+				column.Precision = Math.Min(length, short.MaxValue);
 				column.BaseColumnName = TextOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_NAME));
 				column.ColumnName = TextOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_LABEL));
 				if (string.IsNullOrEmpty(column.ColumnName))
@@ -45,6 +47,13 @@ namespace App.Resources
 				column.AllowDBNull = Flag(d.GetValue(ColumnDescriptorId.kRSRVC_DID_NULLABLE), false);
 				column.IsReadOnly = Flag(d.GetValue(ColumnDescriptorId.kRSRVC_DID_UPDATABLE), true);
 				column.IsAutoIncrement = Flag(d.GetValue(ColumnDescriptorId.kRSRVC_DID_AUTO_UNIQUE_VALUE), false);
+				// COLUMNFLAGS: the server's row id (key) and row version columns.
+				object flags = d.GetValue(ColumnDescriptorId.kRSRVC_DID_COLUMNFLAGS);
+				if (flags != null)
+				{
+					column.IsKeyColumn = (IntOf(flags) & DriverFlags.kRSRVC_DID_COLUMNFLAGS_ISROWID) != 0 ? TriState.TRUE : TriState.FALSE;
+					column.IsRowVersion = (IntOf(flags) & DriverFlags.kRSRVC_DID_COLUMNFLAGS_ISROWVER) != 0 ? TriState.TRUE : TriState.FALSE;
+				}
 				if (column.IsLong == TriState.NULL)
 				{
 					column.IsLong = column.isLong() ? TriState.TRUE : TriState.FALSE;

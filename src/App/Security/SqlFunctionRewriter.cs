@@ -32,7 +32,9 @@ namespace App.Security
 		{
 			Object id = function.GetProcedureName();
 			String desc = (id == null) ? null : id.ToString();
-			return desc + " " + function.getAllParameters();
+			// CallStatement rebuilds "name args" as CALL NAME(args); {?=call} keeps its return marker.
+			String call = new CallStatement(desc + " " + function.getAllParameters(), 0, false).CallText();
+			return (function.GetEscapeType() == 8210) ? "? = " + call : call;
 		}
 
 		internal override String TranslateRequest(DateTimeLiteral dt)

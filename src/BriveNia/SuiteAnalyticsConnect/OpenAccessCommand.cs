@@ -600,6 +600,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			statement.BindParameters(parameters, null, h);
 			ProviderBase provider = statementSession_.ConnectionContext.Ssp();
 			foreach (OpenAccessParameter parameter in parameters) {
+				parameter.SetEncoding(provider.GetParameter(null));
 				if ((parameter.Direction == ParameterDirection.Input || parameter.Direction == ParameterDirection.InputOutput) && parameter.IsVariableLength()) {
 					statement.EnqueueRequest(provider.DescribeColumns(parameter.CreateLongDataAccessor(), statement));
 				}
@@ -661,7 +662,8 @@ namespace BriveNia.SuiteAnalyticsConnect {
 					if (index < 0 || index >= parameters_.Count) {
 						throw ADP.CreateInvalidOperationNamedValue(name);
 					}
-					parameters[i] = parameters_[index];
+					// A name used again gets its own copy, so each marker keeps its own position.
+					parameters[i] = Array.IndexOf(parameters, parameters_[index], 0, i) < 0 ? parameters_[index] : (OpenAccessParameter)((ICloneable)parameters_[index]).Clone();
 					parameters[i].position = i + 1;
 					parsed.SetParameterValue(i, "?");
 				}
