@@ -117,7 +117,8 @@ namespace AbortSpdu {
             targetRow[4] = sourceRow[c_ordinalPosition];
 
             // The cast requires the mode column to hold a boxed int; a DBNull or another boxed
-            // type throws here.
+            // type throws here. COLUMN_TYPE holds the ODBC values (input 1, input/output 2,
+            // output 4, return value 5).
             switch ((int)sourceRow[c_parameterType]) {
             case ((int)global::App.Core.ParameterMode.kRSRVC_DESCRIBE_PARAM_MODE_UNKNOWN):
                 targetRow[5] = "UNKNOWN";
@@ -125,10 +126,10 @@ namespace AbortSpdu {
             case ((int)global::App.Core.ParameterMode.kRSRVC_DESCRIBE_PARAM_MODE_IN):
                 targetRow[5] = "INPUT";
                 break;
-            case ((int)global::App.Core.ParameterMode.kRSRVC_DESCRIBE_PARAM_MODE_OUT):
+            case 4:
                 targetRow[5] = "OUTPUT";
                 break;
-            case ((int)global::App.Core.ParameterMode.kRSRVC_DESCRIBE_PARAM_MODE_INOUT):
+            case 2:
                 targetRow[5] = "INOUT";
                 break;
             // Any mode value that is not one of the four listed is reported as a return value.
@@ -278,12 +279,12 @@ namespace AbortSpdu {
         ///</summary>
         protected override void CopyRow (object[] sourceRow, object[] targetRow, global::ConnectionPooling.QueryCommand command)
         {
-            // The source must supply catalog, schema, name and type in positions 0 to 3, matching
-            // the declared columns.
+            // Catalog, schema and name are in positions 0 to 2 and PROCEDURE_TYPE in 7 of the
+            // ODBC procedures layout.
             targetRow[0] = sourceRow[0];
             targetRow[1] = sourceRow[1];
             targetRow[2] = sourceRow[2];
-            targetRow[3] = sourceRow[3];
+            targetRow[3] = sourceRow[7];
         }
     }
 }
@@ -349,12 +350,11 @@ namespace AbortSpdu {
         ///</summary>
         protected override void CopyKeyRow (object[] sourceRow, object[] targetRow, global::ConnectionPooling.QueryCommand command) {
 
-            // The source order differs from the target: schema is at source position 5, while
-            // table and index name sit at 1 and 2.
+            // ODBC statistics layout: schema and table at 1 and 2, index name at 5.
             targetRow[0] = sourceRow[0];  //catalog
-            targetRow[1] = sourceRow[5];  //table_schem
-            targetRow[2] = sourceRow[1];  //table_name
-            targetRow[3] = sourceRow[2];  //indexname
+            targetRow[1] = sourceRow[1];  //table_schem
+            targetRow[2] = sourceRow[2];  //table_name
+            targetRow[3] = sourceRow[5];  //indexname
             // Every row is reported as not primary, whatever the source holds.
             targetRow[4] = false;   //primary_key
         }
@@ -396,18 +396,18 @@ namespace AbortSpdu {
         protected override void CopyForeignKeyRow (object[] sourceRow, object[] targetRow, global::ConnectionPooling.QueryCommand command) {
 
             // The referencing side (source 4 to 6) becomes catalog, schema and table, and source
-            // 12 is the constraint name.
+            // 11 (FK_NAME) is the constraint name.
             targetRow[0] = sourceRow[4];
             targetRow[1] = sourceRow[5];
             targetRow[2] = sourceRow[6];
-            targetRow[3] = sourceRow[12];
+            targetRow[3] = sourceRow[11];
 
             // The referenced side (source 0 to 2) fills the referenced table columns, and source
-            // 11 is the referenced key name.
+            // 12 (PK_NAME) is the referenced key name.
             targetRow[4] = sourceRow[0];
             targetRow[5] = sourceRow[1];
             targetRow[6] = sourceRow[2];
-            targetRow[7] = sourceRow[11];
+            targetRow[7] = sourceRow[12];
         }
     }
 }

@@ -448,7 +448,7 @@ namespace StandInServer
 				{
 				case SspDataType.kSSP_TYPE_INT32:
 					int number;
-					out_.WriteInt(value is int ? (int)value : int.TryParse(value as string, out number) ? number : 0);
+					out_.WriteInt(value is int ? (int)value : int.TryParse(value as string, out number) ? number : "Y".Equals(value) ? 1 : 0);
 					break;
 				case SspDataType.kSSP_TYPE_CHAR: out_.WriteString(value is string ? (string)value : value.ToString()); break;
 				default: out_.WriteBytes(value as byte[] ?? new byte[0]); break;
@@ -770,7 +770,7 @@ namespace StandInServer
 				}
 			}
 			int markers;
-			string text = PgValues.Markers(sql, out markers);
+			string text = PgValues.Markers(PgValues.Dialect(sql), out markers);
 			List<Param> ordered = new List<Param>(statement.Params);
 			ordered.Sort((a, b) => a.Position.CompareTo(b.Position));
 			List<NpgsqlParameter> bound = new List<NpgsqlParameter>();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using App.Core;
 using Npgsql;
 using Npgsql.PostgresTypes;
@@ -407,6 +408,22 @@ namespace StandInServer
 	/// <summary>SQL text and value conversions between the client's forms and PostgreSQL's.</summary>
 	internal static class PgValues
 	{
+		/// <summary>
+		/// The server dialect the driver's escape translator (SqlFunctionRewriter) writes, in PostgreSQL's: TIME('h.m.s'),
+		/// TIMESTAMP('y-m-d-h.m.s.f') and CURRENT DATE/TIME/TIMESTAMP/SERVER. Quoted text is left as it is.
+		/// </summary>
+		public static string Dialect(string sql)
+		{
+			return Regex.Replace(sql, @"'(?:[^']|'')*'|""(?:[^""]|"""")*""|\b(TIMESTAMP|TIME)\s*\(\s*'(\d+-\d+-\d+)?-?(\d+)\.(\d+)\.(\d+)(\.\d*)?'\s*\)|\bCURRENT\s+(DATE|TIME|TIMESTAMP|SERVER)\b", m =>
+				m.Groups[1].Success ? m.Groups[1].Value.ToUpperInvariant() + " '" + (m.Groups[2].Success ? m.Groups[2].Value + " " : "") + m.Groups[3].Value + ":" + m.Groups[4].Value + ":" + m.Groups[5].Value + m.Groups[6].Value + "'"
+				: m.Groups[7].Success ? Registers[m.Groups[7].Value.ToUpperInvariant()] : m.Value, RegexOptions.IgnoreCase);
+		}
+
+		private static readonly Dictionary<string, string> Registers = new Dictionary<string, string>
+		{
+			{ "DATE", "CURRENT_DATE" }, { "TIME", "LOCALTIME" }, { "TIMESTAMP", "LOCALTIMESTAMP" }, { "SERVER", "current_database()" },
+		};
+
 		/// <summary>Replaces `?` markers (outside literals, quoted names, comments, dollar quotes) with $1..$n.</summary>
 		public static string Markers(string sql, out int count)
 		{

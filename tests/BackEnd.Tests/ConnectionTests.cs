@@ -38,6 +38,19 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void AStatementErrorComesBackAndLeavesTheConnectionOpen()
+        {
+            using (OpenAccessConnection connection = new OpenAccessConnection(server_.ConnectionString()))
+            {
+                connection.Open();
+                OpenAccessException e = Assert.Throws<OpenAccessException>(() => new OpenAccessCommand("select * from cn_missing", connection).ExecuteReader());
+                Assert.Equal("42P01", e.SqlState);
+                Assert.Equal(ConnectionState.Open, connection.State);
+                Assert.Equal(1, new OpenAccessCommand("select 1", connection).ExecuteScalar());
+            }
+        }
+
         private static int ClosedPort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -36,8 +36,8 @@ namespace BackEnd.Tests
             var w = new WireWriter(ServerEncoding.AsciiEncoding);
             w.SetStream(stream);
             w.WriteInt(0);
-            w.WriteCompactInt(2);
-            foreach (var (text, severity) in new[] { ("[42S02]Table not found\n", DiagnosticSeverityLevel.kSSP_DIAG_ERROR), ("Rounded", DiagnosticSeverityLevel.kSSP_DIAG_WARNING) })
+            w.WriteCompactInt(3);
+            foreach (var (text, severity) in new[] { ("[08S01]Link lost\n", DiagnosticSeverityLevel.kSSP_DIAG_ERROR), ("Rounded", DiagnosticSeverityLevel.kSSP_DIAG_WARNING), ("[42S02]Table not found", DiagnosticSeverityLevel.kSSP_DIAG_ERROR) })
             {
                 w.WriteString(text);
                 w.WriteCompactInt(7);
@@ -58,15 +58,20 @@ namespace BackEnd.Tests
             errors.AddError(((DiagnosticRecord)records[0]).toOpenAccessError());
             var fatal = OpenAccessException.FromErrors(errors);
             Assert.True(fatal.HasFatalError());
-            Assert.Equal("42S02", fatal.SqlState);
+            Assert.Equal("08S01", fatal.SqlState);
             Assert.Equal(7, fatal.Number);
-            Assert.Equal("[SuiteAnalyticsConnect Server]Table not found", fatal.Message);
+            Assert.Equal("[SuiteAnalyticsConnect Server]Link lost", fatal.Message);
 
             var warnings = new OpenAccessErrorCollection();
             warnings.AddError(((DiagnosticRecord)records[1]).toOpenAccessWarning());
             var warning = OpenAccessException.FromErrors(warnings);
             Assert.False(warning.HasFatalError());
             Assert.Equal("01000", warning.SqlState);
+
+            // A statement's own error leaves the session usable.
+            var statementErrors = new OpenAccessErrorCollection();
+            statementErrors.AddError(((DiagnosticRecord)records[2]).toOpenAccessError());
+            Assert.False(OpenAccessException.FromErrors(statementErrors).HasFatalError());
         }
 
         [Fact]

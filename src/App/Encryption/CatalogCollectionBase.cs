@@ -165,6 +165,19 @@ namespace App.Encryption
 
 	internal class VsIndexesCollectionBase : CatalogCollectionBase
 	{
+		/// <summary>
+		/// VS.UniqueKeys asks for unique indexes only (ODBC Unique argument SQL_INDEX_UNIQUE = 0).
+		/// </summary>
+		internal override void PrepareQueries()
+		{
+			if (string.Equals(m_collectionName, global::BriveNia.SuiteAnalyticsConnect.OpenAccessMetaDataCollectionNames.VsUniqueKeys, StringComparison.InvariantCultureIgnoreCase))
+			{
+				ResizeRestrictions(4);
+				m_restrictions[3] = "0";
+			}
+			base.PrepareQueries();
+		}
+
 		protected override void CopyRow(object[] sourceRow, object[] targetRow, QueryCommand command)
 		{
 			CopyKeyRow(sourceRow, targetRow, command);

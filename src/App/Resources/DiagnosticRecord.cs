@@ -74,7 +74,7 @@ namespace App.Resources
 			// ParseMessage rewrites message_, so each record should be converted once. A second
 			// call loses the parsed state and adds the prefix again.
 			ParseMessage();
-			return new BriveNia.SuiteAnalyticsConnect.OpenAccessError(errorCode_, message_, sqlState_, BriveNia.SuiteAnalyticsConnect.OpenAccessError.ErrorSeverity.ERROR);
+			return new BriveNia.SuiteAnalyticsConnect.OpenAccessError(errorCode_, message_, sqlState_, BriveNia.SuiteAnalyticsConnect.OpenAccessError.ErrorSeverity.ERROR) { FromServer = true };
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace App.Resources
 		public BriveNia.SuiteAnalyticsConnect.OpenAccessError toOpenAccessWarning()
 		{
 			ParseMessage();
-			return new BriveNia.SuiteAnalyticsConnect.OpenAccessError(errorCode_, message_, sqlState_, BriveNia.SuiteAnalyticsConnect.OpenAccessError.ErrorSeverity.WARNING);
+			return new BriveNia.SuiteAnalyticsConnect.OpenAccessError(errorCode_, message_, sqlState_, BriveNia.SuiteAnalyticsConnect.OpenAccessError.ErrorSeverity.WARNING) { FromServer = true };
 		}
 		/// <summary>
 		/// sets the error message. 

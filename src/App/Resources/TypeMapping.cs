@@ -92,11 +92,12 @@ namespace App.Resources
 		
 		/// <summary>
 		/// Input is trimmed and upper-cased, so " varchar " matches VARCHAR. Null input throws.
-		/// Unboxing fails for an unknown name because the lookup returns null.
+		/// A name not in the table gives Unknown.
 		/// </summary>
 		internal static OpenAccessDbType ParseDbType(string typeName)
 		{
-			return (OpenAccessDbType) SQL2OpenAccessDbType[typeName.Trim().ToUpper()];
+			object dbType = SQL2OpenAccessDbType[typeName.Trim().ToUpper()];
+			return dbType == null ? OpenAccessDbType.Unknown : (OpenAccessDbType) dbType;
 		}
 		
 		internal static OpenAccessType ToAccessType(OpenAccessDbType dbType)

@@ -617,6 +617,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				foreach (OpenAccessParameter parameter in parameters) {
 					if (parameter.Value is Array && !(parameter.Value is byte[]) && !(parameter.Value is char[])) {
 						count = ((Array)parameter.Value).Length;
+						parameter.ResolveMetaType(parameter.Value, 1); // an untyped array value takes its element type
 					}
 				}
 				if (count > 0) {

@@ -21,6 +21,11 @@ namespace BriveNia.SuiteAnalyticsConnect
         private ErrorSeverity severity_;
 
         /// <summary>
+        /// Set for a diagnostic the server reported; the driver's own errors leave it false.
+        /// </summary>
+        internal bool FromServer;
+
+        /// <summary>
         /// An informational message; the text is set afterwards through Message.
         /// </summary>
         internal OpenAccessError() : this(0, null, null, ErrorSeverity.WARNING)

@@ -49,13 +49,15 @@ namespace BriveNia.SuiteAnalyticsConnect
         }
 
         /// <summary>
-        /// True when any error has ERROR severity; warnings alone are not fatal.
+        /// True when an error leaves the session unusable: one the driver raised itself (session,
+        /// transport or protocol failure), or a server error of SQLSTATE class 08 (connection
+        /// exception). A statement's own error and warnings are not fatal.
         /// </summary>
         internal bool HasFatalError()
         {
             foreach (OpenAccessError error in errors_)
             {
-                if (error.Severity == OpenAccessError.ErrorSeverity.ERROR)
+                if (error.Severity == OpenAccessError.ErrorSeverity.ERROR && (!error.FromServer || error.SQLState.StartsWith("08")))
                 {
                     return true;
                 }
