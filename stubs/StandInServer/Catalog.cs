@@ -112,7 +112,8 @@ namespace StandInServer
 			string[] parameter = TypeColumns("p.udt_name", "NULL::text", "p.character_maximum_length", "p.character_octet_length", "p.numeric_precision", "p.numeric_scale", "p.datetime_precision");
 			string[] returned = TypeColumns("r.type_udt_name", "NULL::text", "r.character_maximum_length", "r.character_octet_length", "r.numeric_precision", "r.numeric_scale", "r.datetime_precision");
 			string head = "SELECT r.routine_catalog::varchar(128) AS \"PROCEDURE_CAT\", r.routine_schema::varchar(128) AS \"PROCEDURE_SCHEM\", r.routine_name::varchar(128) AS \"PROCEDURE_NAME\", ";
-			string filter = " AND ($1::text IS NULL OR $1 = r.routine_catalog) AND ($2::text IS NULL OR r.routine_schema LIKE $2) AND ($3::text IS NULL OR r.routine_name LIKE $3)";
+			// DeriveParameters sends an unquoted name upper-cased (CallStatement.LastIdentifier); PostgreSQL keeps it lower-case.
+			string filter = " AND ($1::text IS NULL OR $1 = r.routine_catalog) AND ($2::text IS NULL OR r.routine_schema LIKE $2) AND ($3::text IS NULL OR r.routine_name LIKE $3 OR r.routine_name LIKE lower($3))";
 			return head + "COALESCE(p.parameter_name, '')::varchar(128) AS \"COLUMN_NAME\", (CASE p.parameter_mode WHEN 'IN' THEN 1 WHEN 'INOUT' THEN 2 WHEN 'OUT' THEN 4 ELSE 0 END)::int4 AS \"COLUMN_TYPE\", " +
 				parameter[0] + ", p.data_type::varchar(128) AS \"TYPE_NAME\", " + parameter[1] + ", " + parameter[2] + ", " + parameter[3] + ", " + parameter[4] + ", 1::int4 AS \"NULLABLE\", NULL::varchar(254) AS \"REMARKS\", " +
 				"p.parameter_default::varchar(254) AS \"COLUMN_DEF\", " + parameter[5] + ", " + parameter[6] + ", p.character_octet_length::int4 AS \"CHAR_OCTET_LENGTH\", p.ordinal_position::int4 AS \"ORDINAL_POSITION\", 'YES'::varchar(3) AS \"IS_NULLABLE\" " +

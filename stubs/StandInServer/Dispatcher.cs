@@ -601,24 +601,16 @@ namespace StandInServer
 		}
 
 		/// <summary>
-		/// EXTENDEDDEFINE: i32 numVars, then parameter descriptors (23 bytes each with the empty alias) followed by
-		/// column defines (cint ordinal, cb type, cint length, str "": 13 bytes each); the byte count tells how many of each.
+		/// EXTENDEDDEFINE: i32 numVars, then one descriptor each (cint position, cb sspType, cb sqlType, cb kind,
+		/// cint size, str alias, cint precision, cint scale): kind CURSOR defines a result column's wire type,
+		/// the other kinds describe the statement's parameters.
 		/// </summary>
 		private void ExtendedDefine()
 		{
 			Stmt statement = Statement(in_.ReadReference());
 			int total = in_.ReadInt();
-			long rest = body_.Length - body_.Position;
-			int parameters = (int)((rest - 13L * total) / 10);
-			if (parameters < 0 || parameters > total || rest != 23L * parameters + 13L * (total - parameters))
-			{
-				parameters = statement.Current != null && statement.Current.IsCursor ? 0 : total;
-			}
-			if (parameters > 0)
-			{
-				statement.Params.Clear();
-			}
-			for (int i = 0; i < parameters; i++)
+			bool cleared = false;
+			for (int i = 0; i < total && !AtEnd; i++)
 			{
 				Param param = new Param();
 				param.Position = in_.ReadCompactInt();
@@ -629,14 +621,17 @@ namespace StandInServer
 				in_.ReadString();
 				param.Precision = in_.ReadCompactInt();
 				param.Scale = in_.ReadCompactInt();
+				if (param.Kind == (int)SspBindKind.kSSP_KIND_CURSOR)
+				{
+					statement.Defines[param.Position] = param.Ssp;
+					continue;
+				}
+				if (!cleared)
+				{
+					statement.Params.Clear();
+					cleared = true;
+				}
 				statement.Params.Add(param);
-			}
-			for (int i = parameters; i < total && !AtEnd; i++)
-			{
-				int ordinal = in_.ReadCompactInt();
-				statement.Defines[ordinal] = (SspDataType)in_.ReadByte();
-				in_.ReadCompactInt();
-				in_.ReadString();
 			}
 		}
 
@@ -747,7 +742,7 @@ namespace StandInServer
 		}
 
 		/// <summary>
-		/// Runs the statement: ODBC call escapes become CALL / SELECT, `?` become $n bound in position order (output-only
+		/// Runs the statement: ODBC call escapes and "? = CALL F(...)" become CALL / SELECT, `?` become $n bound in position order (output-only
 		/// parameters as NULL); output values are taken from the first row the call returns. Returns the output parameters.
 		/// </summary>
 		private List<Param> Run(Stmt statement)
@@ -768,6 +763,12 @@ namespace StandInServer
 					inner += inner.EndsWith(")") ? "" : "()";
 					sql = (returnValue ? "SELECT * FROM " : "CALL ") + inner;
 				}
+			}
+			else if (sql.StartsWith("?"))
+			{
+				// "? = CALL F(args)", as the driver writes {? = call f(args)}: the first parameter takes the function's result.
+				returnValue = true;
+				sql = "SELECT * FROM " + sql.Substring(1).TrimStart().TrimStart('=').TrimStart().Substring(4).Trim();
 			}
 			int markers;
 			string text = PgValues.Markers(PgValues.Dialect(sql), out markers);
