@@ -49,6 +49,10 @@ namespace App.Connections
         private Connection.StateChangedHandler csch_;
         private bool isSSLEnabled;
         private bool requestPending_;
+        // Own monitor, not `this`: SspSession holds the session itself for a whole exchange, and a cancel from another thread must still get in.
+        private readonly object stateLock_ = new object();
+        // The cancel's own buffer: it sends and reads on the second channel while the request reads into buffer_.
+        private byte[] cancelBuffer_ = new byte[0x400];
         private byte[] expData_;
         private ByteTransform enc_;
 
@@ -197,7 +201,7 @@ namespace App.Connections
 
         internal override bool IsReady()
         {
-            lock (this)
+            lock (stateLock_)
             {
                 if (!this.requestPending_)
                 {
@@ -241,7 +245,7 @@ namespace App.Connections
             }
             if (current == SessionState.DataTransfer)
             {
-                lock (this)
+                lock (stateLock_)
                 {
                     if (this.haveDataToken_)
                     {
@@ -449,7 +453,7 @@ namespace App.Connections
                 StateTransition rule = protoTable.FindRule(this.state_, this.haveDataToken_, indication, outgoing, this.fuReq_);
                 if (rule != null)
                 {
-                    lock (this)
+                    lock (stateLock_)
                     {
                         this.state_ = rule.newState;
                         this.haveDataToken_ = rule.ownerDataToken;
@@ -465,7 +469,7 @@ namespace App.Connections
         {
             if (this.cancelEnabled_)
             {
-                lock (this)
+                lock (stateLock_)
                 {
                     this.ApplyTransition(indication, outgoing);
                 }
@@ -625,7 +629,7 @@ namespace App.Connections
 
         private void HandleAbort(Stream input, Spdu spdu)
         {
-            lock (this)
+            lock (stateLock_)
             {
                 AbortSpdu2 abort = this.DecodeAbort(input, spdu);
                 this.abortSource_ = AbortSource.REMOTE;
@@ -638,7 +642,7 @@ namespace App.Connections
 
         private void Abort(AbortSource source, AbortReason reason)
         {
-            lock (this)
+            lock (stateLock_)
             {
                 try
                 {
@@ -795,7 +799,8 @@ namespace App.Connections
         private void SendSpdu(RequestMessage message, Spdu spdu, int bodyLength, Connection channel)
         {
             int num;
-            Stream stream = new MemoryStream(this.buffer_);
+            byte[] buffer = channel == this.secondChannel_ ? this.cancelBuffer_ : this.buffer_;
+            Stream stream = new MemoryStream(buffer);
             try
             {
                 num = message.encode(stream);
@@ -817,7 +822,7 @@ namespace App.Connections
             }
             try
             {
-                channel.Send(this.buffer_, 0, (num + num2) + bodyLength);
+                channel.Send(buffer, 0, (num + num2) + bodyLength);
             }
             catch (Exception)
             {
@@ -906,8 +911,9 @@ namespace App.Connections
 
         private MessageHeader ReadHeader(Connection channel)
         {
-            this.ReceiveBytes(this.buffer_, channel, 0, MessageHeader.HEADER_LENGTH);
-            Stream stream = new PooledMemoryStream(this.buffer_, 0, MessageHeader.HEADER_LENGTH, false);
+            byte[] buffer = channel == this.secondChannel_ ? this.cancelBuffer_ : this.buffer_;
+            this.ReceiveBytes(buffer, channel, 0, MessageHeader.HEADER_LENGTH);
+            Stream stream = new PooledMemoryStream(buffer, 0, MessageHeader.HEADER_LENGTH, false);
             return this.CreateMessageReader(stream).getIIOPFormat();
         }
 
