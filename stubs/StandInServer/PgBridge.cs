@@ -604,7 +604,7 @@ namespace StandInServer
 			NpgsqlException npgsql = e as NpgsqlException;
 			if (npgsql != null && npgsql.InnerException is TimeoutException)
 			{
-				return "[HYT00]" + e.Message;
+				return "[HYT00]" + npgsql.InnerException.Message;
 			}
 			return "[HY000]" + e.Message;
 		}
