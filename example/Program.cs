@@ -45,7 +45,7 @@ class Program
                 }
             }
 
-            foreach (DataRow row in connection.GetSchema("Tables").Rows)
+            foreach (DataRow row in connection.GetSchema("Tables", new string[] { null, "public" }).Rows)
             {
                 Console.WriteLine("table {0}", row["TABLE_NAME"]);
             }
