@@ -1,6 +1,5 @@
 namespace ConnectionPooling
 {
-	using System;
 	using System.Data;
 	using System.Data.Common;
 	using System.IO;
@@ -34,14 +33,8 @@ namespace ConnectionPooling
 
 		internal override DataTable GetSchema(string collectionName, string[] restrictions, DbConnection connection, SessionBase session)
 		{
-			DataTable source = null;
-			foreach (DataTable table in m_metaData.Tables)
-			{
-				if (string.Equals(table.TableName, collectionName, StringComparison.InvariantCultureIgnoreCase))
-				{
-					source = table;
-				}
-			}
+			// The name is matched ignoring case; an unknown name gives null.
+			DataTable source = m_metaData.Tables[collectionName];
 			if (source == null)
 			{
 				return ReadCollection(collectionName, restrictions, connection, session);

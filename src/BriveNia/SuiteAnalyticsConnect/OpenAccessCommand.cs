@@ -301,7 +301,6 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		#region Internal members used by the reader, the columns, the builder and the schema collections
 
-		/// <summary>Runs the command text for a GetSchema collection.</summary>
 		/// <summary>
 		/// Reads a metadata collection: the catalog request for the collection, with the
 		/// restrictions as its parameters (null for none).
