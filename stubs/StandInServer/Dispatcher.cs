@@ -748,27 +748,18 @@ namespace StandInServer
 		private List<Param> Run(Stmt statement)
 		{
 			string sql = statement.Sql.Trim();
-			bool returnValue = false;
-			if (sql.StartsWith("{") && sql.EndsWith("}"))
+			// An ODBC call escape left in the text ({call p(..)}, {? = call f(..)}), or "? = CALL F(..)" as the driver
+			// writes a return value: the first parameter then takes the function's result.
+			string call = sql.StartsWith("{") && sql.EndsWith("}") ? sql.Substring(1, sql.Length - 2).Trim() : sql;
+			bool returnValue = call.StartsWith("?");
+			if (returnValue)
 			{
-				string inner = sql.Substring(1, sql.Length - 2).Trim();
-				if (inner.StartsWith("?"))
-				{
-					returnValue = true;
-					inner = inner.Substring(1).TrimStart().TrimStart('=').TrimStart();
-				}
-				if (inner.StartsWith("call", StringComparison.OrdinalIgnoreCase))
-				{
-					inner = inner.Substring(4).Trim();
-					inner += inner.EndsWith(")") ? "" : "()";
-					sql = (returnValue ? "SELECT * FROM " : "CALL ") + inner;
-				}
+				call = call.Substring(1).TrimStart().TrimStart('=').TrimStart();
 			}
-			else if (sql.StartsWith("?"))
+			if ((returnValue || call != sql) && call.StartsWith("call", StringComparison.OrdinalIgnoreCase))
 			{
-				// "? = CALL F(args)", as the driver writes {? = call f(args)}: the first parameter takes the function's result.
-				returnValue = true;
-				sql = "SELECT * FROM " + sql.Substring(1).TrimStart().TrimStart('=').TrimStart().Substring(4).Trim();
+				call = call.Substring(4).Trim();
+				sql = (returnValue ? "SELECT * FROM " : "CALL ") + call + (call.EndsWith(")") ? "" : "()");
 			}
 			int markers;
 			string text = PgValues.Markers(PgValues.Dialect(sql), out markers);
