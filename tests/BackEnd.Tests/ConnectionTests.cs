@@ -134,6 +134,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void LoadBalancingMovesOnFromAFailedServer()
+        {
+            string alternates = "\"host=127.0.0.1;port=" + ClosedPort() + ", host=127.0.0.1;port=" + server_.Port + "\"";
+            string connectionString = "host=127.0.0.1;port=" + ClosedPort() + ";user id=backend;password=backend;pooling=false;load balancing=true;alternate servers=" + alternates;
+            for (int i = 0; i < 8; i++)
+            {
+                using (OpenAccessConnection connection = new OpenAccessConnection(connectionString))
+                {
+                    connection.Open();
+                    Assert.Equal(server_.Port, connection.Port);
+                }
+            }
+        }
+
+        [Fact]
         public void RetriesUntilTheServerComesUp()
         {
             int port = ClosedPort();

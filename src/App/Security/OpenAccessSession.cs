@@ -354,7 +354,9 @@ namespace App.Security {
 					if( ((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).LoadBalancing ) {
 						// If the least-used server has changed since this pass began, the loop
 						// goes round again and tries it.
-						if ((IsOwnerAlive() != descriptor)) {
+						ServerDescriptor leastUsed = IsOwnerAlive();
+						if ((leastUsed != descriptor)) {
+							descriptor = leastUsed;
 							continue;
 						}
 						break;
