@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using BriveNia.SuiteAnalyticsConnect;
 using Xunit;
 
@@ -108,6 +109,40 @@ namespace BackEnd.Tests
                     Assert.Equal(new[] { "1|a", "2|", "3|c" }, Rows(command));
                 }
                 Run(connection, "DROP TABLE pm_array");
+            }
+        }
+
+        [Fact]
+        public void ArrayBoundInsertRunsWithTracingOn()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "pm_trace_" + Guid.NewGuid().ToString("N") + ".txt");
+            try
+            {
+                using (OpenAccessConnection connection = server_.TracedConnection(file))
+                {
+                    connection.Open();
+                    Run(connection, "DROP TABLE IF EXISTS pm_trace");
+                    Run(connection, "CREATE TABLE pm_trace (n int, s varchar(10))");
+                    using (OpenAccessCommand command = new OpenAccessCommand("INSERT INTO pm_trace VALUES (?, ?)", connection))
+                    {
+                        command.Parameters.AddWithValue("k", new int[] { 1, 2, 3 });
+                        command.Parameters.AddWithValue("s", new string[] { "a", "b", "c" });
+                        Assert.Equal(3, command.ExecuteNonQuery());
+                    }
+                    using (OpenAccessCommand command = new OpenAccessCommand("SELECT n, s FROM pm_trace ORDER BY n", connection))
+                    {
+                        Assert.Equal(new[] { "1|a", "2|b", "3|c" }, Rows(command));
+                    }
+                    Run(connection, "DROP TABLE pm_trace");
+                }
+                string text = StandInServer.ReadTrace(file);
+                Assert.Contains("CommandText:      INSERT INTO pm_trace VALUES (?, ?)", text);
+                Assert.Contains("Par #1: k, Input, Int32", text);
+            }
+            finally
+            {
+                OpenAccessTrace.EnableTrace = 0;
+                File.Delete(file);
             }
         }
 

@@ -207,24 +207,12 @@ namespace BackEnd.Tests
 			string file = Path.Combine(Path.GetTempPath(), "gs_trace_" + Guid.NewGuid().ToString("N") + ".txt");
 			try
 			{
-				OpenAccessConnection connection;
-				lock (global::ConnectionPooling.TraceLog.TraceLock)
-				{
-					// The trace level is process-wide and fixed by the first connection string: undo that,
-					// holding the trace lock so that other threads wait until the new level and file are set.
-					global::ConnectionPooling.TraceLog.EnableTrace = -1;
-					connection = new OpenAccessConnection(server_.ConnectionString("enable trace=1;trace file=" + file + ";"));
-				}
-				using (connection)
+				using (OpenAccessConnection connection = server_.TracedConnection(file))
 				{
 					connection.Open();
 					connection.GetSchema("Tables", new[] { null, null, "gs_none" });
 				}
-				string text;
-				using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-				{
-					text = reader.ReadToEnd();
-				}
+				string text = StandInServer.ReadTrace(file);
 				Assert.Contains("Connection::Open ENTER", text);
 				Assert.Contains("Connection::GetSchema ENTER", text);
 				Assert.Contains("<NULL>,<NULL>,\"gs_none\"", text);

@@ -54,6 +54,27 @@ namespace BackEnd.Tests
             return "host=127.0.0.1;port=" + Port + ";user id=backend;password=backend;" + extra;
         }
 
+        /// <summary>
+        /// The trace level is process-wide and fixed by the first connection string: this undoes that,
+        /// holding the trace lock so that other threads wait until the new level and file are set.
+        /// </summary>
+        public BriveNia.SuiteAnalyticsConnect.OpenAccessConnection TracedConnection(string file)
+        {
+            lock (global::ConnectionPooling.TraceLog.TraceLock)
+            {
+                global::ConnectionPooling.TraceLog.EnableTrace = -1;
+                return new BriveNia.SuiteAnalyticsConnect.OpenAccessConnection(ConnectionString("enable trace=1;trace file=" + file + ";"));
+            }
+        }
+
+        public static string ReadTrace(string file)
+        {
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
         public void Dispose()
         {
             if (!process_.HasExited)

@@ -161,6 +161,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			int methId = 0;
 			if (TraceLog.EnableTrace > 0) {
 				methId = TraceLog.TraceEnter("Command::ExecuteReader", this, behavior);
+				ResolveArrayTypes(parameters_); // the trace reads each DbType, which an array value must not set
 				TraceLog.TraceCommand(this);
 			}
 			OpenAccessDataReader reader = null;
@@ -182,6 +183,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			int methId = 0;
 			if (TraceLog.EnableTrace > 0) {
 				methId = TraceLog.TraceEnter("Command::ExecuteNonQuery", this);
+				ResolveArrayTypes(parameters_); // the trace reads each DbType, which an array value must not set
 				TraceLog.TraceCommand(this);
 			}
 			int result = -1;
@@ -204,6 +206,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			int methId = 0;
 			if (TraceLog.EnableTrace > 0) {
 				methId = TraceLog.TraceEnter("Command::ExecuteScalar", this);
+				ResolveArrayTypes(parameters_); // the trace reads each DbType, which an array value must not set
 				TraceLog.TraceCommand(this);
 			}
 			object result = null;
@@ -613,18 +616,27 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		private static int GetArrayBindCount(OpenAccessParameter[] parameters) {
 			int count = 0;
 			if (parameters != null) {
-				foreach (OpenAccessParameter parameter in parameters) {
-					if (parameter.Value is Array && !(parameter.Value is byte[]) && !(parameter.Value is char[])) {
-						count = ((Array)parameter.Value).Length;
-						parameter.ResolveMetaType(parameter.Value, 1); // an untyped array value takes its element type
-					}
-				}
+				count = ResolveArrayTypes(parameters);
 				if (count > 0) {
 					foreach (OpenAccessParameter parameter in parameters) {
 						if (parameter.Direction != ParameterDirection.Input) {
 							throw App.Security.ExceptionFactory.CreateInvalidOperationDefault();
 						}
 					}
+				}
+			}
+			return count;
+		}
+
+		/// <summary>
+		/// An untyped array value takes its element type; returns the length of the last array.
+		/// </summary>
+		private static int ResolveArrayTypes(System.Collections.IEnumerable parameters) {
+			int count = 0;
+			foreach (OpenAccessParameter parameter in parameters) {
+				if (parameter.Value is Array && !(parameter.Value is byte[]) && !(parameter.Value is char[])) {
+					count = ((Array)parameter.Value).Length;
+					parameter.ResolveMetaType(parameter.Value, 1);
 				}
 			}
 			return count;
