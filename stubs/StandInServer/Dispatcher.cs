@@ -742,8 +742,8 @@ namespace StandInServer
 		}
 
 		/// <summary>
-		/// Runs the statement: ODBC call escapes and "? = CALL F(...)" become CALL / SELECT, `?` become $n bound in position order (output-only
-		/// parameters as NULL); output values are taken from the first row the call returns. Returns the output parameters.
+		/// Runs the statement: ODBC call escapes and "? = CALL F(...)" become CALL / SELECT, `?` become $n bound in position order to the values
+		/// the client sent (output-only parameters as NULL; PostgreSQL reports a marker left without one); output values are taken from the first row the call returns. Returns the output parameters.
 		/// </summary>
 		private List<Param> Run(Stmt statement)
 		{
@@ -762,7 +762,7 @@ namespace StandInServer
 				sql = (returnValue ? "SELECT * FROM " : "CALL ") + call + (call.EndsWith(")") ? "" : "()");
 			}
 			int markers;
-			string text = PgValues.Markers(PgValues.Dialect(sql), out markers);
+			string text = PgValues.Dialect(PgValues.Markers(sql, out markers));
 			List<Param> ordered = new List<Param>(statement.Params);
 			ordered.Sort((a, b) => a.Position.CompareTo(b.Position));
 			List<NpgsqlParameter> bound = new List<NpgsqlParameter>();
@@ -776,10 +776,6 @@ namespace StandInServer
 					value = param.Ssp == SspDataType.kSSP_TYPE_CHAR ? (object)encoding_.realEncoding.GetString(data.ToArray()) : data.ToArray();
 				}
 				bound.Add(PgValues.Parameter(value, param.SqlType));
-			}
-			while (bound.Count < markers)
-			{
-				bound.Add(PgValues.Parameter(null, 0));
 			}
 			statement.Results = statement.Owner.Execute(text, bound, statement.Timeout, statement.MaxRows);
 			statement.Index = 0;

@@ -410,19 +410,181 @@ namespace StandInServer
 	{
 		/// <summary>
 		/// The server dialect the driver's escape translator (SqlFunctionRewriter) writes, in PostgreSQL's: TIME('h.m.s'),
-		/// TIMESTAMP('y-m-d-h.m.s.f') and CURRENT DATE/TIME/TIMESTAMP/SERVER. Quoted text is left as it is.
+		/// TIMESTAMP('y-m-d-h.m.s.f'), CURRENT DATE/TIME/TIMESTAMP/SERVER, then the scalar functions in Scalars and the
+		/// CAST types in Types. Quoted text is left as it is. It runs after Markers, so an argument may be repeated.
 		/// </summary>
 		public static string Dialect(string sql)
 		{
-			return Regex.Replace(sql, @"'(?:[^']|'')*'|""(?:[^""]|"""")*""|\b(TIMESTAMP|TIME)\s*\(\s*'(\d+-\d+-\d+)?-?(\d+)\.(\d+)\.(\d+)(\.\d*)?'\s*\)|\bCURRENT\s+(DATE|TIME|TIMESTAMP|SERVER)\b", m =>
+			return ScalarFunctions(Regex.Replace(sql, @"'(?:[^']|'')*'|""(?:[^""]|"""")*""|\b(TIMESTAMP|TIME)\s*\(\s*'(\d+-\d+-\d+)?-?(\d+)\.(\d+)\.(\d+)(\.\d*)?'\s*\)|\bCURRENT\s+(DATE|TIME|TIMESTAMP|SERVER)\b", m =>
 				m.Groups[1].Success ? m.Groups[1].Value.ToUpperInvariant() + " '" + (m.Groups[2].Success ? m.Groups[2].Value + " " : "") + m.Groups[3].Value + ":" + m.Groups[4].Value + ":" + m.Groups[5].Value + m.Groups[6].Value + "'"
-				: m.Groups[7].Success ? Registers[m.Groups[7].Value.ToUpperInvariant()] : m.Value, RegexOptions.IgnoreCase);
+				: m.Groups[7].Success ? Registers[m.Groups[7].Value.ToUpperInvariant()] : m.Value, RegexOptions.IgnoreCase));
 		}
 
 		private static readonly Dictionary<string, string> Registers = new Dictionary<string, string>
 		{
 			{ "DATE", "CURRENT_DATE" }, { "TIME", "LOCALTIME" }, { "TIMESTAMP", "LOCALTIMESTAMP" }, { "SERVER", "current_database()" },
 		};
+
+		/// <summary>
+		/// The ODBC scalar functions that the translator passes on as written, and the POSSTR it writes for POSITION, by name and
+		/// argument count, with their ODBC meaning: date parts as integers, DAYOFWEEK 1 for Sunday, WEEK counted from Sunday with
+		/// 1 January in week 1, LOCATE a 1-based position or 0.
+		/// </summary>
+		private static readonly Dictionary<string, Func<string[], string>> Scalars = new Dictionary<string, Func<string[], string>>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "DAYOFMONTH/1", a => DatePart("day", a[0]) },
+			{ "DAYOFWEEK/1", a => "(" + DatePart("dow", a[0]) + " + 1)" },
+			{ "DAYOFYEAR/1", a => DatePart("doy", a[0]) },
+			{ "MONTH/1", a => DatePart("month", a[0]) },
+			{ "QUARTER/1", a => DatePart("quarter", a[0]) },
+			{ "YEAR/1", a => DatePart("year", a[0]) },
+			{ "WEEK/1", a => "((" + DatePart("doy", a[0]) + " + extract(dow from date_trunc('year', (" + a[0] + ")::date))::int - 1) / 7 + 1)" },
+			{ "HOUR/1", a => "extract(hour from (" + a[0] + ")::time)::int" },
+			{ "MINUTE/1", a => "extract(minute from (" + a[0] + ")::time)::int" },
+			{ "SECOND/1", a => "floor(extract(second from (" + a[0] + ")::time))::int" },
+			{ "IFNULL/2", a => "coalesce(" + a[0] + ", " + a[1] + ")" },
+			{ "INSERT/4", a => "overlay(" + a[0] + " placing " + a[3] + " from " + a[1] + " for " + a[2] + ")" },
+			{ "LCASE/1", a => "lower(" + a[0] + ")" },
+			{ "UCASE/1", a => "upper(" + a[0] + ")" },
+			{ "LOCATE/2", a => "strpos(" + a[1] + ", " + a[0] + ")" },
+			{ "LOCATE/3", a => "(CASE WHEN strpos(substr(" + a[1] + ", " + a[2] + "), " + a[0] + ") > 0 THEN strpos(substr(" + a[1] + ", " + a[2] + "), " + a[0] + ") + " + a[2] + " - 1 ELSE 0 END)" },
+			{ "POSSTR/2", a => "strpos((" + a[0] + ")::text, (" + a[1] + ")::text)" },
+			{ "RAND/0", a => "random()" },
+			{ "RAND/1", a => "(SELECT random() FROM setseed((" + a[0] + ") / 2147483648.0))" },
+			{ "SPACE/1", a => "repeat(' ', " + a[0] + ")" },
+			{ "TRUNCATE/2", a => "trunc((" + a[0] + ")::numeric, " + a[1] + ")" },
+			{ "TIMESTAMPADD/3", a => Interval(a[0]) < 0 ? "(" + a[2] + " + (" + a[1] + ") * interval '" + -Interval(a[0]) + " month')" : "(" + a[2] + " + (" + a[1] + ") * interval '1 second' * " + Interval(a[0]) + ")" },
+			{ "TIMESTAMPDIFF/3", a => Interval(a[0]) < 0
+				? "trunc((extract(year from age((" + a[2] + ")::timestamp, (" + a[1] + ")::timestamp)) * 12 + extract(month from age((" + a[2] + ")::timestamp, (" + a[1] + ")::timestamp))) / " + -Interval(a[0]) + ")::int"
+				: "trunc(extract(epoch from (" + a[2] + ")::timestamp - (" + a[1] + ")::timestamp) / " + Interval(a[0]) + ")::int" },
+		};
+
+		private static string DatePart(string field, string value)
+		{
+			return "extract(" + field + " from (" + value + ")::date)::int";
+		}
+
+		/// <summary>A TIMESTAMPADD/TIMESTAMPDIFF interval (SQL_TSI_*) in seconds, or in months where negative.</summary>
+		private static decimal Interval(string name)
+		{
+			switch (name.Trim().ToUpperInvariant())
+			{
+			case "SQL_TSI_FRAC_SECOND": return 0.000000001m;
+			case "SQL_TSI_SECOND": return 1;
+			case "SQL_TSI_MINUTE": return 60;
+			case "SQL_TSI_HOUR": return 3600;
+			case "SQL_TSI_DAY": return 86400;
+			case "SQL_TSI_WEEK": return 604800;
+			case "SQL_TSI_MONTH": return -1;
+			case "SQL_TSI_QUARTER": return -3;
+			case "SQL_TSI_YEAR": return -12;
+			default: throw new NotSupportedException("interval " + name.Trim() + " is not supported by the stand-in server");
+			}
+		}
+
+		/// <summary>The SQL_* type names that CONVERT is written with (CAST(x AS SQL_VARCHAR)), as PostgreSQL types.</summary>
+		private static readonly Dictionary<string, string> Types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "SQL_BIGINT", "bigint" }, { "SQL_BINARY", "bytea" }, { "SQL_BIT", "boolean" }, { "SQL_CHAR", "varchar" }, { "SQL_DATE", "date" },
+			{ "SQL_DECIMAL", "numeric" }, { "SQL_DOUBLE", "double precision" }, { "SQL_FLOAT", "double precision" }, { "SQL_GUID", "uuid" },
+			{ "SQL_INTEGER", "integer" }, { "SQL_LONGVARBINARY", "bytea" }, { "SQL_LONGVARCHAR", "text" }, { "SQL_NUMERIC", "numeric" },
+			{ "SQL_REAL", "real" }, { "SQL_SMALLINT", "smallint" }, { "SQL_TIME", "time" }, { "SQL_TIMESTAMP", "timestamp" },
+			{ "SQL_TINYINT", "smallint" }, { "SQL_TYPE_DATE", "date" }, { "SQL_TYPE_TIME", "time" }, { "SQL_TYPE_TIMESTAMP", "timestamp" },
+			{ "SQL_VARBINARY", "bytea" }, { "SQL_VARCHAR", "varchar" }, { "SQL_WCHAR", "varchar" }, { "SQL_WLONGVARCHAR", "text" }, { "SQL_WVARCHAR", "varchar" },
+		};
+
+		/// <summary>Rewrites each call in Scalars (its arguments first) and each type in Types that follows AS, outside quoted text.</summary>
+		private static string ScalarFunctions(string sql)
+		{
+			StringBuilder text = new StringBuilder(sql.Length + 16);
+			int i = 0;
+			while (i < sql.Length)
+			{
+				char c = sql[i];
+				int end = i + 1;
+				if (c == '\'' || c == '"')
+				{
+					end = QuoteEnd(sql, i);
+				}
+				else if ((char.IsLetter(c) || c == '_') && (i == 0 || !(char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] == '_' || sql[i - 1] == '.' || sql[i - 1] == '$')))
+				{
+					while (end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_'))
+					{
+						end++;
+					}
+					string word = sql.Substring(i, end - i);
+					int close;
+					List<string> arguments = Arguments(sql, end, out close);
+					Func<string[], string> rewrite;
+					string type;
+					if (arguments != null && Scalars.TryGetValue(word + "/" + arguments.Count, out rewrite))
+					{
+						text.Append(rewrite(arguments.ConvertAll(ScalarFunctions).ToArray()));
+						i = close + 1;
+						continue;
+					}
+					if (Types.TryGetValue(word, out type) && Regex.IsMatch(text.ToString(), @"\bAS\s+$", RegexOptions.IgnoreCase))
+					{
+						text.Append(type);
+						i = end;
+						continue;
+					}
+				}
+				text.Append(sql, i, end - i);
+				i = end;
+			}
+			return text.ToString();
+		}
+
+		/// <summary>The comma-separated arguments of a parenthesised list at or after start (past white space), null where none.</summary>
+		private static List<string> Arguments(string sql, int start, out int close)
+		{
+			close = start;
+			while (close < sql.Length && char.IsWhiteSpace(sql[close]))
+			{
+				close++;
+			}
+			if (close >= sql.Length || sql[close] != '(')
+			{
+				return null;
+			}
+			List<string> arguments = new List<string>();
+			int from = ++close;
+			for (int depth = 0; close < sql.Length; close++)
+			{
+				char c = sql[close];
+				if (c == '\'' || c == '"')
+				{
+					close = QuoteEnd(sql, close) - 1;
+				}
+				else if (c == '(')
+				{
+					depth++;
+				}
+				else if (c == ')' && depth-- == 0 || c == ',' && depth == 0)
+				{
+					arguments.Add(sql.Substring(from, close - from));
+					from = close + 1;
+					if (c == ')')
+					{
+						return arguments.Count == 1 && arguments[0].Trim().Length == 0 ? new List<string>() : arguments;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The index just past the quoted text ('..' or "..", doubled quotes inside) that starts at i.</summary>
+		private static int QuoteEnd(string sql, int i)
+		{
+			char c = sql[i];
+			int end = sql.IndexOf(c, i + 1);
+			while (end >= 0 && end + 1 < sql.Length && sql[end + 1] == c)
+			{
+				end = sql.IndexOf(c, end + 2);
+			}
+			return end < 0 ? sql.Length : end + 1;
+		}
 
 		/// <summary>Replaces `?` markers (outside literals, quoted names, comments, dollar quotes) with $1..$n.</summary>
 		public static string Markers(string sql, out int count)
@@ -436,12 +598,7 @@ namespace StandInServer
 				int end = i + 1;
 				if (c == '\'' || c == '"')
 				{
-					end = sql.IndexOf(c, i + 1);
-					while (end >= 0 && end + 1 < sql.Length && sql[end + 1] == c)
-					{
-						end = sql.IndexOf(c, end + 2);
-					}
-					end = end < 0 ? sql.Length : end + 1;
+					end = QuoteEnd(sql, i);
 				}
 				else if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
 				{

@@ -170,12 +170,22 @@ namespace BackEnd.Tests
                 {
                     Assert.Equal(new[] { "ef|A|3" }, Rows(command));
                 }
+                using (OpenAccessCommand command = new OpenAccessCommand("SELECT {fn UCASE(s)}, {fn LCASE(s)}, {fn IFNULL(NULL, s)}, {fn INSERT(s, 2, 1, 'XY')}, {fn LOCATE('f', s, ?)}, {fn LOCATE('e', s, 3)}, " +
+                    "{fn POSITION('e', 'x', s)}, {fn SPACE(2)}, {fn CONVERT(n, SQL_VARCHAR)}, {fn DAYNAME(d)}, {fn MONTHNAME(d)}, {fn DAYOFMONTH(d)}, {fn DAYOFWEEK(d)}, {fn DAYOFYEAR(d)}, " +
+                    "{fn MONTH(d)}, {fn QUARTER(d)}, {fn WEEK({d '2024-03-03'})}, {fn YEAR(d)}, {fn HOUR(t)}, {fn MINUTE(t)}, {fn SECOND(t)}, {fn CONVERT({fn TIMESTAMPADD(SQL_TSI_MONTH, 1, t)}, SQL_VARCHAR)}, " +
+                    "{fn TIMESTAMPDIFF(SQL_TSI_DAY, t, {ts '2024-03-06 12:00:00'})}, {fn TRUNCATE(2.789, 2)}, {fn RAND()} < 1 FROM pm_esc_a WHERE n = 2", connection))
+                {
+                    command.Parameters.AddWithValue("start", 2);
+                    Assert.Equal(new[] { "DEF|def|Def|DXYf|3|0|2|  |2|Monday|March|4|2|64|3|1|10|2024|12|30|0|2024-04-04 12:30:00|1|2.78|True" }, Rows(command));
+                }
                 using (OpenAccessCommand command = new OpenAccessCommand("SELECT a.n, b.x FROM {oj pm_esc_a a LEFT OUTER JOIN pm_esc_b b ON a.n = b.n} ORDER BY a.n", connection))
                 {
                     Assert.Equal(new[] { "1|", "2|x" }, Rows(command));
                 }
                 Run(connection, "DROP TABLE pm_esc_b");
                 Run(connection, "DROP TABLE pm_esc_a");
+                // A marker left without a value is PostgreSQL's error, not a NULL.
+                Assert.Throws<OpenAccessException>(() => Rows(new OpenAccessCommand("SELECT 1 WHERE 1 = ?", connection)));
             }
         }
     }
