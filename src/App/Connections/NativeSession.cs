@@ -151,8 +151,11 @@ namespace App.Connections {
                 if (data != null) {
                     this.connected_ = true;
                     return new PooledMemoryStream(data, 0, data.Length, false);
-                } else
+                } else {
+                    DestroySession(this.handle_);
+                    this.handle_ = System.IntPtr.Zero;
                     throw OpenAccessException.FromCode(ErrorCode.SESSION_NETWORK);
+                }
             } finally {
                 // The flag is cleared even when connecting throws.
                 this.connecting_ = false;
