@@ -226,6 +226,7 @@ namespace App.Connections
             }
             catch (Exception ex)
             {
+                Dispose();
                 lock (exLock_)
                 {
                     ex_ = ex;
