@@ -27,7 +27,7 @@ namespace App.Core
 
 		public static decimal toDecimal(byte[] bcd_)
 		{
-			return decimal.Parse(toString(bcd_));
+			return decimal.Parse(toString(bcd_), LocaleSettings.culture);
 		}
 
 		/// <summary>Packs "-123.45" style text ('.' or ',' separator) into the layout toString reads.</summary>
