@@ -103,7 +103,7 @@ namespace App.Core
 			{
 				// Count is checked before adding, so the pool can reach 5 buffers. Larger buffers
 				// are dropped for the garbage collector to reclaim.
-				if (Pool.Count <= 4 && buffer.Length <= 32000)
+				if (Pool.Count <= 4 && buffer.Length == 32000)
 				{
 					byte[] pooled = buffer;
 					Pool.Add(pooled);
