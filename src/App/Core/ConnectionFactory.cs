@@ -44,7 +44,7 @@ namespace App.Core
                                     ConnectionSettings options)
         {
             return MakeEndPoint(network,
-                                address.Address.ToString(),
+                                address.ToString(),
                                 port,
                                 props,
                                 options);
