@@ -134,8 +134,12 @@ namespace App.Core
 				int _inputStrLen = (int)reader.ReadInt32(); // we get back the length of the string plus the null byte (\0)
 				
 				// The bytes read include the terminator byte, since the length on the wire counts
-				// it.
+				// it; the terminator is then dropped from the native bytes.
 				inputString_ = readBytes(reader, _inputStrLen);
+				if (inputString_.Length > 0)
+				{
+					Array.Resize(ref inputString_, inputString_.Length - 1);
+				}
 			}
 			catch (System.IO.IOException e)
 			{

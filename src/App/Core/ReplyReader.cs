@@ -76,7 +76,7 @@ namespace App.Core
 				throw OpenAccessException.FromCodeWithInner(ErrorCode.IIOP_IOEXCEPTION, e);
 			}
 
-			// The string is decoded as ASCII and keeps any terminator byte read from the wire.
+			// The string is decoded as ASCII, without the terminator byte read from the wire.
 			String exceptionString = new System.Text.ASCIIEncoding().GetString(string_buffer.getNativeString());
 
 			iiopReply_ = new SystemExceptionReply(msg, vmcid, vendorException, completionStatus, exceptionString);
