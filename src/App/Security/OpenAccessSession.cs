@@ -523,6 +523,7 @@ namespace App.Security {
 				if ((this.GetOwningConnection().TryRecover(x)) ) {
 					try {
                         ret = new OpenAccessTransaction(connection, level);
+						this.SetDoomed(false);
 					} catch (OpenAccessException x1) {
 						this.GetOwningConnection().HandleException(x1);
 						throw;
