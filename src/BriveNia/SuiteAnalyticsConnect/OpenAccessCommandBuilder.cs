@@ -260,7 +260,11 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		}
 
 		private void HandleRowUpdating(Object sender, OpenAccessRowUpdatingEventArgs e) {
+			bool generated = (e.StatementType == StatementType.Insert) && (null == e.Command);
 			RowUpdatingHandler(e);
+			if (generated) {
+				insertCommand = e.Command as OpenAccessCommand;
+			}
 		}
 
 		private void HandleRowUpdated(Object sender, OpenAccessRowUpdatedEventArgs e) {
