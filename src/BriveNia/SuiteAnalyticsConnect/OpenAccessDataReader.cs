@@ -1298,15 +1298,15 @@ namespace BriveNia.SuiteAnalyticsConnect
                 // A count of -1 means the result set had no count. The total stays at -1 until the
                 // first real count comes in, and then counts are added up. For example, result
                 // sets with -1, 3 and 4 give a total of 7.
+                // The current result set's count was already taken, so the move comes first and
+                // the count of the result set moved to is added.
+                command.MoveToNextResult();
+
                 if (command.RowsAffected != -1) {
                     if (this.rowsAffected_ == -1)
                         this.rowsAffected_ = 0;
                     this.rowsAffected_ += command.RowsAffected;
                 }
-
-                // The current result set's affected-row count is added before the move, because
-                // after the move the command reports the next result set's count.
-                command.MoveToNextResult();
 
                 SetColumnInformation();
 
@@ -1360,10 +1360,10 @@ namespace BriveNia.SuiteAnalyticsConnect
         private void ValidateDataReaderState()
         {
             // When the connection's close count has moved on since this reader was made, the
-            // connection has been closed and opened again under it. That stale connection is
-            // closed here, and the state checks below reject the call.
+            // connection has been closed and opened again under it. The call is rejected here,
+            // and the reopened connection is left as it is.
             if (connection != null && connectionCloseCount != connection.CloseCount)
-                connection.Close();
+                throw ExceptionFactory.CreateInvalidOperation();
 
             // IsClosed is checked first, so a closed reader throws the plain invalid-operation
             // error. A connection that is there but not open throws the default one.
