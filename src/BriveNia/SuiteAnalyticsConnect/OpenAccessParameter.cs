@@ -1277,6 +1277,10 @@ namespace BriveNia.SuiteAnalyticsConnect
 			this.scale_ = parameter.scale_;
 			this.sourceVersion_ = parameter.sourceVersion_;
 			this.encoding_ = parameter.encoding_;
+			this.nullable_ = parameter.nullable_;
+			this.useSpecifiedPrecision = parameter.useSpecifiedPrecision;
+			this.useSpecifiedScale = parameter.useSpecifiedScale;
+			this.bindStatus_ = parameter.bindStatus_ == null ? null : (OpenAccessParameterStatus[])parameter.bindStatus_.Clone();
 		}
 
 		object ICloneable.Clone() 
@@ -1371,7 +1375,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
 			public bool isNull()
 			{
-				return outer_.IsNullable;
+				return outer_.IsNullValue;
 			}
 
 			public void writePartialObjectOn(WireWriter writer)
