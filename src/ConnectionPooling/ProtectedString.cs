@@ -409,7 +409,7 @@ sealed class ProtectedString {
     }
 
     /// <summary>
-    /// In secure mode this throws when secure is null, because of the secure.Length read.
+    /// A null stored value yields an empty StringBuilder in either mode.
     /// </summary>
     public unsafe StringBuilder GetAsClearText()
     {
@@ -419,6 +419,10 @@ sealed class ProtectedString {
                 {
                     TraceLog.WriteLine("CommonBriveNiaString: Convert securestring to clear text string.");
                 }
+        if (secure == null)
+        {
+            return new StringBuilder();
+        }
         int length = secure.Length;
         // A placeholder string of the right length is pinned and filled in place, so the GC cannot
         // move it and leave extra copies behind while it holds the secret.
