@@ -153,14 +153,18 @@ internal static class SecurityHelper
          s_gssServicesType = s_helperAssembly.GetType("MiviTra.Security.GssServices");
          s_gssClientType = s_helperAssembly.GetType("MiviTra.Security.GssClient");
       }
-      // Check and add are separate steps on the synchronized table; two threads with a new
-      // principal can both create a client, and the second Add then throws on the duplicate key.
-      object client = s_gssClients[principal];
-      if (client == null)
+      // Check and add run together under the table's lock, so only one client is created for
+      // each principal.
+      object client;
+      lock (s_gssClients.SyncRoot)
       {
-         client = s_helperAssembly.CreateInstance("MiviTra.Security.GssClient", ignoreCase: false, BindingFlags.Instance | BindingFlags.Public, null, new object[1] { principal }, null, null);
-         InvokeUnwrapped(s_gssClientType, "Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, client, null);
-         s_gssClients.Add(principal, client);
+         client = s_gssClients[principal];
+         if (client == null)
+         {
+            client = s_helperAssembly.CreateInstance("MiviTra.Security.GssClient", ignoreCase: false, BindingFlags.Instance | BindingFlags.Public, null, new object[1] { principal }, null, null);
+            InvokeUnwrapped(s_gssClientType, "Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, client, null);
+            s_gssClients.Add(principal, client);
+         }
       }
       object services = s_helperAssembly.CreateInstance("MiviTra.Security.GssServices", ignoreCase: false, BindingFlags.Instance | BindingFlags.Public, null, new object[1] { client }, null, null);
       // The target is passed as bytes in the platform default encoding, so non-ASCII names depend
