@@ -328,14 +328,19 @@ namespace ConnectionPooling
                 if (TraceLog.EnableTrace > 0)
                     TraceLog.WriteLine("Recieved transaction completed event");
 
-                Transaction transaction = m_enlistedTransaction;
-                // The field is cleared before release, so HasTransaction is already false while
-                // the subclass and the map are updated.
-                m_enlistedTransaction = null;
+                Transaction transaction = e.Transaction;
+                // The field's clone is disposed and cleared before release when it holds the
+                // completed transaction, so HasTransaction is already false while the subclass and
+                // the map are updated.
+                if (null != m_enlistedTransaction && m_enlistedTransaction.Equals(transaction))
+                {
+                    m_enlistedTransaction.Dispose();
+                    m_enlistedTransaction = null;
+                }
 
                 ReleaseTransaction(transaction);
 
-                // Uses the local copy, because the field is now null.
+                // Uses the completed transaction, which the field may no longer hold.
                 GetTransactionSessionMap().RemoveSessionForTransaction(transaction, this);
                 
             }
