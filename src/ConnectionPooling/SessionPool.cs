@@ -528,8 +528,18 @@ namespace ConnectionPooling {
                     if (transactedSessionList.Count <= 0) {
                         // Remove the entire pool and prevent new transacted sessions from being created.
                         lock (this) {
+                            Transaction storedKey = null;
+                            foreach (object key in this.Keys) {
+                                if (transaction.Equals(key)) {
+                                    storedKey = (Transaction)key;
+                                    break;
+                                }
+                            }
+
                             this.Remove(transaction);
-                            transaction.Dispose();
+                            if (storedKey != null) {
+                                storedKey.Dispose();
+                            }
                         }
                     }
                 }
