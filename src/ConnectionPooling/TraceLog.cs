@@ -534,7 +534,12 @@ namespace ConnectionPooling
                 if (EnableTrace <= 0) {
                     EnableTrace = 0;
                 } else if (m_writer == null) {
-                    InitializeTrace();
+                    try {
+                        InitializeTrace();
+                    } catch (Exception) {
+                        EnableTrace = 0;
+                        throw;
+                    }
                 }
             }
         }

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BriveNia.SuiteAnalyticsConnect;
 using Xunit;
 
@@ -217,6 +218,13 @@ namespace BackEnd.Tests
 				Assert.Contains("Connection::GetSchema ENTER", text);
 				Assert.Contains("<NULL>,<NULL>,\"gs_none\"", text);
 				Assert.DoesNotContain("password=backend", text);
+				typeof(global::ConnectionPooling.TraceLog).GetField("m_writer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				OpenAccessTrace.TraceFile = Path.Combine(file, "trace.txt");
+				Assert.ThrowsAny<IOException>(() => OpenAccessTrace.EnableTrace = 1);
+				using (OpenAccessConnection connection = new OpenAccessConnection(server_.ConnectionString()))
+				{
+					connection.Open();
+				}
 			}
 			finally
 			{
