@@ -33,6 +33,7 @@ namespace Connections
 
         public override void Close()
         {
+            base.Close();
             if (managedBuffer_ && buf_ != null)
             {
                 BufferPool.ReturnBuffer(buf_);
