@@ -268,7 +268,7 @@ namespace Connections
             if (node1Parent.m_leftMostChild == node1)
             {
                 node1Parent.m_leftMostChild = node3;
-                node3.m_parent = this.m_parent;
+                node3.m_parent = node1Parent;
             }
             else
             {
