@@ -166,6 +166,7 @@ namespace Connections
                 processLevel = entry.processLevel;
                 this.ProcessSql();
                 currentBatch++;
+                moved = true;
             }
             return moved;
         }
@@ -510,7 +511,7 @@ namespace Connections
             parser.SetSqlProcessor(this);
             // The parser fills tableInfo during parsing, so it must be read after ParseSql
             // returns.
-            treeRoot = parser.ParseSql(originalSQL, '"');
+            treeRoot = parser.ParseSql(originalSQL, quote);
             tableInfo = parser.tableInfo;
         }
 
@@ -619,7 +620,7 @@ namespace Connections
             bool isQuery;
             string verb = this.GetSqlText();
             // Lowercasing makes the verb comparisons below case-insensitive.
-            m_verb = verb.ToLower();
+            m_verb = verb.ToLowerInvariant();
             if (this.IsCallStatement())
             {
                 isQuery = true;
