@@ -52,7 +52,7 @@ namespace App.Security {
 			infoHandler_ = new ErrorsHandler(this.ReportErrors);
         }
         internal global::Connections.ConnectionBase GetConnectionContext() { return ConnectionContext.IsActive(); }
-        internal ErrorsHandler GetOptions() { return infoHandler_; }
+        internal ErrorsHandler GetInfoHandler() { return infoHandler_; }
 		internal void AddInfoMessage(string message) {
             OpenAccessConnection connection = this.GetOwningConnection();
 			if ((connection != null) ) {
@@ -75,7 +75,7 @@ namespace App.Security {
 			}
 		}
 		
-		internal global::Connections.DatabaseVendor IsClosingReaders() {
+		internal global::Connections.DatabaseVendor GetSqlDialect() {
 			if (m_options.GetParameterMode() != global::ConnectionPooling.BindingMode.ANSI) {
 				return global::Connections.DatabaseVendor.SuiteAnalyticsConnect;
 			} else {
@@ -87,19 +87,19 @@ namespace App.Security {
 		/// Each selector also records the server it returns, and that record is what GetHost,
 		/// GetPort and GetServerDataSource report.
 		/// </summary>
-		internal ServerDescriptor CloseOpenReaders() {
+		internal ServerDescriptor SelectNextServer() {
 			ServerDescriptor descriptor = DescriptorList.GetNextServer();
             currentConnectionDescriptor = descriptor;
             return descriptor;
 		}
 		
-		internal ServerDescriptor IsOwnerAlive() {
+		internal ServerDescriptor SelectLeastUsedServer() {
 			ServerDescriptor descriptor = DescriptorList.GetLeastUsedServer();
             currentConnectionDescriptor = descriptor;
             return descriptor;
 		}
 
-		internal ServerDescriptor GetOwner() {
+		internal ServerDescriptor SelectAlternateServer() {
 			ServerDescriptor descriptor = DescriptorList.GetAlternateServer();
             currentConnectionDescriptor = descriptor;
             return descriptor;
@@ -135,7 +135,7 @@ namespace App.Security {
 				backendType_ = DatabaseType.Unknown;
 			}
 		}
-		internal int GetStartTime() {
+		internal int GetCatalogUsage() {
 			int catalogUsage;
 			lock (this) {
 				catalogUsage = SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_CATALOG_USAGE, null);
@@ -143,7 +143,7 @@ namespace App.Security {
 			return catalogUsage;
 		}
 		
-		internal bool GetAgeSeconds() {
+		internal bool IsTransactionCapable() {
 			bool transactionCapable;
 			lock (this) {
 				transactionCapable = (SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_TXN_CAPABLE, null) != 0);
@@ -154,7 +154,7 @@ namespace App.Security {
 		/// <summary>
 		/// Bit 8 of the ODBC3 property word is read as read-uncommitted support.
 		/// </summary>
-		internal bool IsDoomed() {
+		internal bool SupportsReadUncommitted() {
 			bool readUncommitted;
 			lock (this) {
 				readUncommitted = ((SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_RSN_ODBC3, null) & 8) != 0);
@@ -165,7 +165,7 @@ namespace App.Security {
 		/// <summary>
 		/// Bit 16 of the same word is read as partial statefulness.
 		/// </summary>
-		internal bool IsConnecting() {
+		internal bool IsPartiallyStateful() {
             bool partiallyStateful;
 			lock (this) {
 				partiallyStateful = ((SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_RSN_ODBC3, null) & 16) != 0);
@@ -176,7 +176,7 @@ namespace App.Security {
 		/// <summary>
 		/// Bit 128 of the same word is read as SQL-92 text support.
 		/// </summary>
-		internal bool ActivateWithCounter() {
+		internal bool SupportsSql92Text() {
 			bool sql92Text;
 			lock (this) {
 				sql92Text = ((SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_RSN_ODBC3, null) & 128) != 0);
@@ -184,7 +184,7 @@ namespace App.Security {
 			return sql92Text;
 		}
 
-		internal int ConnectTracked() {
+		internal int GetMaxCatalogNameLength() {
 			int length;
 			lock (this) {
 				length = SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_CATALOG_NAME_LEN, null);
@@ -192,7 +192,7 @@ namespace App.Security {
 			return length;
 		}
 		
-		internal int HasTransaction() {
+		internal int GetMaxColumnNameLength() {
 			int length;
 			lock (this) {
 				length = SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, null);
@@ -200,7 +200,7 @@ namespace App.Security {
 			return length;
 		}
 		
-		internal int GetTransaction() {
+		internal int GetMaxProcedureNameLength() {
 			int length;
 			lock (this) {
 				length = SessionContext.GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_PROCEDURE_NAME_LEN, null);
@@ -264,7 +264,7 @@ namespace App.Security {
 		internal int ReadLobChunk(LobLocator locator, long position, byte[] buffer, int offset, int length) {
 			lock (this) {
 				if( length > 0 ) {
-					return SessionContext.PutData(locator, (uint) position, buffer,  offset,  length, GetOptions());
+					return SessionContext.PutData(locator, (uint) position, buffer,  offset,  length, GetInfoHandler());
 				}
 			}	
 			return 0;
@@ -272,7 +272,7 @@ namespace App.Security {
 		
 		internal long GetLobLength(LobLocator locator) {
 			lock (this) {
-				SessionContext.SendCloseStatement(locator, GetOptions());
+				SessionContext.SendCloseStatement(locator, GetInfoHandler());
 				return locator.lobLength;
 			}
 		}
@@ -295,9 +295,9 @@ namespace App.Security {
 			if ((SessionContext == null) ) {
 				ServerDescriptor descriptor;
 				if ((((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).LoadBalancing)) {
-					descriptor = IsOwnerAlive();
+					descriptor = SelectLeastUsedServer();
 				} else {
-                    descriptor = CloseOpenReaders();
+                    descriptor = SelectNextServer();
 				}
 				for(;;) {
 					((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).Host = descriptor.Host;
@@ -305,7 +305,7 @@ namespace App.Security {
 					((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).ServerDataSource = descriptor.ServerDataSource;
 					try {
 						lock (base.GetOptions()) {
-							SessionContext = ConnectionContext.Login(base.GetOptions().GetEnlist(), branded, GetOptions(), this);
+							SessionContext = ConnectionContext.Login(base.GetOptions().GetEnlist(), branded, GetInfoHandler(), this);
 						}
 						break;
 					} catch (System.Exception loginError) {
@@ -332,7 +332,7 @@ namespace App.Security {
 						// The delay setting is in seconds; Thread.Sleep takes milliseconds.
 						System.Threading.Thread.Sleep(base.GetOptions().GetConnectionRetryDelay()*1000);
 						try {
-							SessionContext = ConnectionContext.Login(base.GetOptions().GetEnlist(), branded, GetOptions(), this);
+							SessionContext = ConnectionContext.Login(base.GetOptions().GetEnlist(), branded, GetInfoHandler(), this);
 						} catch (System.Exception retryError) {
 							if ((retryError is OpenAccessException && ((OpenAccessException)retryError).HasFatalError() ||
 								retryError is System.Net.Sockets.SocketException) ) {
@@ -354,14 +354,14 @@ namespace App.Security {
 					if( ((global::ConnectionPooling.ConnectionSettings)base.GetOptions()).LoadBalancing ) {
 						// If the least-used server has changed since this pass began, the loop
 						// goes round again and tries it.
-						ServerDescriptor leastUsed = IsOwnerAlive();
+						ServerDescriptor leastUsed = SelectLeastUsedServer();
 						if ((leastUsed != descriptor)) {
 							descriptor = leastUsed;
 							continue;
 						}
 						break;
 					}
-					descriptor = GetOwner();
+					descriptor = SelectAlternateServer();
 					if ((descriptor == null) ) {
 						break;
 					}
@@ -429,12 +429,12 @@ namespace App.Security {
 			// Close Session
 			try {
 				if (SessionContext != null) {
-					SessionContext.Process(GetOptions());
+					SessionContext.Process(GetInfoHandler());
 					SessionContext = null;
 				}					
 				// Close Connection
 				if (ConnectionContext != null)
-					ConnectionContext.Process(GetOptions());
+					ConnectionContext.Process(GetInfoHandler());
 			} catch (System.Exception x) {
 				global::ConnectionPooling.TraceLog.TraceDiscard(x);
 			}
@@ -495,9 +495,9 @@ namespace App.Security {
 			object value;
 			lock (this) {
 				if (kind == ValueKind.String) {
-					value = SessionContext.GetStringProperty(propertyId, GetOptions());
+					value = SessionContext.GetStringProperty(propertyId, GetInfoHandler());
 				} else if (kind == ValueKind.Integer) {
-					value = SessionContext.GetIntProperty(propertyId, GetOptions());
+					value = SessionContext.GetIntProperty(propertyId, GetInfoHandler());
 				} else {
 					value = null;
 				}
@@ -516,14 +516,14 @@ namespace App.Security {
 			try {
                 ret = new OpenAccessTransaction(connection, level);
 				// Turning autocommit off marks the session as inside a user local transaction.
-				this.SetDoomed(false);
+				this.SetAutoCommit(false);
             } catch (OpenAccessException x) {
 				// After a fatal error the transaction is created once more, but only if the
 				// connection can reconnect.
 				if ((this.GetOwningConnection().TryRecover(x)) ) {
 					try {
                         ret = new OpenAccessTransaction(connection, level);
-						this.SetDoomed(false);
+						this.SetAutoCommit(false);
 					} catch (OpenAccessException x1) {
 						this.GetOwningConnection().HandleException(x1);
 						throw;
@@ -538,7 +538,7 @@ namespace App.Security {
         #region Accessor Methods
 
         #region Methods
-        internal bool IsConnectionUsable() {
+        internal bool IsCancelSupported() {
 
 			if ((ConnectionContext == null) ) {
 				return false;
@@ -546,7 +546,7 @@ namespace App.Security {
 			return ConnectionContext.Reference();
 		}
 		
-		internal bool IsSessionAlive() {
+		internal bool CancelRequest() {
 			return GetConnectionContext().IsReady();
 		}
 
@@ -698,42 +698,41 @@ namespace App.Security {
 		
 		internal void SetTransactionIsolation(int isolation) {
 			lock (this) {
-				SessionContext.SetIntProperty(ConnectionPropertyId.kRSRVC_PID_TXN_ISOLATION, isolation, GetOptions());
+				SessionContext.SetIntProperty(ConnectionPropertyId.kRSRVC_PID_TXN_ISOLATION, isolation, GetInfoHandler());
 			}
 		}
 		
 		/// <summary>
-		/// The name of this method is misleading: the argument sets autocommit. False starts a user
-		/// local transaction and true ends it.
+		/// False starts a user local transaction and true ends it.
 		/// </summary>
-		internal void SetDoomed(bool autoCommit) {
+		internal void SetAutoCommit(bool autoCommit) {
 			lock (this) {
-				SessionContext.SetIntProperty(ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT, autoCommit ? 1 : 0, GetOptions());
+				SessionContext.SetIntProperty(ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT, autoCommit ? 1 : 0, GetInfoHandler());
 				InUserLocalTransaction = !autoCommit;
 			}
 		}
 
         internal void RollbackSession() {
 			lock (this) {
-				SessionContext.SendBeginTransaction(GetOptions());
+				SessionContext.SendBeginTransaction(GetInfoHandler());
 			}
 		}
 		
-		internal void SetSessionString(string value) {
+		internal void SetSavepoint(string value) {
 			lock (this) {
-				SessionContext.SendGetStringOption(value, GetOptions());
+				SessionContext.SendGetStringOption(value, GetInfoHandler());
 			}
 		}
 		
-		internal void SetSessionCatalog(string value) {
+		internal void RollbackToSavepoint(string value) {
 			lock (this) {
-				SessionContext.SendSetStringOption(value, GetOptions());
+				SessionContext.SendSetStringOption(value, GetInfoHandler());
 			}
 		}
 
 		internal void CommitSession() {
 			lock (this) {
-				SessionContext.SendEndTransaction(true, GetOptions());
+				SessionContext.SendEndTransaction(true, GetInfoHandler());
 			}
 		}
 		

@@ -241,7 +241,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 						Statement statement = GetStatement();
 						OpenAccessParameter[] parameters;
 						string sql = BuildSql(out parameters);
-						statement.ExecuteDirect(sql, parameters != null && parameters.Length > 0, session.GetOptions());
+						statement.ExecuteDirect(sql, parameters != null && parameters.Length > 0, session.GetInfoHandler());
 						preparedSql_ = sql;
 					} catch (OpenAccessException x) {
 						connection_.HandleException(x);
@@ -264,8 +264,8 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			if (connection == null || connection.session_ == null) {
 				return;
 			}
-			if (connection.session_.IsConnectionUsable()) {
-				connection.session_.IsSessionAlive();
+			if (connection.session_.IsCancelSupported()) {
+				connection.session_.CancelRequest();
 			}
 			OpenAccessDataReader reader = dataReader_;
 			if (reader != null) {
@@ -291,7 +291,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				// The server statement is closed only on the session it was opened on.
 				if (session != null && session == statementSession_) {
 					lock (session) {
-						statement_.Process(session.GetOptions());
+						statement_.Process(session.GetInfoHandler());
 					}
 				}
 				statement_ = null;
@@ -336,7 +336,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				values[i].position = i + 1;
 			}
 			lock (session) {
-				ErrorsHandler h = session.GetOptions();
+				ErrorsHandler h = session.GetInfoHandler();
 				Statement statement = GetStatement();
 				statement.HandleResultEnd(SspBindKind.kSSP_KIND_ALL, h);
 				statement.BindParameters(values, null, h);
@@ -396,7 +396,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		/// <summary>Releases the bound parameters and columns when the reader closes.</summary>
 		internal void Cleanup() {
 			if (statement_ != null) {
-				statement_.HandleResultEnd(SspBindKind.kSSP_KIND_ALL, statementSession_.GetOptions());
+				statement_.HandleResultEnd(SspBindKind.kSSP_KIND_ALL, statementSession_.GetInfoHandler());
 			}
 			preparedColumns_ = null;
 			nextResultPending_ = false;
@@ -418,7 +418,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			if (resultKind_ != SspResultKind.kSSP_RESULT_CURSOR) {
 				return null;
 			}
-			return new ColumnCollection(this, statement_.DescribeCursor(statementSession_.GetOptions()));
+			return new ColumnCollection(this, statement_.DescribeCursor(statementSession_.GetInfoHandler()));
 		}
 
 		/// <summary>Affected rows of the current result set (of the next one once HasMoreResults said so).</summary>
@@ -434,7 +434,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			if (resultsEnded_) {
 				return false;
 			}
-			ErrorsHandler h = statementSession_.GetOptions();
+			ErrorsHandler h = statementSession_.GetInfoHandler();
 			statement_.HandleResultEnd(SspBindKind.kSSP_KIND_CURSOR, h);
 			int rowCount;
 			SspResultKind kind;
@@ -457,13 +457,13 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		}
 
 		internal void BindColumns(ColumnCollection columns) {
-			statement_.BindParameters(null, columns, statementSession_.GetOptions());
+			statement_.BindParameters(null, columns, statementSession_.GetInfoHandler());
 		}
 
 		/// <summary>Fetches into the column buffer; true while the server has more rows.</summary>
 		internal bool FetchRows(int rows, ColumnCollection columns) {
 			int fetched;
-			bool more = statement_.FetchRows(rows, columns, boundParameters_, out fetched, statementSession_.GetOptions());
+			bool more = statement_.FetchRows(rows, columns, boundParameters_, out fetched, statementSession_.GetInfoHandler());
 			rowsFetched_ += fetched;
 			return more;
 		}
@@ -482,7 +482,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			request.setData(buffer, offset, length);
 			request.setOffsetAtServer(serverOffset);
 			statement_.EnqueueRequest(request);
-			statement_.ExecuteLocked(statementSession_.GetOptions());
+			statement_.ExecuteLocked(statementSession_.GetInfoHandler());
 			read = request.getLengthReturned();
 			return request.getIndicator();
 		}
@@ -543,7 +543,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		private void Execute(CommandBehavior behavior, bool describe) {
 			OpenAccessSession session = connection_.session_;
-			ErrorsHandler h = session.GetOptions();
+			ErrorsHandler h = session.GetInfoHandler();
 			Statement statement = GetStatement();
 			statement.HandleResultEnd(SspBindKind.kSSP_KIND_ALL, h);
 			if (commandTimeout_ != timeoutSent_ && session.GetQueryTimeoutSupported()) {
@@ -658,7 +658,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			} else if (commandType_ == CommandType.TableDirect) {
 				sql = "SELECT * FROM " + sql;
 			}
-			DatabaseVendor dialect = statementSession_.IsClosingReaders();
+			DatabaseVendor dialect = statementSession_.GetSqlDialect();
 			SqlStatement parsed = new SqlStatement(sql, SqlStatement.PROCESS_PARAMS | SqlStatement.PROCESS_ESCAPES, quoteChar_, false, new SqlFunctionRewriter(), dialect);
 			int markers = parsed.GetParameterCount();
 			parameters = null;

@@ -319,7 +319,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             // not open.
             set {
                 if ((session_ != null) ) {					
-                    session_.ConnectionContext.SendCloseRequest(value, session_.GetOptions());
+                    session_.ConnectionContext.SendCloseRequest(value, session_.GetInfoHandler());
                     return;
                 }
                 throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationDefault();
@@ -418,7 +418,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         internal void ResetSession() {
             if ((session_ != null) ) {
                 session_.RollbackSession();
-                session_.SetDoomed(true);
+                session_.SetAutoCommit(true);
                 session_.SetCurrentTransaction(null);
             }
         }
@@ -428,7 +428,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         internal void ClearSessionState() {
             if ((session_ != null) ) {
                 session_.CommitSession();
-                session_.SetDoomed(true);
+                session_.SetAutoCommit(true);
                 session_.SetCurrentTransaction(null);
             }
         }
@@ -438,7 +438,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// </summary>
         internal void HandleException(OpenAccessException exception) {
             if ((exception.HasFatalError() && session_ != null) ) {
-                ((global::ConnectionPooling.SessionBase)session_).SetDoomed(true);
+                session_.SetDoomed(true);
                 try {
                     sessionFactory.ReleaseConnection(session_);
                 } catch (System.Exception en) {
@@ -539,7 +539,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             // changes nothing and Database still reports the old value.
             if ((GetMaxCatalogNameLength() != 0) ) {
                 lock (session_) {
-                    session_.SessionContext.SetStringProperty((global::App.Core.ConnectionPropertyId.kRSRVC_PID_CURRENT_CATALOG), databaseName, session_.GetOptions());
+                    session_.SessionContext.SetStringProperty((global::App.Core.ConnectionPropertyId.kRSRVC_PID_CURRENT_CATALOG), databaseName, session_.GetInfoHandler());
                     session_.currentDatabase = databaseName;
                 }
             }

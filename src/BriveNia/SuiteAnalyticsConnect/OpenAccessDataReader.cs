@@ -106,7 +106,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
                     //if we have an open fetch we need to close it.
                     //otherwise we break the session.
-                    if (!((SessionBase)this.connection.session_).IsClosingReaders()) {
+                    if (!this.connection.session_.IsClosingReaders()) {
                         // While the session is closing its readers, it handles unregistering them
                         // itself. Doing it here as well would change its reader list while it is
                         // going through it, so the reader also leaves the connection open in that
@@ -1243,7 +1243,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             more2come_ = more2come;
             
             // Register the reader with the session.
-            ((SessionBase)conn.session_).RegisterReader(this);
+            conn.session_.RegisterReader(this);
 
             // Column set-up and WaitForColumns talk to the session, so they run under the session
             // lock, the same lock Close and the chunked reads use.

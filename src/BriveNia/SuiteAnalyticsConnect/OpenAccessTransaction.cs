@@ -139,12 +139,12 @@ namespace BriveNia.SuiteAnalyticsConnect
 
         internal void SetSessionValue(String connProps)
         {
-            connection.session_.SetSessionString(connProps);
+            connection.session_.SetSavepoint(connProps);
         }
 
         internal void SetSessionOption(String connPropsKey)
         {
-            connection.session_.SetSessionCatalog(connPropsKey);
+            connection.session_.RollbackToSavepoint(connPropsKey);
         }
 
         /// <summary>
