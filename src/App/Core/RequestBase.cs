@@ -45,7 +45,7 @@ namespace App.Core
       return isActive_;
     }
 
-    internal void IsActive(bool value)
+    internal void SetActive(bool value)
     {
       isActive_ = value;
     }

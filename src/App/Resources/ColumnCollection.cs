@@ -29,7 +29,7 @@ namespace App.Resources
 				ColumnDescriptorCollection d = describe[i];
 				ICredential type = (ICredential) IntOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_TYPE));
 				int length = IntOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_LENGTH));
-				ServerEncoding encoding = command.Connection.session_.ConnectionContext.ResolveHandle(TextOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_ENCODING)));
+				ServerEncoding encoding = command.Connection.session_.ConnectionContext.GetServerEncoding(TextOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_ENCODING)));
 				Column column = CreateColumn(i + 1, type, length, IntOf(d.GetValue(ColumnDescriptorId.kRSRVC_DID_SCALE)), encoding);
 				// The schema table holds the precision as Int16; long columns report an int32 length.
 				column.Precision = Math.Min(length, short.MaxValue);

@@ -54,19 +54,19 @@ namespace App.Security
             }
         }
 
-        internal ServerEncoding ResolveHandle(string name)
+        internal ServerEncoding GetServerEncoding(string name)
         {
             // Server parameters can only be resolved after SetupChannel has installed the protocol
             // provider through SetSsp.
             return Ssp().GetParameter(name);
         }
 
-        internal new object Chain()
+        internal object GetCancelLock()
         {
             return this;
         }
 
-        internal new ConnectionBase IsActive()
+        internal ConnectionBase GetNetSession()
         {
             return netSession_;
         }
@@ -74,7 +74,7 @@ namespace App.Security
         /// <summary>
         /// True once SetupChannel has seen an open transport and created the cancel lock.
         /// </summary>
-        internal new bool Reference()
+        internal bool IsCancelSupported()
         {
             return cancelMutex_ != null;
         }
@@ -91,7 +91,7 @@ namespace App.Security
             {
                 // The channel must be unlocked and authenticated before any session info or
                 // connect properties are sent.
-                SetupChannel(IsActive(), sspSocket, session);
+                SetupChannel(GetNetSession(), sspSocket, session);
                 SendSessionInfo(sspSocket);
 
                 AttributeMap entityParams = BuildConnectProperties(ctxtAttr_);
@@ -113,7 +113,7 @@ namespace App.Security
                 // The message is queued and then sent. The reply fills attributeParam, so it can
                 // only be read after send returns.
                 base.Chain().AddCodec(msg);
-                base.Chain().send(IsActive(), sspSocket);
+                base.Chain().send(GetNetSession(), sspSocket);
 
                 dsAttributes_ = attributeParam.GetAttributes();
 
@@ -122,7 +122,7 @@ namespace App.Security
                 ApplyConnectProperties(ctxtAttr_, dsAttributes_, session_);
 
                 // Marks the session as active so that later logins skip the whole handshake above.
-                IsActive(true);
+                SetActive(true);
             }
 
             conn = new ServerConnection(this, ctxtAttr_, dsAttributes_, asyncCapable, sspSocket, session_);
@@ -138,7 +138,7 @@ namespace App.Security
             {
                 // Sends the OEM ID property with value 0 only when the caller asks for the
                 // environment to be set.
-                Dispatch(new ProtocolParameter[] { new ProtocolParameter(ConnectionPropertyId.kSSP_PID_OEMID, 0) }, IsActive(), sspSocket);
+                Dispatch(new ProtocolParameter[] { new ProtocolParameter(ConnectionPropertyId.kSSP_PID_OEMID, 0) }, GetNetSession(), sspSocket);
             }
             if (TraceLog.EnableTrace > 0)
             {
@@ -162,7 +162,7 @@ namespace App.Security
 
             ProtocolParameter[] nameValue = new ProtocolParameter[] { pidClosedId };
 
-            Dispatch(nameValue, IsActive(), sspSocket);
+            Dispatch(nameValue, GetNetSession(), sspSocket);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace App.Security
                         {
                             PreparedQuery authMessage = Ssp().PrepareQuery(this, authStrategy, out_val, 0);
                             base.Chain().AddCodec(authMessage);
-                            base.Chain().send(IsActive(), sspSocket);
+                            base.Chain().send(GetNetSession(), sspSocket);
 
                             out_val = authMessage.getInputToken();
                         }

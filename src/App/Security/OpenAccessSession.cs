@@ -51,7 +51,7 @@ namespace App.Security {
 			ConnectionContext = new DataSourceSession( options, this);
 			infoHandler_ = new ErrorsHandler(this.ReportErrors);
         }
-        internal global::Connections.ConnectionBase GetConnectionContext() { return ConnectionContext.IsActive(); }
+        internal global::Connections.ConnectionBase GetNetSession() { return ConnectionContext.GetNetSession(); }
         internal ErrorsHandler GetInfoHandler() { return infoHandler_; }
 		internal void AddInfoMessage(string message) {
             OpenAccessConnection connection = this.GetOwningConnection();
@@ -264,7 +264,7 @@ namespace App.Security {
 		internal int ReadLobChunk(LobLocator locator, long position, byte[] buffer, int offset, int length) {
 			lock (this) {
 				if( length > 0 ) {
-					return SessionContext.PutData(locator, (uint) position, buffer,  offset,  length, GetInfoHandler());
+					return SessionContext.ReadLobData(locator, (uint) position, buffer,  offset,  length, GetInfoHandler());
 				}
 			}	
 			return 0;
@@ -272,7 +272,7 @@ namespace App.Security {
 		
 		internal long GetLobLength(LobLocator locator) {
 			lock (this) {
-				SessionContext.SendCloseStatement(locator, GetInfoHandler());
+				SessionContext.SendGetLobLength(locator, GetInfoHandler());
 				return locator.lobLength;
 			}
 		}
@@ -287,7 +287,7 @@ namespace App.Security {
 			System.Exception firstError = null;
 			// A change in branding or a dropped transport discards the data source session, which
 			// forces a new login.
-			if ((branded_ != branded || !GetConnectionContext().IsConnected())) {
+			if ((branded_ != branded || !GetNetSession().IsConnected())) {
                 base.ActivateWithCounter();
 				ConnectionContext = new DataSourceSession(base.GetOptions(), this);
 				SessionContext = null;
@@ -543,11 +543,11 @@ namespace App.Security {
 			if ((ConnectionContext == null) ) {
 				return false;
 			}
-			return ConnectionContext.Reference();
+			return ConnectionContext.IsCancelSupported();
 		}
 		
 		internal bool CancelRequest() {
-			return GetConnectionContext().IsReady();
+			return GetNetSession().IsReady();
 		}
 
 		internal int GetLobLocatorSize() {
@@ -714,25 +714,25 @@ namespace App.Security {
 
         internal void RollbackSession() {
 			lock (this) {
-				SessionContext.SendBeginTransaction(GetInfoHandler());
+				SessionContext.SendRollback(GetInfoHandler());
 			}
 		}
 		
 		internal void SetSavepoint(string value) {
 			lock (this) {
-				SessionContext.SendGetStringOption(value, GetInfoHandler());
+				SessionContext.SendSetSavepoint(value, GetInfoHandler());
 			}
 		}
 		
 		internal void RollbackToSavepoint(string value) {
 			lock (this) {
-				SessionContext.SendSetStringOption(value, GetInfoHandler());
+				SessionContext.SendRollbackToSavepoint(value, GetInfoHandler());
 			}
 		}
 
 		internal void CommitSession() {
 			lock (this) {
-				SessionContext.SendEndTransaction(true, GetInfoHandler());
+				SessionContext.SendCommit(true, GetInfoHandler());
 			}
 		}
 		

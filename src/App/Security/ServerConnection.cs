@@ -52,8 +52,8 @@ namespace App.Security
 				{
 					TraceLog.WriteLine("Client is switching back to normal stream.");
 				}
-				conCtxt_.IsActive().CurrentRequest().SetSslEnabled(false);
-				((IiopSession)conCtxt_.IsActive()).firstChannel_.UpgradeToSsl();
+				conCtxt_.GetNetSession().CurrentRequest().SetSslEnabled(false);
+				((IiopSession)conCtxt_.GetNetSession()).firstChannel_.UpgradeToSsl();
 			}
 			LoadServerProperties(A_5);
 			FetchDescriptors(A_5);
@@ -76,7 +76,7 @@ namespace App.Security
 			{
 				new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_INT32)
 			};
-			DispatchPrepared(array, conCtxt_.IsActive(), A_2);
+			DispatchPrepared(array, conCtxt_.GetNetSession(), A_2);
 			obj = array[0].GetIntValue();
 			pidCache_[A_1] = obj;
 			return (int)obj;
@@ -93,7 +93,7 @@ namespace App.Security
 			{
 				new ProtocolParameter(A_1, A_2)
 			};
-			Dispatch(ssspVars_, conCtxt_.IsActive(), A_3);
+			Dispatch(ssspVars_, conCtxt_.GetNetSession(), A_3);
 		}
 
 		internal string GetStringProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
@@ -116,7 +116,7 @@ namespace App.Security
 		{
 			ProtocolParameter y = new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_CHAR);
 			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1] { y };
-			DispatchPrepared(ssspVars_, conCtxt_.IsActive(), A_2);
+			DispatchPrepared(ssspVars_, conCtxt_.GetNetSession(), A_2);
 			return y.GetStringValue();
 		}
 
@@ -127,29 +127,29 @@ namespace App.Security
 			{
 				new ProtocolParameter(A_1, A_2)
 			};
-			Dispatch(ssspVars_, conCtxt_.IsActive(), A_3);
+			Dispatch(ssspVars_, conCtxt_.GetNetSession(), A_3);
 		}
 
 		/// <summary>
 		/// Returns null when the server's protocol level was too low for this property to be
 		/// fetched at logon.
 		/// </summary>
-		internal string Chain()
+		internal string GetDefaultDescribeParamEncoding()
 		{
 			return (string)pidCache_[ConnectionPropertyId.kRSRVC_PID_DEFAULT_DESCRIBEPARAM_ENCODING];
 		}
 
-		internal int IsActive()
+		internal int GetReference()
 		{
 			return base.Reference;
 		}
 
-		internal ColumnDescriptorCollection Reference()
+		internal ColumnDescriptorCollection GetCursorDescriptors()
 		{
 			return cursorDescriptors_;
 		}
 
-		internal ColumnDescriptorCollection Ssp()
+		internal ColumnDescriptorCollection GetParamDescriptors()
 		{
 			return paramDescriptors_;
 		}
@@ -160,11 +160,11 @@ namespace App.Security
 		/// </summary>
 		internal override void Process(ErrorsHandler A_1)
 		{
-			base.Chain().flush(conCtxt_.IsActive(), A_1);
-			base.IsActive(false);
+			base.Chain().flush(conCtxt_.GetNetSession(), A_1);
+			base.SetActive(false);
 			MessageBase obj = base.Ssp().GetTransactionState(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
 
 		/// <summary>
@@ -253,7 +253,7 @@ namespace App.Security
 			base.Chain().AddCodec(obj);
 			obj = base.Ssp().UnbindParameters(array5, this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 			// The cache is only created here, so the property getters can't be used before this
 			// method has run.
 			pidCache_ = new Hashtable(100);
@@ -325,7 +325,7 @@ namespace App.Security
 				cursorDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
 				// Parameter descriptors are only built when the server supports describing
 				// parameters; otherwise paramDescriptors_ stays null.
-				if (RequestType())
+				if (IsDescribeParamSupported())
 				{
 					paramDescriptors_ = new ColumnDescriptorCollection();
 					paramDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_TYPE));
@@ -336,7 +336,7 @@ namespace App.Security
 			}
 			MessageBase obj2 = base.Ssp().ExecuteBatch(cursorDescriptors_, this);
 			base.Chain().AddCodec(obj2);
-			base.Chain().send(conCtxt_.IsActive(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
 
 		/// <summary>
@@ -422,57 +422,57 @@ namespace App.Security
 			obj.AddString(291, stringBuilder.ToString());
 			MessageBase obj2 = base.Ssp().OpenBulkReader(obj, this);
 			base.Chain().AddCodec(obj2);
-			base.Chain().send(conCtxt_.IsActive(), A_3);
-			base.IsActive(true);
+			base.Chain().send(conCtxt_.GetNetSession(), A_3);
+			base.SetActive(true);
 		}
 
 		/// <summary>
 		/// When A_1 is false the end message is only queued, and it goes out with the next send on
 		/// this chain.
 		/// </summary>
-		internal void SendEndTransaction(bool A_1, ErrorsHandler A_2)
+		internal void SendCommit(bool A_1, ErrorsHandler A_2)
 		{
 			MessageBase obj = base.Ssp().GetMetadata(this);
 			base.Chain().AddCodec(obj);
 			if (A_1)
 			{
-				base.Chain().send(conCtxt_.IsActive(), A_2);
+				base.Chain().send(conCtxt_.GetNetSession(), A_2);
 			}
 		}
 
-		internal void SendBeginTransaction(ErrorsHandler A_1)
+		internal void SendRollback(ErrorsHandler A_1)
 		{
 			MessageBase obj = base.Ssp().GetPrimaryKey(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
 
-		internal void SendGetStringOption(string A_1, ErrorsHandler A_2)
+		internal void SendSetSavepoint(string A_1, ErrorsHandler A_2)
 		{
 			SavepointCall obj = base.Ssp().GetNamedObject(this, A_1);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
-		internal void SendSetStringOption(string A_1, ErrorsHandler A_2)
+		internal void SendRollbackToSavepoint(string A_1, ErrorsHandler A_2)
 		{
 			SavepointCall obj = base.Ssp().LookupObjectByName(this, A_1);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
-		internal void SendCloseStatement(LobLocator A_1, ErrorsHandler A_2)
+		internal void SendGetLobLength(LobLocator A_1, ErrorsHandler A_2)
 		{
 			GetLobLengthCall obj = base.Ssp().OpenStatement(this, A_1);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
-		internal int PutData(LobLocator A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
+		internal int ReadLobData(LobLocator A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
 		{
 			GetLobDataCall obj = base.Ssp().SendPayload(this, A_1, A_3, A_4, A_2, A_5);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_6);
+			base.Chain().send(conCtxt_.GetNetSession(), A_6);
 			return obj.GetLengthRead();
 		}
 
@@ -480,7 +480,7 @@ namespace App.Security
 		{
 			SetLobDataCall obj = base.Ssp().ReceivePayload(this, A_1, A_2, A_3, A_4, A_5);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), A_6);
+			base.Chain().send(conCtxt_.GetNetSession(), A_6);
 			return obj.getLengthWritten();
 		}
 
@@ -489,7 +489,7 @@ namespace App.Security
 			return ctxtAttr_.GetValue(A_1);
 		}
 
-		internal bool RequestType()
+		internal bool IsDescribeParamSupported()
 		{
 			return base.Ssp().GetParameterCount() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
 		}
@@ -563,7 +563,7 @@ namespace App.Security
 		{
 			ValueSource obj = base.Ssp().CreateValueSource(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), null);
+			base.Chain().send(conCtxt_.GetNetSession(), null);
 			int xaRetCode = obj.getXaRetCode();
 			if (xaRetCode != 0)
 			{
@@ -575,7 +575,7 @@ namespace App.Security
 		{
 			ValueSource obj = base.Ssp().CreateValueReader(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.IsActive(), null);
+			base.Chain().send(conCtxt_.GetNetSession(), null);
 			int xaRetCode = obj.getXaRetCode();
 			if (xaRetCode != 0)
 			{
@@ -590,7 +590,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().SetDataAt(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -610,7 +610,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().WriteDataAt(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -632,7 +632,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().ReadDataAll(this, A_1);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -663,7 +663,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().FetchDataAt(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -683,7 +683,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().WriteDataAll(this, A_1);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -703,7 +703,7 @@ namespace App.Security
 			{
 				obj = base.Ssp().GetDataLength(this, A_1);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
 			catch (Exception ex)
 			{
@@ -729,7 +729,7 @@ namespace App.Security
 				int num = 16777216;
 				XaRecoverCall obj = base.Ssp().GetStatementInfo(this, num);
 				base.Chain().AddCodec(obj);
-				base.Chain().send(conCtxt_.IsActive(), null);
+				base.Chain().send(conCtxt_.GetNetSession(), null);
 				int num2 = obj.GetXaRetCode();
 				if (num2 < 0)
 				{
@@ -742,7 +742,7 @@ namespace App.Security
 					num = 0;
 					obj = base.Ssp().GetStatementInfo(this, num);
 					base.Chain().AddCodec(obj);
-					base.Chain().send(conCtxt_.IsActive(), null);
+					base.Chain().send(conCtxt_.GetNetSession(), null);
 					num2 = obj.GetXaRetCode();
 					if (num2 < 0)
 					{

@@ -38,19 +38,19 @@ namespace App.Security
 			SetChain(base.Ssp().GetResultInfo());
 			// Opening the server-side statement is queued on the chain but not sent here. It goes
 			// out with the next send.
-			OpenSessionCall y2 = base.Ssp().FetchRows(A_2.IsActive(), this, new OpenSessionCall.OpenFinishedHandler(IsActive));
+			OpenSessionCall y2 = base.Ssp().FetchRows(A_2.GetReference(), this, new OpenSessionCall.OpenFinishedHandler(SetActive));
 			base.Chain().AddCodec(y2);
-			useDescribeParam_ = A_2.RequestType();
+			useDescribeParam_ = A_2.IsDescribeParamSupported();
 		}
 
 		[SpecialName]
-		internal DataSourceSession Chain()
+		internal DataSourceSession GetDataSourceSession()
 		{
 			return conCtxt_;
 		}
 
 		[SpecialName]
-		internal ServerConnection IsActive()
+		internal ServerConnection GetServerConnection()
 		{
 			return sesCtxt_;
 		}
@@ -66,12 +66,12 @@ namespace App.Security
 			DescribeCall y2 = null;
 			if (A_2 && useDescribeParam_)
 			{
-				y2 = base.Ssp().BindValues(sesCtxt_.Ssp(), this);
+				y2 = base.Ssp().BindValues(sesCtxt_.GetParamDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
 			// One send carries the execute and the optional describe, so the parameter descriptors
 			// are read only after it returns.
-			base.Chain().send(conCtxt_.IsActive(), A_3);
+			base.Chain().send(conCtxt_.GetNetSession(), A_3);
 			// The describe call was queued only under this same condition, so reading it under any
 			// other condition would find no call.
 			if (A_2 && useDescribeParam_)
@@ -86,7 +86,7 @@ namespace App.Security
 			{
 				MessageBase v2 = base.Ssp().GetCommandText(this);
 				base.Chain().AddCodec(v2);
-				base.Chain().send(conCtxt_.IsActive(), A_1);
+				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 			}
 			// The bound flags are reset even when the statement is inactive and nothing was sent.
 			columnsAreBound_ = false;
@@ -101,13 +101,13 @@ namespace App.Security
 			{
 				MessageBase v2 = base.Ssp().GetSchemaTable(this);
 				base.Chain().AddCodec(v2);
-				lock (conCtxt_.IsActive())
+				lock (conCtxt_.GetNetSession())
 				{
-					base.Chain().send(conCtxt_.IsActive(), A_1);
+					base.Chain().send(conCtxt_.GetNetSession(), A_1);
 				}
 				// The statement is marked inactive after the close, so a second Process call sends
 				// nothing.
-				base.IsActive(false);
+				base.SetActive(false);
 			}
 		}
 
@@ -120,10 +120,10 @@ namespace App.Security
 			DescribeCall y2 = null;
 			if (A_1)
 			{
-				y2 = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				y2 = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
-			base.Chain().send(conCtxt_.IsActive(), A_5);
+			base.Chain().send(conCtxt_.GetNetSession(), A_5);
 			A_4 = y.getResultAvailable();
 			A_3 = y.getRowCount();
 			if (A_1)
@@ -139,7 +139,7 @@ namespace App.Security
 		{
 			ExecuteArrayCall y = base.Ssp().ExecuteWithTimeout(this, A_1, A_2);
 			base.Chain().AddCodec(y);
-			base.Chain().send(conCtxt_.IsActive(), A_3);
+			base.Chain().send(conCtxt_.GetNetSession(), A_3);
 			int num = -1;
 			int num2 = y.SendParameters();
 			int[] array = y.ReadOutputParameters();
@@ -178,10 +178,10 @@ namespace App.Security
 			DescribeCall y2 = null;
 			if (A_2)
 			{
-				y2 = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				y2 = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
-			base.Chain().send(conCtxt_.IsActive(), A_6);
+			base.Chain().send(conCtxt_.GetNetSession(), A_6);
 			A_5 = y.getResultAvailable();
 			A_4 = y.getRowCount();
 			if (A_2)
@@ -223,10 +223,10 @@ namespace App.Security
 			FetchCall y = base.Ssp().ExecuteWithFlags(A_1, A_2, A_3, this);
 			// The queueing, the send and the read of the row count all happen under the connection
 			// lock, so another fetch cannot interleave on the same connection.
-			lock (conCtxt_.IsActive())
+			lock (conCtxt_.GetNetSession())
 			{
 				base.Chain().AddCodec(y);
-				base.Chain().send(conCtxt_.IsActive(), A_5);
+				base.Chain().send(conCtxt_.GetNetSession(), A_5);
 				A_4 = y.getRowCount();
 				columnsAreBound_ = true;
 			}
@@ -259,9 +259,9 @@ namespace App.Security
 			// clears the cache.
 			if (cursorDescriptors_ == null)
 			{
-				DescribeCall y = base.Ssp().BindParameters(sesCtxt_.Reference(), this);
+				DescribeCall y = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y);
-				base.Chain().send(conCtxt_.IsActive(), A_1);
+				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 				cursorDescriptors_ = y.getDescribe();
 			}
 			return cursorDescriptors_;
@@ -273,22 +273,22 @@ namespace App.Security
 			// the cached value, which may be null.
 			if (paramDescriptors_ == null && useDescribeParam_)
 			{
-				DescribeCall y = base.Ssp().BindValues(sesCtxt_.Ssp(), this);
+				DescribeCall y = base.Ssp().BindValues(sesCtxt_.GetParamDescriptors(), this);
 				base.Chain().AddCodec(y);
-				base.Chain().send(conCtxt_.IsActive(), A_1);
+				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 				paramDescriptors_ = y.getDescribe();
 			}
 			return paramDescriptors_;
 		}
 
 		[SpecialName]
-		internal bool Reference()
+		internal bool AreParametersBound()
 		{
 			return parametersAreBound_;
 		}
 
 		[SpecialName]
-		internal bool Ssp()
+		internal bool AreColumnsBound()
 		{
 			return columnsAreBound_;
 		}
@@ -298,9 +298,9 @@ namespace App.Security
 			cursorDescriptors_ = null;
 			NextResultCall y = base.Ssp().ExecuteUpdate(this, A_1);
 			base.Chain().AddCodec(y);
-			lock (Chain().IsActive())
+			lock (GetDataSourceSession().GetNetSession())
 			{
-				base.Chain().send(conCtxt_.IsActive(), A_4);
+				base.Chain().send(conCtxt_.GetNetSession(), A_4);
 			}
 			SspResultStatus resultAvailable = y.getResultAvailable();
 			// The end status means no further result. In that case the kind becomes unknown and
@@ -343,9 +343,9 @@ namespace App.Security
 			}
 		}
 
-		internal void IsActive(bool A_1)
+		internal void SetActive(bool A_1)
 		{
-			base.IsActive(A_1);
+			base.SetActive(A_1);
 		}
 
 		internal void RequestType()
@@ -369,12 +369,12 @@ namespace App.Security
 
 		internal void SendRequest(ErrorsHandler A_1)
 		{
-			base.Chain().send(conCtxt_.IsActive(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
 
 		internal void ExecuteLocked(ErrorsHandler A_1)
 		{
-			lock (conCtxt_.Chain())
+			lock (conCtxt_.GetCancelLock())
 			{
 				try
 				{

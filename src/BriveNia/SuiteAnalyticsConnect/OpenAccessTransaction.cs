@@ -137,12 +137,12 @@ namespace BriveNia.SuiteAnalyticsConnect
         }
 
 
-        internal void SetSessionValue(String connProps)
+        internal void SetSavepoint(String connProps)
         {
             connection.session_.SetSavepoint(connProps);
         }
 
-        internal void SetSessionOption(String connPropsKey)
+        internal void RollbackToSavepoint(String connPropsKey)
         {
             connection.session_.RollbackToSavepoint(connPropsKey);
         }
