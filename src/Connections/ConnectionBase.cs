@@ -20,34 +20,34 @@ namespace Connections
     internal WeakReference outer_;
     internal bool connecting_;
 
-    abstract internal PooledMemoryStream CreateResult( OpenAccessSession session );
+    abstract internal PooledMemoryStream Open( OpenAccessSession session );
 
     abstract internal bool IsConnected();
 
-    abstract internal void SetConnecting( bool connecting );
+    abstract internal void Disconnect( bool closeChannel );
 
-    abstract internal void Enqueue( RequestStream request );
+    abstract internal void Send( RequestStream request );
 
-    abstract internal Stream GetStream();
+    abstract internal Stream Receive();
 
-    abstract internal void SendMessage( ByteTransform message );
+    abstract internal void SetTransform( ByteTransform transform );
 
-    abstract internal bool IsReady();
+    abstract internal bool Cancel();
 
     abstract internal ConnectionStringBuilderBase Settings();
 
-    abstract internal void ConnectionTimeout(int timeout);
+    abstract internal void SetConnectionTimeout(int timeout);
 
-    abstract internal void SocketTimeout(int timeout);
+    abstract internal void SetReadTimeout(int timeout);
 
-    abstract internal RequestStream CurrentRequest();
+    abstract internal RequestStream CreateRequest();
 
-    abstract internal bool IsOpen();
+    abstract internal bool IsCancelEnabled();
 
-    abstract internal bool IsClosed();
+    abstract internal bool IsDeadConnectionCheckEnabled();
 
     abstract internal bool IsAuthenticated();
 
-    abstract internal Connection.ConnectionState2 GetCredentials();
+    abstract internal Connection.ConnectionState2 GetTransportState();
   }
 }

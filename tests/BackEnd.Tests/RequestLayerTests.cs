@@ -23,21 +23,21 @@ namespace BackEnd.Tests
             private readonly byte[] reply_;
             internal byte[] Sent;
             internal Wire(byte[] reply) { reply_ = reply; }
-            internal override RequestStream CurrentRequest() => request_;
-            internal override void Enqueue(RequestStream r) => Sent = r.GetBuffer()[r.GetBeginOffset()..(int)r.Position];
-            internal override Stream GetStream() => new MemoryStream(reply_);
-            internal override PooledMemoryStream CreateResult(OpenAccessSession session) => throw new NotSupportedException();
+            internal override RequestStream CreateRequest() => request_;
+            internal override void Send(RequestStream r) => Sent = r.GetBuffer()[r.GetBeginOffset()..(int)r.Position];
+            internal override Stream Receive() => new MemoryStream(reply_);
+            internal override PooledMemoryStream Open(OpenAccessSession session) => throw new NotSupportedException();
             internal override bool IsConnected() => true;
-            internal override void SetConnecting(bool connecting) { }
-            internal override void SendMessage(ByteTransform message) { }
-            internal override bool IsReady() => true;
+            internal override void Disconnect(bool connecting) { }
+            internal override void SetTransform(ByteTransform message) { }
+            internal override bool Cancel() => true;
             internal override ConnectionStringBuilderBase Settings() => null;
-            internal override void ConnectionTimeout(int timeout) { }
-            internal override void SocketTimeout(int timeout) { }
-            internal override bool IsOpen() => true;
-            internal override bool IsClosed() => false;
+            internal override void SetConnectionTimeout(int timeout) { }
+            internal override void SetReadTimeout(int timeout) { }
+            internal override bool IsCancelEnabled() => true;
+            internal override bool IsDeadConnectionCheckEnabled() => false;
             internal override bool IsAuthenticated() => true;
-            internal override Connection.ConnectionState2 GetCredentials() => default;
+            internal override Connection.ConnectionState2 GetTransportState() => default;
         }
 
         private sealed class Context : RequestBase

@@ -133,15 +133,15 @@ namespace BackEnd.Tests
             IiopSession session = NewSession(server);
             Assert.True(Connect(server, session, out TcpClient tcp, c => Accept(8, "ASCII")).Wait(10000));
             NetworkStream s = tcp.GetStream();
-            RequestStream request = session.CurrentRequest();
+            RequestStream request = session.CreateRequest();
             WireWriter w = new WireWriter(ServerEncoding.AsciiEncoding);
             w.SetStream(request);
             w.WriteInt(7);
-            session.Enqueue(request);
+            session.Send(request);
             // The data request (id 2) and the cancel both carry the session key from the ACCEPT.
             Assert.Equal(new byte[] { 2, 0xAB, 0xCD, 247, 0, 0, 0, 7 }, ReadRequest(s, out int pending));
             Assert.Equal(2, pending);
-            Task<bool> cancel = Task.Run(() => session.IsReady());
+            Task<bool> cancel = Task.Run(() => session.Cancel());
             NetworkStream c2 = server.AcceptTcpClient().GetStream();
             c2.ReadTimeout = 10000;
             byte[] exp = ReadRequest(c2, out int id);

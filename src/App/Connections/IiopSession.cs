@@ -74,7 +74,7 @@ namespace App.Connections
             return isIPV6Enabled;
         }
 
-        internal override PooledMemoryStream CreateResult(OpenAccessSession session)
+        internal override PooledMemoryStream Open(OpenAccessSession session)
         {
             this.reqIdCnt_ = 0;
             this.enc_ = null;
@@ -108,7 +108,7 @@ namespace App.Connections
             return connected;
         }
 
-        internal override void SetConnecting(bool closeChannel)
+        internal override void Disconnect(bool closeChannel)
         {
             try
             {
@@ -150,7 +150,7 @@ namespace App.Connections
             }
         }
 
-        internal override void Enqueue(RequestStream request)
+        internal override void Send(RequestStream request)
         {
             try
             {
@@ -186,7 +186,7 @@ namespace App.Connections
             }
         }
 
-        internal override Stream GetStream()
+        internal override Stream Receive()
         {
             this.Transition(SpduIndication.kSNDGTind, false);
             PooledMemoryStream reply = this.ReadReply(this.firstChannel_, this.reqIdCnt_);
@@ -194,12 +194,12 @@ namespace App.Connections
             return reply;
         }
 
-        internal override void SendMessage(ByteTransform transform)
+        internal override void SetTransform(ByteTransform transform)
         {
             this.enc_ = transform;
         }
 
-        internal override bool IsReady()
+        internal override bool Cancel()
         {
             lock (stateLock_)
             {
@@ -220,12 +220,12 @@ namespace App.Connections
             return this.netAttributes_;
         }
 
-        internal override void ConnectionTimeout(int timeout)
+        internal override void SetConnectionTimeout(int timeout)
         {
             this.netAttributes_.SetValue("connection timeout", timeout.ToString());
         }
 
-        internal override void SocketTimeout(int timeout)
+        internal override void SetReadTimeout(int timeout)
         {
             if (this.firstChannel_ != null)
             {
@@ -233,7 +233,7 @@ namespace App.Connections
             }
         }
 
-        internal override RequestStream CurrentRequest()
+        internal override RequestStream CreateRequest()
         {
             SessionState current = this.state_;
             if (current == SessionState.Idle || current == SessionState.AwaitingConnectConfirm)
@@ -257,12 +257,12 @@ namespace App.Connections
             throw OpenAccessException.FromCode(ErrorCode.SESSION_PROTO);
         }
 
-        internal override bool IsOpen()
+        internal override bool IsCancelEnabled()
         {
             return this.cancelEnabled_;
         }
 
-        internal override bool IsClosed()
+        internal override bool IsDeadConnectionCheckEnabled()
         {
             return this.deadEnabled_;
         }
@@ -272,7 +272,7 @@ namespace App.Connections
             return (this.state_ != SessionState.Idle);
         }
 
-        internal override Connection.ConnectionState2 GetCredentials()
+        internal override Connection.ConnectionState2 GetTransportState()
         {
             if (this.firstChannel_ != null)
             {
@@ -497,7 +497,7 @@ namespace App.Connections
                 try
                 {
                     WireWriter writer = new WireWriter(SspConnector.asciiEncoding);
-                    ow = this.CurrentRequest();
+                    ow = this.CreateRequest();
                     writer.SetStream(ow);
                     SspConnector.WriteClientAttributes(writer);
                 }
@@ -874,7 +874,7 @@ namespace App.Connections
                     {
                         try
                         {
-                            this.IsReady();
+                            this.Cancel();
                         }
                         catch
                         {

@@ -116,12 +116,12 @@ namespace App.Connections {
         /// Opens the native session, sends the client attributes as the connect payload and returns
         /// the server's first reply.
         /// </summary>
-        internal override PooledMemoryStream CreateResult(OpenAccessSession session) {
+        internal override PooledMemoryStream Open(OpenAccessSession session) {
             RequestStream os = null;
             // Write out the message to send.
             try {
                 WireWriter hpos = new WireWriter(SspConnector.asciiEncoding);
-                os = CurrentRequest();
+                os = CreateRequest();
                 hpos.SetStream(os);
                 SspConnector.WriteClientAttributes(hpos);
             } catch {
@@ -170,7 +170,7 @@ namespace App.Connections {
         /// <summary>
         /// Throws without a handle; it does nothing unless connected and asked to close.
         /// </summary>
-        internal override void SetConnecting(bool close) {
+        internal override void Disconnect(bool close) {
             if (System.IntPtr.Zero.Equals(this.handle_)) {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
             }
@@ -189,7 +189,7 @@ namespace App.Connections {
         /// Sends one request, encrypting it in place first when a transform is set; the request is
         /// always closed afterwards.
         /// </summary>
-        internal override void Enqueue(RequestStream request) {
+        internal override void Send(RequestStream request) {
             try {
                 if (System.IntPtr.Zero.Equals(this.handle_)) {
                     throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
@@ -216,7 +216,7 @@ namespace App.Connections {
             }
         }
 
-        internal override Stream GetStream() {
+        internal override Stream Receive() {
             if (System.IntPtr.Zero.Equals(this.handle_)) {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
             }
@@ -242,11 +242,11 @@ namespace App.Connections {
         /// <summary>
         /// Sets the transform used on every later send and receive; null turns encryption off.
         /// </summary>
-        internal override void SendMessage(ByteTransform transform) {
+        internal override void SetTransform(ByteTransform transform) {
             enc_ = transform;
         }
 
-        internal override bool IsReady() {
+        internal override bool Cancel() {
             if (System.IntPtr.Zero.Equals(this.handle_)) {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
             }
@@ -261,26 +261,26 @@ namespace App.Connections {
             return this.attributes_;
         }
         
-        internal override void ConnectionTimeout(int value) {
+        internal override void SetConnectionTimeout(int value) {
             this.connectTimeout_ = value;
         }
         
-        internal override void SocketTimeout(int value) {
+        internal override void SetReadTimeout(int value) {
             this.receiveTimeout_ = value;
         }
         
         /// <summary>
         /// Each call returns a new, empty request stream.
         /// </summary>
-        internal override RequestStream CurrentRequest() {
+        internal override RequestStream CreateRequest() {
             return new RequestStream(0, false, null);
         }
         
-        internal override bool IsOpen() {
+        internal override bool IsCancelEnabled() {
             return true;
         }
         
-        internal override bool IsClosed() {
+        internal override bool IsDeadConnectionCheckEnabled() {
             return false;
         }
         
@@ -291,7 +291,7 @@ namespace App.Connections {
         /// <summary>
         /// Reports the transfer state when connected and the inactive state otherwise.
         /// </summary>
-        internal override Connection.ConnectionState2 GetCredentials() {
+        internal override Connection.ConnectionState2 GetTransportState() {
             if (this.connected_) {
                 return Connection.ConnectionState2.kSTA_XFER;
             }

@@ -26,7 +26,7 @@ namespace App.Core
 			Stream stream = null;
 			try
 			{
-				stream = netSession.CreateResult(session);
+				stream = netSession.Open(session);
 				WireReader reader = new WireReader(asciiEncoding);
 				reader.SetStream(stream);
 				return ReadServerAttributes(reader, netSession);
@@ -146,7 +146,7 @@ namespace App.Core
 							throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSP_IV_SIZE, new string[] { initVector.data.Length.ToString(), 8.ToString() });
 						}
 						ByteTransform cipher = new DesCipher(initVector.data);
-						connection.SendMessage(cipher);
+						connection.SetTransform(cipher);
 						break;
 					}
 					case EncryptionType.kSSP_ATTR_ENCRYPTION_3DES:
@@ -161,7 +161,7 @@ namespace App.Core
 							throw OpenAccessException.FromCodeWithArgs(ErrorCode.SSP_IV_SIZE, new string[] { initVector.data.Length.ToString(), 8.ToString() });
 						}
 						ByteTransform cipher = new TripleDesCipher(initVector.data);
-						connection.SendMessage(cipher);
+						connection.SetTransform(cipher);
 						break;
 					}
 					case EncryptionType.kSSP_ATTR_ENCRYPTION_BYTESWAP:
@@ -176,7 +176,7 @@ namespace App.Core
 							throw OpenAccessException.FromCode(ErrorCode.SSP_IV_SIZE);
 						}
 						ByteTransform cipher = new SubstitutionCipher(initVector.data);
-						connection.SendMessage(cipher);
+						connection.SetTransform(cipher);
 						break;
 					}
 					default:

@@ -72,7 +72,7 @@ namespace App.Resources
 			{
 				// create the main body of the transmitted data
 				//
-				global::Connections.RequestStream dataBuffer = netSession.CurrentRequest();
+				global::Connections.RequestStream dataBuffer = netSession.CreateRequest();
 				// Encoding fills the request buffer outside the lock. Only the exchange with the
 				// server is serialized.
 				sspWriter_.SetStream(dataBuffer);
@@ -82,8 +82,8 @@ namespace App.Resources
 				// pairs with its own request on a shared connection.
 				lock (netSession)
 				{
-					netSession.Enqueue(dataBuffer);
-					inBuffer = netSession.GetStream();
+					netSession.Send(dataBuffer);
+					inBuffer = netSession.Receive();
 					sspReader_.SetStream(inBuffer);
 					ReadResponse(infoHandler);
 				}

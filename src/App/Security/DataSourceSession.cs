@@ -151,7 +151,7 @@ namespace App.Security
 
         internal override void Process(ErrorsHandler sspSocket)
         {
-            netSession_.SetConnecting(true);
+            netSession_.Disconnect(true);
         }
 
         internal void SendCloseRequest(string value, ErrorsHandler sspSocket)
@@ -250,7 +250,7 @@ namespace App.Security
 
             // The cancel lock exists only if the transport is already open, which is what
             // Reference() reports.
-            if (session.IsOpen())
+            if (session.IsCancelEnabled())
             {
                 cancelMutex_ = new Object();
             }

@@ -547,7 +547,7 @@ namespace App.Security {
 		}
 		
 		internal bool CancelRequest() {
-			return GetNetSession().IsReady();
+			return GetNetSession().Cancel();
 		}
 
 		internal int GetLobLocatorSize() {

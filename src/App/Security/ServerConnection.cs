@@ -52,7 +52,7 @@ namespace App.Security
 				{
 					TraceLog.WriteLine("Client is switching back to normal stream.");
 				}
-				conCtxt_.GetNetSession().CurrentRequest().SetSslEnabled(false);
+				conCtxt_.GetNetSession().CreateRequest().SetSslEnabled(false);
 				((IiopSession)conCtxt_.GetNetSession()).firstChannel_.UpgradeToSsl();
 			}
 			LoadServerProperties(A_5);
