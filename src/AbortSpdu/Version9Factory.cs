@@ -21,22 +21,22 @@ namespace AbortSpdu
 			return 9;
 		}
 
-		internal override LogonCall OpenBulkReader(AttributeMap attributes, RequestBase request)
+		internal override LogonCall CreateLogonCall(AttributeMap attributes, RequestBase request)
 		{
 			return new AsciiUserContextHandler(attributes, request);
 		}
 
-		internal override LogonForXaCall OpenSchemaReader(AttributeMap attributes, RequestBase request)
+		internal override LogonForXaCall CreateLogonForXaCall(AttributeMap attributes, RequestBase request)
 		{
 			return new UserNameHandler(attributes, request);
 		}
 
-		internal override GetLobLengthCall OpenStatement(RequestBase request, LobLocator locator)
+		internal override GetLobLengthCall CreateGetLobLengthCall(RequestBase request, LobLocator locator)
 		{
 			return new ClobEncodingHandler(request, locator);
 		}
 
-		internal override GetLobDataCall SendPayload(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
+		internal override GetLobDataCall CreateGetLobDataCall(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
 		{
 			return new ClobGetLobDataCall(request, locator, data, offset, length, mode);
 		}

@@ -42,7 +42,7 @@ namespace BackEnd.Tests
 
         private sealed class Context : RequestBase
         {
-            internal Context(ReferenceKind kind, ProviderBase ssp) : base(kind) { SetSsp(ssp); SetChain(ssp.GetResultInfo()); }
+            internal Context(ReferenceKind kind, ProviderBase ssp) : base(kind) { SetSsp(ssp); SetChain(ssp.CreateSspSession()); }
             internal override void Process(ErrorsHandler errors) { }
         }
 
@@ -71,8 +71,8 @@ namespace BackEnd.Tests
         {
             var ssp = new Version8Factory(null, 0x05040000);
             var stmt = new Context(ReferenceKind.kSSP_REFNUM_STMT, ssp);
-            stmt.Chain().AddCodec(ssp.FetchRows(7, stmt, null));
-            ExecuteDirectCall exec = ssp.ExecuteQueryWithName("SELECT 1", "", stmt, null);
+            stmt.Chain().AddCodec(ssp.CreateOpenSessionCall(7, stmt, null));
+            ExecuteDirectCall exec = ssp.CreateExecuteDirectCall("SELECT 1", "", stmt, null);
             stmt.Chain().AddCodec(exec);
             var wire = new Wire(Be(8, 0, 2, 0, 16u, 4, 42, CC, 34u, 16, -1, 1, 0, 0, CC));
 
@@ -90,7 +90,7 @@ namespace BackEnd.Tests
         {
             var ssp = new AbortSpdu.Version9Factory(null, 0x05040000);
             var stmt = new Context(ReferenceKind.kSSP_REFNUM_STMT, ssp);
-            stmt.Chain().AddCodec(ssp.ExecuteQueryWithName("SELECT * FROM T", "", stmt, null));
+            stmt.Chain().AddCodec(ssp.CreateExecuteDirectCall("SELECT * FROM T", "", stmt, null));
             // The failing session's length covers a payload the client must skip to reach 0xCC.
             byte[] diag = Be(1, "[42S02]Table T not found", 208, (short)2, (short)6, 34u, 0, 0);
             var reply = new List<byte>(Be(9, 2, 1, 1, 34u, 16, 0, 0, 0, 0, CC, 11u, diag.Length));

@@ -104,8 +104,8 @@ namespace BackEnd.Tests
             Assert.Equal(count - 5, packets.OfType<StringPacket>().Count(p => p.id == SspAttribute.kSSP_ATTR_INFO_CLIENTPRODVERSION));
             ProviderBase provider = client.Result;
             Assert.IsType<AbortSpdu.Version9Factory>(provider);
-            Assert.Equal(0x05040000, provider.GetParameterCount());
-            Assert.Equal("utf-8", provider.GetParameter(null).realEncoding.WebName);
+            Assert.Equal(0x05040000, provider.GetServerVersion());
+            Assert.Equal("utf-8", provider.ResolveEncoding(null).realEncoding.WebName);
             server.Stop();
         }
 

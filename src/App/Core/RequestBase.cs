@@ -85,7 +85,7 @@ namespace App.Core
     {
       // The message is added to the chain before send, so it goes out with any messages already
       // queued on the chain; SetChain and SetSsp must have been called first.
-      MessageBase message = ssp_.DetachParameters(parameters, this);
+      MessageBase message = ssp_.CreateProvideSetCall(parameters, this);
       chain_.AddCodec(message);
       chain_.send(connection, errors);
     }
@@ -97,7 +97,7 @@ namespace App.Core
     {
       // Same as Dispatch except the parameters are passed through UnbindParameters, for prepared
       // statements.
-      MessageBase message = ssp_.UnbindParameters(parameters, this);
+      MessageBase message = ssp_.CreateProvideGetCall(parameters, this);
       chain_.AddCodec(message);
       chain_.send(connection, errors);
     }

@@ -38,29 +38,29 @@ namespace App.Encryption
 			return new ServerEncoding(name, Encoding.GetEncoding(name));
 		}
 
-		internal override int GetColumnCount()
+		internal override int GetSspLevel()
 		{
 			return FeatureLevel();
 		}
 
 		/// <summary>The server version, e.g. 0x05040000.</summary>
-		internal override int GetParameterCount()
+		internal override int GetServerVersion()
 		{
 			return serverVersion_;
 		}
 
-		internal override WireReader GetRowReader()
+		internal override WireReader CreateWireReader()
 		{
 			return new WireReader(encoding_);
 		}
 
-		internal override WireWriter GetValueWriter()
+		internal override WireWriter CreateWireWriter()
 		{
 			return new WireWriter(encoding_);
 		}
 
 		/// <summary>Resolves a charset name sent by the server; empty means the session charset.</summary>
-		internal override ServerEncoding GetParameter(string name)
+		internal override ServerEncoding ResolveEncoding(string name)
 		{
 			if (string.IsNullOrEmpty(name) || string.Equals(name, encoding_.serverName, StringComparison.OrdinalIgnoreCase))
 			{
@@ -74,13 +74,13 @@ namespace App.Encryption
 			cursorName_ = name;
 		}
 
-		internal override byte[] GetBinaryValue(string name)
+		internal override byte[] EncodeString(string name)
 		{
 			return encoding_.realEncoding.GetBytes(name);
 		}
 
 		/// <summary>A new message chain; the first request carries the SSP level as its version.</summary>
-		internal override SspSession GetResultInfo()
+		internal override SspSession CreateSspSession()
 		{
 			return new SspSession(this, FeatureLevel());
 		}
@@ -96,177 +96,177 @@ namespace App.Encryption
 		}
 
 		/// <summary>CLOSE</summary>
-		internal override MessageBase GetSchemaTable(RequestBase request)
+		internal override MessageBase CreateCloseRequest(RequestBase request)
 		{
 			return new MessageBase(SspFunction.kSSP_FUNC_CLOSE, request);
 		}
 
 		/// <summary>CLOSECURSOR</summary>
-		internal override MessageBase GetCommandText(RequestBase request)
+		internal override MessageBase CreateCloseCursorRequest(RequestBase request)
 		{
 			return new MessageBase(SspFunction.kSSP_FUNC_CLOSECURSOR, request);
 		}
 
 		/// <summary>COMMIT</summary>
-		internal override MessageBase GetMetadata(RequestBase request)
+		internal override MessageBase CreateCommitRequest(RequestBase request)
 		{
 			return new MessageBase(SspFunction.kSSP_FUNC_COMMIT, request);
 		}
 
 		/// <summary>DEFINEDESCRIBE</summary>
-		internal override BatchResult ExecuteBatch(ICollection items, RequestBase request)
+		internal override BatchResult CreateDefineDescribeCall(ICollection items, RequestBase request)
 		{
 			return new BatchResult(SspFunction.kSSP_FUNC_DEFINEDESCRIBE, items, request);
 		}
 
-		internal override ExecuteQueryCall ExecuteNonQuery(RequestBase request, OpenAccessParameter[] parameters)
+		internal override ExecuteQueryCall CreateExecuteCall(RequestBase request, OpenAccessParameter[] parameters)
 		{
 			return new ExecuteQueryCall(request, parameters);
 		}
 
-		internal override ExecuteDirectCall ExecuteQueryWithName(string commandText, string name, RequestBase request, OpenAccessParameter[] parameters)
+		internal override ExecuteDirectCall CreateExecuteDirectCall(string commandText, string name, RequestBase request, OpenAccessParameter[] parameters)
 		{
 			return new ExecuteDirectCall(commandText, name, request, parameters);
 		}
 
-		internal override ExecuteRsnCall ExecuteStoredProcedure(RequestBase request, MetadataReason reason, OpenAccessParameter[] parameters)
+		internal override ExecuteRsnCall CreateExecuteRsnCall(RequestBase request, MetadataReason reason, OpenAccessParameter[] parameters)
 		{
 			return new ExecuteRsnCall(request, reason, parameters);
 		}
 
-		internal override ExtendedDefineCall ExecuteReader(OpenAccessParameter[] parameters, ColumnCollection columns, RequestBase request)
+		internal override ExtendedDefineCall CreateExtendedDefineCall(OpenAccessParameter[] parameters, ColumnCollection columns, RequestBase request)
 		{
 			return new ExtendedDefineCall(parameters, columns, request);
 		}
 
-		internal override FetchCall ExecuteWithFlags(int flags, ColumnCollection columns, OpenAccessParameter[] parameters, RequestBase request)
+		internal override FetchCall CreateFetchCall(int flags, ColumnCollection columns, OpenAccessParameter[] parameters, RequestBase request)
 		{
 			return new FetchCall(flags, columns, parameters, request);
 		}
 
-		internal override RowContext CreateRowContext(SspBindKind kind, RequestBase request)
+		internal override RowContext CreateFreeVariablesCall(SspBindKind kind, RequestBase request)
 		{
 			return new RowContext(kind, request);
 		}
 
 		/// <summary>GETDESCRIBE</summary>
-		internal override DescribeCall BindParameters(ICollection items, RequestBase request)
+		internal override DescribeCall CreateGetDescribeCall(ICollection items, RequestBase request)
 		{
 			return new DescribeCall(SspFunction.kSSP_FUNC_GETDESCRIBE, items, request);
 		}
 
 		/// <summary>PROVIDE GET</summary>
-		internal override ProvideGetCall UnbindParameters(ICollection items, RequestBase request)
+		internal override ProvideGetCall CreateProvideGetCall(ICollection items, RequestBase request)
 		{
 			return new ProvideGetCall(items, request);
 		}
 
 		/// <summary>LOGOFF</summary>
-		internal override MessageBase GetTransactionState(RequestBase request)
+		internal override MessageBase CreateLogoffRequest(RequestBase request)
 		{
 			return new MessageBase(SspFunction.kSSP_FUNC_LOGOFF, request);
 		}
 
 		/// <summary>LOGON</summary>
-		internal override LogonCall OpenBulkReader(AttributeMap attributes, RequestBase request)
+		internal override LogonCall CreateLogonCall(AttributeMap attributes, RequestBase request)
 		{
 			return new LogonCall(attributes, request);
 		}
 
-		internal override NextResultCall ExecuteUpdate(RequestBase request, OpenAccessParameter[] parameters)
+		internal override NextResultCall CreateNextResultCall(RequestBase request, OpenAccessParameter[] parameters)
 		{
 			return new NextResultCall(request, parameters);
 		}
 
 		/// <summary>OPEN on the session reference</summary>
-		internal override OpenSessionCall FetchRows(int count, RequestBase request, OpenSessionCall.OpenFinishedHandler handler)
+		internal override OpenSessionCall CreateOpenSessionCall(int count, RequestBase request, OpenSessionCall.OpenFinishedHandler handler)
 		{
 			return new OpenSessionCall(count, request, handler);
 		}
 
-		internal override PartialBindRequest DescribeColumns(IStreamableValue value, RequestBase request)
+		internal override PartialBindRequest CreatePartialBindRequest(IStreamableValue value, RequestBase request)
 		{
 			return new PartialBindRequest(value, request);
 		}
 
-		internal override PartialFetchRequest CloseReaders(IStreamableValue value, RequestBase request)
+		internal override PartialFetchRequest CreatePartialFetchRequest(IStreamableValue value, RequestBase request)
 		{
 			return new PartialFetchRequest(value, request);
 		}
 
 		/// <summary>ROLLBACK</summary>
-		internal override MessageBase GetPrimaryKey(RequestBase request)
+		internal override MessageBase CreateRollbackRequest(RequestBase request)
 		{
 			return new MessageBase(SspFunction.kSSP_FUNC_ROLLBACK, request);
 		}
 
 		/// <summary>PROVIDE SETGET</summary>
-		internal override MessageBase AttachParameters(ICollection items, RequestBase request)
+		internal override MessageBase CreateProvideSetGetCall(ICollection items, RequestBase request)
 		{
 			return new ProvideSetGetCall(items, request);
 		}
 
 		/// <summary>PROVIDE SET</summary>
-		internal override MessageBase DetachParameters(ICollection items, RequestBase request)
+		internal override MessageBase CreateProvideSetCall(ICollection items, RequestBase request)
 		{
 			return new ProvideSetCall(items, request);
 		}
 
 		/// <summary>XACLOSE</summary>
-		internal override ValueSource CreateValueReader(RequestBase request)
+		internal override ValueSource CreateXaCloseCall(RequestBase request)
 		{
 			return new ValueSource(SspFunction.kSSP_FUNC_XACLOSE, request);
 		}
 
 		/// <summary>XAOPEN</summary>
-		internal override ValueSource CreateValueSource(RequestBase request)
+		internal override ValueSource CreateXaOpenCall(RequestBase request)
 		{
 			return new ValueSource(SspFunction.kSSP_FUNC_XAOPEN, request);
 		}
 
 		/// <summary>XACOMMIT</summary>
-		internal override XaTransactionCall FetchDataAt(RequestBase request, XaIdentifier xid, int flags)
+		internal override XaTransactionCall CreateXaCommitCall(RequestBase request, XaIdentifier xid, int flags)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XACOMMIT, request, xid, flags);
 		}
 
 		/// <summary>XAEND</summary>
-		internal override XaTransactionCall WriteDataAt(RequestBase request, XaIdentifier xid, int flags)
+		internal override XaTransactionCall CreateXaEndCall(RequestBase request, XaIdentifier xid, int flags)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XAEND, request, xid, flags);
 		}
 
 		/// <summary>XAFORGET</summary>
-		internal override XaTransactionCall GetDataLength(RequestBase request, XaIdentifier xid)
+		internal override XaTransactionCall CreateXaForgetCall(RequestBase request, XaIdentifier xid)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XAFORGET, request, xid, 0);
 		}
 
 		/// <summary>XASTART</summary>
-		internal override XaTransactionCall SetDataAt(RequestBase request, XaIdentifier xid, int flags)
+		internal override XaTransactionCall CreateXaStartCall(RequestBase request, XaIdentifier xid, int flags)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XASTART, request, xid, flags);
 		}
 
 		/// <summary>XAPREPARE</summary>
-		internal override XaTransactionCall ReadDataAll(RequestBase request, XaIdentifier xid)
+		internal override XaTransactionCall CreateXaPrepareCall(RequestBase request, XaIdentifier xid)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XAPREPARE, request, xid, 0);
 		}
 
 		/// <summary>XAROLLBACK</summary>
-		internal override XaTransactionCall WriteDataAll(RequestBase request, XaIdentifier xid)
+		internal override XaTransactionCall CreateXaRollbackCall(RequestBase request, XaIdentifier xid)
 		{
 			return new XaTransactionCall(SspFunction.kSSP_FUNC_XAROLLBACK, request, xid, 0);
 		}
 
-		internal override XaRecoverCall GetStatementInfo(RequestBase request, int flags)
+		internal override XaRecoverCall CreateXaRecoverCall(RequestBase request, int flags)
 		{
 			return new XaRecoverCall(SspFunction.kSSP_FUNC_XARECOVER, request, flags);
 		}
 
 		/// <summary>AUTHENTICATE</summary>
-		internal override PreparedQuery PrepareQuery(RequestBase request, AuthMechanism mechanism, ISecurityToken token, int timeout)
+		internal override PreparedQuery CreateAuthenticateCall(RequestBase request, AuthMechanism mechanism, ISecurityToken token, int timeout)
 		{
 			return new PreparedQuery(request, mechanism, token, timeout);
 		}

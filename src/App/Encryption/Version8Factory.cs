@@ -22,7 +22,7 @@ namespace App.Encryption
 			return 8;
 		}
 
-		internal override ExecuteArrayCall ExecuteWithTimeout(RequestBase request, int count, OpenAccessParameter[] parameters)
+		internal override ExecuteArrayCall CreateExecuteArrayCall(RequestBase request, int count, OpenAccessParameter[] parameters)
 		{
 			return new ExecuteArrayCall(request, count, parameters);
 		}
@@ -31,17 +31,17 @@ namespace App.Encryption
 		/// Define and get describes take the same parameter collection. Only the function code and
 		/// the result type differ.
 		/// </summary>
-		internal override BatchResult PrepareBatch(ICollection parameters, RequestBase request)
+		internal override BatchResult CreateDefineDescribeParamCall(ICollection parameters, RequestBase request)
 		{
 			return new BatchResult(SspFunction.kSSP_FUNC_DEFINEDESCRIBEPARAM, parameters, request);
 		}
 
-		internal override DescribeCall BindValues(ICollection parameters, RequestBase request)
+		internal override DescribeCall CreateGetDescribeParamCall(ICollection parameters, RequestBase request)
 		{
 			return new DescribeCall(SspFunction.kSSP_FUNC_GETDESCRIBEPARAM, parameters, request);
 		}
 
-		internal override LogonForXaCall OpenSchemaReader(AttributeMap attributes, RequestBase request)
+		internal override LogonForXaCall CreateLogonForXaCall(AttributeMap attributes, RequestBase request)
 		{
 			return new LogonForXaCall(attributes, request);
 		}
@@ -50,32 +50,32 @@ namespace App.Encryption
 		/// The three savepoint requests share one call type and differ only in the function code
 		/// sent with the name.
 		/// </summary>
-		internal override SavepointCall GetNamedObject(RequestBase request, string name)
+		internal override SavepointCall CreateSetSavepointCall(RequestBase request, string name)
 		{
 			return new SavepointCall(SspFunction.kSSP_FUNC_SETSAVEPOINT, name, request);
 		}
 
-		internal override SavepointCall LookupObjectByName(RequestBase request, string name)
+		internal override SavepointCall CreateRollbackToSavepointCall(RequestBase request, string name)
 		{
 			return new SavepointCall(SspFunction.kSSP_FUNC_ROLLBACKTOSAVEPOINT, name, request);
 		}
 
-		internal override SavepointCall ResolveObject(RequestBase request, string name)
+		internal override SavepointCall CreateReleaseSavepointCall(RequestBase request, string name)
 		{
 			return new SavepointCall(SspFunction.kSSP_FUNC_RELEASESAVEPOINT, name, request);
 		}
 
-		internal override GetLobLengthCall OpenStatement(RequestBase request, LobLocator locator)
+		internal override GetLobLengthCall CreateGetLobLengthCall(RequestBase request, LobLocator locator)
 		{
 			return new GetLobLengthCall(request, locator);
 		}
 
-		internal override GetLobDataCall SendPayload(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
+		internal override GetLobDataCall CreateGetLobDataCall(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
 		{
 			return new GetLobDataCall(request, locator, data, offset, length, mode);
 		}
 
-		internal override SetLobDataCall ReceivePayload(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
+		internal override SetLobDataCall CreateSetLobDataCall(RequestBase request, LobLocator locator, byte[] data, int offset, uint length, int mode)
 		{
 			return new SetLobDataCall(request, locator, data, offset, length, mode);
 		}

@@ -17,107 +17,107 @@ namespace App.Resources
 	/// </summary>
 	internal abstract class ProviderBase
 	{
-		internal abstract int GetColumnCount();
+		internal abstract int GetSspLevel();
 
-		internal abstract int GetParameterCount();
+		internal abstract int GetServerVersion();
 
-		internal abstract WireReader GetRowReader();
+		internal abstract WireReader CreateWireReader();
 
-		internal abstract WireWriter GetValueWriter();
+		internal abstract WireWriter CreateWireWriter();
 
-		internal abstract ServerEncoding GetParameter(string name);
+		internal abstract ServerEncoding ResolveEncoding(string name);
 
 		internal abstract void SetCursorName(string name);
 
-		internal abstract byte[] GetBinaryValue(string name);
+		internal abstract byte[] EncodeString(string name);
 
-		internal abstract SspSession GetResultInfo();
+		internal abstract SspSession CreateSspSession();
 
 		internal abstract CommandInfo PrepareCommand(RequestBase request, ArrayList items);
 
 		internal abstract ReaderInfo CreateReaderFor(string name, RequestBase request);
 
-		internal abstract MessageBase GetSchemaTable(RequestBase request);
+		internal abstract MessageBase CreateCloseRequest(RequestBase request);
 
-		internal abstract MessageBase GetCommandText(RequestBase request);
+		internal abstract MessageBase CreateCloseCursorRequest(RequestBase request);
 
-		internal abstract MessageBase GetMetadata(RequestBase request);
+		internal abstract MessageBase CreateCommitRequest(RequestBase request);
 
-		internal abstract BatchResult ExecuteBatch(ICollection items, RequestBase request);
+		internal abstract BatchResult CreateDefineDescribeCall(ICollection items, RequestBase request);
 
-		internal abstract BatchResult PrepareBatch(ICollection items, RequestBase request);
+		internal abstract BatchResult CreateDefineDescribeParamCall(ICollection items, RequestBase request);
 
-		internal abstract ExecuteQueryCall ExecuteNonQuery(RequestBase request, OpenAccessParameter[] parameters);
+		internal abstract ExecuteQueryCall CreateExecuteCall(RequestBase request, OpenAccessParameter[] parameters);
 
-		internal abstract ExecuteArrayCall ExecuteWithTimeout(RequestBase request, int count, OpenAccessParameter[] parameters);
+		internal abstract ExecuteArrayCall CreateExecuteArrayCall(RequestBase request, int count, OpenAccessParameter[] parameters);
 
-		internal abstract ExecuteDirectCall ExecuteQueryWithName(string commandText, string name, RequestBase request, OpenAccessParameter[] parameters);
+		internal abstract ExecuteDirectCall CreateExecuteDirectCall(string commandText, string name, RequestBase request, OpenAccessParameter[] parameters);
 
-		internal abstract ExecuteRsnCall ExecuteStoredProcedure(RequestBase request, MetadataReason reason, OpenAccessParameter[] parameters);
+		internal abstract ExecuteRsnCall CreateExecuteRsnCall(RequestBase request, MetadataReason reason, OpenAccessParameter[] parameters);
 
-		internal abstract ExtendedDefineCall ExecuteReader(OpenAccessParameter[] parameters, ColumnCollection columns, RequestBase request);
+		internal abstract ExtendedDefineCall CreateExtendedDefineCall(OpenAccessParameter[] parameters, ColumnCollection columns, RequestBase request);
 
-		internal abstract FetchCall ExecuteWithFlags(int flags, ColumnCollection columns, OpenAccessParameter[] parameters, RequestBase request);
+		internal abstract FetchCall CreateFetchCall(int flags, ColumnCollection columns, OpenAccessParameter[] parameters, RequestBase request);
 
-		internal abstract RowContext CreateRowContext(SspBindKind kind, RequestBase request);
+		internal abstract RowContext CreateFreeVariablesCall(SspBindKind kind, RequestBase request);
 
-		internal abstract DescribeCall BindParameters(ICollection items, RequestBase request);
+		internal abstract DescribeCall CreateGetDescribeCall(ICollection items, RequestBase request);
 
-		internal abstract DescribeCall BindValues(ICollection items, RequestBase request);
+		internal abstract DescribeCall CreateGetDescribeParamCall(ICollection items, RequestBase request);
 
-		internal abstract ProvideGetCall UnbindParameters(ICollection items, RequestBase request);
+		internal abstract ProvideGetCall CreateProvideGetCall(ICollection items, RequestBase request);
 
-		internal abstract MessageBase GetTransactionState(RequestBase request);
+		internal abstract MessageBase CreateLogoffRequest(RequestBase request);
 
-		internal abstract LogonCall OpenBulkReader(AttributeMap attributes, RequestBase request);
+		internal abstract LogonCall CreateLogonCall(AttributeMap attributes, RequestBase request);
 
-		internal abstract LogonForXaCall OpenSchemaReader(AttributeMap attributes, RequestBase request);
+		internal abstract LogonForXaCall CreateLogonForXaCall(AttributeMap attributes, RequestBase request);
 
-		internal abstract NextResultCall ExecuteUpdate(RequestBase request, OpenAccessParameter[] parameters);
+		internal abstract NextResultCall CreateNextResultCall(RequestBase request, OpenAccessParameter[] parameters);
 
-		internal abstract OpenSessionCall FetchRows(int count, RequestBase request, OpenSessionCall.OpenFinishedHandler handler);
+		internal abstract OpenSessionCall CreateOpenSessionCall(int count, RequestBase request, OpenSessionCall.OpenFinishedHandler handler);
 
-		internal abstract PartialBindRequest DescribeColumns(IStreamableValue value, RequestBase request);
+		internal abstract PartialBindRequest CreatePartialBindRequest(IStreamableValue value, RequestBase request);
 
-		internal abstract PartialFetchRequest CloseReaders(IStreamableValue value, RequestBase request);
+		internal abstract PartialFetchRequest CreatePartialFetchRequest(IStreamableValue value, RequestBase request);
 
-		internal abstract MessageBase GetPrimaryKey(RequestBase request);
+		internal abstract MessageBase CreateRollbackRequest(RequestBase request);
 
-		internal abstract MessageBase AttachParameters(ICollection items, RequestBase request);
+		internal abstract MessageBase CreateProvideSetGetCall(ICollection items, RequestBase request);
 
-		internal abstract MessageBase DetachParameters(ICollection items, RequestBase request);
+		internal abstract MessageBase CreateProvideSetCall(ICollection items, RequestBase request);
 
-		internal abstract ValueSource CreateValueReader(RequestBase request);
+		internal abstract ValueSource CreateXaCloseCall(RequestBase request);
 
-		internal abstract ValueSource CreateValueSource(RequestBase request);
+		internal abstract ValueSource CreateXaOpenCall(RequestBase request);
 
-		internal abstract XaTransactionCall FetchDataAt(RequestBase request, XaIdentifier xid, int flags);
+		internal abstract XaTransactionCall CreateXaCommitCall(RequestBase request, XaIdentifier xid, int flags);
 
-		internal abstract XaTransactionCall WriteDataAt(RequestBase request, XaIdentifier xid, int flags);
+		internal abstract XaTransactionCall CreateXaEndCall(RequestBase request, XaIdentifier xid, int flags);
 
-		internal abstract XaTransactionCall GetDataLength(RequestBase request, XaIdentifier xid);
+		internal abstract XaTransactionCall CreateXaForgetCall(RequestBase request, XaIdentifier xid);
 
-		internal abstract XaTransactionCall SetDataAt(RequestBase request, XaIdentifier xid, int flags);
+		internal abstract XaTransactionCall CreateXaStartCall(RequestBase request, XaIdentifier xid, int flags);
 
-		internal abstract XaTransactionCall ReadDataAll(RequestBase request, XaIdentifier xid);
+		internal abstract XaTransactionCall CreateXaPrepareCall(RequestBase request, XaIdentifier xid);
 
-		internal abstract XaTransactionCall WriteDataAll(RequestBase request, XaIdentifier xid);
+		internal abstract XaTransactionCall CreateXaRollbackCall(RequestBase request, XaIdentifier xid);
 
-		internal abstract XaRecoverCall GetStatementInfo(RequestBase request, int flags);
+		internal abstract XaRecoverCall CreateXaRecoverCall(RequestBase request, int flags);
 
-		internal abstract PreparedQuery PrepareQuery(RequestBase request, AuthMechanism mechanism, ISecurityToken token, int timeout);
+		internal abstract PreparedQuery CreateAuthenticateCall(RequestBase request, AuthMechanism mechanism, ISecurityToken token, int timeout);
 
-		internal abstract SavepointCall GetNamedObject(RequestBase request, string name);
+		internal abstract SavepointCall CreateSetSavepointCall(RequestBase request, string name);
 
-		internal abstract SavepointCall LookupObjectByName(RequestBase request, string name);
+		internal abstract SavepointCall CreateRollbackToSavepointCall(RequestBase request, string name);
 
-		internal abstract SavepointCall ResolveObject(RequestBase request, string name);
+		internal abstract SavepointCall CreateReleaseSavepointCall(RequestBase request, string name);
 
-		internal abstract GetLobLengthCall OpenStatement(RequestBase request, LobLocator locator);
+		internal abstract GetLobLengthCall CreateGetLobLengthCall(RequestBase request, LobLocator locator);
 
-		internal abstract GetLobDataCall SendPayload(RequestBase request, LobLocator locator, byte[] buffer, int offset, uint position, int count);
+		internal abstract GetLobDataCall CreateGetLobDataCall(RequestBase request, LobLocator locator, byte[] buffer, int offset, uint position, int count);
 
-		internal abstract SetLobDataCall ReceivePayload(RequestBase request, LobLocator locator, byte[] buffer, int offset, uint position, int count);
+		internal abstract SetLobDataCall CreateSetLobDataCall(RequestBase request, LobLocator locator, byte[] buffer, int offset, uint position, int count);
 
 		/// <summary>
 		/// Collapses server column types into the smaller set of wire encodings. All character and

@@ -22,8 +22,8 @@ namespace App.Resources
 		/// </summary>
 		internal SspSession(ProviderBase provider, int version)
 		{
-			sspReader_ = provider.GetRowReader();
-			sspWriter_ = provider.GetValueWriter();
+			sspReader_ = provider.CreateWireReader();
+			sspWriter_ = provider.CreateWireWriter();
 			version_ = version;
 		}
 

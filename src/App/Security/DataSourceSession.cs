@@ -58,7 +58,7 @@ namespace App.Security
         {
             // Server parameters can only be resolved after SetupChannel has installed the protocol
             // provider through SetSsp.
-            return Ssp().GetParameter(name);
+            return Ssp().ResolveEncoding(name);
         }
 
         internal object GetCancelLock()
@@ -176,7 +176,7 @@ namespace App.Security
 
             if (hashString)
             {
-                source = Ssp().GetBinaryValue(text);
+                source = Ssp().EncodeString(text);
             }
             else
             {
@@ -255,7 +255,7 @@ namespace App.Security
                 cancelMutex_ = new Object();
             }
 
-            SetChain(sspConn.GetResultInfo());
+            SetChain(sspConn.CreateSspSession());
 
             // Identify broanded driver i.e. which service going to support.
             string BP = BrandedPrefixEyeCatcher.Substring(23);
@@ -284,7 +284,7 @@ namespace App.Security
             }
             ProtocolParameter[] opUnlockArray = new ProtocolParameter[] { new ProtocolParameter(ConnectionPropertyId.kSSP_PID_OAIPUNLOCK, opUnlockData) };
 
-            msg = sspConn.DetachParameters( opUnlockArray, this);
+            msg = sspConn.CreateProvideSetCall( opUnlockArray, this);
             // The unlock message is only queued here. It goes out with the attribute request in
             // the single send below.
             base.Chain().AddCodec(msg);
@@ -403,7 +403,7 @@ namespace App.Security
                         // again with null.
                         if (out_val != null)
                         {
-                            PreparedQuery authMessage = Ssp().PrepareQuery(this, authStrategy, out_val, 0);
+                            PreparedQuery authMessage = Ssp().CreateAuthenticateCall(this, authStrategy, out_val, 0);
                             base.Chain().AddCodec(authMessage);
                             base.Chain().send(GetNetSession(), sspSocket);
 
@@ -431,13 +431,13 @@ namespace App.Security
             {
                 ProtocolParameter[] nameValues = new ProtocolParameter[1];
                 nameValues[0] = new ProtocolParameter(ConnectionPropertyId.kSSP_PID_DATASOURCENAME, ds);
-                msg = Ssp().DetachParameters(nameValues, this);
+                msg = Ssp().CreateProvideSetCall(nameValues, this);
                 base.Chain().AddCodec(msg);
             }
 
             // The application name is sent only when the server's parameter count reaches this
             // threshold.
-            if (Ssp().GetParameterCount() >= 84082688)
+            if (Ssp().GetServerVersion() >= 84082688)
             {
                 string appName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
                 ProtocolParameter[] appNames = new ProtocolParameter[1];
@@ -445,7 +445,7 @@ namespace App.Security
                 appName = (appName != null) ? appName : String.Empty;
                 appNames[0] = new ProtocolParameter(ConnectionPropertyId.kSSP_PID_APPLICATIONNAME, appName);
 
-                msg = Ssp().DetachParameters(appNames, this);
+                msg = Ssp().CreateProvideSetCall(appNames, this);
                 base.Chain().AddCodec(msg);
             }
         }

@@ -447,7 +447,7 @@ namespace App.Security {
 		/// </summary>
 		internal override string ServerVersion() {
 			if ((strVersion == null)) {			
-				TypeMapping.Union.Int32 = ConnectionContext.Ssp().GetParameterCount();
+				TypeMapping.Union.Int32 = ConnectionContext.Ssp().GetServerVersion();
 				byte[] versionBytes = new byte[]{TypeMapping.Union.B3, TypeMapping.Union.B2, TypeMapping.Union.B1, TypeMapping.Union.B0};
 				System.Text.StringBuilder builder = new System.Text.StringBuilder("00.00.0000");
 				int index = 0;

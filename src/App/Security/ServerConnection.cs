@@ -42,7 +42,7 @@ namespace App.Security
 			ctxtAttr_ = A_2;
 			session_ = A_6;
 			SetSsp(A_1.Ssp());
-			SetChain(base.Ssp().GetResultInfo());
+			SetChain(base.Ssp().CreateSspSession());
 			Logon(A_3, A_4, A_5);
 			// After a logon over the secure channel the session drops back to the plain stream for
 			// all later traffic.
@@ -162,7 +162,7 @@ namespace App.Security
 		{
 			base.Chain().flush(conCtxt_.GetNetSession(), A_1);
 			base.SetActive(false);
-			MessageBase obj = base.Ssp().GetTransactionState(this);
+			MessageBase obj = base.Ssp().CreateLogoffRequest(this);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
@@ -211,11 +211,11 @@ namespace App.Security
 			// For example, 16 int and 5 string ids make 21 slots; the first version gate adds 3,
 			// giving 24, and the second adds 1, giving 25.
 			int num = array.Length + array2.Length;
-			if (base.Ssp().GetParameterCount() >= 84082688)
+			if (base.Ssp().GetServerVersion() >= 84082688)
 			{
 				num += array3.Length;
 			}
-			if (base.Ssp().GetParameterCount() >= 84148224)
+			if (base.Ssp().GetServerVersion() >= 84148224)
 			{
 				num += array4.Length;
 			}
@@ -229,14 +229,14 @@ namespace App.Security
 			{
 				array5[num2++] = new ProtocolParameter(array2[j], SspDataType.kSSP_TYPE_CHAR);
 			}
-			if (base.Ssp().GetParameterCount() >= 84082688)
+			if (base.Ssp().GetServerVersion() >= 84082688)
 			{
 				for (int k = 0; k < array3.Length; k++)
 				{
 					array5[num2++] = new ProtocolParameter(array3[k], SspDataType.kSSP_TYPE_INT32);
 				}
 			}
-			if (base.Ssp().GetParameterCount() >= 84148224)
+			if (base.Ssp().GetServerVersion() >= 84148224)
 			{
 				for (int l = 0; l < array4.Length; l++)
 				{
@@ -249,9 +249,9 @@ namespace App.Security
 			{
 				new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_AUTOCOMMIT, 1)
 			};
-			MessageBase obj = base.Ssp().DetachParameters(array6, this);
+			MessageBase obj = base.Ssp().CreateProvideSetCall(array6, this);
 			base.Chain().AddCodec(obj);
-			obj = base.Ssp().UnbindParameters(array5, this);
+			obj = base.Ssp().CreateProvideGetCall(array5, this);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 			// The cache is only created here, so the property getters can't be used before this
@@ -268,14 +268,14 @@ namespace App.Security
 				ProtocolParameter y2 = array5[num2++];
 				pidCache_[y2.GetPid()] = y2.GetStringValue();
 			}
-			if (base.Ssp().GetParameterCount() >= 84082688)
+			if (base.Ssp().GetServerVersion() >= 84082688)
 			{
 				for (int num3 = 0; num3 < array3.Length; num3++)
 				{
 					ProtocolParameter y3 = array5[num2++];
 					pidCache_[y3.GetPid()] = y3.GetIntValue();
 				}
-				if (base.Ssp().GetParameterCount() >= 84148224)
+				if (base.Ssp().GetServerVersion() >= 84148224)
 				{
 					for (int num4 = 0; num4 < array4.Length; num4++)
 					{
@@ -320,7 +320,7 @@ namespace App.Security
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UNSIGNED));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_UPDATABLE));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_COLUMNFLAGS));
-			if (base.Ssp().GetParameterCount() >= 84148224)
+			if (base.Ssp().GetServerVersion() >= 84148224)
 			{
 				cursorDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
 				// Parameter descriptors are only built when the server supports describing
@@ -330,11 +330,11 @@ namespace App.Security
 					paramDescriptors_ = new ColumnDescriptorCollection();
 					paramDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_TYPE));
 					paramDescriptors_.Add(new AsciiStringAttribute(ColumnDescriptorId.kRSRVC_DID_ENCODING, 40));
-					MessageBase obj = base.Ssp().PrepareBatch(paramDescriptors_, this);
+					MessageBase obj = base.Ssp().CreateDefineDescribeParamCall(paramDescriptors_, this);
 					base.Chain().AddCodec(obj);
 				}
 			}
-			MessageBase obj2 = base.Ssp().ExecuteBatch(cursorDescriptors_, this);
+			MessageBase obj2 = base.Ssp().CreateDefineDescribeCall(cursorDescriptors_, this);
 			base.Chain().AddCodec(obj2);
 			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
@@ -420,7 +420,7 @@ namespace App.Security
 				}
 			}
 			obj.AddString(291, stringBuilder.ToString());
-			MessageBase obj2 = base.Ssp().OpenBulkReader(obj, this);
+			MessageBase obj2 = base.Ssp().CreateLogonCall(obj, this);
 			base.Chain().AddCodec(obj2);
 			base.Chain().send(conCtxt_.GetNetSession(), A_3);
 			base.SetActive(true);
@@ -432,7 +432,7 @@ namespace App.Security
 		/// </summary>
 		internal void SendCommit(bool A_1, ErrorsHandler A_2)
 		{
-			MessageBase obj = base.Ssp().GetMetadata(this);
+			MessageBase obj = base.Ssp().CreateCommitRequest(this);
 			base.Chain().AddCodec(obj);
 			if (A_1)
 			{
@@ -442,35 +442,35 @@ namespace App.Security
 
 		internal void SendRollback(ErrorsHandler A_1)
 		{
-			MessageBase obj = base.Ssp().GetPrimaryKey(this);
+			MessageBase obj = base.Ssp().CreateRollbackRequest(this);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_1);
 		}
 
 		internal void SendSetSavepoint(string A_1, ErrorsHandler A_2)
 		{
-			SavepointCall obj = base.Ssp().GetNamedObject(this, A_1);
+			SavepointCall obj = base.Ssp().CreateSetSavepointCall(this, A_1);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
 		internal void SendRollbackToSavepoint(string A_1, ErrorsHandler A_2)
 		{
-			SavepointCall obj = base.Ssp().LookupObjectByName(this, A_1);
+			SavepointCall obj = base.Ssp().CreateRollbackToSavepointCall(this, A_1);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
 		internal void SendGetLobLength(LobLocator A_1, ErrorsHandler A_2)
 		{
-			GetLobLengthCall obj = base.Ssp().OpenStatement(this, A_1);
+			GetLobLengthCall obj = base.Ssp().CreateGetLobLengthCall(this, A_1);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_2);
 		}
 
 		internal int ReadLobData(LobLocator A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
 		{
-			GetLobDataCall obj = base.Ssp().SendPayload(this, A_1, A_3, A_4, A_2, A_5);
+			GetLobDataCall obj = base.Ssp().CreateGetLobDataCall(this, A_1, A_3, A_4, A_2, A_5);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_6);
 			return obj.GetLengthRead();
@@ -478,7 +478,7 @@ namespace App.Security
 
 		internal int SetLobData(LobLocator A_1, byte[] A_2, int A_3, uint A_4, int A_5, ErrorsHandler A_6)
 		{
-			SetLobDataCall obj = base.Ssp().ReceivePayload(this, A_1, A_2, A_3, A_4, A_5);
+			SetLobDataCall obj = base.Ssp().CreateSetLobDataCall(this, A_1, A_2, A_3, A_4, A_5);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), A_6);
 			return obj.getLengthWritten();
@@ -491,7 +491,7 @@ namespace App.Security
 
 		internal bool IsDescribeParamSupported()
 		{
-			return base.Ssp().GetParameterCount() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
+			return base.Ssp().GetServerVersion() >= 84148224 && (int)pidCache_[ConnectionPropertyId.kRSRVC_PID_DESCRIBE_PARAMETER] == 1;
 		}
 
 		/// <summary>
@@ -561,7 +561,7 @@ namespace App.Security
 
 		internal void XaOpen()
 		{
-			ValueSource obj = base.Ssp().CreateValueSource(this);
+			ValueSource obj = base.Ssp().CreateXaOpenCall(this);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), null);
 			int xaRetCode = obj.getXaRetCode();
@@ -573,7 +573,7 @@ namespace App.Security
 
 		internal void XaClose()
 		{
-			ValueSource obj = base.Ssp().CreateValueReader(this);
+			ValueSource obj = base.Ssp().CreateXaCloseCall(this);
 			base.Chain().AddCodec(obj);
 			base.Chain().send(conCtxt_.GetNetSession(), null);
 			int xaRetCode = obj.getXaRetCode();
@@ -588,7 +588,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().SetDataAt(this, A_1, A_2);
+				obj = base.Ssp().CreateXaStartCall(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -608,7 +608,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().WriteDataAt(this, A_1, A_2);
+				obj = base.Ssp().CreateXaEndCall(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -630,7 +630,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().ReadDataAll(this, A_1);
+				obj = base.Ssp().CreateXaPrepareCall(this, A_1);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -661,7 +661,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().FetchDataAt(this, A_1, A_2);
+				obj = base.Ssp().CreateXaCommitCall(this, A_1, A_2);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -681,7 +681,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().WriteDataAll(this, A_1);
+				obj = base.Ssp().CreateXaRollbackCall(this, A_1);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -701,7 +701,7 @@ namespace App.Security
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().GetDataLength(this, A_1);
+				obj = base.Ssp().CreateXaForgetCall(this, A_1);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -727,7 +727,7 @@ namespace App.Security
 			{
 				XaIdentifier[] array = null;
 				int num = 16777216;
-				XaRecoverCall obj = base.Ssp().GetStatementInfo(this, num);
+				XaRecoverCall obj = base.Ssp().CreateXaRecoverCall(this, num);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 				int num2 = obj.GetXaRetCode();
@@ -740,7 +740,7 @@ namespace App.Security
 				while (array.Length == obj.GetBatchSize())
 				{
 					num = 0;
-					obj = base.Ssp().GetStatementInfo(this, num);
+					obj = base.Ssp().CreateXaRecoverCall(this, num);
 					base.Chain().AddCodec(obj);
 					base.Chain().send(conCtxt_.GetNetSession(), null);
 					num2 = obj.GetXaRetCode();

@@ -35,10 +35,10 @@ namespace App.Security
 			conCtxt_ = A_1;
 			sesCtxt_ = A_2;
 			SetSsp(A_1.Ssp());
-			SetChain(base.Ssp().GetResultInfo());
+			SetChain(base.Ssp().CreateSspSession());
 			// Opening the server-side statement is queued on the chain but not sent here. It goes
 			// out with the next send.
-			OpenSessionCall y2 = base.Ssp().FetchRows(A_2.GetReference(), this, new OpenSessionCall.OpenFinishedHandler(SetActive));
+			OpenSessionCall y2 = base.Ssp().CreateOpenSessionCall(A_2.GetReference(), this, new OpenSessionCall.OpenFinishedHandler(SetActive));
 			base.Chain().AddCodec(y2);
 			useDescribeParam_ = A_2.IsDescribeParamSupported();
 		}
@@ -66,7 +66,7 @@ namespace App.Security
 			DescribeCall y2 = null;
 			if (A_2 && useDescribeParam_)
 			{
-				y2 = base.Ssp().BindValues(sesCtxt_.GetParamDescriptors(), this);
+				y2 = base.Ssp().CreateGetDescribeParamCall(sesCtxt_.GetParamDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
 			// One send carries the execute and the optional describe, so the parameter descriptors
@@ -84,7 +84,7 @@ namespace App.Security
 		{
 			if (base.IsActive())
 			{
-				MessageBase v2 = base.Ssp().GetCommandText(this);
+				MessageBase v2 = base.Ssp().CreateCloseCursorRequest(this);
 				base.Chain().AddCodec(v2);
 				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 			}
@@ -99,7 +99,7 @@ namespace App.Security
 			base.Chain().removeAllCodecs();
 			if (base.IsActive())
 			{
-				MessageBase v2 = base.Ssp().GetSchemaTable(this);
+				MessageBase v2 = base.Ssp().CreateCloseRequest(this);
 				base.Chain().AddCodec(v2);
 				lock (conCtxt_.GetNetSession())
 				{
@@ -115,12 +115,12 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteQueryCall y = base.Ssp().ExecuteNonQuery(this, A_2);
+			ExecuteQueryCall y = base.Ssp().CreateExecuteCall(this, A_2);
 			base.Chain().AddCodec(y);
 			DescribeCall y2 = null;
 			if (A_1)
 			{
-				y2 = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
+				y2 = base.Ssp().CreateGetDescribeCall(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
 			base.Chain().send(conCtxt_.GetNetSession(), A_5);
@@ -137,7 +137,7 @@ namespace App.Security
 
 		internal int[] ExecuteBatch(int A_1, OpenAccessParameter[] A_2, ErrorsHandler A_3)
 		{
-			ExecuteArrayCall y = base.Ssp().ExecuteWithTimeout(this, A_1, A_2);
+			ExecuteArrayCall y = base.Ssp().CreateExecuteArrayCall(this, A_1, A_2);
 			base.Chain().AddCodec(y);
 			base.Chain().send(conCtxt_.GetNetSession(), A_3);
 			int num = -1;
@@ -173,12 +173,12 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteDirectCall y = base.Ssp().ExecuteQueryWithName(A_1, "", this, A_3);
+			ExecuteDirectCall y = base.Ssp().CreateExecuteDirectCall(A_1, "", this, A_3);
 			base.Chain().AddCodec(y);
 			DescribeCall y2 = null;
 			if (A_2)
 			{
-				y2 = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
+				y2 = base.Ssp().CreateGetDescribeCall(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y2);
 			}
 			base.Chain().send(conCtxt_.GetNetSession(), A_6);
@@ -195,7 +195,7 @@ namespace App.Security
 		{
 			cursorDescriptors_ = null;
 			paramDescriptors_ = null;
-			ExecuteRsnCall y = base.Ssp().ExecuteStoredProcedure(this, A_1, A_2);
+			ExecuteRsnCall y = base.Ssp().CreateExecuteRsnCall(this, A_1, A_2);
 			base.Chain().AddCodec(y);
 			// The call is only queued here and not sent. The outputs default to a cursor with an
 			// unknown (-1) row count.
@@ -206,7 +206,7 @@ namespace App.Security
 
 		internal void BindParameters(OpenAccessParameter[] A_1, ColumnCollection A_2, ErrorsHandler A_3)
 		{
-			MessageBase y = base.Ssp().ExecuteReader(A_1, A_2, this);
+			MessageBase y = base.Ssp().CreateExtendedDefineCall(A_1, A_2, this);
 			base.Chain().AddCodec(y);
 			if (A_1 != null)
 			{
@@ -220,7 +220,7 @@ namespace App.Security
 
 		internal bool FetchRows(int A_1, ColumnCollection A_2, OpenAccessParameter[] A_3, out int A_4, ErrorsHandler A_5)
 		{
-			FetchCall y = base.Ssp().ExecuteWithFlags(A_1, A_2, A_3, this);
+			FetchCall y = base.Ssp().CreateFetchCall(A_1, A_2, A_3, this);
 			// The queueing, the send and the read of the row count all happen under the connection
 			// lock, so another fetch cannot interleave on the same connection.
 			lock (conCtxt_.GetNetSession())
@@ -240,14 +240,14 @@ namespace App.Security
 			// Any other request only releases columns, and only if they are bound.
 			if (parametersAreBound_ && A_1 == SspBindKind.kSSP_KIND_ALL)
 			{
-				MessageBase y = base.Ssp().CreateRowContext(A_1, this);
+				MessageBase y = base.Ssp().CreateFreeVariablesCall(A_1, this);
 				base.Chain().AddCodec(y);
 				columnsAreBound_ = false;
 				parametersAreBound_ = false;
 			}
 			else if (columnsAreBound_)
 			{
-				MessageBase y = base.Ssp().CreateRowContext(A_1, this);
+				MessageBase y = base.Ssp().CreateFreeVariablesCall(A_1, this);
 				base.Chain().AddCodec(y);
 				columnsAreBound_ = false;
 			}
@@ -259,7 +259,7 @@ namespace App.Security
 			// clears the cache.
 			if (cursorDescriptors_ == null)
 			{
-				DescribeCall y = base.Ssp().BindParameters(sesCtxt_.GetCursorDescriptors(), this);
+				DescribeCall y = base.Ssp().CreateGetDescribeCall(sesCtxt_.GetCursorDescriptors(), this);
 				base.Chain().AddCodec(y);
 				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 				cursorDescriptors_ = y.getDescribe();
@@ -273,7 +273,7 @@ namespace App.Security
 			// the cached value, which may be null.
 			if (paramDescriptors_ == null && useDescribeParam_)
 			{
-				DescribeCall y = base.Ssp().BindValues(sesCtxt_.GetParamDescriptors(), this);
+				DescribeCall y = base.Ssp().CreateGetDescribeParamCall(sesCtxt_.GetParamDescriptors(), this);
 				base.Chain().AddCodec(y);
 				base.Chain().send(conCtxt_.GetNetSession(), A_1);
 				paramDescriptors_ = y.getDescribe();
@@ -296,7 +296,7 @@ namespace App.Security
 		internal bool TryExecuteNext(OpenAccessParameter[] A_1, out int A_2, out SspResultKind A_3, ErrorsHandler A_4)
 		{
 			cursorDescriptors_ = null;
-			NextResultCall y = base.Ssp().ExecuteUpdate(this, A_1);
+			NextResultCall y = base.Ssp().CreateNextResultCall(this, A_1);
 			base.Chain().AddCodec(y);
 			lock (GetDataSourceSession().GetNetSession())
 			{
@@ -322,7 +322,7 @@ namespace App.Security
 		{
 			ProtocolParameter y = new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_QUERYTIMEOUT, A_1);
 			ProtocolParameter[] collection = new ProtocolParameter[1] { y };
-			MessageBase request = base.Ssp().DetachParameters(collection, this);
+			MessageBase request = base.Ssp().CreateProvideSetCall(collection, this);
 			EnqueueRequest(request);
 			SendRequest(A_2);
 		}
@@ -332,11 +332,11 @@ namespace App.Security
 			// The max-rows parameter is sent only when the protocol value reaches this threshold
 			// and the value has changed. The last value sent is cached to avoid repeat round
 			// trips.
-			if (base.Ssp().GetParameterCount() >= 100663299 && A_1 != curr_MaxRows)
+			if (base.Ssp().GetServerVersion() >= 100663299 && A_1 != curr_MaxRows)
 			{
 				ProtocolParameter y = new ProtocolParameter(ConnectionPropertyId.kRSRVC_PID_MAX_ROWS, A_1);
 				ProtocolParameter[] collection = new ProtocolParameter[1] { y };
-				MessageBase request = base.Ssp().DetachParameters(collection, this);
+				MessageBase request = base.Ssp().CreateProvideSetCall(collection, this);
 				EnqueueRequest(request);
 				SendRequest(A_2);
 				curr_MaxRows = A_1;

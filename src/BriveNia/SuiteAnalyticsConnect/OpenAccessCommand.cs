@@ -478,7 +478,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		/// indicator, which carries the value's total length.
 		/// </summary>
 		internal SspIndicator ReadLongData(IStreamableValue column, int serverOffset, byte[] buffer, int offset, int length, out int read) {
-			PartialFetchRequest request = statementSession_.ConnectionContext.Ssp().CloseReaders(column, statement_);
+			PartialFetchRequest request = statementSession_.ConnectionContext.Ssp().CreatePartialFetchRequest(column, statement_);
 			request.setData(buffer, offset, length);
 			request.setOffsetAtServer(serverOffset);
 			statement_.EnqueueRequest(request);
@@ -602,9 +602,9 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			statement.BindParameters(parameters, null, h);
 			ProviderBase provider = statementSession_.ConnectionContext.Ssp();
 			foreach (OpenAccessParameter parameter in parameters) {
-				parameter.SetEncoding(provider.GetParameter(null));
+				parameter.SetEncoding(provider.ResolveEncoding(null));
 				if ((parameter.Direction == ParameterDirection.Input || parameter.Direction == ParameterDirection.InputOutput) && parameter.IsVariableLength()) {
-					statement.EnqueueRequest(provider.DescribeColumns(parameter.CreateLongDataAccessor(), statement));
+					statement.EnqueueRequest(provider.CreatePartialBindRequest(parameter.CreateLongDataAccessor(), statement));
 				}
 			}
 		}
