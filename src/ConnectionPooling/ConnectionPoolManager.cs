@@ -64,7 +64,7 @@ internal abstract class ConnectionPoolManager
    internal SessionBase OpenConnection(ConnectionStringBuilderBase options, ClientIdentity identity)
    {
       SessionBase result = this.CreateConnection(options, identity, ++ConnectionPoolManager.s_sessionId);
-      result.ConnectTracked();
+      result.Connect();
       return result;
    }
 
@@ -253,7 +253,7 @@ internal abstract class ConnectionPoolManager
          try
          {
             // If enlisting fails the session is marked doomed and handed back to its pool, or
-            // activated when unpooled, before the original exception is rethrown; a non-fatal
+            // disconnected when unpooled, before the original exception is rethrown; a non-fatal
             // error during that cleanup is logged and does not hide it.
             session.EnlistTransactionCore(transaction);
          }
@@ -269,7 +269,7 @@ internal abstract class ConnectionPoolManager
                }
                else
                {
-                  session.ActivateWithCounter();
+                  session.Disconnect();
                }
             }
             catch (Exception e2)
@@ -357,14 +357,14 @@ internal abstract class ConnectionPoolManager
       {
          Monitor.Enter(lockObject, ref lockTaken2);
          // An unpooled session still inside a transaction is kept in the map until that
-         // transaction ends, instead of being activated now.
+         // transaction ends, instead of being disconnected now.
          if (session.GetTransaction() != null)
          {
             this.m_unpooledTransactedSessions.StoreSessionForTransaction(session.GetTransaction(), session);
          }
          else
          {
-            session.ActivateWithCounter();
+            session.Disconnect();
          }
       }
       finally

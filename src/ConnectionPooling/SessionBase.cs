@@ -221,7 +221,7 @@ namespace ConnectionPooling
         /// <summary>
         /// Tell the Driver to physically disconnect from the DataSource.
         /// </summary>
-        internal void ActivateWithCounter() {
+        internal void Disconnect() {
             // Connection counters are touched only on Windows. The decrement comes before
             // CloseCore, so it happens even if closing throws.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
@@ -233,7 +233,7 @@ namespace ConnectionPooling
         /// <summary>
         /// Tell the Driver to connect to the DataSource.
         /// </summary>
-        internal void ConnectTracked() {
+        internal void Connect() {
             m_connecting = true;
             try {
                 // If OpenCore throws, the connecting flag is still reset and the counter is never

@@ -96,9 +96,9 @@ namespace ConnectionPooling {
                         this.m_counters.CurrentNumberOfPooledConnections.Decrement();
                     }
 
-                    // The destroyed session is activated only after it has left the list and the
+                    // The destroyed session is disconnected only after it has left the list and the
                     // count.
-                    expiredSession.ActivateWithCounter();
+                    expiredSession.Disconnect();
                 }
             }
 
@@ -275,9 +275,9 @@ namespace ConnectionPooling {
                 this.m_sessionList.Clear();
             }
 
-            // Idle sessions are activated outside the pool lock, after the list has been cleared.
+            // Idle sessions are disconnected outside the pool lock, after the list has been cleared.
             foreach (SessionBase session in removedSessions) {
-                session.ActivateWithCounter();
+                session.Disconnect();
             }
 
             this.ReclaimIdleSessions();
@@ -346,7 +346,7 @@ namespace ConnectionPooling {
             } else {
                 if (session.IsDoomed()) {
                     // Session is doomed
-                    session.ActivateWithCounter();
+                    session.Disconnect();
                     this.m_sessionsCreated--;
                     return false;
                 }
@@ -393,7 +393,7 @@ namespace ConnectionPooling {
 
                 if (session.IsDoomed()) {
                     // Session is doomed
-                    session.ActivateWithCounter();
+                    session.Disconnect();
                     this.m_sessionsCreated--;
                     continue;
                 }
@@ -551,8 +551,8 @@ namespace ConnectionPooling {
                 if (this.m_owningPool != null) {
                     this.m_owningPool.ReturnSession(session);
                 } else {
-                    // Without an owning pool the session is activated instead of being pooled.
-                    session.ActivateWithCounter();
+                    // Without an owning pool the session is disconnected instead of being pooled.
+                    session.Disconnect();
                 }
             }
         }

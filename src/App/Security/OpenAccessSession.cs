@@ -288,7 +288,7 @@ namespace App.Security {
 			// A change in branding or a dropped transport discards the data source session, which
 			// forces a new login.
 			if ((branded_ != branded || !GetNetSession().IsConnected())) {
-                base.ActivateWithCounter();
+                base.Disconnect();
 				ConnectionContext = new DataSourceSession(base.GetOptions(), this);
 				SessionContext = null;
 			}
@@ -318,7 +318,7 @@ namespace App.Security {
 						if ((loginError is OpenAccessException && ((OpenAccessException)loginError).HasFatalError() ||
 							loginError is System.Net.Sockets.SocketException) ) {
 						
-							base.ActivateWithCounter();
+							base.Disconnect();
 
 							ConnectionContext = new DataSourceSession(base.GetOptions(), this);
 						} else {
@@ -337,7 +337,7 @@ namespace App.Security {
 							if ((retryError is OpenAccessException && ((OpenAccessException)retryError).HasFatalError() ||
 								retryError is System.Net.Sockets.SocketException) ) {
 							
-								base.ActivateWithCounter();
+								base.Disconnect();
 
 								ConnectionContext = new DataSourceSession((global::ConnectionPooling.ConnectionSettings)base.GetOptions(), this);
 							} else {

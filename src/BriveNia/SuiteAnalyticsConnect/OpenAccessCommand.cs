@@ -663,7 +663,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			int markers = parsed.GetParameterCount();
 			parameters = null;
 			if (dialect != DatabaseVendor.Ansi && markers > 0) {
-				bool byName = connection_.GetCharacterSet() == BindingMode.NativeByName;
+				bool byName = connection_.GetParameterMode() == BindingMode.NativeByName;
 				parameters = new OpenAccessParameter[markers];
 				for (int i = 0; i < markers; i++) {
 					string name = parsed.GetParameterName(i);

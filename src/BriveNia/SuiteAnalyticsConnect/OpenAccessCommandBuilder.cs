@@ -235,9 +235,9 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		protected override string GetParameterPlaceholder(int parameterOrdinal) {
 			// Needs DataAdapter, its SelectCommand and that command's Connection. Gives the
-			// positional "?" when GetCharacterSet() returns BindingMode.ANSI, and @P<ordinal>
+			// positional "?" when GetParameterMode() returns BindingMode.ANSI, and @P<ordinal>
 			// otherwise.
-			if (DataAdapter.SelectCommand.Connection.GetCharacterSet() == global::ConnectionPooling.BindingMode.ANSI) {
+			if (DataAdapter.SelectCommand.Connection.GetParameterMode() == global::ConnectionPooling.BindingMode.ANSI) {
 				return "?";
 			}
 			else {

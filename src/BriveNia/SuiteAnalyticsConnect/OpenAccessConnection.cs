@@ -171,7 +171,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                     // An open transaction is rolled back before the session returns to the pool,
                     // so the next borrower never inherits it.
                     if ((this.GetCurrentTransaction() != null) ) {
-                        this.ResetSession();
+                        this.RollbackLocalTransaction();
                         session_.ClearTransactionReference();
                     }
                     // The session goes back to the pool rather than being closed, and the state
@@ -244,7 +244,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 global::App.Security.SuiteDriver.SingletonInstance.ClearPool(connOptions);
             }
         }
-        internal global::ConnectionPooling.BindingMode GetCharacterSet() {
+        internal global::ConnectionPooling.BindingMode GetParameterMode() {
             if ((connectionOptions == null) ) {
                 return global::ConnectionPooling.BindingMode.ANSI;
             } else {
@@ -415,7 +415,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// Rolls back the server transaction, restores autocommit, and drops the transaction
         /// reference.
         /// </summary>
-        internal void ResetSession() {
+        internal void RollbackLocalTransaction() {
             if ((session_ != null) ) {
                 session_.RollbackSession();
                 session_.SetAutoCommit(true);
@@ -423,9 +423,9 @@ namespace BriveNia.SuiteAnalyticsConnect
             }
         }
         /// <summary>
-        /// Same as ResetSession, but commits instead of rolling back.
+        /// Same as RollbackLocalTransaction, but commits instead of rolling back.
         /// </summary>
-        internal void ClearSessionState() {
+        internal void CommitLocalTransaction() {
             if ((session_ != null) ) {
                 session_.CommitSession();
                 session_.SetAutoCommit(true);

@@ -98,9 +98,9 @@ namespace BriveNia.SuiteAnalyticsConnect
                 // do not interleave with the clear.
                 lock (connection.session_)
                 {
-                    connection.ClearSessionState();
+                    connection.CommitLocalTransaction();
                 }
-                // Connection is nulled before Dispose, so commit skips ResetSession. Only rollback
+                // Connection is nulled before Dispose, so commit skips RollbackLocalTransaction. Only rollback
                 // and plain dispose reset the session.
                 connection = null;
                 Dispose(true);
@@ -176,7 +176,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 // Disposing twice is harmless because the connection is already null the second
                 // time.
                 if (connection != null)
-                    connection.ResetSession();
+                    connection.RollbackLocalTransaction();
 
                 connection = null;
             }
