@@ -279,7 +279,7 @@ namespace ConnectionPooling
             {
                 return global::App.Resources.EncryptionMode.SSL;
             }
-            throw global::App.Security.ExceptionFactory.CreateInvalidOperationReadOnly();
+            throw global::App.Security.ExceptionFactory.CreateUnsupportedEncryptionMethod();
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace ConnectionPooling
             }
             else
             {
-                throw global::App.Security.ExceptionFactory.CreateInvalidOperationCommand();
+                throw global::App.Security.ExceptionFactory.CreateUnsupportedCertificateStoreLocation();
             }
         }
 
@@ -350,7 +350,7 @@ namespace ConnectionPooling
                             ret |= SslProtocolsTls13;
                             break;
                         default:
-                            throw global::App.Security.ExceptionFactory.CreateInvalidOperationParameter();
+                            throw global::App.Security.ExceptionFactory.CreateUnsupportedCryptoProtocolVersion();
                     }
                 }
             }           

@@ -184,7 +184,7 @@ namespace ConnectionPooling
 				return BindingMode.NativeByOrdinal;
 			}
 			// Any text outside the five accepted spellings is rejected.
-			throw ExceptionFactory.CreateArgumentRequired();
+			throw ExceptionFactory.CreateUnsupportedParameterMode();
 		}
 
 		internal static CommonSchemaOptions ParseSchemaOptions(string A_0)
@@ -240,11 +240,11 @@ namespace ConnectionPooling
 					// exception carries the key as it was written.
 					if (text2 == null)
 					{
-						throw ExceptionFactory.CreateInvalidArgumentValue(text);
+						throw ExceptionFactory.CreateKeywordNotSupported(text);
 					}
 					if (IsKeyRestricted(text2))
 					{
-						throw ExceptionFactory.CreateInvalidArgumentValue(text);
+						throw ExceptionFactory.CreateKeywordNotSupported(text);
 					}
 					// Secure keys are left out of the copy of the string that is kept for display,
 					// so that copy holds no password.
@@ -283,14 +283,14 @@ namespace ConnectionPooling
 			// These keys conflict, and giving both is an error even when the values agree.
 			if (this.GetValue("schema options") != null && obj != null)
 			{
-				throw ExceptionFactory.CreateArgumentPairValue("throttle collections data", "schema options");
+				throw ExceptionFactory.CreateSupersededOptionsCantCoexist("throttle collections data", "schema options");
 			}
 			string text = this.GetValue("use current schema");
 			object obj2 = this.GetValue("default schema restriction");
 			// Likewise, giving both of these keys is an error.
 			if (text != null && obj2 != null)
 			{
-				throw ExceptionFactory.CreateArgumentPairMismatch("use current schema", "default schema restriction");
+				throw ExceptionFactory.CreateMutuallyExclusiveOptions("use current schema", "default schema restriction");
 			}
 			m_connectionReset = GetBoolValue("connection reset", false);
 			m_connectionRetryCount = GetIntValue("connection retry count", 0);
@@ -357,7 +357,7 @@ namespace ConnectionPooling
 			// range on its own.
 			if (m_maxPoolSize < m_minPoolSize)
 			{
-				throw ExceptionFactory.CreateArgumentUnknown();
+				throw ExceptionFactory.CreateInvalidMinMaxPoolSizeValues();
 			}
 			if (m_connectionRetryCount < 0 || m_connectionRetryCount > 65535)
 			{
@@ -415,7 +415,7 @@ namespace ConnectionPooling
 			// This key may not appear more than once, whatever the occurrence rule.
 			if (A_1 == "authentication method")
 			{
-				throw ExceptionFactory.CreateArgumentNamedOnly(FormatKeyName(A_1));
+				throw ExceptionFactory.CreateCannotSpecifyOptionAgain(FormatKeyName(A_1));
 			}
 			// When a key is repeated, the last occurrence wins by default. It is the first
 			// occurrence when s_useFirstOccurrence is set.
@@ -501,11 +501,11 @@ namespace ConnectionPooling
 			}
 			catch (FormatException ex)
 			{
-				throw ExceptionFactory.CreateArgumentWithCause(A_1, ex);
+				throw ExceptionFactory.CreateInvalidConnectionOptionValue(A_1, ex);
 			}
 			catch (OverflowException ex2)
 			{
-				throw ExceptionFactory.CreateArgumentWithCause(A_1, ex2);
+				throw ExceptionFactory.CreateInvalidConnectionOptionValue(A_1, ex2);
 			}
 		}
 

@@ -40,7 +40,7 @@ namespace ConnectionPooling
 			{
 				if (pos >= length || m_text[pos] == ';')
 				{
-					throw ExceptionFactory.CreateArgumentInvalidValueCode(start);
+					throw ExceptionFactory.CreateConnectionStringSyntax(start);
 				}
 				char c = m_text[pos++];
 				if (c == '=')
@@ -59,7 +59,7 @@ namespace ConnectionPooling
 			m_key = key.ToString().Trim().ToLower(CultureInfo.InvariantCulture);
 			if (m_key.Length == 0)
 			{
-				throw ExceptionFactory.CreateArgumentInvalidValueCode(start);
+				throw ExceptionFactory.CreateConnectionStringSyntax(start);
 			}
 			pos = SkipBlanks(pos);
 			if (pos < length && (m_text[pos] == '\'' || m_text[pos] == '"'))
@@ -69,7 +69,7 @@ namespace ConnectionPooling
 				{
 					if (pos >= length)
 					{
-						throw ExceptionFactory.CreateArgumentInvalidValueCode(start);
+						throw ExceptionFactory.CreateConnectionStringSyntax(start);
 					}
 					char c = m_text[pos++];
 					if (c == quote)
@@ -88,7 +88,7 @@ namespace ConnectionPooling
 				pos = SkipBlanks(pos);
 				if (pos < length && m_text[pos] != ';')
 				{
-					throw ExceptionFactory.CreateArgumentInvalidValueCode(start);
+					throw ExceptionFactory.CreateConnectionStringSyntax(start);
 				}
 			}
 			else

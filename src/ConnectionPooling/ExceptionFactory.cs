@@ -370,7 +370,7 @@ namespace ConnectionPooling
 			return e;
 		}
 
-		internal static ArgumentException CreateInvalidArgumentValue(string keyword)
+		internal static ArgumentException CreateKeywordNotSupported(string keyword)
 		{
 			// These named helpers take only the resource string to use. The method name does not
 			// always match the message text it produces, so check the CommonStrings accessor
@@ -378,85 +378,85 @@ namespace ConnectionPooling
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.KeywordNotSupported(), keyword);
 		}
 
-		internal static ArgumentException CreateInvalidArgumentIndex(int size)
+		internal static ArgumentException CreateInvalidSizeValue(int size)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.InvalidSizeValue(), size);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationDefault()
+		internal static InvalidOperationException CreateBadConnection()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.BadConnection());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationPending()
+		internal static InvalidOperationException CreateTransactionNotActive()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.TxnNotActive());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationClosed()
+		internal static InvalidOperationException CreateReaderOpen()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.ReaderOpen());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationNotOpen()
+		internal static InvalidOperationException CreateConnectionRequiredToDeriveParameters()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.ConnectionRequiredToDeriveParams());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationDisposed()
+		internal static InvalidOperationException CreateTransactionRequired()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.TransactionRequred());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationTransaction()
+		internal static InvalidOperationException CreateTransactionConnectionMismatch()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.TransactionConnectionMismatch());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationReadOnly()
+		internal static InvalidOperationException CreateCommandTextNotInitialized()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.CmdtxtNotInitialized());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationConnection()
+		internal static InvalidOperationException CreateConnectionStringNotInitialized()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.ConstrNotInitialized());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationWrapped(Exception exception)
+		internal static InvalidOperationException CreateNoDtcInstallation(Exception exception)
 		{
 			// The inner exception is passed as a format argument, so its ToString() text goes into
 			// the message. It is not attached as InnerException.
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.NoDtcInstallation(), exception);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationCommand()
+		internal static InvalidOperationException CreateNoDtcInstallation()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.NoDtcInstallation());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationReader()
+		internal static InvalidOperationException CreateConnectionPoolTimeout()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.ConnectionPoolTimeout());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationParameter()
+		internal static InvalidOperationException CreateConnectionAlreadyOpen()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.ConnectionAlreadyOpen());
 		}
 
-		internal static IndexOutOfRangeException CreateIndexOutOfRangeDefault()
+		internal static IndexOutOfRangeException CreateColumnIndexOutOfRange()
 		{
 			return CreateIndexOutOfRangeNamed(BriveNia.Common.CommonStrings.ColumnIndexOutOfRange());
 		}
 
 		[Obsolete("Let the System.Array validate index", false)]
-		internal static IndexOutOfRangeException CreateIndexOutOfRangeUnchecked()
+		internal static IndexOutOfRangeException CreateInvalidColumnIndex()
 		{
 			return CreateIndexOutOfRangeNamed(BriveNia.Common.CommonStrings.InvalidColumnIndex());
 		}
 
-		internal static ArgumentException CreateArgumentEmpty()
+		internal static ArgumentException CreateInvalidParameterDbType()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.InvalidParameterDbtype());
 		}
@@ -474,22 +474,22 @@ namespace ConnectionPooling
 			return CreateArgumentNullFormat(parameterName, BriveNia.Common.CommonStrings.CollectionNullValue(), collectionType, parameterType);
 		}
 
-		internal static ArgumentException CreateArgumentInvalidValueCode(int index)
+		internal static ArgumentException CreateConnectionStringSyntax(int index)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.ConnectionStringSyntax(), index);
 		}
 
 		internal static ArgumentException CreateArgumentFromName(string value)
 		{
-			return CreateArgumentWithCause(value, null);
+			return CreateInvalidConnectionOptionValue(value, null);
 		}
 
-		internal static ArgumentException CreateArgumentUnknown()
+		internal static ArgumentException CreateInvalidMinMaxPoolSizeValues()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.InvalidMinMaxPoolSizeValues());
 		}
 
-		internal static ArgumentException CreateArgumentWithCause(string value, Exception inner)
+		internal static ArgumentException CreateInvalidConnectionOptionValue(string value, Exception inner)
 		{
 			return CreateArgumentWithInner(BriveNia.Common.CommonStrings.InvalidConnectionOptionValue(), value, inner);
 		}
@@ -502,7 +502,7 @@ namespace ConnectionPooling
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.OpenConnectionPropertySet(), propertyName, d);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationNone()
+		internal static InvalidOperationException CreateTransactionPresent()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.TransactionPresent());
 		}
@@ -536,17 +536,17 @@ namespace ConnectionPooling
 			return CreateArgumentOutOfRangeForType(typeof(DataRowVersion), (int) value);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationNoValue()
+		internal static InvalidOperationException CreateDataReaderNoData()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.DataReaderNoData());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationNamed(string methodName)
+		internal static InvalidOperationException CreateDataReaderIsClosed(string methodName)
 		{
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.DataReaderIsClosed(), methodName);
 		}
 
-		internal static ArgumentException CreateArgumentIndexMessage(int offset)
+		internal static ArgumentException CreateInvalidOffsetValue(int offset)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.InvalidOffsetValue(), offset);
 		}
@@ -603,54 +603,54 @@ namespace ConnectionPooling
 			return CreateInvalidCastFormat(BriveNia.Common.CommonStrings.CollectionInvalidType(), collectionType.Name, itemType.Name, item.GetType().Name);
 		}
 
-		internal static ArgumentException CreateArgumentByName(string collectionName)
+		internal static ArgumentException CreateTooManyRestrictions(string collectionName)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.TooManyRestrictions(), collectionName);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationDbError(string collectionName, DbException exception)
+		internal static InvalidOperationException CreateQueryFailed(string collectionName, DbException exception)
 		{
 			// Formats with the collection name and the database error text, and keeps the
 			// DbException as InnerException so the server detail is preserved.
 			return CreateInvalidOperationWithTwoArgsInner(BriveNia.Common.CommonStrings.QueryFailed(), collectionName, exception.Message, exception);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationDbErrorMessage(string collectionName, DbException exception)
+		internal static InvalidOperationException CreateCollectionTimedOut(string collectionName, DbException exception)
 		{
 			return CreateInvalidOperationWithInner(BriveNia.Common.CommonStrings.CollectionTimedOut(), collectionName, exception);
 		}
 
-		internal static ArgumentException CreateArgumentValueUnsupported(string collectionName)
+		internal static ArgumentException CreateUndefinedCollection(string collectionName)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.UndefinedCollection(), collectionName);
 		}
 
-		internal static ArgumentException CreateArgumentValueInvalid(string collectionName)
+		internal static ArgumentException CreateUnsupportedVersion(string collectionName)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.UnsupportedVersion(), collectionName);
 		}
 
-		internal static ArgumentException CreateArgumentNoValue()
+		internal static ArgumentException CreateMissingRestrictionDefault()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.MissingRestrictionDefault());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationOpen()
+		internal static InvalidOperationException CreateNoParallelTransactions()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.NoParallelTransactions());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationBusy()
+		internal static InvalidOperationException CreateEnlistFailed()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.EnlistFailed());
 		}
 
-		internal static ArgumentException CreateArgumentPending()
+		internal static ArgumentException CreateEmptyDatabaseName()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.EmptyDatabaseName());
 		}
 
-		internal static ArgumentException CreateArgumentNamedValue(string restrictionName)
+		internal static ArgumentException CreateRequiredRestrictionNotSpecified(string restrictionName)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.RequiredRestrictionNotSpecified(), restrictionName);
 		}
@@ -660,17 +660,17 @@ namespace ConnectionPooling
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.CpuCountViolation(), licensed, actual);
 		}
 
-		internal static ArgumentException CreateArgumentDefaultValue()
+		internal static ArgumentException CreateBadFieldOffset()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.BadFieldOffset());
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationNamedValue(string parameterName)
+		internal static InvalidOperationException CreateNamedParameterMarkerMismatch(string parameterName)
 		{
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.NamedParameterMarkerMismatch(), parameterName);
 		}
 
-		internal static ArgumentException CreateArgumentRequired()
+		internal static ArgumentException CreateUnsupportedParameterMode()
 		{
 			return CreateArgumentMessage(BriveNia.Common.CommonStrings.UnsupportedParameterMode());
 		}
@@ -685,27 +685,27 @@ namespace ConnectionPooling
 			return CreateInvalidOperationFormat(BriveNia.Common.CommonStrings.HelperNotFound(), helperName, location);
 		}
 
-		internal static InvalidOperationException CreateInvalidOperationAlternate()
+		internal static InvalidOperationException CreateCannotChangeCurrentUser()
 		{
 			return CreateInvalidOperationMessage(BriveNia.Common.CommonStrings.CannotChangeCurrentuser());
 		}
 
-		internal static ArgumentException CreateArgumentNamedOnly(string optionName)
+		internal static ArgumentException CreateCannotSpecifyOptionAgain(string optionName)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.CannotSpecifyOptionAgain(), optionName);
 		}
 		
-		internal static InvalidOperationException CreateInvalidOperationCauseMessage(string message, Exception inner)
+		internal static InvalidOperationException CreateGssError(string message, Exception inner)
 		{
 			return CreateInvalidOperationWithInner(BriveNia.Common.CommonStrings.GssError(), message, inner);
 		}
 
-		internal static ArgumentException CreateArgumentPairValue(string firstOption, string secondOption)
+		internal static ArgumentException CreateSupersededOptionsCantCoexist(string firstOption, string secondOption)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.SupersededOptionsCantCoexist(), firstOption, secondOption);
 		}
 
-		internal static ArgumentException CreateArgumentPairMismatch(string firstOption, string secondOption)
+		internal static ArgumentException CreateMutuallyExclusiveOptions(string firstOption, string secondOption)
 		{
 			return CreateArgumentFormat(BriveNia.Common.CommonStrings.MutuallyExclusiveOptions(), firstOption, secondOption);
 		}

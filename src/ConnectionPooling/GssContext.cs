@@ -106,7 +106,7 @@ namespace ConnectionPooling {
             if (majorText != string.Empty || minorText != string.Empty) {
                 // The two texts are joined with one space, so a message with only one part has a
                 // leading or trailing blank.
-                throw ExceptionFactory.CreateInvalidOperationCauseMessage(majorText + " " + minorText, ex);
+                throw ExceptionFactory.CreateGssError(majorText + " " + minorText, ex);
             }
         }
 

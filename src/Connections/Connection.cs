@@ -181,7 +181,7 @@ namespace Connections
 					int read = reader_.Read(buffer, offset + total, length - total);
 					if (read == 0)
 					{
-						throw App.Security.ExceptionFactory.CreateArgumentOutOfRange();
+						throw App.Security.ExceptionFactory.CreateCommunicationLinkFailure();
 					}
 					total += read;
 				}

@@ -218,7 +218,7 @@ namespace App.Resources {
             int index = (int) dbType;
             if ((index < 0) || (index >= OpenAccessTypeMetaType.Length))
             {
-                throw ExceptionFactory.CreateArgumentEmpty();
+                throw ExceptionFactory.CreateInvalidParameterDbType();
             }
             return OpenAccessTypeMetaType[(int) dbType];
         }

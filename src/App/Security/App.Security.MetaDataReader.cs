@@ -109,7 +109,7 @@ namespace App.Security {
                 factory = new global::AbortSpdu.ForeignKeysCollection();
             }
             else {
-                throw global::ConnectionPooling.ExceptionFactory.CreateArgumentValueUnsupported(collection);
+                throw global::ConnectionPooling.ExceptionFactory.CreateUndefinedCollection(collection);
             }
 
             // The factory is disposed even when initialisation or reading throws; the table is

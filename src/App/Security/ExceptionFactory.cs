@@ -77,42 +77,42 @@ namespace App.Security
     /// <summary>
     /// The value's decimal text fills the first placeholder of the EncryptionMethodMismatch format.
     /// </summary>
-    internal static InvalidOperationException CreateInvalidOperation(int value)
+    internal static InvalidOperationException CreateEncryptionMethodMismatch(int value)
     {
       return ADP.CreateInvalidOperationMessage(string.Format(global::App.Resources.ResourceStrings.EncryptionMethodMismatch, value.ToString()));
     }
 
-    internal static InvalidOperationException CreateInvalidOperationDefault2()
+    internal static InvalidOperationException CreateBadIsolationLevel()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadIsolationLevel);
     }
 
-    internal static InvalidOperationException CreateNotSupported()
+    internal static InvalidOperationException CreateParameterCountMismatch()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterCountMismatch);
     }
 
-    internal static InvalidOperationException CreateArgument()
+    internal static InvalidOperationException CreateParameterMissing()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ParameterMissing);
     }
 
-    internal static InvalidOperationException CreateNullReference()
+    internal static InvalidOperationException CreateSpParameterCountMismatch()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.SpParameterCountMismatch);
     }
 
-    internal static InvalidOperationException CreateOverflow()
+    internal static InvalidOperationException CreateBadParameterDirection()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.BadParameterDirection);
     }
 
-    internal static InvalidOperationException CreateArgumentNull()
+    internal static InvalidOperationException CreateCommandTextNotSp()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTextNotSp);
     }
 
-    internal static InvalidOperationException CreateInvalidCast()
+    internal static InvalidOperationException CreateCommandTypeNotSp()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CommandTypeNotSp);
     }
@@ -120,12 +120,12 @@ namespace App.Security
     /// <summary>
     /// nameof yields the literal "OpenAccessDbType" as the parameter name.
     /// </summary>
-    internal static ArgumentOutOfRangeException CreateInvalidOperation()
+    internal static ArgumentOutOfRangeException CreateBadDataType()
     {
       return ADP.CreateArgumentOutOfRangeFormat(nameof (OpenAccessDbType), global::App.Resources.ResourceStrings.BadDataType);
     }
 
-    internal static OpenAccessException CreateIndexOutOfRange()
+    internal static OpenAccessException CreateUserCanceledOperation()
     {
       return CreateException(global::App.Resources.ResourceStrings.UserCanceledOperation, 1013);
     }
@@ -134,7 +134,7 @@ namespace App.Security
     /// Same message, number and SQLSTATE as CreateCommunicationLinkFailure, but without an inner
     /// exception.
     /// </summary>
-    internal static OpenAccessException CreateArgumentOutOfRange()
+    internal static OpenAccessException CreateCommunicationLinkFailure()
     {
       return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure, CommunicationLinkFailureNumber, "08S01");
     }
@@ -144,72 +144,72 @@ namespace App.Security
       return CreateException(global::App.Resources.ResourceStrings.CommunicationLinkFailure, CommunicationLinkFailureNumber, "08S01", inner);
     }
 
-    internal static InvalidOperationException CreateInvalidOperationWrapped(Exception inner)
+    internal static InvalidOperationException CreateUnableToParseTnsnamesFile(Exception inner)
     {
       return ADP.CreateInvalidOperationWithInner(global::App.Resources.ResourceStrings.UnableToParseTnsnamesFile, null, inner);
     }
 
-    internal static InvalidOperationException CreateInvalidOperationDefault()
+    internal static InvalidOperationException CreateCannotUseOutParmsWithArrayBind()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CannotUseOutParmsWithArrayBind);
     }
 
-    internal static InvalidOperationException CreateInvalidOperationPending()
+    internal static InvalidOperationException CreateProcedureNotFound()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.ProcedureNotFound);
     }
 
-    internal static InvalidOperationException CreateInvalidOperationClosed()
+    internal static InvalidOperationException CreateCantConvert()
     {
       return ADP.CreateInvalidOperationMessage(global::App.Resources.ResourceStrings.CantConvert);
     }
 
-    internal static ArgumentException CreateInvalidOperationNotOpen()
+    internal static ArgumentException CreateUnsupportedCommitBehavior()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCommitBehavior);
     }
 
-    internal static ArgumentException InvalidArgumentValue()
+    internal static ArgumentException CreateUnsupportedUserIdPrivilege()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedUserIdPrivilege);
     }
 
-    internal static ArgumentException CreateInvalidOperationTransaction()
+    internal static ArgumentException CreateUnsupportedAuthenticationMethod()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedAuthenticationMethod);
     }
 
-    internal static ArgumentException CreateInvalidOperationReadOnly()
+    internal static ArgumentException CreateUnsupportedEncryptionMethod()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedEncryptionMethod);
     }
 
-    internal static ArgumentException CreateInvalidOperationConnection()
+    internal static ArgumentException CreateUnsupportedServiceSslEnable()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedServiceSslEnable);
     }
 
-    internal static ArgumentException CreateInvalidOperationCommand()
+    internal static ArgumentException CreateUnsupportedCertificateStoreLocation()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCertificateStoreLocation);
     }
 
-    internal static ArgumentException CreateInvalidOperationReader()
+    internal static ArgumentException CreateUnsupportedBatchUpdateBehavior()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedBatchUpdateBehavior);
     }
 
-    internal static ArgumentException CreateInvalidOperationParameter()
+    internal static ArgumentException CreateUnsupportedCryptoProtocolVersion()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedCryptoProtocolVersion);
     }
 
-    internal static ArgumentException CreateIndexOutOfRangeDefault()
+    internal static ArgumentException CreateUidAndPwdRequired()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UidAndPwdRequired);
     }
 
-    internal static NotSupportedException CreateIndexOutOfRangeUnchecked()
+    internal static NotSupportedException CreateDataTypeNotSupported()
     {
       return ADP.CreateNotSupportedMessage(global::App.Resources.ResourceStrings.DataTypeNotSupported);
     }
@@ -244,12 +244,12 @@ namespace App.Security
       return message;
     }
 
-    internal static ArgumentException CreateArgumentEmpty()
+    internal static ArgumentException CreateUnsupportedScaleValue()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedScaleValue);
     }
 
-    internal static ArgumentException CreateArgumentUnknown()
+    internal static ArgumentException CreateUnsupportedPrecisionValue()
     {
       return ADP.CreateArgumentMessage(global::App.Resources.ResourceStrings.UnsupportedPrecisionValue);
     }

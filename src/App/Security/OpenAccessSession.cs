@@ -511,7 +511,7 @@ namespace App.Security {
             global::BriveNia.SuiteAnalyticsConnect.OpenAccessTransaction ret;
             // Only one local transaction can be open at a time.
             if ((this.HasActiveLocalTransaction() ) ) {
-                throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationOpen();
+                throw global::ConnectionPooling.ExceptionFactory.CreateNoParallelTransactions();
             }
 			try {
                 ret = new OpenAccessTransaction(connection, level);

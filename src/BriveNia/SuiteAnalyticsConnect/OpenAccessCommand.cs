@@ -326,7 +326,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 
 		private OpenAccessDataReader ExecuteCatalogReader(MetadataReason reason, string[] restrictions) {
 			if (connection_ == null || connection_.State != ConnectionState.Open) {
-				throw ADP.CreateInvalidOperationDefault();
+				throw ADP.CreateBadConnection();
 			}
 			OpenAccessSession session = connection_.session_;
 			OpenAccessParameter[] values = new OpenAccessParameter[restrictions.Length];
@@ -385,7 +385,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				}
 			}
 			if (parameters_.Count == 0) {
-				throw App.Security.ExceptionFactory.CreateInvalidOperationPending();
+				throw App.Security.ExceptionFactory.CreateProcedureNotFound();
 			}
 		}
 
@@ -513,19 +513,19 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		/// </summary>
 		private void ValidateCommand() {
 			if (connection_ == null || connection_.State != ConnectionState.Open) {
-				throw ADP.CreateInvalidOperationDefault();
+				throw ADP.CreateBadConnection();
 			}
 			if (commandText_.Length == 0) {
-				throw ADP.CreateInvalidOperationReadOnly();
+				throw ADP.CreateCommandTextNotInitialized();
 			}
 			if (dataReader_ != null && !dataReader_.IsClosed) {
-				throw ADP.CreateInvalidOperationClosed();
+				throw ADP.CreateReaderOpen();
 			}
 			if (transaction_ != null && transaction_.Connection != null && transaction_.Connection != connection_) {
-				throw ADP.CreateInvalidOperationTransaction();
+				throw ADP.CreateTransactionConnectionMismatch();
 			}
 			if (transaction_ == null && connection_.GetCurrentTransaction() != null) {
-				throw ADP.CreateInvalidOperationDisposed();
+				throw ADP.CreateTransactionRequired();
 			}
 		}
 
@@ -620,7 +620,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				if (count > 0) {
 					foreach (OpenAccessParameter parameter in parameters) {
 						if (parameter.Direction != ParameterDirection.Input) {
-							throw App.Security.ExceptionFactory.CreateInvalidOperationDefault();
+							throw App.Security.ExceptionFactory.CreateCannotUseOutParmsWithArrayBind();
 						}
 					}
 				}
@@ -672,7 +672,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 						index = parameters_.IndexOf(name.TrimStart('@', ':'));
 					}
 					if (index < 0 || index >= parameters_.Count) {
-						throw ADP.CreateInvalidOperationNamedValue(name);
+						throw ADP.CreateNamedParameterMarkerMismatch(name);
 					}
 					// A name used again gets its own copy, so each marker keeps its own position.
 					parameters[i] = Array.IndexOf(parameters, parameters_[index], 0, i) < 0 ? parameters_[index] : (OpenAccessParameter)((ICloneable)parameters_[index]).Clone();
@@ -681,7 +681,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				}
 			} else if (parameters_.Count > 0) {
 				if (markers > parameters_.Count) {
-					throw App.Security.ExceptionFactory.CreateNotSupported();
+					throw App.Security.ExceptionFactory.CreateParameterCountMismatch();
 				}
 				parameters = parameters_.GetParameterArray(commandType_ == CommandType.StoredProcedure ? parameters_.Count : markers);
 			}

@@ -94,11 +94,11 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			}
 
 			if (command.Connection == null || command.Connection.State != ConnectionState.Open) {
-				throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationNotOpen();
+				throw global::ConnectionPooling.ExceptionFactory.CreateConnectionRequiredToDeriveParameters();
 			}
 
 			if (command.CommandType != CommandType.StoredProcedure) {
-				throw global::App.Security.ExceptionFactory.CreateArgumentNull();
+				throw global::App.Security.ExceptionFactory.CreateCommandTextNotSp();
 			}
 
 			command.Parameters.Clear();

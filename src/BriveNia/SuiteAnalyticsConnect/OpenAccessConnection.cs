@@ -148,11 +148,11 @@ namespace BriveNia.SuiteAnalyticsConnect
         public override void ChangeDatabase(string databaseName)
         {
             if ((State != ConnectionState.Open) ) {
-                throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationDefault();
+                throw global::ConnectionPooling.ExceptionFactory.CreateBadConnection();
             }
             // A name made only of whitespace is rejected as well as null or empty.
             if ((databaseName == null || databaseName.Trim().Length == 0) ) {
-                throw global::ConnectionPooling.ExceptionFactory.CreateArgumentPending();
+                throw global::ConnectionPooling.ExceptionFactory.CreateEmptyDatabaseName();
             }
             this.SetCurrentCatalog(databaseName);
         }
@@ -208,10 +208,10 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 // Open needs a connection string and fails if the connection is already open.
                 if ((connectionOptions == null) ) {
-                    throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationConnection();
+                    throw global::ConnectionPooling.ExceptionFactory.CreateConnectionStringNotInitialized();
                 }
                 if ((session_ != null) ) {
-                    throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationParameter();
+                    throw global::ConnectionPooling.ExceptionFactory.CreateConnectionAlreadyOpen();
                 }
                 session_ = (global::App.Security.OpenAccessSession) sessionFactory.AcquireConnection(this, connectionOptions, true);
                 // The server version is pushed into type conversion on every open, so the last
@@ -322,7 +322,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                     session_.ConnectionContext.SendCloseRequest(value, session_.GetInfoHandler());
                     return;
                 }
-                throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationDefault();
+                throw global::ConnectionPooling.ExceptionFactory.CreateBadConnection();
             }
         }
         /// <summary>
@@ -388,7 +388,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 if ((session_ != null) ) {
                     return session_.ServerVersion();
                 }
-                throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationDefault();
+                throw global::ConnectionPooling.ExceptionFactory.CreateBadConnection();
             }
         }
         /// <summary>
@@ -519,7 +519,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             }
             try {
                 if ((session_ == null) ) {
-                    throw global::ConnectionPooling.ExceptionFactory.CreateInvalidOperationDefault();
+                    throw global::ConnectionPooling.ExceptionFactory.CreateBadConnection();
                 }
                 lock (session_) {
                     result = session_.BeginTransaction(this, isolationLevel);

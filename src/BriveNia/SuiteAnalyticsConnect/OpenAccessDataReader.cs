@@ -173,7 +173,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 return Columns.GetColumn(ordinal).GetData().GetObject();
             }
@@ -463,7 +463,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetBoolean();
             }
@@ -489,7 +489,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetByte();
             }
@@ -515,7 +515,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 Column column = Columns.GetColumn(ordinal);
                 // Only columns exposed as byte arrays, and not null, can be read in chunks.
@@ -562,7 +562,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetChar();
             }
@@ -588,7 +588,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 Column column = Columns.GetColumn(ordinal);
                 // Unlike GetBytes, any column type that is not null is passed to ReadData here.
@@ -644,7 +644,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetDateTime();
             }
@@ -669,7 +669,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetDecimal();
             }
@@ -694,7 +694,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetOpenAccessDecimal();
             }
@@ -719,7 +719,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetDouble();
             }
@@ -746,7 +746,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         {
             ValidateDataReaderState();
             if (Columns == null)
-                throw ExceptionFactory.CreateInvalidOperationNoValue();
+                throw ExceptionFactory.CreateDataReaderNoData();
 
             return Columns.GetColumn(ordinal).ExposedType;
         }
@@ -758,7 +758,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         {
             ValidateDataReaderState();
             if (Columns == null)
-                throw ExceptionFactory.CreateInvalidOperationNoValue();
+                throw ExceptionFactory.CreateDataReaderNoData();
 
             // Decimal columns give the provider's decimal type. A column that is also an
             // Int64Accessor keeps its exposed type.
@@ -781,7 +781,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetFloat();
             }
@@ -807,7 +807,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = (Guid)Columns.GetColumn(ordinal).GetData().GetObject();
             }
@@ -832,7 +832,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetInt16();
             }
@@ -857,7 +857,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetInt32();
             }
@@ -882,7 +882,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetInt64();
             }
@@ -925,12 +925,12 @@ namespace BriveNia.SuiteAnalyticsConnect
             ValidateDataReaderState();
 
             if (Columns == null)
-                throw ExceptionFactory.CreateInvalidOperationNoValue();
+                throw ExceptionFactory.CreateDataReaderNoData();
 
             int retVal = Columns.IndexOf(name);
             // An unknown name throws instead of returning -1.
             if (retVal == -1)
-                throw ExceptionFactory.CreateIndexOutOfRangeDefault();
+                throw ExceptionFactory.CreateColumnIndexOutOfRange();
 
             return retVal;
         }
@@ -1039,7 +1039,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetString();
             }
@@ -1065,7 +1065,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).GetData().GetObject();
             }
@@ -1092,7 +1092,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
                 // The same decimal rule as in GetProviderSpecificFieldType is used here, so the
                 // value and its reported type agree.
                 if ((object)Columns.GetColumn(ordinal) is DecimalAccessor && !((object)Columns.GetColumn(ordinal) is Int64Accessor))
@@ -1127,7 +1127,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 // Copies only as many values as both the array and the row can hold. For example,
                 // an array of 3 and a row of 5 columns copies 3 values and returns 3.
@@ -1164,7 +1164,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Math.Min(values.Length, Columns.GetCount());
                 for (int i = 0; i < retVal; i++)
@@ -1198,7 +1198,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             try {
                 ValidateDataReaderState();
                 if (!m_rowValid)
-                    throw ExceptionFactory.CreateInvalidOperationNoValue();
+                    throw ExceptionFactory.CreateDataReaderNoData();
 
                 retVal = Columns.GetColumn(ordinal).IsNullValue();
             }
@@ -1366,12 +1366,12 @@ namespace BriveNia.SuiteAnalyticsConnect
                 throw ExceptionFactory.CreateInvalidOperation();
 
             // IsClosed is checked first, so a closed reader throws the plain invalid-operation
-            // error. A connection that is there but not open throws the default one.
+            // error. A connection that is there but not open throws the bad-connection one.
             if (IsClosed)
                 throw ExceptionFactory.CreateInvalidOperation();
 
             if (connection == null || connection.State != ConnectionState.Open)
-                throw ExceptionFactory.CreateInvalidOperationDefault();
+                throw ExceptionFactory.CreateBadConnection();
         }
 
         private void SetColumnInformation()

@@ -362,7 +362,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				{
 					// -1 is allowed, and any value below it is rejected.
 					if (value < -1)
-						throw ConnectionPooling.ExceptionFactory.CreateInvalidArgumentIndex(value);
+						throw ConnectionPooling.ExceptionFactory.CreateInvalidSizeValue(value);
 					Size_ = value;
 				}
 			}
@@ -920,11 +920,11 @@ namespace BriveNia.SuiteAnalyticsConnect
 					// precision above 8 ("hh:mm:ss"), is rejected before writing.
 					if (scale_ > 0)
 					{
-						throw App.Security.ExceptionFactory.CreateArgumentEmpty();
+						throw App.Security.ExceptionFactory.CreateUnsupportedScaleValue();
 					}
 					if (precision_ > 8)
 					{
-						throw App.Security.ExceptionFactory.CreateArgumentUnknown();
+						throw App.Security.ExceptionFactory.CreateUnsupportedPrecisionValue();
 					}
 					if (value_ is TimeSpan)
 					{

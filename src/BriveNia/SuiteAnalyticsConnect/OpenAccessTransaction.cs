@@ -195,7 +195,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             if ((connection == null) ||
                             (connectionCloseCount != connection.CloseCount))
             {
-                throw ExceptionFactory.CreateInvalidOperationPending();
+                throw ExceptionFactory.CreateTransactionNotActive();
             }
         }
 
