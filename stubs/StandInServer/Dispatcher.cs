@@ -731,11 +731,11 @@ namespace StandInServer
 			{
 				if (param.Value == null)
 				{
-					out_.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+					out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 				}
 				else
 				{
-					out_.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+					out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 					PgValues.Write(out_, param.Ssp, param.Value);
 				}
 			}
@@ -902,10 +902,10 @@ namespace StandInServer
 					}
 					if (row[c] == null)
 					{
-						out_.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+						out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 						continue;
 					}
-					out_.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+					out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 					if (column.Type.Lob != LobType.kSSP_LOBTYPE_UNKNOWN)
 					{
 						out_.WriteBytes(Locator(column.Type.Lob, Convert.ToUInt32(row[c])));
@@ -930,7 +930,7 @@ namespace StandInServer
 			object value = statement.Row != null ? statement.Row[Math.Max(ordinal - 1, 0)] : null;
 			if (value == null)
 			{
-				out_.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+				out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 				return;
 			}
 			byte[] data = value as byte[] ?? encoding_.realEncoding.GetBytes(PgValues.Text(value));
@@ -982,10 +982,10 @@ namespace StandInServer
 			byte[] locator = ReadLocator(out session);
 			if (locator == null || locator.Length < 5)
 			{
-				out_.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+				out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 				return;
 			}
-			out_.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+			out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 			out_.WriteInt(Convert.ToInt32(session.Scalar("SELECT length(lo_get($1))", Oid(locator))));
 		}
 
@@ -997,13 +997,13 @@ namespace StandInServer
 			int length = in_.ReadCompactInt();
 			if (locator == null || locator.Length < 5)
 			{
-				out_.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+				out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 				out_.WriteLob(locator);
 				return;
 			}
 			long total = Convert.ToInt64(session.Scalar("SELECT length(lo_get($1))", Oid(locator)));
 			byte[] data = (byte[])session.Scalar("SELECT lo_get($1, $2, $3)", Oid(locator), Number(offset), new NpgsqlParameter { Value = length, NpgsqlDbType = NpgsqlDbType.Integer }) ?? new byte[0];
-			out_.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+			out_.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 			out_.WriteLob(locator);
 			out_.WriteCompactInt(offset + data.Length < total ? 1 : 0);
 			out_.WriteBytes(data);

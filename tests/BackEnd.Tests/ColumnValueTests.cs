@@ -55,22 +55,22 @@ namespace BackEnd.Tests
             var stream = new MemoryStream();
             var w = Writer(stream);
             SspIndicator ok = SspIndicator.kSSP_INDICATOR_OK;
-            w.WriteTag(ok); w.WriteByte(1);
-            w.WriteTag(ok); w.WriteShort(-7);
-            w.WriteTag(ok); w.WriteInt(123456);
-            w.WriteTag(ok); w.WriteString("abcdef");
-            w.WriteTag(ok); w.WriteString("h\u00e9llo");
-            w.WriteTag(ok); w.WriteBytes(new byte[] { 1, 2, 3 });
-            w.WriteTag(ok); w.WriteFloat(1.5f);
-            w.WriteTag(ok); w.WriteDouble(-2.25d);
-            w.WriteTag(ok); w.WriteDate(new DateTime(2024, 2, 29));
-            w.WriteTag(ok); w.WriteTimeSpan(new TimeSpan(23, 59, 58));
-            w.WriteTag(ok); w.WriteTimestamp(Stamp);
-            w.WriteTag(ok); w.WriteDecimal(-123.45m);
-            w.WriteTag(ok); w.WriteDecimal(9000000000L);
+            w.WriteIndicator(ok); w.WriteByte(1);
+            w.WriteIndicator(ok); w.WriteShort(-7);
+            w.WriteIndicator(ok); w.WriteInt(123456);
+            w.WriteIndicator(ok); w.WriteString("abcdef");
+            w.WriteIndicator(ok); w.WriteString("h\u00e9llo");
+            w.WriteIndicator(ok); w.WriteBytes(new byte[] { 1, 2, 3 });
+            w.WriteIndicator(ok); w.WriteFloat(1.5f);
+            w.WriteIndicator(ok); w.WriteDouble(-2.25d);
+            w.WriteIndicator(ok); w.WriteDate(new DateTime(2024, 2, 29));
+            w.WriteIndicator(ok); w.WriteTimeSpan(new TimeSpan(23, 59, 58));
+            w.WriteIndicator(ok); w.WriteTimestamp(Stamp);
+            w.WriteIndicator(ok); w.WriteDecimal(-123.45m);
+            w.WriteIndicator(ok); w.WriteDecimal(9000000000L);
             for (int i = 0; i < columns.Count; i++)
             {
-                w.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+                w.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
             }
 
             WireReader reader = Reader(stream);
@@ -117,8 +117,8 @@ namespace BackEnd.Tests
             // As the command sends them: EXTENDEDDEFINE descriptors, then EXEC values.
             var stream = new MemoryStream();
             WireWriter writer = Writer(stream);
-            OpenAccessParameterCollection.ApplyValues(parameters, writer);
-            OpenAccessParameterCollection.BindInputParameters(parameters, writer, -1);
+            OpenAccessParameterCollection.WriteTypeDescriptors(parameters, writer);
+            OpenAccessParameterCollection.WriteInputValues(parameters, writer, -1);
 
             // Read back the way the stand-in server does (Dispatcher ExtendedDefine / ReadValues).
             WireReader reader = Reader(stream);

@@ -54,7 +54,7 @@ namespace BackEnd.Tests
             var stream = new MemoryStream();
             var writer = new WireWriter(ServerEncoding.AsciiEncoding);
             writer.SetStream(stream);
-            OpenAccessParameterCollection.ApplyValues(new[] { parameter }, writer);
+            OpenAccessParameterCollection.WriteTypeDescriptors(new[] { parameter }, writer);
             // position (int32), wire type (byte), then the service type id
             Assert.Equal((byte)TypeConversion.ToServiceType(expected), stream.ToArray()[5]);
         }

@@ -18,8 +18,8 @@ namespace BackEnd.Tests
             DateTime stamp = new DateTime(2024, 2, 29, 23, 59, 58).AddTicks(1234567);
             writer.WriteString("abc");
             writer.WriteString(null);
-            writer.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
-            writer.WriteTag(SspIndicator.FromValue(5));
+            writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
+            writer.WriteIndicator(SspIndicator.FromValue(5));
             writer.WriteDate(stamp);
             writer.WriteTimeSpan(stamp.TimeOfDay);
             writer.WriteTimestamp(stamp);

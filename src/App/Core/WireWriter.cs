@@ -85,7 +85,7 @@ namespace App.Core
 		}
 
 		/// <summary>Context reference (int32).</summary>
-		public void WriteLength(int value)
+		public void WriteReference(int value)
 		{
 			WriteInt(value);
 		}
@@ -147,7 +147,7 @@ namespace App.Core
 		}
 
 		/// <summary>Secret text, same bytes as WriteString of its clear text.</summary>
-		public void WriteLob(ProtectedString value)
+		public void WriteProtectedString(ProtectedString value)
 		{
 			WriteBytes(value == null || value.IsNull() ? null : value.GetEncodedByteArray(encoding_.realEncoding));
 		}
@@ -172,7 +172,7 @@ namespace App.Core
 		}
 
 		/// <summary>Value indicator as int32.</summary>
-		public void WriteTag(SspIndicator indicator)
+		public void WriteIndicator(SspIndicator indicator)
 		{
 			WriteInt(indicator.IndicatorValue());
 		}

@@ -13,7 +13,7 @@ namespace App.Encryption {
 
         protected override void WriteContext() {      
             if (lob_.lobType == LobType.kSSP_LOBTYPE_CLOB) {
-                this.sos.WriteLength(context.Reference);
+                this.sos.WriteReference(context.Reference);
                 sos.WriteCompact((int)lob_.lobType);
                 sos.WriteLob(lob_.locator);
                 // The encoding name goes between the locator and the offset, and only for

@@ -22,24 +22,24 @@ namespace App.Encryption {
         /// <summary>
         /// Returns the consolidated update count; it does not send anything, despite the name.
         /// </summary>
-        internal int SendParameters() {
+        internal int GetConsolidatedUpdateCount() {
             return this.consolidatedUpdateCount_;
         }
 
         /// <summary>
         /// Returns the per-set update counts; the array is null until a reply header has been read.
         /// </summary>
-        internal int[] ReadOutputParameters() {
+        internal int[] GetUpdateCounts() {
             return this.updateCounts_;
         }
 
         protected override void WriteContext() {
-            this.sos.WriteLength(this.context.Reference);
+            this.sos.WriteReference(this.context.Reference);
             // The set count goes first so the server knows how many bound rows follow.
             this.sos.WriteCompactInt(this.numParamSets_);
             // Add sets of parameters.
             for (int i = 0; i < this.numParamSets_; i++) {
-                OpenAccessParameterCollection.BindInputParameters(this.GetParameters(), this.sos, i);
+                OpenAccessParameterCollection.WriteInputValues(this.GetParameters(), this.sos, i);
             }
         }
         protected override void ReadHeader() {

@@ -29,7 +29,7 @@ namespace App.Encryption {
         /// reads them in that order.
         /// </summary>
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             // // Tell the server what statement to execute.
             this.sos.WriteString(statement_);
             // // Tell the server what cursor name to use

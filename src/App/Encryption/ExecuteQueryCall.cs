@@ -22,7 +22,7 @@ namespace App.Encryption {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             // Tell the server what cursor name to use.
             this.sos.WriteString("");
             // Let parent add parameters.

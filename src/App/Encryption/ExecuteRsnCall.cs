@@ -17,7 +17,7 @@ namespace App.Encryption {
         protected override void WriteContext() {
             // The reason code precedes the reference here, unlike the other execute messages.
             sos.WriteCompact((int)rsn_);
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             SendParameters();
         }
 

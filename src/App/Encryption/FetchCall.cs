@@ -24,7 +24,7 @@ namespace App.Encryption {
         }
         
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
             this.sos.WriteCompactInt(rowsRequested_);
         }
         

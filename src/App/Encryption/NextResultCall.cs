@@ -17,7 +17,7 @@ namespace App.Encryption {
         }
         
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
         }
         
         protected override void ReadHeader() {

@@ -61,7 +61,7 @@ namespace App.Resources
 				case AttributeDataType.kSWAN_ATTRIB_STRINGENCR:
 				{
 					sos.WriteCompactInt((int) AttributeDataType.kSWAN_ATTRIB_STRING); // protocol issue, so send out as a string
-					sos.WriteLob((ProtectedString) value_);
+					sos.WriteProtectedString((ProtectedString) value_);
 				}
 				break;
 				case AttributeDataType.kSWAN_ATTRIB_BOOLEAN:

@@ -55,7 +55,7 @@ namespace App.Resources
 
     protected virtual void WriteContext()
     {
-      sos.WriteLength(context.Reference);
+      sos.WriteReference(context.Reference);
     }
 
     public virtual void decode()

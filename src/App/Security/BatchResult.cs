@@ -36,7 +36,7 @@ namespace App.Security
 			// request information
 
 			// session is optional
-			sos.WriteLength(context.Reference);
+			sos.WriteReference(context.Reference);
 
 			// The count is written before the descriptors and must match them. Every item must be
 			// an SspElement, or the cast throws.

@@ -23,7 +23,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
             // If there was a component, tell it.
             if (sspCall == SspFunction.kSSP_FUNC_GETDESCRIBE) {
                 sos.WriteCompact(1);

@@ -19,11 +19,11 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             // Count how many variables there are.
             int numVars = 0;
             if (this.parameters_ != null) {
-                numVars += OpenAccessParameterCollection.CountUnset(this.parameters_);
+                numVars += OpenAccessParameterCollection.CountFixedLengthParameters(this.parameters_);
             }
             if (this.cursorVars_ != null) {
                 numVars += this.cursorVars_.countNormalVariables();
@@ -34,7 +34,7 @@ namespace App.Security {
             if (this.parameters_ != null) {
                 // Parameters are defined before cursor variables, so the server pairs the counted
                 // entries in this order.
-                OpenAccessParameterCollection.ApplyValues(parameters_, sos);
+                OpenAccessParameterCollection.WriteTypeDescriptors(parameters_, sos);
             }
             if (cursorVars_ != null) {
                 cursorVars_.defineNormalVariables(sos);

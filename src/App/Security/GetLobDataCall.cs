@@ -28,7 +28,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
 
             sos.WriteCompact((int)lob_.lobType);
             sos.WriteLob(lob_.locator);

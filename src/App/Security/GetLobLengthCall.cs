@@ -15,7 +15,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteCompact((int)lob_.lobType);
             sos.WriteLob(lob_.locator);
 

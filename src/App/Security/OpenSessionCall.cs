@@ -21,7 +21,7 @@ namespace App.Security {
         protected override void WriteContext() {
             // The session reference number goes in place of the context reference, which does not
             // exist yet.
-            sos.WriteLength(this.sesRefNum_);
+            sos.WriteReference(this.sesRefNum_);
         }
 
         protected override void ReadPayload() {

@@ -19,7 +19,7 @@ namespace App.Security
 		/// </summary>
 		protected override void WriteContext()
 		{
-			base.sos.WriteLength(base.context.Reference);
+			base.sos.WriteReference(base.context.Reference);
 			strVar_.writePartialObjectOn(sos);
 		}
 	}

@@ -28,7 +28,7 @@ namespace App.Security
     {
       // The field order (reference, data descriptor, server offset) is the wire layout and must
       // match the reader on the server.
-      sos.WriteLength(context.Reference);
+      sos.WriteReference(context.Reference);
       // setData must run before encoding, since length_ is sent here and area_, offset_ and
       // length_ are filled on decode.
       variable_.writeObjectOn(sos, length_);

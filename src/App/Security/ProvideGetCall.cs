@@ -21,7 +21,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteCompact((int)context.RequestType);
             // Mode 2 means get only, so properties write their id and type but no value.
             sos.WriteCompact(2); // GET

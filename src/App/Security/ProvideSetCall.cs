@@ -16,7 +16,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteCompact((int)context.RequestType);
             // Mode 1 means set only, so each property writes its value.
             sos.WriteCompact(1); // SET

@@ -21,7 +21,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteCompact((int)context.RequestType);
             // Mode 3 means set and get, so each property writes its value and expects one in
             // return.

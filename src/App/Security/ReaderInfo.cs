@@ -32,7 +32,7 @@ namespace App.Security
 		{
 			// request information
 			//   SSP context
-			sos.WriteLength(context.Reference);
+			sos.WriteReference(context.Reference);
 			//   SQL statement
 			sos.WriteString(statement);
 		}

@@ -40,7 +40,7 @@ namespace App.Security
 		protected override void WriteContext()
 		{
 			// The wire order is the context reference, then the kind as a compact value.
-			sos.WriteLength(context.Reference);
+			sos.WriteReference(context.Reference);
 			sos.WriteCompact((int)kind_);
 		}
 		private SspBindKind kind_;

@@ -16,7 +16,7 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             // The savepoint name follows the reference.
             this.sos.WriteString(this.savepoint);
         }

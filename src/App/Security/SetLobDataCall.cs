@@ -33,16 +33,16 @@ namespace App.Security {
         }
         
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
             sos.WriteCompact((int)lob.lobType);
             sos.WriteLob(lob.locator);
             sos.WritePackedInt((int)(lobOffset));
             // A null buffer is sent as a null indicator with no data, and the written length stays
             // 0.
             if (buffer == null) {
-                sos.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+                sos.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
             } else {
-                sos.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+                sos.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
                 // If its a CLOB, write it as a CString.
                 if (lob.lobType == LobType.kSSP_LOBTYPE_CLOB) {
                     // Character objects use the compact counted form, the others the plain counted

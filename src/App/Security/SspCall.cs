@@ -22,7 +22,7 @@ namespace App.Security {
             }
             // Index -1 binds the single parameter set, unlike the per-set indexes used for
             // batches.
-            OpenAccessParameterCollection.BindInputParameters(parameters_, this.sos, -1);
+            OpenAccessParameterCollection.WriteInputValues(parameters_, this.sos, -1);
         }
         
         internal void ReadOutputParameters() {

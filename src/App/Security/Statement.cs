@@ -141,8 +141,8 @@ namespace App.Security
 			base.Chain().AddCodec(y);
 			base.Chain().send(conCtxt_.GetNetSession(), A_3);
 			int num = -1;
-			int num2 = y.SendParameters();
-			int[] array = y.ReadOutputParameters();
+			int num2 = y.GetConsolidatedUpdateCount();
+			int[] array = y.GetUpdateCounts();
 			// A count of -2 means the server sent no single total, so the per-row counts are
 			// summed instead.
 			if (num2 != -2)

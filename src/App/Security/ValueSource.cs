@@ -14,7 +14,7 @@ namespace App.Security
         protected override void WriteContext()
         {
             // Field order is fixed: reference, empty text, then two zero extended ints.
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteString("");
             sos.WriteCompactInt(0);
             sos.WriteCompactInt(0);

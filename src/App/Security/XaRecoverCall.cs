@@ -24,7 +24,7 @@ namespace App.Security {
         }
 
         protected override void WriteContext() {
-            this.sos.WriteLength(context.Reference);
+            this.sos.WriteReference(context.Reference);
             this.sos.WriteCompactInt(this.batchSize_);
             // A zero goes between the batch size and the flags; the server expects this field.
             this.sos.WriteCompactInt(0);

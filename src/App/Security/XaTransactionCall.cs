@@ -22,7 +22,7 @@ namespace App.Security {
         }
 
         protected override void WriteContext() {
-            sos.WriteLength(context.Reference);
+            sos.WriteReference(context.Reference);
             sos.WriteXid(xid);
             // return the ignore flags for now.
             sos.WriteCompactInt(0);

@@ -458,7 +458,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 		/// <summary>
 		/// Applies desrialized value to the parameter.
 		/// </summary>
-		internal void BindValue(WireReader reader)
+		internal void ReadOutputValue(WireReader reader)
 		{
 			SspIndicator tag = reader.ReadIndicator();
 			// A non-negative indicator, or an unknown one, means a value follows. An explicit null
@@ -852,11 +852,11 @@ namespace BriveNia.SuiteAnalyticsConnect
 		{
 			if (this.IsNullAt(arrayIndex))
 			{
-				writer.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+				writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 			}
 			else
 			{
-				writer.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+				writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 				OpenAccessDbType parameterType = OpenAccessDbType.Unknown;
 				// This uses the same over-8000 promotion as WriteTypeDescriptor, so the value is
 				// converted to the type that was declared.
@@ -1065,7 +1065,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 			{
 				writer.WriteCompactInt(0);
 				writer.WriteString("");
-				writer.WriteTag(SspIndicator.kSSP_INDICATOR_NULL);
+				writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_NULL);
 			}
 			else
 			{
@@ -1090,7 +1090,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 					netTypeLength = encoding_.realEncoding.GetByteCount(chars, 0, chars.Length);
 					writer.WriteCompactInt(netTypeLength);
 					writer.WriteString("");
-					writer.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+					writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 					writer.WriteChars(chars, encoding_);
 				}
 				else
@@ -1098,7 +1098,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 					netTypeLength = ((byte[])Value).Length;
 					writer.WriteCompactInt(netTypeLength);
 					writer.WriteString("");
-					writer.WriteTag(SspIndicator.kSSP_INDICATOR_OK);
+					writer.WriteIndicator(SspIndicator.kSSP_INDICATOR_OK);
 					object valueToWrite = Value;
 					// Decimal values are rounded away from zero to the explicit scale.
 					// System.Decimal holds at most 28 fractional digits, so a larger scale skips

@@ -319,7 +319,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// Writes the values of input and input-output parameters in array order. The array should
         /// come from GetParameterArray so it follows the position numbering.
         /// </summary>
-        internal static void BindInputParameters(OpenAccessParameter[] parameters, WireWriter describe, int parameterCount)
+        internal static void WriteInputValues(OpenAccessParameter[] parameters, WireWriter writer, int arrayIndex)
         {
             for (int count = 0; count < parameters.Length; ++count)
             {
@@ -329,17 +329,17 @@ namespace BriveNia.SuiteAnalyticsConnect
                     param.ParameterKind() == SspBindKind.kSSP_KIND_INPUTOUTPUT)
                 {
                     // Only parameters for which IsVariableLength is false are written. The same
-                    // check filters CountUnset, ApplyValues, ReadOutputValues and HasUnset, so
-                    // their counts and orders stay aligned.
+                    // check filters CountFixedLengthParameters, WriteTypeDescriptors, ReadOutputValues
+                    // and HasFixedLengthParameters, so their counts and orders stay aligned.
                     if (!param.IsVariableLength())
                     {
-                        param.WriteValueAt(describe, parameterCount);
+                        param.WriteValueAt(writer, arrayIndex);
                     }
                 }
             }
         }
 
-        internal static int CountUnset(OpenAccessParameter[] parameters)
+        internal static int CountFixedLengthParameters(OpenAccessParameter[] parameters)
         {
             int count = 0;
             foreach (OpenAccessParameter value in parameters)
@@ -352,14 +352,14 @@ namespace BriveNia.SuiteAnalyticsConnect
             return count;
         }
 
-        internal static void ApplyValues(OpenAccessParameter[] parameters, WireWriter value)
+        internal static void WriteTypeDescriptors(OpenAccessParameter[] parameters, WireWriter writer)
         {
             for (int count = 0; count < parameters.Length; ++count)
             {
                 OpenAccessParameter param = parameters[count];
                 if (!param.IsVariableLength())
                 {
-                    param.WriteTypeDescriptor(value);
+                    param.WriteTypeDescriptor(writer);
                 }
             }
         }
@@ -368,7 +368,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// Reads values back for output and input-output parameters, in the same array order used
         /// when binding.
         /// </summary>
-        internal static void ReadOutputValues(OpenAccessParameter[] parameters, WireReader value)
+        internal static void ReadOutputValues(OpenAccessParameter[] parameters, WireReader reader)
         {
             for (int count = 0; count < parameters.Length; ++count)
             {
@@ -379,13 +379,13 @@ namespace BriveNia.SuiteAnalyticsConnect
                 {
                     if (!param.IsVariableLength())
                     {
-                        param.BindValue(value);
+                        param.ReadOutputValue(reader);
                     }
                 }
             }
         }
 
-        internal static bool HasUnset(OpenAccessParameter[] parameters)
+        internal static bool HasFixedLengthParameters(OpenAccessParameter[] parameters)
         {
             foreach (OpenAccessParameter param in parameters)
             {
