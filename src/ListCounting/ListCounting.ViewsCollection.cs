@@ -23,11 +23,11 @@ namespace ListCounting {
         protected override void InitializeColumns () {
             // The column layout is built only while the table is still empty, so calling this
             // again never adds duplicate columns.
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
             }
         }
 
@@ -81,21 +81,21 @@ namespace AbortSpdu {
             // Fourteen columns are declared here, and the order matters because CopyParameterRow
             // writes by position: ordinal is target 4, direction 5, native type 6, length 7,
             // precision 8, scale 9.
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Procedure, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Ordinal, typeof (System.Int32));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Direction, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.NativeDataType, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Length, typeof (System.Int32));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Precision, typeof (System.Int16));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Scale, typeof (System.Int16));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.UserDataType, typeof (System.Int16));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ProviderDataType, typeof (System.Int16));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ProviderDbType, typeof(System.Int16));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.FrameworkDataType, typeof(System.Object));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Procedure, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Ordinal, typeof (System.Int32));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Direction, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.NativeDataType, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Length, typeof (System.Int32));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Precision, typeof (System.Int16));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Scale, typeof (System.Int16));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.UserDataType, typeof (System.Int16));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ProviderDataType, typeof (System.Int16));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ProviderDbType, typeof(System.Int16));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.FrameworkDataType, typeof(System.Object));
             }
         }
 
@@ -266,11 +266,11 @@ namespace AbortSpdu {
         protected override void InitializeColumns () {
             // The column layout is built only while the table is empty, so repeated initialisation
             // adds no duplicates.
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
             }
         }
 
@@ -307,11 +307,11 @@ namespace AbortSpdu {
         ///</summary>
         protected override void InitializeColumns () {
             // Only the column layout is overridden; rows are copied by the base class.
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Type, typeof(System.String));
             }
         }
     }
@@ -336,12 +336,12 @@ namespace AbortSpdu {
         protected override void InitializeColumns () {
             // Five columns; CopyKeyRow writes them by position, so reordering here requires the
             // same change there.
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Table, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.IsPrimary, typeof (System.Boolean));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Table, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.IsPrimary, typeof (System.Boolean));
             }
         }
 
@@ -378,15 +378,15 @@ namespace AbortSpdu {
         ///Describe the MetaData Collection
         ///</summary>
         protected override void InitializeColumns () {
-            if (AddConstraintColumnUsageColumns().Columns.Count == 0) {
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Table, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableCatalog, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableSchema, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableName, typeof (System.String));
-                AddConstraintColumnUsageColumns().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.PrimaryKeyName, typeof (System.String));
+            if (GetOrCreateSchemaTable().Columns.Count == 0) {
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Catalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Schema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Table, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.Name, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableCatalog, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableSchema, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.ReferencedTableName, typeof (System.String));
+                GetOrCreateSchemaTable().Columns.Add(global::ConnectionPooling.OpenAccessMetaDataCollectionColumns.PrimaryKeyName, typeof (System.String));
             }
         }
 

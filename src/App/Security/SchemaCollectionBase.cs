@@ -39,7 +39,7 @@ namespace App.Security
             m_restrictionTable = restrictionTable;
         }
 
-        protected String OnRowsLoaded()
+        protected String GetCollectionName()
         {
             return m_collectionName;
         }
@@ -48,7 +48,7 @@ namespace App.Security
         /// Replaces null restrictions with an empty array, so the loops that use them run zero
         /// times instead of failing.
         /// </summary>
-        protected String[] AddCatalogColumns()
+        protected String[] GetRestrictions()
         {
             if (m_restrictions == null)
             {
@@ -58,17 +58,17 @@ namespace App.Security
             return m_restrictions;
         }
 
-        protected OpenAccessSession AddCheckConstraintColumns()
+        protected OpenAccessSession GetSession()
         {
             return (OpenAccessSession)m_session;
         }
 
-        protected OpenAccessConnection AddColumnPrivilegeColumns()
+        protected OpenAccessConnection GetConnection()
         {
             return (OpenAccessConnection)m_connection;
         }
 
-        protected QueryCommand AddColumnColumns()
+        protected QueryCommand GetQuery()
         {
             if ((m_queries != null) && (m_queries.Length != 0))
             {
@@ -89,7 +89,7 @@ namespace App.Security
             }
         }
 
-        protected DataTable AddConstraintColumnUsageColumns()
+        protected DataTable GetOrCreateSchemaTable()
         {
             if (m_schemaTable == null)
             {
@@ -99,7 +99,7 @@ namespace App.Security
             return m_schemaTable;
         }
 
-        protected virtual int[] AddConstraintTableUsageColumns()
+        protected virtual int[] GetColumnMapping()
         {
             return columnMapping;
         }
@@ -126,9 +126,9 @@ namespace App.Security
             }
             finally
             {
-                if (AddColumnColumns() != null && AddColumnColumns().GetCommand() != null)
+                if (GetQuery() != null && GetQuery().GetCommand() != null)
                 {
-                    AddColumnColumns().GetCommand().Dispose();
+                    GetQuery().GetCommand().Dispose();
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace App.Security
                     {
                         OpenAccessCommand command = query.GetCommand() as OpenAccessCommand;
                         command.CommandTimeout = m_session.GetOptions().GetSchemaCollectionTimeout();
-                        m_dataReader = command.ExecuteSchemaReader(OnRowsLoaded(), AddCatalogColumns());
+                        m_dataReader = command.ExecuteSchemaReader(GetCollectionName(), GetRestrictions());
 
                         // The first query to run defines the table's columns from its reader
                         // schema table, by ColumnName and DataType. Later queries reuse those
@@ -210,29 +210,29 @@ namespace App.Security
 
         /// <summary>
         /// The order matters. CommandText() is expected to build its WHERE clauses through
-        /// Dispose2, which updates whereClauseCount. Parameters are therefore added last, once that
-        /// count is final.
+        /// BuildRestrictionClause, which updates whereClauseCount. Parameters are therefore added
+        /// last, once that count is final.
         /// </summary>
         internal override void PrepareQueries()
         {
             CreateSingleQuery();
 
-            AddColumnColumns().SetColumnMapping(AddConstraintTableUsageColumns());
+            GetQuery().SetColumnMapping(GetColumnMapping());
 
-            AddColumnColumns().GetCommand().CommandText = CommandText();
+            GetQuery().GetCommand().CommandText = CommandText();
 
-            AddColumnColumns().GetCommand().CommandType = AddReferentialConstraintColumns();
+            GetQuery().GetCommand().CommandType = GetCommandType();
 
-            AddColumnColumns().GetCommand().Transaction = AddColumnPrivilegeColumns().GetCurrentTransaction() as DbTransaction;
+            GetQuery().GetCommand().Transaction = GetConnection().GetCurrentTransaction() as DbTransaction;
 
-            AddProcedureParameterColumns();
+            AddRestrictionParameters();
         }
 
-        protected System.Data.DataTable AddForeignKeyColumns()
+        protected System.Data.DataTable GetRestrictionTable()
         {
             if (m_restrictionTable == null)
             {
-                m_restrictionTable = AddColumnPrivilegeColumns().GetSchema("Restrictions");
+                m_restrictionTable = GetConnection().GetSchema("Restrictions");
             }
             return m_restrictionTable;
         }
@@ -243,11 +243,11 @@ namespace App.Security
         /// RestrictionNumber there is 1-based, so index 0 matches RestrictionNumber 1. Returns null
         /// when no row matches.
         /// </summary>
-        protected String GetRestriction(int restrictionIndex)
+        protected String GetRestrictionName(int restrictionIndex)
         {
-            foreach (System.Data.DataRow _row in AddForeignKeyColumns().Rows)
+            foreach (System.Data.DataRow _row in GetRestrictionTable().Rows)
             {
-                if (_row["CollectionName"].Equals(OnRowsLoaded())
+                if (_row["CollectionName"].Equals(GetCollectionName())
                 && _row["RestrictionNumber"].Equals(restrictionIndex + 1))
                 {
                     return (String)_row["RestrictionName"];
@@ -259,7 +259,7 @@ namespace App.Security
 
         protected virtual String ResolveRestriction(int restrictionIndex)
         {
-            return GetRestriction(restrictionIndex);
+            return GetRestrictionName(restrictionIndex);
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace App.Security
             return (HasRestriction(restrictionIndex) && ResolveRestriction(restrictionIndex) != null);
         }
 
-        protected Int32 AddIndexColumns()
+        protected Int32 GetWhereClauseCount()
         {
             return whereClauseCount;
         }
@@ -286,9 +286,9 @@ namespace App.Security
             whereClauseCount = count;
         }
 
-        protected String AddKeyColumnUsageColumns()
+        protected String BuildWhereClause()
         {
-            return Dispose2(true);
+            return BuildRestrictionClause(true);
         }
 
         /// <summary>
@@ -315,33 +315,33 @@ namespace App.Security
 
         /// <summary>
         /// Builds one filter clause, "col = ?" per restriction that has both a value and a name.
-        /// The flag _firstTime actually means "a condition precedes", so " AND " is written before
-        /// the next one. Without the WHERE keyword, the first condition is also prefixed with " AND
-        /// ", so the result can be appended to an existing WHERE. When no restriction applies, the
+        /// The flag _conditionPrecedes is set once a condition is written, so " AND " is written
+        /// before the next one. Without the WHERE keyword, the first condition is also prefixed
+        /// with " AND ", so the result can be appended to an existing WHERE. When no restriction applies, the
         /// result is empty, even if WHERE was requested.
         /// </summary>
-        protected virtual String Dispose2(Boolean includeWhereKeyword)
+        protected virtual String BuildRestrictionClause(Boolean includeWhereKeyword)
         {
             StringBuilder _sb = new StringBuilder();
             Boolean _didSomething = false;
-            Boolean _firstTime = false;
+            Boolean _conditionPrecedes = false;
 
             if (includeWhereKeyword)
             {
                 _sb.Append(" WHERE ");
-                _firstTime = false;
+                _conditionPrecedes = false;
             }
             else
             {
-                _firstTime = true;
+                _conditionPrecedes = true;
             }
 
-            // When AddParameterColumns reports true, the clause becomes " 0=1 " so no rows match.
+            // When ShouldMatchNoRows reports true, the clause becomes " 0=1 " so no rows match.
             // No parameters are expected then, because the clause count is not increased.
-            if (AddParameterColumns())
+            if (ShouldMatchNoRows())
             {
                 _didSomething = true;
-                if (_firstTime)
+                if (_conditionPrecedes)
                 {
                     _sb.Append(" AND ");
                 }
@@ -350,36 +350,36 @@ namespace App.Security
             else
             {
                 int arrayElement;
-                for (arrayElement = 0; arrayElement < AddCatalogColumns().Length; arrayElement++)
+                for (arrayElement = 0; arrayElement < GetRestrictions().Length; arrayElement++)
                 {
                     if (HasRestriction(arrayElement) && ResolveRestriction(arrayElement) != null)
                     {
-                        if (_firstTime)
+                        if (_conditionPrecedes)
                         {
                             _sb.Append(" AND ");
                         }
 
                         // With an alias set, a restriction name "TABLE_NAME" and alias ZZ, this
                         // produces ZZ."TABLE_NAME" = ? .
-                        if (AddPrimaryKeyColumns().Length > 0)
+                        if (GetTableAlias().Length > 0)
                         {
-                            _sb.Append(AddPrimaryKeyColumns() + ".\"" + QuoteIdentifier(ResolveRestriction(arrayElement)) + "\" = ? ");
+                            _sb.Append(GetTableAlias() + ".\"" + TruncateIdentifier(ResolveRestriction(arrayElement)) + "\" = ? ");
                         }
                         else
                         {
-                            _sb.Append("\"" + QuoteIdentifier(ResolveRestriction(arrayElement)) + "\" = ? ");
+                            _sb.Append("\"" + TruncateIdentifier(ResolveRestriction(arrayElement)) + "\" = ? ");
                         }
 
                         _didSomething = true;
-                        _firstTime = true;
+                        _conditionPrecedes = true;
                     }
                 }
 
                 // Each call that binds placeholders counts one clause.
-                // AddProcedureParameterColumns adds the full set of restriction parameters once
+                // AddRestrictionParameters adds the full set of restriction parameters once
                 // per counted clause, so two calls give two ordered copies, one for each group of
                 // ? markers.
-                Int32 arrayLength = AddIndexColumns();
+                Int32 arrayLength = GetWhereClauseCount();
                 SetWhereClauseCount(arrayLength + 1);
             }
 
@@ -392,7 +392,7 @@ namespace App.Security
                 return String.Empty;
             }
         }
-        protected virtual Boolean AddParameterColumns()
+        protected virtual Boolean ShouldMatchNoRows()
         {
             return false;
         }
@@ -401,7 +401,7 @@ namespace App.Security
             return BuildSelectStatement(innerQuery, true);
         }
 
-        protected String AddPrimaryKeyColumns()
+        protected String GetTableAlias()
         {
             return tableAlias;
         }
@@ -411,7 +411,7 @@ namespace App.Security
             tableAlias = alias;
         }
 
-        protected Int32 AddProcedureColumns()
+        protected Int32 GetMaxColumnLength()
         {
             return maxColumnLength;
         }
@@ -426,11 +426,11 @@ namespace App.Security
         /// Cuts identifiers longer than the limit set by SetMaxColumnLength (default 128) down to
         /// that many characters. The value of identifier must not be null.
         /// </summary>
-        protected virtual String QuoteIdentifier(String identifier)
+        protected virtual String TruncateIdentifier(String identifier)
         {
-            if (identifier.Length > AddProcedureColumns())
+            if (identifier.Length > GetMaxColumnLength())
             {
-                return identifier.Substring(0, AddProcedureColumns());
+                return identifier.Substring(0, GetMaxColumnLength());
             }
 
             return identifier;
@@ -439,16 +439,16 @@ namespace App.Security
         /// <summary>
         /// Wraps innerQuery as a derived table and selects every schema table column through the
         /// alias. When no alias has been set, "ZZ" is used and kept for later calls, including
-        /// Dispose2. Example: SELECT DISTINCT ZZ."A", ZZ."B" FROM (inner) AS ZZ.
+        /// BuildRestrictionClause. Example: SELECT DISTINCT ZZ."A", ZZ."B" FROM (inner) AS ZZ.
         /// </summary>
         protected virtual String BuildSelectStatement(String innerQuery, Boolean distinct)
         {
             StringBuilder _sb = new StringBuilder();
-            Boolean _firstTime = true;
+            Boolean _conditionPrecedes = true;
 
             AddCollectionColumns();
 
-            if (AddPrimaryKeyColumns().Length == 0)
+            if (GetTableAlias().Length == 0)
             {
                 SetTableAlias("ZZ");
             }
@@ -460,16 +460,16 @@ namespace App.Security
                 _sb.Append("DISTINCT ");
             }
 
-            foreach (System.Data.DataColumn _column in AddConstraintColumnUsageColumns().Columns)
+            foreach (System.Data.DataColumn _column in GetOrCreateSchemaTable().Columns)
             {
-                if (!_firstTime)
+                if (!_conditionPrecedes)
                 {
                     _sb.Append(", ");
                 }
-                _firstTime = false;
-                _sb.Append(AddPrimaryKeyColumns() + ".\"" + QuoteIdentifier(_column.ColumnName) + "\"");
+                _conditionPrecedes = false;
+                _sb.Append(GetTableAlias() + ".\"" + TruncateIdentifier(_column.ColumnName) + "\"");
             }
-            _sb.Append(" FROM (" + innerQuery + ") AS " + AddPrimaryKeyColumns());
+            _sb.Append(" FROM (" + innerQuery + ") AS " + GetTableAlias());
 
             return _sb.ToString();
         }
@@ -484,7 +484,7 @@ namespace App.Security
             String[] _columnNames = new String[columnIndexes.Length];
             for (int i = 0; i < columnIndexes.Length; i++)
             {
-                _columnNames[i] = AddConstraintColumnUsageColumns().Columns[columnIndexes[i]].ColumnName;
+                _columnNames[i] = GetOrCreateSchemaTable().Columns[columnIndexes[i]].ColumnName;
             }
 
             return BuildOrderBy(_columnNames);
@@ -497,7 +497,7 @@ namespace App.Security
         protected virtual String BuildOrderBy(params String[] columnNames)
         {
             StringBuilder _sb = new StringBuilder();
-            Boolean _firstTime = true;
+            Boolean _conditionPrecedes = true;
             Boolean _didSomething = false;
 
             _sb.Append(" ORDER BY ");
@@ -506,12 +506,12 @@ namespace App.Security
             {
                 if (_columnName != null)
                 {
-                    if (!_firstTime)
+                    if (!_conditionPrecedes)
                     {
                         _sb.Append(", ");
                     }
 
-                    _firstTime = false;
+                    _conditionPrecedes = false;
                     _sb.Append("\"" + _columnName + "\" ");
                     _didSomething = true;
                 }
@@ -534,28 +534,29 @@ namespace App.Security
 
         /// <summary>
         /// Adds parameters in restriction order and repeats the set once per WHERE clause counted
-        /// by Dispose2. This order must match the order of the ? markers in CommandText.
+        /// by BuildRestrictionClause. This order must match the order of the ? markers in
+        /// CommandText.
         /// </summary>
-        protected virtual void AddProcedureParameterColumns()
+        protected virtual void AddRestrictionParameters()
         {
-            for (Int32 h = 0; h < AddIndexColumns(); h++)
+            for (Int32 h = 0; h < GetWhereClauseCount(); h++)
             {
-                for (Int32 _i = 0; _i < AddCatalogColumns().Length; _i++)
+                for (Int32 _i = 0; _i < GetRestrictions().Length; _i++)
                 {
                     if (HasRestrictionValue(_i))
                     {
                         String _value = base.GetRestriction(_i);
 
-                        DbParameter _dbParam = AddColumnColumns().GetCommand().CreateParameter();
+                        DbParameter _dbParam = GetQuery().GetCommand().CreateParameter();
                         _dbParam.Value = GetParameterValue(_i, _value);
 
-                        AddColumnColumns().GetCommand().Parameters.Add(_dbParam);
+                        GetQuery().GetCommand().Parameters.Add(_dbParam);
                     }
                 }
             }
         }
 
-        protected virtual CommandType AddReferentialConstraintColumns()
+        protected virtual CommandType GetCommandType()
         {
             return CommandType.Text;
         }
