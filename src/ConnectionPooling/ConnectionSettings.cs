@@ -162,16 +162,16 @@ namespace ConnectionPooling
             EncryptedData = GetBoolValue("encrypted data", ConnectionDefaults.EncryptedData);
             // Only "NoEncryption" or "SSL" are accepted, case-insensitively; any other text
             // throws.
-            EncryptionMethod = AddValidKey(GetStringValue("encryption method", ConnectionDefaults.EncryptionMethod));
+            EncryptionMethod = ParseEncryptionMethod(GetStringValue("encryption method", ConnectionDefaults.EncryptionMethod));
             
             BlockFetchForUpdate = GetIntValue("block fetch for update", ConnectionDefaults.BlockFetchForUpdate);
             // Only 0 or 1 are allowed; the default is 1.
             ValidateBlockFetch(BlockFetchForUpdate);
         
-            CertificateStoreLocation = ParseParameterModeObsolete(GetStringValue("certificate store location", ConnectionDefaults.CertificateStoreLocation));
+            CertificateStoreLocation = ParseCertificateStoreLocation(GetStringValue("certificate store location", ConnectionDefaults.CertificateStoreLocation));
             // The default "TLS12,TLS13" yields Tls12 | the TLS 1.3 value; an empty string yields
             // None.
-            CryptoProtocolVersion = ParseSchemaOptions(GetStringValue("crypto protocol version", ConnectionDefaults.CryptoProtocolVersion));
+            CryptoProtocolVersion = ParseCryptoProtocolVersions(GetStringValue("crypto protocol version", ConnectionDefaults.CryptoProtocolVersion));
             CustomProperties = GetStringValue("custom properties", ConnectionDefaults.CustomProperties);
 
             // Credential checks run after all values are read, so a missing credential falls back
@@ -244,7 +244,7 @@ namespace ConnectionPooling
         /// <summary>
         /// Opens the configured certificate store read-only once and caches it for later calls.
         /// </summary>
-        internal X509Store DemandPermissions()
+        internal X509Store GetCertificateStore()
         {
             if (m_certificateStore == null)
             {
@@ -269,7 +269,7 @@ namespace ConnectionPooling
             }
         }
 
-        internal static EncryptionMethod AddValidKey(string value)
+        internal static EncryptionMethod ParseEncryptionMethod(string value)
         {
             if (string.Equals(value, global::App.Resources.EncryptionMode.NoEncryption.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
@@ -286,7 +286,7 @@ namespace ConnectionPooling
         /// Maps "CurrentUser" or "LocalMachine", case-insensitively, to a store location; anything
         /// else throws.
         /// </summary>
-        internal static StoreLocation ParseParameterModeObsolete(string value)
+        internal static StoreLocation ParseCertificateStoreLocation(string value)
         {
             if(string.Equals(value,StoreLocation.CurrentUser.ToString(),StringComparison.InvariantCultureIgnoreCase))
             {
@@ -306,7 +306,7 @@ namespace ConnectionPooling
         /// Strips one optional leading "(" and one trailing ")", so "(abc)" becomes "abc"; an empty
         /// input throws on indexing.
         /// </summary>
-        internal static string ParseParameterMode(String value)
+        internal static string StripParentheses(String value)
         {
             int startpos = 0;
             int endpos = value.Length;
@@ -325,7 +325,7 @@ namespace ConnectionPooling
         /// Combines a comma list of TLS names into flags, so "tls12,TLS13" sets both bits; any
         /// unknown or blank item throws.
         /// </summary>
-        internal static SslProtocols ParseSchemaOptions(string CryptoProtocolVersion)
+        internal static SslProtocols ParseCryptoProtocolVersions(string CryptoProtocolVersion)
         {
             SslProtocols ret = SslProtocols.None;
             if (CryptoProtocolVersion.Length != 0)

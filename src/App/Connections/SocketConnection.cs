@@ -185,7 +185,7 @@ namespace App.Connections
                 SslStream sslStream = new SslStream(socket_.GetStream(), true, new
                     RemoteCertificateValidationCallback(ValidateServerCertificate), null);
 
-                X509Store store = options_.DemandPermissions();
+                X509Store store = options_.GetCertificateStore();
                 String serverName;
                 if (options_.GetHostNameInCertificate().Length == 0 ||
                         String.Equals(options_.GetHostNameInCertificate(), "#SERVERNAME#", StringComparison.InvariantCultureIgnoreCase))
