@@ -35,18 +35,18 @@ namespace App.Security
 		/// properties must be cached before descriptors are built, because FetchDescriptors reads
 		/// name lengths from the property cache.
 		/// </summary>
-		internal ServerConnection(DataSourceSession A_1, ConnectionStringBuilderBase A_2, AttributeMap A_3, bool A_4, ErrorsHandler A_5, OpenAccessSession A_6)
+		internal ServerConnection(DataSourceSession dataSource, ConnectionStringBuilderBase settings, AttributeMap attributes, bool asyncCapable, ErrorsHandler errors, OpenAccessSession session)
 			: base(ReferenceKind.kSSP_REFNUM_SESSION)
 		{
-			conCtxt_ = A_1;
-			ctxtAttr_ = A_2;
-			session_ = A_6;
-			SetSsp(A_1.Ssp());
+			conCtxt_ = dataSource;
+			ctxtAttr_ = settings;
+			session_ = session;
+			SetSsp(dataSource.Ssp());
 			SetChain(base.Ssp().CreateSspSession());
-			Logon(A_3, A_4, A_5);
+			Logon(attributes, asyncCapable, errors);
 			// After a logon over the secure channel the session drops back to the plain stream for
 			// all later traffic.
-			if (A_6.IsLogonSSL)
+			if (session.IsLogonSSL)
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -55,17 +55,17 @@ namespace App.Security
 				conCtxt_.GetNetSession().CreateRequest().SetSslEnabled(false);
 				((IiopSession)conCtxt_.GetNetSession()).firstChannel_.UpgradeToSsl();
 			}
-			LoadServerProperties(A_5);
-			FetchDescriptors(A_5);
+			LoadServerProperties(errors);
+			FetchDescriptors(errors);
 		}
 
 		/// <summary>
 		/// Answers from the cache when possible; a miss costs one server round trip, and the result
 		/// is cached for later calls.
 		/// </summary>
-		internal int GetIntProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		internal int GetIntProperty(ConnectionPropertyId propertyId, ErrorsHandler errors)
 		{
-			object obj = pidCache_[A_1];
+			object obj = pidCache_[propertyId];
 			if (obj != null)
 			{
 				// The cast assumes the cached value for this id was stored as an int; a
@@ -74,11 +74,11 @@ namespace App.Security
 			}
 			ProtocolParameter[] array = new ProtocolParameter[1]
 			{
-				new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_INT32)
+				new ProtocolParameter(propertyId, SspDataType.kSSP_TYPE_INT32)
 			};
-			DispatchPrepared(array, conCtxt_.GetNetSession(), A_2);
+			DispatchPrepared(array, conCtxt_.GetNetSession(), errors);
 			obj = array[0].GetIntValue();
-			pidCache_[A_1] = obj;
+			pidCache_[propertyId] = obj;
 			return (int)obj;
 		}
 
@@ -86,25 +86,25 @@ namespace App.Security
 		/// The cache entry is dropped before sending, so the next read goes back to the server
 		/// instead of returning the old value.
 		/// </summary>
-		internal void SetIntProperty(ConnectionPropertyId A_1, int A_2, ErrorsHandler A_3)
+		internal void SetIntProperty(ConnectionPropertyId propertyId, int value, ErrorsHandler errors)
 		{
-			pidCache_.Remove(A_1);
+			pidCache_.Remove(propertyId);
 			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1]
 			{
-				new ProtocolParameter(A_1, A_2)
+				new ProtocolParameter(propertyId, value)
 			};
-			Dispatch(ssspVars_, conCtxt_.GetNetSession(), A_3);
+			Dispatch(ssspVars_, conCtxt_.GetNetSession(), errors);
 		}
 
-		internal string GetStringProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		internal string GetStringProperty(ConnectionPropertyId propertyId, ErrorsHandler errors)
 		{
-			string text = (string)pidCache_[A_1];
+			string text = (string)pidCache_[propertyId];
 			if (text != null)
 			{
 				return text;
 			}
-			text = FetchStringProperty(A_1, A_2);
-			pidCache_[A_1] = text;
+			text = FetchStringProperty(propertyId, errors);
+			pidCache_[propertyId] = text;
 			return text;
 		}
 
@@ -112,22 +112,22 @@ namespace App.Security
 		/// Always asks the server and never reads or writes the cache; GetStringProperty adds the
 		/// caching.
 		/// </summary>
-		internal string FetchStringProperty(ConnectionPropertyId A_1, ErrorsHandler A_2)
+		internal string FetchStringProperty(ConnectionPropertyId propertyId, ErrorsHandler errors)
 		{
-			ProtocolParameter y = new ProtocolParameter(A_1, SspDataType.kSSP_TYPE_CHAR);
+			ProtocolParameter y = new ProtocolParameter(propertyId, SspDataType.kSSP_TYPE_CHAR);
 			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1] { y };
-			DispatchPrepared(ssspVars_, conCtxt_.GetNetSession(), A_2);
+			DispatchPrepared(ssspVars_, conCtxt_.GetNetSession(), errors);
 			return y.GetStringValue();
 		}
 
-		internal void SetStringProperty(ConnectionPropertyId A_1, string A_2, ErrorsHandler A_3)
+		internal void SetStringProperty(ConnectionPropertyId propertyId, string value, ErrorsHandler errors)
 		{
-			pidCache_.Remove(A_1);
+			pidCache_.Remove(propertyId);
 			ProtocolParameter[] ssspVars_ = new ProtocolParameter[1]
 			{
-				new ProtocolParameter(A_1, A_2)
+				new ProtocolParameter(propertyId, value)
 			};
-			Dispatch(ssspVars_, conCtxt_.GetNetSession(), A_3);
+			Dispatch(ssspVars_, conCtxt_.GetNetSession(), errors);
 		}
 
 		/// <summary>
@@ -158,13 +158,13 @@ namespace App.Security
 		/// Pending messages are flushed first so this request is not batched with them, and the
 		/// active flag is cleared before the closing message is sent.
 		/// </summary>
-		internal override void Process(ErrorsHandler A_1)
+		internal override void Process(ErrorsHandler errors)
 		{
-			base.Chain().flush(conCtxt_.GetNetSession(), A_1);
+			base.Chain().flush(conCtxt_.GetNetSession(), errors);
 			base.SetActive(false);
 			MessageBase obj = base.Ssp().CreateLogoffRequest(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
 		/// <summary>
@@ -172,7 +172,7 @@ namespace App.Security
 		/// read back in the same order and under the same version checks, because replies are
 		/// matched by position, not by id.
 		/// </summary>
-		private void LoadServerProperties(ErrorsHandler A_1)
+		private void LoadServerProperties(ErrorsHandler errors)
 		{
 			ConnectionPropertyId[] array = new ConnectionPropertyId[16]
 			{
@@ -253,7 +253,7 @@ namespace App.Security
 			base.Chain().AddCodec(obj);
 			obj = base.Ssp().CreateProvideGetCall(array5, this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 			// The cache is only created here, so the property getters can't be used before this
 			// method has run.
 			pidCache_ = new Hashtable(100);
@@ -300,18 +300,18 @@ namespace App.Security
 		/// Catalog, schema, table and column name widths come from the cached server maxima; the
 		/// type name and encoding fields are fixed at 40.
 		/// </summary>
-		internal void FetchDescriptors(ErrorsHandler A_1)
+		internal void FetchDescriptors(ErrorsHandler errors)
 		{
 			cursorDescriptors_ = new ColumnDescriptorCollection();
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_AUTO_UNIQUE_VALUE));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_CASE_SENSITIVE));
-			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_CATALOG_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_CATALOG_NAME_LEN, A_1)));
-			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_SCHEMA_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_SCHEMA_NAME_LEN, A_1)));
-			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_TABLE_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_TABLE_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_CATALOG_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_CATALOG_NAME_LEN, errors)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_SCHEMA_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_SCHEMA_NAME_LEN, errors)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_TABLE_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_TABLE_NAME_LEN, errors)));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_FIXED_PREC_SCALE));
-			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_LABEL, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_LABEL, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, errors)));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_LENGTH));
-			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, A_1)));
+			cursorDescriptors_.Add(new CharArrayAttribute(ColumnDescriptorId.kRSRVC_DID_NAME, GetIntProperty(ConnectionPropertyId.kRSRVC_PID_MAX_COLUMN_NAME_LEN, errors)));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_NULLABLE));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_SCALE));
 			cursorDescriptors_.Add(new Int32Attribute(ColumnDescriptorId.kRSRVC_DID_SEARCHABLE));
@@ -336,17 +336,17 @@ namespace App.Security
 			}
 			MessageBase obj2 = base.Ssp().CreateDefineDescribeCall(cursorDescriptors_, this);
 			base.Chain().AddCodec(obj2);
-			base.Chain().send(conCtxt_.GetNetSession(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
 		/// <summary>
 		/// At most one credential pair is sent, chosen by attribute 77. Null or empty-marked user
 		/// and password values are left out, not sent blank.
 		/// </summary>
-		private void Logon(AttributeMap A_1, bool A_2, ErrorsHandler A_3)
+		private void Logon(AttributeMap attributes, bool asyncCapable, ErrorsHandler errors)
 		{
 			AttributeMap obj = new AttributeMap();
-			if (A_1.ContainsValue(77, (object)"DBMSLogon(UID,PWD)"))
+			if (attributes.ContainsValue(77, (object)"DBMSLogon(UID,PWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -363,7 +363,7 @@ namespace App.Security
 					obj.AddEncryptedString(3001, g2);
 				}
 			}
-			else if (A_1.ContainsValue(77, (object)"DBMSLogon(DBUID,DBPWD)"))
+			else if (attributes.ContainsValue(77, (object)"DBMSLogon(DBUID,DBPWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -380,7 +380,7 @@ namespace App.Security
 					obj.AddEncryptedString(3006, g4);
 				}
 			}
-			else if (A_1.ContainsValue(77, (object)"OSIntegrated"))
+			else if (attributes.ContainsValue(77, (object)"OSIntegrated"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -422,71 +422,71 @@ namespace App.Security
 			obj.AddString(291, stringBuilder.ToString());
 			MessageBase obj2 = base.Ssp().CreateLogonCall(obj, this);
 			base.Chain().AddCodec(obj2);
-			base.Chain().send(conCtxt_.GetNetSession(), A_3);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 			base.SetActive(true);
 		}
 
 		/// <summary>
-		/// When A_1 is false the end message is only queued, and it goes out with the next send on
+		/// When sendNow is false the end message is only queued, and it goes out with the next send on
 		/// this chain.
 		/// </summary>
-		internal void SendCommit(bool A_1, ErrorsHandler A_2)
+		internal void SendCommit(bool sendNow, ErrorsHandler errors)
 		{
 			MessageBase obj = base.Ssp().CreateCommitRequest(this);
 			base.Chain().AddCodec(obj);
-			if (A_1)
+			if (sendNow)
 			{
-				base.Chain().send(conCtxt_.GetNetSession(), A_2);
+				base.Chain().send(conCtxt_.GetNetSession(), errors);
 			}
 		}
 
-		internal void SendRollback(ErrorsHandler A_1)
+		internal void SendRollback(ErrorsHandler errors)
 		{
 			MessageBase obj = base.Ssp().CreateRollbackRequest(this);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_1);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
-		internal void SendSetSavepoint(string A_1, ErrorsHandler A_2)
+		internal void SendSetSavepoint(string savepointName, ErrorsHandler errors)
 		{
-			SavepointCall obj = base.Ssp().CreateSetSavepointCall(this, A_1);
+			SavepointCall obj = base.Ssp().CreateSetSavepointCall(this, savepointName);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
-		internal void SendRollbackToSavepoint(string A_1, ErrorsHandler A_2)
+		internal void SendRollbackToSavepoint(string savepointName, ErrorsHandler errors)
 		{
-			SavepointCall obj = base.Ssp().CreateRollbackToSavepointCall(this, A_1);
+			SavepointCall obj = base.Ssp().CreateRollbackToSavepointCall(this, savepointName);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
-		internal void SendGetLobLength(LobLocator A_1, ErrorsHandler A_2)
+		internal void SendGetLobLength(LobLocator locator, ErrorsHandler errors)
 		{
-			GetLobLengthCall obj = base.Ssp().CreateGetLobLengthCall(this, A_1);
+			GetLobLengthCall obj = base.Ssp().CreateGetLobLengthCall(this, locator);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_2);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 		}
 
-		internal int ReadLobData(LobLocator A_1, uint A_2, byte[] A_3, int A_4, int A_5, ErrorsHandler A_6)
+		internal int ReadLobData(LobLocator locator, uint position, byte[] buffer, int offset, int length, ErrorsHandler errors)
 		{
-			GetLobDataCall obj = base.Ssp().CreateGetLobDataCall(this, A_1, A_3, A_4, A_2, A_5);
+			GetLobDataCall obj = base.Ssp().CreateGetLobDataCall(this, locator, buffer, offset, position, length);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_6);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 			return obj.GetLengthRead();
 		}
 
-		internal int SetLobData(LobLocator A_1, byte[] A_2, int A_3, uint A_4, int A_5, ErrorsHandler A_6)
+		internal int SetLobData(LobLocator locator, byte[] buffer, int offset, uint position, int length, ErrorsHandler errors)
 		{
-			SetLobDataCall obj = base.Ssp().CreateSetLobDataCall(this, A_1, A_2, A_3, A_4, A_5);
+			SetLobDataCall obj = base.Ssp().CreateSetLobDataCall(this, locator, buffer, offset, position, length);
 			base.Chain().AddCodec(obj);
-			base.Chain().send(conCtxt_.GetNetSession(), A_6);
+			base.Chain().send(conCtxt_.GetNetSession(), errors);
 			return obj.getLengthWritten();
 		}
 
-		internal object GetAttribute(string A_1)
+		internal object GetAttribute(string name)
 		{
-			return ctxtAttr_.GetValue(A_1);
+			return ctxtAttr_.GetValue(name);
 		}
 
 		internal bool IsDescribeParamSupported()
@@ -583,12 +583,12 @@ namespace App.Security
 			}
 		}
 
-		internal void XaStart(XaIdentifier A_1, int A_2)
+		internal void XaStart(XaIdentifier xid, int flags)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaStartCall(this, A_1, A_2);
+				obj = base.Ssp().CreateXaStartCall(this, xid, flags);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -603,12 +603,12 @@ namespace App.Security
 			}
 		}
 
-		internal void XaEnd(XaIdentifier A_1, int A_2)
+		internal void XaEnd(XaIdentifier xid, int flags)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaEndCall(this, A_1, A_2);
+				obj = base.Ssp().CreateXaEndCall(this, xid, flags);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -625,12 +625,12 @@ namespace App.Security
 			}
 		}
 
-		internal XaReturnCode XaPrepare(XaIdentifier A_1)
+		internal XaReturnCode XaPrepare(XaIdentifier xid)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaPrepareCall(this, A_1);
+				obj = base.Ssp().CreateXaPrepareCall(this, xid);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -656,12 +656,12 @@ namespace App.Security
 			return result;
 		}
 
-		internal void XaCommit(XaIdentifier A_1, int A_2)
+		internal void XaCommit(XaIdentifier xid, int flags)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaCommitCall(this, A_1, A_2);
+				obj = base.Ssp().CreateXaCommitCall(this, xid, flags);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -676,12 +676,12 @@ namespace App.Security
 			}
 		}
 
-		internal void XaRollback(XaIdentifier A_1)
+		internal void XaRollback(XaIdentifier xid)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaRollbackCall(this, A_1);
+				obj = base.Ssp().CreateXaRollbackCall(this, xid);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -696,12 +696,12 @@ namespace App.Security
 			}
 		}
 
-		internal void XaForget(XaIdentifier A_1)
+		internal void XaForget(XaIdentifier xid)
 		{
 			XaTransactionCall obj;
 			try
 			{
-				obj = base.Ssp().CreateXaForgetCall(this, A_1);
+				obj = base.Ssp().CreateXaForgetCall(this, xid);
 				base.Chain().AddCodec(obj);
 				base.Chain().send(conCtxt_.GetNetSession(), null);
 			}
@@ -721,7 +721,7 @@ namespace App.Security
 		/// as each reply fills a whole batch. Results are concatenated in order, and any failure is
 		/// wrapped as an XA error.
 		/// </summary>
-		internal IList Reference(int A_1)
+		internal IList XaRecover(int flags)
 		{
 			try
 			{
