@@ -150,36 +150,36 @@ namespace ConnectionPooling
 			AddKeyAlias("validateservercertificate", "validate server certificate");
 		}
 
-		protected static void AddValidKey(string A_0)
+		protected static void AddValidKey(string key)
 		{
 			// Keys are stored lowercase and lookups are exact, so callers must pass lowercased
 			// names.
-			s_validKeys.Add(A_0, A_0);
+			s_validKeys.Add(key, key);
 		}
 
-		protected static void AddKeyAlias(string A_0, string A_1)
+		protected static void AddKeyAlias(string alias, string key)
 		{
-			s_validKeys.Add(A_0, A_1);
+			s_validKeys.Add(alias, key);
 		}
 
 		[Obsolete("Use correct spelled ValidateParameterMode", false)]
-		internal static BindingMode ParseParameterModeObsolete(string A_0)
+		internal static BindingMode ParseParameterModeObsolete(string value)
 		{
-			return ParseParameterMode(A_0);
+			return ParseParameterMode(value);
 		}
 
-		internal static BindingMode ParseParameterMode(string A_0)
+		internal static BindingMode ParseParameterMode(string value)
 		{
-			A_0 = A_0.ToLower(CultureInfo.InvariantCulture);
-			if (StringComparer.InvariantCulture.Equals(A_0, "ansi"))
+			value = value.ToLower(CultureInfo.InvariantCulture);
+			if (StringComparer.InvariantCulture.Equals(value, "ansi"))
 			{
 				return BindingMode.ANSI;
 			}
-			if (StringComparer.InvariantCulture.Equals(A_0, "bindbyname") || StringComparer.InvariantCulture.Equals(A_0, "nativebyname"))
+			if (StringComparer.InvariantCulture.Equals(value, "bindbyname") || StringComparer.InvariantCulture.Equals(value, "nativebyname"))
 			{
 				return BindingMode.NativeByName;
 			}
-			if (StringComparer.InvariantCulture.Equals(A_0, "bindbyordinal") || StringComparer.InvariantCulture.Equals(A_0, "nativebyordinal"))
+			if (StringComparer.InvariantCulture.Equals(value, "bindbyordinal") || StringComparer.InvariantCulture.Equals(value, "nativebyordinal"))
 			{
 				return BindingMode.NativeByOrdinal;
 			}
@@ -187,22 +187,22 @@ namespace ConnectionPooling
 			throw ExceptionFactory.CreateUnsupportedParameterMode();
 		}
 
-		internal static CommonSchemaOptions ParseSchemaOptions(string A_0)
+		internal static CommonSchemaOptions ParseSchemaOptions(string value)
 		{
 			int result;
-			if (int.TryParse(A_0, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+			if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
 			{
 				return (CommonSchemaOptions)result;
 			}
 			// The "0x" prefix check is case-sensitive. For example, "0x1F" parses as hex 31, but
 			// "0X1F" falls through to the enum name parse.
-			if (A_0.StartsWith("0x") && int.TryParse(A_0.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out result))
+			if (value.StartsWith("0x") && int.TryParse(value.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out result))
 			{
 				return (CommonSchemaOptions)result;
 			}
 			try
 			{
-				return (CommonSchemaOptions)Enum.Parse(typeof(CommonSchemaOptions), A_0, true);
+				return (CommonSchemaOptions)Enum.Parse(typeof(CommonSchemaOptions), value, true);
 			}
 			catch (ArgumentException ex)
 			{
@@ -211,24 +211,24 @@ namespace ConnectionPooling
 			}
 		}
 
-		internal ConnectionStringBuilderBase(StringBuilder A_1)
+		internal ConnectionStringBuilderBase(StringBuilder connectionString)
 		{
-			if (A_1 == null)
+			if (connectionString == null)
 			{
-				A_1 = new StringBuilder();
+				connectionString = new StringBuilder();
 			}
-			m_connectionString = new ProtectedString(A_1);
+			m_connectionString = new ProtectedString(connectionString);
 			m_values = new Hashtable();
 			// An empty or null input gives empty values and an empty display string.
-			if (A_1.Length == 0)
+			if (connectionString.Length == 0)
 			{
 				m_secureConnectionString = new ProtectedString("");
 				return;
 			}
-			ConnectionStringParser parser = new ConnectionStringParser(A_1);
-			StringBuilder stringBuilder = new StringBuilder(A_1.Length);
+			ConnectionStringParser parser = new ConnectionStringParser(connectionString);
+			StringBuilder stringBuilder = new StringBuilder(connectionString.Length);
 			int num = 0;
-			while (num < A_1.Length)
+			while (num < connectionString.Length)
 			{
 				bool flag = false;
 				int num2 = parser.ParseNext(num);
@@ -268,7 +268,7 @@ namespace ConnectionPooling
 				// copy.
 				if (!flag)
 				{
-					stringBuilder.Append(A_1.ToString(num, num2));
+					stringBuilder.Append(connectionString.ToString(num, num2));
 				}
 				num += num2;
 			}
@@ -369,12 +369,12 @@ namespace ConnectionPooling
 			}
 		}
 
-		internal string GetConnectionString(bool A_1)
+		internal string GetConnectionString(bool hideSecurityInfo)
 		{
 			StringBuilder stringBuilder = null;
 			try
 			{
-				if (A_1)
+				if (hideSecurityInfo)
 				{
 					stringBuilder = m_secureConnectionString.GetAsClearText();
 				}
@@ -397,80 +397,80 @@ namespace ConnectionPooling
 		}
 
 		[SpecialName]
-		internal string GetValue(string A_1)
+		internal string GetValue(string key)
 		{
 			// The cast fails with an exception if the key holds a ProtectedString, that is, if it
 			// is a sensitive key. Use GetSecureValue for those.
-			return (string)m_values[A_1];
+			return (string)m_values[key];
 		}
 
 		[SpecialName]
-		internal void SetValue(string A_1, string A_2)
+		internal void SetValue(string key, string value)
 		{
-			if (m_values[A_1] == null)
+			if (m_values[key] == null)
 			{
-				m_values.Add(A_1, A_2);
+				m_values.Add(key, value);
 				return;
 			}
 			// This key may not appear more than once, whatever the occurrence rule.
-			if (A_1 == "authentication method")
+			if (key == "authentication method")
 			{
-				throw ExceptionFactory.CreateCannotSpecifyOptionAgain(FormatKeyName(A_1));
+				throw ExceptionFactory.CreateCannotSpecifyOptionAgain(FormatKeyName(key));
 			}
 			// When a key is repeated, the last occurrence wins by default. It is the first
 			// occurrence when s_useFirstOccurrence is set.
 			if (!s_useFirstOccurrence)
 			{
-				m_values.Remove(A_1);
-				m_values.Add(A_1, A_2);
+				m_values.Remove(key);
+				m_values.Add(key, value);
 			}
 		}
 
-		internal ProtectedString GetSecureValue(string A_1)
+		internal ProtectedString GetSecureValue(string key)
 		{
-			return (ProtectedString)m_values[A_1];
+			return (ProtectedString)m_values[key];
 		}
 
-		internal void SetSecureValue(string A_1, ProtectedString A_2)
+		internal void SetSecureValue(string key, ProtectedString value)
 		{
-			if (GetSecureValue(A_1) == null)
+			if (GetSecureValue(key) == null)
 			{
-				m_values.Add(A_1, A_2);
+				m_values.Add(key, value);
 				return;
 			}
 			if (!s_useFirstOccurrence)
 			{
-				m_values.Remove(A_1);
-				m_values.Add(A_1, A_2);
+				m_values.Remove(key);
+				m_values.Add(key, value);
 			}
 		}
 
-		internal string GetStringValue(string A_1, string A_2)
+		internal string GetStringValue(string key, string defaultValue)
 		{
-			string text = this.GetValue(A_1);
+			string text = this.GetValue(key);
 			if (text == null)
 			{
-				return A_2;
+				return defaultValue;
 			}
 			return text;
 		}
 
-		internal ProtectedString GetSecureValueOr(string A_1, ProtectedString A_2)
+		internal ProtectedString GetSecureValueOr(string key, ProtectedString defaultValue)
 		{
-			ProtectedString g = GetSecureValue(A_1);
+			ProtectedString g = GetSecureValue(key);
 			if (g == null)
 			{
-				return A_2;
+				return defaultValue;
 			}
 			return g;
 		}
 
-		internal bool GetBoolValue(string A_1, bool A_2)
+		internal bool GetBoolValue(string key, bool defaultValue)
 		{
-			string text = this.GetValue(A_1);
+			string text = this.GetValue(key);
 			if (text == null)
 			{
-				return A_2;
+				return defaultValue;
 			}
 			StringComparer instance = StringComparer.InvariantCultureIgnoreCase;
 			// Only true/yes and false/no are accepted, with case ignored. Any other text, "1" for
@@ -483,15 +483,15 @@ namespace ConnectionPooling
 			{
 				return false;
 			}
-			throw ExceptionFactory.CreateArgumentFromName(A_1);
+			throw ExceptionFactory.CreateArgumentFromName(key);
 		}
 
-		internal int GetIntValue(string A_1, int A_2)
+		internal int GetIntValue(string key, int defaultValue)
 		{
-			string s = this.GetValue(A_1);
+			string s = this.GetValue(key);
 			if (s == null)
 			{
-				return A_2;
+				return defaultValue;
 			}
 			try
 			{
@@ -501,33 +501,33 @@ namespace ConnectionPooling
 			}
 			catch (FormatException ex)
 			{
-				throw ExceptionFactory.CreateInvalidConnectionOptionValue(A_1, ex);
+				throw ExceptionFactory.CreateInvalidConnectionOptionValue(key, ex);
 			}
 			catch (OverflowException ex2)
 			{
-				throw ExceptionFactory.CreateInvalidConnectionOptionValue(A_1, ex2);
+				throw ExceptionFactory.CreateInvalidConnectionOptionValue(key, ex2);
 			}
 		}
 
-		protected virtual bool IsSecureKey(string A_1)
+		protected virtual bool IsSecureKey(string key)
 		{
-			if (A_1 == "password")
+			if (key == "password")
 			{
 				return true;
 			}
 			return false;
 		}
 
-		protected virtual bool IsSensitiveKey(string A_1)
+		protected virtual bool IsSensitiveKey(string key)
 		{
-			if (A_1 == "password" || A_1 == "db user" || A_1 == "host user" || A_1 == "db password" || A_1 == "host password" || A_1 == "new password" || A_1 == "user id")
+			if (key == "password" || key == "db user" || key == "host user" || key == "db password" || key == "host password" || key == "new password" || key == "user id")
 			{
 				return true;
 			}
 			return false;
 		}
 
-		protected virtual bool IsKeyRestricted(string A_1)
+		protected virtual bool IsKeyRestricted(string key)
 		{
 			return false;
 		}
@@ -547,14 +547,14 @@ namespace ConnectionPooling
 			m_permissionSet.Demand();
 		}
 
-		protected string GetValidKey(string A_1)
+		protected string GetValidKey(string key)
 		{
 			// Null or empty input returns null instead of doing a lookup.
-			if (string.IsNullOrEmpty(A_1))
+			if (string.IsNullOrEmpty(key))
 			{
 				return null;
 			}
-			return (string)s_validKeys[A_1];
+			return (string)s_validKeys[key];
 		}
 
 		[SpecialName]
@@ -666,9 +666,9 @@ namespace ConnectionPooling
 		}
 
 		[SpecialName]
-		internal void SetPooling(bool A_1)
+		internal void SetPooling(bool pooling)
 		{
-			m_pooling = A_1;
+			m_pooling = pooling;
 		}
 
 		[SpecialName]
@@ -689,11 +689,11 @@ namespace ConnectionPooling
 			return m_schemaOptions;
 		}
 
-		internal bool HasSchemaOption(CommonSchemaOptions A_1)
+		internal bool HasSchemaOption(CommonSchemaOptions option)
 		{
 			// True only when every bit of the requested option is set. For example, a flag value
 			// of 0 is always true.
-			return A_1 == (A_1 & m_schemaOptions);
+			return option == (option & m_schemaOptions);
 		}
 
 		[SpecialName]
@@ -732,11 +732,11 @@ namespace ConnectionPooling
 			return m_validateServerCertificate;
 		}
 
-		private string FormatKeyName(string A_1)
+		private string FormatKeyName(string key)
 		{
 			// Capitalizes the first letter and each letter that follows a space. For example,
 			// "authentication method" becomes "Authentication Method".
-			char[] array = A_1.ToCharArray();
+			char[] array = key.ToCharArray();
 			array[0] = char.ToUpper(array[0]);
 			for (int i = 1; i < array.Length; i++)
 			{

@@ -11,17 +11,17 @@ namespace ConnectionPooling
 		/// Returns true only when the tree holds more than one node of kind 1003. The counter is
 		/// not reset, so reusing an instance adds to the earlier count.
 		/// </summary>
-		internal bool CountSelectsIn(SqlNode A_1)
+		internal bool CountSelectsIn(SqlNode root)
 		{
 			TreeWalker walker = new TreeWalker();
 			walker.SetVisitor(this);
-			walker.Traverse(A_1);
+			walker.Traverse(root);
 			return nrSelect > 1;
 		}
 
-		internal override bool Visit(SqlNode A_1, int A_2)
+		internal override bool Visit(SqlNode node, int level)
 		{
-			if (A_1.NodeType == 1003)
+			if (node.NodeType == 1003)
 			{
 				nrSelect++;
 			}

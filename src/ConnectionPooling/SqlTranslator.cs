@@ -30,22 +30,22 @@ namespace ConnectionPooling
 			m_rowSetSize = -1;
 		}
 
-		internal virtual string TranslateRequest(FunctionExpression A_1)
+		internal virtual string TranslateRequest(FunctionExpression function)
 		{
 			return null;
 		}
 
-		internal virtual string TranslateRequest(FunctionCall A_1)
+		internal virtual string TranslateRequest(FunctionCall function)
 		{
 			return null;
 		}
 
-		internal virtual string TranslateRequest(DateTimeLiteral A_1)
+		internal virtual string TranslateRequest(DateTimeLiteral literal)
 		{
 			return null;
 		}
 
-		internal virtual string TranslateRequest(EscapeClause A_1)
+		internal virtual string TranslateRequest(EscapeClause escape)
 		{
 			return null;
 		}
@@ -54,32 +54,32 @@ namespace ConnectionPooling
 		/// The base version asks for full translation of every escape kind; subclasses may return a
 		/// lower level.
 		/// </summary>
-		internal virtual int GetTranslationLevel(int A_1)
+		internal virtual int GetTranslationLevel(int type)
 		{
 			return 2;
 		}
 
-		internal virtual string BuildSelectList(OuterJoinReader A_1)
+		internal virtual string BuildSelectList(OuterJoinReader outerJoin)
 		{
-			bool flag = true;
+			bool first = true;
 			StringBuilder stringBuilder = new StringBuilder("");
-			while (A_1.NextTableReference())
+			while (outerJoin.NextTableReference())
 			{
-				string text = A_1.GetTableName();
-				string text2 = A_1.GetTableAlias();
-				if (flag)
+				string tableName = outerJoin.GetTableName();
+				string tableAlias = outerJoin.GetTableAlias();
+				if (first)
 				{
-					flag = false;
+					first = false;
 				}
 				else
 				{
 					stringBuilder.Append(", ");
 				}
-				stringBuilder.Append(text);
-				if (text2 != null)
+				stringBuilder.Append(tableName);
+				if (tableAlias != null)
 				{
 					stringBuilder.Append(" ");
-					stringBuilder.Append(text2);
+					stringBuilder.Append(tableAlias);
 				}
 			}
 			return stringBuilder.ToString();
@@ -89,7 +89,7 @@ namespace ConnectionPooling
 		/// This hook does nothing here. Subclasses add the outer-join operator to each search
 		/// condition.
 		/// </summary>
-		internal virtual void AppendClause(StringBuilder A_1, int A_2)
+		internal virtual void AppendClause(StringBuilder searchCondition, int joinOperator)
 		{
 		}
 
@@ -98,41 +98,41 @@ namespace ConnectionPooling
 		/// no existing clause and three joins you get "WHERE ( (c1 ) AND c2 ) AND c3". The insert
 		/// at offset 6 only lands just after "WHERE " when the method builds that prefix itself.
 		/// </summary>
-		private string BuildWhereClause(OuterJoinReader A_1, string A_2)
+		private string BuildWhereClause(OuterJoinReader outerJoin, string existingWhere)
 		{
 			StringBuilder where;
-			bool flag = true;
-			int num = 0;
-			if (A_2 == null)
+			bool first = true;
+			int openBrackets = 0;
+			if (existingWhere == null)
 			{
 				where = new StringBuilder("WHERE ");
-				flag = true;
+				first = true;
 			}
 			else
 			{
-				where = new StringBuilder(A_2);
-				flag = false;
+				where = new StringBuilder(existingWhere);
+				first = false;
 			}
-			while (A_1.MoveToNextOuterJoin())
+			while (outerJoin.MoveToNextOuterJoin())
 			{
-				StringBuilder stringBuilder = new StringBuilder(A_1.GetSearchCondition());
-				int joinOperator = A_1.GetJoinOperator();
+				StringBuilder stringBuilder = new StringBuilder(outerJoin.GetSearchCondition());
+				int joinOperator = outerJoin.GetJoinOperator();
 				AppendClause(stringBuilder, joinOperator);
-				if (flag)
+				if (first)
 				{
-					flag = false;
+					first = false;
 				}
 				else
 				{
 					where.Append(" ) AND ");
-					num++;
+					openBrackets++;
 				}
 				where.Append(stringBuilder.ToString());
 			}
-			while (num != 0)
+			while (openBrackets != 0)
 			{
 				where.Insert(6, " (");
-				num--;
+				openBrackets--;
 			}
 			return where.ToString();
 		}
@@ -141,48 +141,48 @@ namespace ConnectionPooling
 		/// Each call overwrites the previous translation. Node kinds not listed here leave the
 		/// earlier result in place, so call Reset between statements.
 		/// </summary>
-		internal void Translate(SqlNode A_1, string A_2)
+		internal void Translate(SqlNode escapeNode, string existingWhere)
 		{
-			int num = A_1.NodeType;
-			if (num == 8193 || num == 8194 || num == 8196)
+			int nodeType = escapeNode.NodeType;
+			if (nodeType == 8193 || nodeType == 8194 || nodeType == 8196)
 			{
-				DateTimeLiteral o = new DateTimeLiteral(A_1);
-				m_translation = TranslateRequest(o);
+				DateTimeLiteral literal = new DateTimeLiteral(escapeNode);
+				m_translation = TranslateRequest(literal);
 				m_newWhere = null;
 				return;
 			}
-			if (num == 8200)
+			if (nodeType == 8200)
 			{
-				FunctionCall val = new FunctionCall(A_1);
-				m_translation = TranslateRequest(val);
+				FunctionCall function = new FunctionCall(escapeNode);
+				m_translation = TranslateRequest(function);
 				m_newWhere = null;
 				return;
 			}
-			if (num == 8208)
+			if (nodeType == 8208)
 			{
-				OuterJoinReader val2 = new OuterJoinReader(A_1);
-				m_translation = BuildSelectList(val2);
-				m_newWhere = BuildWhereClause(val2, A_2);
+				OuterJoinReader outerJoin = new OuterJoinReader(escapeNode);
+				m_translation = BuildSelectList(outerJoin);
+				m_newWhere = BuildWhereClause(outerJoin, existingWhere);
 				return;
 			}
-			if (num == 8209 || num == 8210)
+			if (nodeType == 8209 || nodeType == 8210)
 			{
-				FunctionExpression val3 = new FunctionExpression(A_1);
-				m_translation = TranslateRequest(val3);
+				FunctionExpression call = new FunctionExpression(escapeNode);
+				m_translation = TranslateRequest(call);
 				m_newWhere = null;
 				return;
 			}
-			if (num == 8212)
+			if (nodeType == 8212)
 			{
-				EscapeClause val4 = new EscapeClause(A_1);
-				m_translation = TranslateRequest(val4);
+				EscapeClause escape = new EscapeClause(escapeNode);
+				m_translation = TranslateRequest(escape);
 				m_newWhere = null;
 				return;
 			}
-			if (num == 8214)
+			if (nodeType == 8214)
 			{
-				RowsetNode val5 = new RowsetNode(A_1);
-				m_translation = TranslateRequest(val5);
+				RowsetNode rowset = new RowsetNode(escapeNode);
+				m_translation = TranslateRequest(rowset);
 				m_newWhere = null;
 			}
 		}
@@ -201,10 +201,10 @@ namespace ConnectionPooling
 		/// Only a ROWSETSIZE escape changes the rowset size. A non-integer value raises an argument
 		/// error and a negative one raises out-of-range. The escape itself turns into empty text.
 		/// </summary>
-		internal virtual string TranslateRequest(RowsetNode A_1)
+		internal virtual string TranslateRequest(RowsetNode rowset)
 		{
-			string text = A_1.EscapeName;
-			string value = A_1.AltEscapeName;
+			string text = rowset.EscapeName;
+			string value = rowset.AltEscapeName;
 			if (string.Compare(text, "ROWSETSIZE", ignoreCase: true) == 0)
 			{
 				try

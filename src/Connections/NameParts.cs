@@ -17,18 +17,18 @@ namespace Connections
 
 		private int dots;
 
-		internal void AddPart(string A_1)
+		internal void AddPart(string part)
 		{
-			if (string.Compare(A_1, ".", ignoreCase: true) == 0)
+			if (string.Compare(part, ".", ignoreCase: true) == 0)
 			{
 				dots++;
 			}
-			parts.Add(A_1);
+			parts.Add(part);
 		}
 
-		internal void SetCorrelation(string A_1)
+		internal void SetCorrelation(string correlation)
 		{
-			correlation = A_1;
+			this.correlation = correlation;
 		}
 
 		internal string GetCorrelation()

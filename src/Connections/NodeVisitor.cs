@@ -7,7 +7,7 @@ namespace Connections
 		/// <summary>
 		/// The return value tells the walker whether to keep visiting.
 		/// </summary>
-		internal abstract bool Visit(SqlNode A_1, int A_2);
+		internal abstract bool Visit(SqlNode node, int level);
 
 		protected NodeVisitor()
 		{

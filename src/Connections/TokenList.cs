@@ -9,9 +9,9 @@ namespace Connections
 
 		private string[] elements;
 
-		internal TokenList(string A_1, char[] A_2)
+		internal TokenList(string text, char[] separators)
 		{
-			this.elements = A_1.Split(A_2);
+			this.elements = text.Split(separators);
 		}
 
 		public IEnumerator GetEnumerator()
@@ -21,9 +21,9 @@ namespace Connections
 
 		private class TokenEnumerator : IEnumerator
 		{
-			internal TokenEnumerator(TokenList A_1)
+			internal TokenEnumerator(TokenList list)
 			{
-				this.t = A_1;
+				this.t = list;
 			}
 
 			public bool MoveNext()

@@ -26,11 +26,11 @@ namespace Connections
 			return this.m_value;
 		}
 
-		internal bool EqualsValue(string A_1)
+		internal bool EqualsValue(string text)
 		{
 			// The match ignores case. Two nulls count as equal, and null never equals a non-null
 			// string.
-			return string.Compare(A_1, this.m_value, true) == 0;
+			return string.Compare(text, this.m_value, true) == 0;
 		}
 	}
 }

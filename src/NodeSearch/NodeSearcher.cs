@@ -8,29 +8,29 @@ namespace NodeSearch
 
 		private bool searchNodeFound;
 
-		internal bool SearchFor(global::Connections.SqlNode A_1, global::Connections.SqlNode A_2)
+		internal bool SearchFor(global::Connections.SqlNode root, global::Connections.SqlNode target)
 		{
-			global::NodeSearch.TreeWalker l_3 = new global::NodeSearch.TreeWalker();
+			global::NodeSearch.TreeWalker walker = new global::NodeSearch.TreeWalker();
 			// Both fields are reset on each call, so one searcher can be reused for several
 			// searches.
-			this.searchNode = A_2;
+			this.searchNode = target;
 			this.searchNodeFound = false;
-			l_3.SetVisitor(this);
-			l_3.Traverse(A_1);
+			walker.SetVisitor(this);
+			walker.Traverse(root);
 			return this.searchNodeFound;
 		}
 
-		internal override bool Visit(global::Connections.SqlNode A_1, int A_2)
+		internal override bool Visit(global::Connections.SqlNode node, int level)
 		{
-			bool l_3 = true;
+			bool keepVisiting = true;
 			// The match is by reference identity, so an equal but distinct node does not count.
-			if (object.ReferenceEquals(A_1, this.searchNode))
+			if (object.ReferenceEquals(node, this.searchNode))
 			{
 				this.searchNodeFound = true;
 				// Returning false reports the match to the caller.
-				l_3 = false;
+				keepVisiting = false;
 			}
-			return l_3;
+			return keepVisiting;
 		}
 	}
 }

@@ -4,14 +4,14 @@ namespace NodeSearch
 	{
 		internal const string footprint = "$Revision$";
 
-		internal RowsetNode(global::Connections.SqlNode A_1) : base(A_1)
+		internal RowsetNode(global::Connections.SqlNode escapeRoot) : base(escapeRoot)
 		{
 		}
 
-		internal static bool IsRowsetSize(string A_0)
+		internal static bool IsRowsetSize(string name)
 		{
 			// The match ignores case. Null or any other text gives false.
-			if (string.Compare(A_0, "ROWSETSIZE", true) == 0)
+			if (string.Compare(name, "ROWSETSIZE", true) == 0)
 			{
 				return true;
 			}

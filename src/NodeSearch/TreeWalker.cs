@@ -8,25 +8,25 @@ namespace NodeSearch
 		{
 		}
 
-		internal bool Traverse(global::Connections.SqlNode A_1)
+		internal bool Traverse(global::Connections.SqlNode node)
 		{
-			bool l_2 = true;
+			bool keepWalking = true;
 			// The depth rises on entry and falls before return, so it is restored on every path
 			// and each call sees its own nesting level.
 			this.level = this.level + 1;
-			if (A_1 != null && l_2)
+			if (node != null && keepWalking)
 			{
-				A_1 = A_1.FirstChild();
-				while (A_1 != null && l_2)
+				node = node.FirstChild();
+				while (node != null && keepWalking)
 				{
-					l_2 = this.Traverse(A_1);
+					keepWalking = this.Traverse(node);
 					// The depth passed here is the current call's level, not the child's.
-					l_2 = this.VisitNode(A_1, this.level);
-					A_1 = A_1.NextSibling();
+					keepWalking = this.VisitNode(node, this.level);
+					node = node.NextSibling();
 				}
 			}
 			this.level--;
-			return l_2;
+			return keepWalking;
 		}
 	}
 }

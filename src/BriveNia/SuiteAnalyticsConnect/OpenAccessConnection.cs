@@ -260,13 +260,13 @@ namespace BriveNia.SuiteAnalyticsConnect
                 if ((connectionOptions == null) ) {
                     return string.Empty;
                 } else {
-                    bool asyncFlag = false;
+                    bool hideSecurityInfo = false;
                     // Once the connection has been opened, the connection string is returned with
                     // security details stripped unless PersistSecurityInfo is set.
                     if ((previouslyOpened && ! connectionOptions.GetPersistSecurityInfo()) ) {
-                        asyncFlag = true;
+                        hideSecurityInfo = true;
                     }
-                    return connectionOptions.GetConnectionString(asyncFlag);
+                    return connectionOptions.GetConnectionString(hideSecurityInfo);
                 }
             }
             // The connection string can only change while closed. A null or empty value clears the
