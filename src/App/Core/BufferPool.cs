@@ -23,9 +23,9 @@ namespace App.Core
 		{
 			Pool = new ArrayList();
 			// Starts with one buffer. The pool grows only as buffers are returned.
-			for (int index = 0; index < 1; index++)
+			for (int index = 0; index < InitialPoolSize; index++)
 			{
-				Pool.Add(new byte[32000]);
+				Pool.Add(new byte[MinBufferSize]);
 			}
 		}
 		
@@ -35,7 +35,7 @@ namespace App.Core
 		
 		public static byte[] GetBuffer()
 		{
-			return GetBuffer(32000);
+			return GetBuffer(MinBufferSize);
 		}
 		
 		public static byte[] GetBuffer(int minSize)
@@ -45,7 +45,7 @@ namespace App.Core
 			{
 				throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(global::App.Resources.ErrorCode.BM_BUFFER_TOO_BIG);
 			}
-			else if (minSize <= 32000)
+			else if (minSize <= MinBufferSize)
 			{
 				lock (Pool)
 				{
@@ -56,24 +56,24 @@ namespace App.Core
 						return pooled;
 					}
 				}
-				return new byte[32000];
+				return new byte[MinBufferSize];
 			}
 			else
 			{
 				// Rounds up to a whole multiple. For example, 70000 gives (70000-32001)/32000+1 =
 				// 2 increments, so 32000+64000 = 96000 bytes.
-				int increments = (minSize - 32000 - 1) / 32000 + 1;
-				return new byte[32000 + increments * 32000];
+				int increments = (minSize - MinBufferSize - 1) / SizeIncrement + 1;
+				return new byte[MinBufferSize + increments * SizeIncrement];
 			}
 		}
 		
 		public static byte[] GetBiggerBuffer(byte[] buffer)
 		{
-			if (buffer.Length + 32000 >= 2147451647)
+			if (buffer.Length + SizeIncrement >= 2147451647)
 			{
 				throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(global::App.Resources.ErrorCode.BM_BUFFER_TOO_BIG);
 			}
-			byte[] bigger = new byte[buffer.Length + 32000];
+			byte[] bigger = new byte[buffer.Length + SizeIncrement];
 			System.Array.Copy(buffer, 0, bigger, 0, buffer.Length);
 			// The old buffer is offered back to the pool, so the caller must stop using it.
 			ReturnBuffer(buffer);
@@ -90,8 +90,8 @@ namespace App.Core
 			{
 				throw BriveNia.SuiteAnalyticsConnect.OpenAccessException.FromCode(global::App.Resources.ErrorCode.BM_BUFFER_TOO_BIG);
 			}
-			int increments = (minSize - 32000 - 1) / 32000 + 1;
-			byte[] bigger = new byte[32000 + increments * 32000];
+			int increments = (minSize - MinBufferSize - 1) / SizeIncrement + 1;
+			byte[] bigger = new byte[MinBufferSize + increments * SizeIncrement];
 			System.Array.Copy(buffer, 0, bigger, 0, buffer.Length);
 			ReturnBuffer(buffer);
 			return bigger;
@@ -103,10 +103,9 @@ namespace App.Core
 			{
 				// Count is checked before adding, so the pool can reach 5 buffers. Larger buffers
 				// are dropped for the garbage collector to reclaim.
-				if (Pool.Count <= 4 && buffer.Length == 32000)
+				if (Pool.Count <= MaxPoolSize && buffer.Length == MinBufferSize)
 				{
-					byte[] pooled = buffer;
-					Pool.Add(pooled);
+					Pool.Add(buffer);
 				}
 			}
 		}
