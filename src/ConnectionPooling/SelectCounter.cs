@@ -21,7 +21,7 @@ namespace ConnectionPooling
 
 		internal override bool Visit(SqlNode node, int level)
 		{
-			if (node.NodeType == 1003)
+			if (node.NodeType == SqlNode.NODE_SELECT_STATEMENT)
 			{
 				nrSelect++;
 			}

@@ -56,7 +56,7 @@ namespace ConnectionPooling
 		/// </summary>
 		internal virtual int GetTranslationLevel(int type)
 		{
-			return 2;
+			return FULL_TRANSLATION_NEEDED;
 		}
 
 		internal virtual string BuildSelectList(OuterJoinReader outerJoin)
@@ -144,42 +144,42 @@ namespace ConnectionPooling
 		internal void Translate(SqlNode escapeNode, string existingWhere)
 		{
 			int nodeType = escapeNode.NodeType;
-			if (nodeType == 8193 || nodeType == 8194 || nodeType == 8196)
+			if (nodeType == SqlNode.NODE_TIME_ESCAPE || nodeType == SqlNode.NODE_DATE_ESCAPE || nodeType == SqlNode.NODE_TIMESTAMP_ESCAPE)
 			{
 				DateTimeLiteral literal = new DateTimeLiteral(escapeNode);
 				m_translation = TranslateRequest(literal);
 				m_newWhere = null;
 				return;
 			}
-			if (nodeType == 8200)
+			if (nodeType == SqlNode.NODE_FUNCTION_ESCAPE)
 			{
 				FunctionCall function = new FunctionCall(escapeNode);
 				m_translation = TranslateRequest(function);
 				m_newWhere = null;
 				return;
 			}
-			if (nodeType == 8208)
+			if (nodeType == SqlNode.NODE_OUTER_JOIN_ESCAPE)
 			{
 				OuterJoinReader outerJoin = new OuterJoinReader(escapeNode);
 				m_translation = BuildSelectList(outerJoin);
 				m_newWhere = BuildWhereClause(outerJoin, existingWhere);
 				return;
 			}
-			if (nodeType == 8209 || nodeType == 8210)
+			if (nodeType == SqlNode.NODE_CALL_PROCEDURE_ESCAPE || nodeType == SqlNode.NODE_CALL_FUNCTION_ESCAPE)
 			{
 				FunctionExpression call = new FunctionExpression(escapeNode);
 				m_translation = TranslateRequest(call);
 				m_newWhere = null;
 				return;
 			}
-			if (nodeType == 8212)
+			if (nodeType == SqlNode.NODE_ESCAPE_ESCAPE)
 			{
 				EscapeClause escape = new EscapeClause(escapeNode);
 				m_translation = TranslateRequest(escape);
 				m_newWhere = null;
 				return;
 			}
-			if (nodeType == 8214)
+			if (nodeType == SqlNode.NODE_EXTENSION_ESCAPE)
 			{
 				RowsetNode rowset = new RowsetNode(escapeNode);
 				m_translation = TranslateRequest(rowset);

@@ -125,13 +125,13 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			SqlNode node = new SqlNode(1001);
+			SqlNode node = new SqlNode(SqlNode.NODE_ROOT);
 
 			if (this.processLevel == 0)
 			{
 				SqlNode treeNode = new SqlNode( 1006 );
 				// Level 0 wraps the scanner's text unchanged in a single pass-through node.
-				treeNode.AppendChild(new SqlNode(1016, this.scanner.GetText()));
+				treeNode.AppendChild(new SqlNode(SqlNode.NODE_UNKNOWN, this.scanner.GetText()));
 				node.AppendChild( treeNode );
 				this.nodeSubParse = node;
 				success = true;
@@ -176,7 +176,7 @@ namespace Connections
 			// ParseStatement itself never fails.
 			if ( ParseSelectStatement() || ParseInsert() || ParseUpdate() || ParseDelete() || ParseCreateTable() || ParsePassThrough() )
 			{
-				SqlNode node = new SqlNode(1002);
+				SqlNode node = new SqlNode(SqlNode.NODE_STATEMENT_ROOT);
 
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
@@ -256,7 +256,7 @@ namespace Connections
 			this.nodeSubParse = null;
 			if ( MatchSeparator() )
 			{
-				SqlNode node = new SqlNode(1015);
+				SqlNode node = new SqlNode(SqlNode.NODE_STATEMENT_SEPARATOR);
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
@@ -276,7 +276,7 @@ namespace Connections
 
 			if (MatchCreateTable())
 			{
-				SqlNode node = new SqlNode(1039);
+				SqlNode node = new SqlNode(SqlNode.NODE_CREATE_TABLE_STATEMENT);
 
 				node.AppendChild(this.nodeSubParse);
 				// The whole remainder is taken as tokens with keywords allowed. Column definitions
@@ -311,7 +311,7 @@ namespace Connections
 
 			if ( this.ParseSelect() )
 			{
-				SqlNode node = new SqlNode(1003);
+				SqlNode node = new SqlNode(SqlNode.NODE_SELECT_STATEMENT);
 				node.AppendChild(this.nodeSubParse);
 				if (ParseOrderByClause())
 				{
@@ -341,7 +341,7 @@ namespace Connections
 			// SELECT is parsed structurally when bit 4 (statements) is set. It is also parsed when
 			// bit 2 (escapes) is set and outer join escapes use format 2. Otherwise SELECT text
 			// falls to pass-through.
-			if ((this.processLevel & 4) == 0 && ((this.processLevel & 2) == 0 || this.GetEscapeFormat(8208) != 2))
+			if ((this.processLevel & SqlStatement.PROCESS_FULL) == 0 && ((this.processLevel & SqlStatement.PROCESS_ESCAPES) == 0 || this.GetEscapeFormat(SqlNode.NODE_OUTER_JOIN_ESCAPE) != SqlTranslator.FULL_TRANSLATION_NEEDED))
 			{
 				return false;
 			}
@@ -355,7 +355,7 @@ namespace Connections
 				// found while a list is already active sets tableInfo to null, so table references
 				// read after that point are not recorded. On success each SELECT writes back its
 				// own list, which is null for a nested SELECT.
-				if ((this.processLevel & 16) != 0)
+				if ((this.processLevel & SqlStatement.PROCESS_TABLES) != 0)
 				{
 					if (this.tableInfo == null)
 					{
@@ -366,7 +366,7 @@ namespace Connections
 						this.tableInfo = null;
 					}
 				}
-				SqlNode node = new SqlNode(1022);
+				SqlNode node = new SqlNode(SqlNode.NODE_QUERY_EXP);
 
 				node.AppendChild(this.nodeSubParse);
 				// The select list is required. An empty list after SELECT fails the statement.
@@ -416,7 +416,7 @@ namespace Connections
 		 */
 		private bool ParseDelete()
 		{
-			if ((this.processLevel & 4) == 0)
+			if ((this.processLevel & SqlStatement.PROCESS_FULL) == 0)
 			{
 				return false;
 			}
@@ -428,7 +428,7 @@ namespace Connections
 
 				if ( this.MatchDelete() )
 				{
-					SqlNode node = new SqlNode(1048);
+					SqlNode node = new SqlNode(SqlNode.NODE_DELETE_STATEMENT);
 
 					node.AppendChild(this.nodeSubParse);
 					// FROM is optional. Both "DELETE FROM t" and "DELETE t" are accepted.
@@ -463,7 +463,7 @@ namespace Connections
 		 */
 		private bool ParseUpdate()
 		{
-			if ((this.processLevel & 4) == 0)
+			if ((this.processLevel & SqlStatement.PROCESS_FULL) == 0)
 			{
 				return false;
 			}
@@ -474,7 +474,7 @@ namespace Connections
 
 			if ( this.MatchUpdate() )
 			{
-				SqlNode node = new SqlNode(1005);
+				SqlNode node = new SqlNode(SqlNode.NODE_UPDATE_STATEMENT);
 
 				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseTableName() )
@@ -522,7 +522,7 @@ namespace Connections
 		 */
 		private bool ParseInsert()
 		{
-		    if ((this.processLevel & 4) == 0)
+		    if ((this.processLevel & SqlStatement.PROCESS_FULL) == 0)
 			{
 				return false;
 			}
@@ -534,7 +534,7 @@ namespace Connections
 
 			if (MatchInsert() == true)
 			{
-				SqlNode node = new SqlNode(1004);
+				SqlNode node = new SqlNode(SqlNode.NODE_INSERT_STATEMENT);
 
 				node.AppendChild(this.nodeSubParse);
 				// When INTO is absent and intoIsOptional is true, no INTO node is added to the
@@ -618,7 +618,7 @@ namespace Connections
 			// name.
 			if ( this.MatchIdentifier(false) )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
 				node.AppendChild(this.nodeSubParse);
 				bool complete = true;
@@ -672,7 +672,7 @@ namespace Connections
 		private bool ParsePassThrough()
 		{
 			this.nodeSubParse = null;
-			SqlNode node = new SqlNode(1006);
+			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN_STATEMENT);
 
 			this.ParsePassThroughText();
 			node.AppendChild(this.nodeSubParse);
@@ -781,7 +781,7 @@ namespace Connections
 
 			if ( ParseTokens(true, false, null))
 			{
-				SqlNode node = new SqlNode(1014);
+				SqlNode node = new SqlNode(SqlNode.NODE_LIST_PART);
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
@@ -805,7 +805,7 @@ namespace Connections
 
 			if ( MatchFrom() )
 			{
-				SqlNode node = new SqlNode(1008);
+				SqlNode node = new SqlNode(SqlNode.NODE_FROM_CLAUSE);
 
 				// The table count is saved so that entries added by a failed structured parse can
 				// be removed before the token-list fallback.
@@ -817,7 +817,7 @@ namespace Connections
 				node.AppendChild(this.nodeSubParse);
 				// A structured FROM (outer join escape or table reference list) is only tried with
 				// bit 16. Otherwise, or if it fails, FROM takes a flat token list.
-				if ((this.processLevel & 16) != 0 && ( this.ParseOuterJoinEscape() || this.ParseTableReference() ))
+				if ((this.processLevel & SqlStatement.PROCESS_TABLES) != 0 && ( this.ParseOuterJoinEscape() || this.ParseTableReference() ))
 				{
 					node.AppendChild(this.nodeSubParse);
 					this.nodeSubParse = node;
@@ -859,7 +859,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			SqlNode node = new SqlNode(1009);
+			SqlNode node = new SqlNode(SqlNode.NODE_WHERE_CLAUSE);
 
 			if ( MatchWhere() )
 			{
@@ -898,11 +898,11 @@ namespace Connections
 			// Every failed alternative rewinds the scanner to this position.
 			int num = this.scanner.scanPosition;
 
-			SqlNode node = new SqlNode(1041);
+			SqlNode node = new SqlNode(SqlNode.NODE_PREDICATE_ROOT);
 
 			// Structured conditions need bit 8. Without it, or when neither form below matches,
 			// the condition is taken as a flat token list.
-			if ((this.processLevel & 8) != 0)
+			if ((this.processLevel & SqlStatement.PROCESS_PREDICATES) != 0)
 			{
 				if ( MatchNot() )
 				{
@@ -973,7 +973,7 @@ namespace Connections
 			// by another condition. The right side recurses, so "a AND b OR c" nests to the right.
 			bool success = false;
 
-			SqlNode node = new SqlNode(1016);
+			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
 			if ( this.ParseIsTruthValue() )
 			{
@@ -1016,7 +1016,7 @@ namespace Connections
 			
 			int num = this.scanner.scanPosition;
 
-			SqlNode node = new SqlNode(1016);
+			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
 			if ( MatchIs() )
 			{
@@ -1065,7 +1065,7 @@ namespace Connections
 
 			int num = this.scanner.scanPosition;
 
-			SqlNode node = new SqlNode(1042);
+			SqlNode node = new SqlNode(SqlNode.NODE_PREDICATE_TYPE_ROOT);
 
 			// The predicates are tried in this order: comparison, BETWEEN, IN, LIKE, IS NULL. Each
 			// one starts from the same saved position.
@@ -1134,7 +1134,7 @@ namespace Connections
 			SqlNode node = null;
 			if ( this.ParseOperand(what))
 			{
-				node = new SqlNode(1016);
+				node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchIs() )
 				{
@@ -1176,7 +1176,7 @@ namespace Connections
 			object[] what = { 3, 7 };
 			if ( this.ParseOperand(what) )
 			{
-				SqlNode node = new SqlNode(1043);
+				SqlNode node = new SqlNode(SqlNode.NODE_COMPARISON_PREDICATE_ROOT);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchComparisonOperator() )
 				{
@@ -1214,7 +1214,7 @@ namespace Connections
 			object[] what = { "not", "between" };
 			if ( this.ParseOperand(what) )
 			{
-				SqlNode node = new SqlNode(1044);
+				SqlNode node = new SqlNode(SqlNode.NODE_BETWEEN_PREDICATE_ROOT);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
@@ -1263,7 +1263,7 @@ namespace Connections
 			object[] what = { "in", "not" };
 			if ( this.ParseOperand(what) )
 			{
-				node = new SqlNode(1045);
+				node = new SqlNode(SqlNode.NODE_IN_PREDICATE_ROOT);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
@@ -1279,7 +1279,7 @@ namespace Connections
 					}
 					else if ( MatchOpenParen() )
 					{
-						SqlNode node2 = new SqlNode(1007);
+						SqlNode node2 = new SqlNode(SqlNode.NODE_PAREN_ROOT);
 						node.AppendChild(node2);
 						node2.AppendChild(this.nodeSubParse);
 						// Each list item stops at "," (type 1) or ")" (type 13).
@@ -1343,7 +1343,7 @@ namespace Connections
 			object[] what = { "like", "not" };
 			if ( this.ParseOperand(what) )
 			{
-				node = new SqlNode(1046);
+				node = new SqlNode(SqlNode.NODE_LIKE_PREDICATE_ROOT);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchNot() )
 				{
@@ -1389,7 +1389,7 @@ namespace Connections
 			this.nodeSubParse = null;
 			int num = this.scanner.scanPosition;
 
-			SqlNode node = new SqlNode(1047);
+			SqlNode node = new SqlNode(SqlNode.NODE_VALUE_EXPRESSION_ROOT);
 
 
 			if ( this.ParseTokens(true, false, stopTokens) )
@@ -1419,7 +1419,7 @@ namespace Connections
 
 			if ( this.MatchGroupBy() )
 			{
-				SqlNode node = new SqlNode(1010);
+				SqlNode node = new SqlNode(SqlNode.NODE_GROUPBY_CLAUSE);
 				node.AppendChild(this.nodeSubParse);
 				// GROUP BY and ORDER BY lists are required flat token lists. An empty list after
 				// the keywords fails the clause.
@@ -1453,7 +1453,7 @@ namespace Connections
 
 			if ( this.MatchHaving() )
 			{
-				SqlNode node = new SqlNode(1013);
+				SqlNode node = new SqlNode(SqlNode.NODE_HAVING_CLAUSE);
 				node.AppendChild(this.nodeSubParse);
 				// HAVING uses the same condition grammar as WHERE.
 				if ( this.ParseCondition() )
@@ -1488,7 +1488,7 @@ namespace Connections
 
 			if ( MatchFor() )
 			{
-				SqlNode node = new SqlNode(1040);
+				SqlNode node = new SqlNode(SqlNode.NODE_FOR_CLAUSE);
 				node.AppendChild(this.nodeSubParse);
 				// Accepted forms: FOR UPDATE, FOR UPDATE OF <list>, and FOR READ ONLY. The
 				// matching flag is set on sqlProcessor only when the form is complete.
@@ -1552,7 +1552,7 @@ namespace Connections
 			// operand. No set operator counts as success with a null result.
 			if ( this.ParseSetOperator() )
 			{
-				SqlNode node = new SqlNode(1011);
+				SqlNode node = new SqlNode(SqlNode.NODE_SETOP_ROOT);
 				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseAllQuantifier() )
 				{
@@ -1592,7 +1592,7 @@ namespace Connections
 
 			if ( MatchCorresponding() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseCorrespondingColumns() )
 				{
@@ -1623,7 +1623,7 @@ namespace Connections
 
 			if ( MatchBy() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(nodeSubParse);
 				if ( this.ParseParenthesizedTokens() )
 				{
@@ -1658,14 +1658,14 @@ namespace Connections
 			// list.
 			if ( this.ParseSelect() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 				success = true;
 			}
 			else if (this.ParseTokens (true, false, null) )
 			{
-				SqlNode node2 = new SqlNode(1016);
+				SqlNode node2 = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node2.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node2;
 				success = true;
@@ -1688,7 +1688,7 @@ namespace Connections
 
 			if ( this.MatchOrderBy() )
 			{
-				SqlNode node = new SqlNode(1012);
+				SqlNode node = new SqlNode(SqlNode.NODE_ORDERBY_CLAUSE);
 				node.AppendChild(this.nodeSubParse);
 				if ( this.ParseTokens(true, false, null))
 				{
@@ -1720,7 +1720,7 @@ namespace Connections
 
 			if ( MatchAll() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
 			}
@@ -1737,7 +1737,7 @@ namespace Connections
 
 			if ( this.ParseParenthesizedTokens() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
 				node.AppendChild(this.nodeSubParse);
 				this.nodeSubParse = node;
@@ -1874,7 +1874,7 @@ namespace Connections
 
 			if ( MatchOpenParen() )
 			{
-				SqlNode node = new SqlNode(1007);
+				SqlNode node = new SqlNode(SqlNode.NODE_PAREN_ROOT);
 
 				node.AppendChild(this.nodeSubParse);
 				// The inner tokens become children of the "(" token node, not of the group node.
@@ -1914,7 +1914,7 @@ namespace Connections
 
 			if ( MatchOpenParen() )
 			{
-				SqlNode node = new SqlNode(1007);
+				SqlNode node = new SqlNode(SqlNode.NODE_PAREN_ROOT);
 
 				node.AppendChild(this.nodeSubParse);
 				SqlNode node2 = this.nodeSubParse;
@@ -1949,7 +1949,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 			// Escapes are only recognized with bit 2. Without it, "{" falls through to plain text.
-			if ((this.processLevel & 2) == 0)
+			if ((this.processLevel & SqlStatement.PROCESS_ESCAPES) == 0)
 			{
 				return false;
 			}
@@ -1994,10 +1994,10 @@ namespace Connections
 
 			// Form: {EXT <rowset option> <number>}. It is always parsed structurally, whatever
 			// format the translator reports.
-			int escapeType = this.GetEscapeFormat(8214);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_EXTENSION_ESCAPE);
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8214);
+				SqlNode node = new SqlNode(SqlNode.NODE_EXTENSION_ESCAPE);
 
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchExt() )
@@ -2044,7 +2044,7 @@ namespace Connections
 			// NodeSearch.RowsetNode.IsRowsetSize accepts its text.
 			if (token.Type() == 9 && global::NodeSearch.RowsetNode.IsRowsetSize(token.Value()))
 			{
-				SqlNode node = new SqlNode(1016, token.Value());
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value());
 				ParseWhitespace();
 				
 				if (nodeSubParse == null)
@@ -2080,11 +2080,11 @@ namespace Connections
 
 			// The format comes from the translator. 0 means no translator. 2 means parse the value
 			// as a string literal. Any other value collects the body as raw text.
-			int escapeType = this.GetEscapeFormat(8193);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_TIME_ESCAPE);
 
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8193);
+				SqlNode node = new SqlNode(SqlNode.NODE_TIME_ESCAPE);
 				node.AppendChild(this.nodeSubParse);
 				if (this.MatchT(escapeType))
 				{
@@ -2116,10 +2116,10 @@ namespace Connections
 
 			int num = this.scanner.scanPosition;
 
-			int escapeType = this.GetEscapeFormat(8194);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_DATE_ESCAPE);
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8194);
+				SqlNode node = new SqlNode(SqlNode.NODE_DATE_ESCAPE);
 				node.AppendChild(this.nodeSubParse);
 				if (this.MatchD(escapeType))
 				{
@@ -2150,10 +2150,10 @@ namespace Connections
 
 			int num = this.scanner.scanPosition;
 
-			int escapeType = this.GetEscapeFormat(8196);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_TIMESTAMP_ESCAPE);
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8196);
+				SqlNode node = new SqlNode(SqlNode.NODE_TIMESTAMP_ESCAPE);
 				node.AppendChild(this.nodeSubParse);
 				if (this.MatchTs(escapeType))
 				{
@@ -2185,11 +2185,11 @@ namespace Connections
 
 			int num = this.scanner.scanPosition;
 
-			int escapeType = this.GetEscapeFormat(8212);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_ESCAPE_ESCAPE);
 
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8212);
+				SqlNode node = new SqlNode(SqlNode.NODE_ESCAPE_ESCAPE);
 
 				node.AppendChild(this.nodeSubParse);
 				if (MatchEscape())
@@ -2223,7 +2223,7 @@ namespace Connections
 			// With format 2 the value must be exactly one string literal followed by "}". Other
 			// formats take everything up to the closing brace or the end of input, and always
 			// succeed.
-			if (escapeFormat == 2)
+			if (escapeFormat == SqlTranslator.FULL_TRANSLATION_NEEDED)
 			{
 				if ( MatchStringLiteral() )
 				{
@@ -2240,7 +2240,7 @@ namespace Connections
 				this.ParseEscapeBody(escapeFormat);
 				escapeNode.AppendChild(this.nodeSubParse);
 				// Marks the escape node with 1016 when its body was kept as raw text.
-				escapeNode.NodeType = 1016;
+				escapeNode.NodeType = SqlNode.NODE_UNKNOWN;
 				success = true;
 			}
 
@@ -2263,11 +2263,11 @@ namespace Connections
 
 			int num = this.scanner.scanPosition;
 
-			int escapeType = this.GetEscapeFormat(8200);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_FUNCTION_ESCAPE);
 
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8200);
+				SqlNode node = new SqlNode(SqlNode.NODE_FUNCTION_ESCAPE);
 
 				node.AppendChild(this.nodeSubParse);
 				if (this.MatchFn(escapeType))
@@ -2297,7 +2297,7 @@ namespace Connections
 						this.ParseEscapeBody(escapeType);
 						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
-						node.NodeType = 1016;
+						node.NodeType = SqlNode.NODE_UNKNOWN;
 						success = true;
 					}
 				}
@@ -2326,11 +2326,11 @@ namespace Connections
 			// The start position is saved so that "{? = call ...}" can be retried as "{call ...}".
 			int num2 = this.scanner.scanPosition;
 
-			num = this.GetEscapeFormat(8210);
+			num = this.GetEscapeFormat(SqlNode.NODE_CALL_FUNCTION_ESCAPE);
 
 			if (this.MatchOpenBrace(num))
 			{
-				node = new SqlNode(8210);
+				node = new SqlNode(SqlNode.NODE_CALL_FUNCTION_ESCAPE);
 				node.AppendChild(this.nodeSubParse);
 				if ( MatchParameterMarker() )
 				{
@@ -2357,10 +2357,10 @@ namespace Connections
 				this.nodeSubParse = null;
 				// This second attempt uses the format for 8209, which can differ from the format
 				// for 8210.
-				num = this.GetEscapeFormat(8209);
+				num = this.GetEscapeFormat(SqlNode.NODE_CALL_PROCEDURE_ESCAPE);
 				if (this.MatchOpenBrace(num))
 				{
-					node = new SqlNode(8209);
+					node = new SqlNode(SqlNode.NODE_CALL_PROCEDURE_ESCAPE);
 					node.AppendChild(this.nodeSubParse);
 					if ( MatchCall () )
 					{
@@ -2391,7 +2391,7 @@ namespace Connections
 			this.nodeSubParse = null;
 			int num = this.scanner.scanPosition;
 
-			if (escapeFormat == 2)
+			if (escapeFormat == SqlTranslator.FULL_TRANSLATION_NEEDED)
 			{
 				// With format 2 the procedure name is parsed like a qualified table name, so
 				// "cat.sch.proc" and dotted parts are accepted.
@@ -2413,7 +2413,7 @@ namespace Connections
 			{
 				this.ParseEscapeBody(escapeFormat);
 				escapeNode.AppendChild(this.nodeSubParse);
-				escapeNode.NodeType = 1016;
+				escapeNode.NodeType = SqlNode.NODE_UNKNOWN;
 				success = true;
 			}
 
@@ -2443,11 +2443,11 @@ namespace Connections
 
 			// When bit 16 is set, GetEscapeFormat forces format 2 here, so the join inside the
 			// escape is always parsed structurally.
-			int escapeType = this.GetEscapeFormat(8208);
+			int escapeType = this.GetEscapeFormat(SqlNode.NODE_OUTER_JOIN_ESCAPE);
 
 			if (this.MatchOpenBrace(escapeType))
 			{
-				SqlNode node = new SqlNode(8208);
+				SqlNode node = new SqlNode(SqlNode.NODE_OUTER_JOIN_ESCAPE);
 
 				node.AppendChild(this.nodeSubParse);
 				if (this.MatchOj(escapeType))
@@ -2471,7 +2471,7 @@ namespace Connections
 						this.ParseEscapeBody(escapeType);
 						node.AppendChild(this.nodeSubParse);
 						this.nodeSubParse = node;
-						node.NodeType = 1016;
+						node.NodeType = SqlNode.NODE_UNKNOWN;
 						success = true;
 					}
 				}
@@ -2505,7 +2505,7 @@ namespace Connections
 			}
 			if ( ParseTableReference() )
 			{
-				SqlNode node = new SqlNode(1016);
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 				node.AppendChild(this.nodeSubParse);
 				// The join type is recorded on the join node (1035, 1036 or 1037) as well as in
 				// the keyword tokens.
@@ -2581,23 +2581,23 @@ namespace Connections
 			this.nodeSubParse = null;
 			int num = this.scanner.scanPosition;
 
-			SqlNode node = new SqlNode(1016);
+			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
 			if (MatchLeft())
 			{
-				joinNode.NodeType = 1035;
+				joinNode.NodeType = SqlNode.NODE_LEFT_OUTER_JOIN_OP;
 				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
 			else if (MatchRight())
 			{
-				joinNode.NodeType = 1036;
+				joinNode.NodeType = SqlNode.NODE_RIGHT_OUTER_JOIN_OP;
 				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
 			else if (MatchFull())
 			{
-				joinNode.NodeType = 1037;
+				joinNode.NodeType = SqlNode.NODE_FULL_OUTER_JOIN_OP;
 				node.AppendChild(this.nodeSubParse);
 				result = true;
 			}
@@ -2638,7 +2638,7 @@ namespace Connections
 
 			if ( this.ParseTableName() )
 			{
-				SqlNode node = new SqlNode(1023);
+				SqlNode node = new SqlNode(SqlNode.NODE_TABLE_REFERENCE);
 
 				node.AppendChild(this.nodeSubParse);
 
@@ -2646,7 +2646,7 @@ namespace Connections
 
 				// A table is recorded only when no join keyword follows its name. The alias is
 				// checked the same way before it is stored.
-				if ((processLevel & 16) != 0 && this.tableInfo != null && !IsJoinKeywordAhead())
+				if ((processLevel & SqlStatement.PROCESS_TABLES) != 0 && this.tableInfo != null && !IsJoinKeywordAhead())
 				{
 					objArray = new object[2];
 					objArray[0] = this.nodeSubParse;
@@ -2664,7 +2664,7 @@ namespace Connections
 				}
 				// A comma-separated list is followed only with bit 16. A failed item after the
 				// comma leaves the comma in the tree.
-				if ((this.processLevel & 16) != 0 && MatchComma())
+				if ((this.processLevel & SqlStatement.PROCESS_TABLES) != 0 && MatchComma())
 				{
 					node.AppendChild(this.nodeSubParse);
 					if ( this.ParseTableReference() )
@@ -2708,7 +2708,7 @@ namespace Connections
 			int num = this.scanner.scanPosition;
 
 			// The token is consumed so its text can be compared. The position is rewound below.
-			if ( MatchToken(9, 1016, false) )
+			if ( MatchToken(9, SqlNode.NODE_UNKNOWN, false) )
 			{
 				if ( nodeSubParse.MatchesValue("CROSS") || nodeSubParse.MatchesValue("LEFT") || nodeSubParse.MatchesValue("RIGHT") || nodeSubParse.MatchesValue("FULL") || nodeSubParse.MatchesValue("INNER") || nodeSubParse.MatchesValue("ON") )
 				{
@@ -2757,7 +2757,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			SqlNode node = new SqlNode(1038);
+			SqlNode node = new SqlNode(SqlNode.NODE_SEARCH_CONDITION);
 
 			int num = this.scanner.scanPosition;
 
@@ -2787,7 +2787,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			SqlNode node = new SqlNode(1007);
+			SqlNode node = new SqlNode(SqlNode.NODE_PAREN_ROOT);
 
 			int num = this.scanner.scanPosition;
 
@@ -2862,7 +2862,7 @@ namespace Connections
 		{
 			this.nodeSubParse = null;
 
-			SqlNode node = new SqlNode(1024);
+			SqlNode node = new SqlNode(SqlNode.NODE_ESCAPE_PARAMETER);
 			ParseArgumentTokens();
 			node.AppendChild(this.nodeSubParse);
 			this.nodeSubParse = node;
@@ -2956,7 +2956,7 @@ namespace Connections
 
 			// Markers are only recognized with bit 1. The three token types map to node types
 			// 1018, 1049 and 1050.
-			if ((this.processLevel & 1) != 0 && (MatchToken(8, 1018, false) || MatchToken(18, 1049, false) || MatchToken(19, 1050, false) ) )
+			if ((this.processLevel & SqlStatement.PROCESS_PARAMS) != 0 && (MatchToken(8, SqlNode.NODE_ANSI_PARAM, false) || MatchToken(18, SqlNode.NODE_AT_PARAM, false) || MatchToken(19, SqlNode.NODE_COLON_PARAM, false) ) )
 			{
 				success = true;
 			}
@@ -3358,10 +3358,10 @@ namespace Connections
 			bool success = MatchKeyword("OJ", false);
 			// Format 1 marks the keyword node with a space and 1020 for the translator. The same
 			// happens for FN, D, T, TS and for braces.
-			if (success && escapeFormat == 1)
+			if (success && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return success;
 		}
@@ -3388,10 +3388,10 @@ namespace Connections
 		private bool MatchFn(int escapeFormat)
 		{
 			bool success = MatchKeyword ("FN", false);
-			if (success && escapeFormat == 1)
+			if (success && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return success;
 		}
@@ -3402,10 +3402,10 @@ namespace Connections
 		private bool MatchD(int escapeFormat)
 		{
 			bool success = this.MatchKeyword ("D", false);
-			if (success && escapeFormat == 1)
+			if (success && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return success;
 		}
@@ -3416,10 +3416,10 @@ namespace Connections
 		private bool MatchT(int escapeFormat)
 		{
 			bool success = this.MatchKeyword ("T", false);
-			if (success && escapeFormat == 1)
+			if (success && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return success;
 		}
@@ -3430,10 +3430,10 @@ namespace Connections
 		private bool MatchTs(int escapeFormat)
 		{
 			bool success = this.MatchKeyword ("TS", false);
-			if (success && escapeFormat == 1)
+			if (success && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return success;
 		}
@@ -3499,7 +3499,7 @@ namespace Connections
 
 			if (token.Type() == 14)
 			{
-				SqlNode node = new SqlNode(1016, token.Value());
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value());
 				ParseWhitespace();
 				
 				if (nodeSubParse == null)
@@ -3538,15 +3538,15 @@ namespace Connections
 			// Token types 9 and 4 are both accepted as identifiers.
 			if (token.Type() == 9 || token.Type() == 4 )
 			{
-				bool conditionKeywords = ((this.processLevel & 8) != 0);
-				bool joinKeywords = ((this.processLevel & 16) != 0);
+				bool conditionKeywords = ((this.processLevel & SqlStatement.PROCESS_PREDICATES) != 0);
+				bool joinKeywords = ((this.processLevel & SqlStatement.PROCESS_TABLES) != 0);
 
 				// Unless allowKeywords is set, clause keywords are rejected so that token lists
 				// stop at the next clause. AND, OR and IS are rejected only with bit 8. CROSS,
 				// NATURAL, INNER and USING are rejected only with bit 16.
 				if (( allowKeywords || !token.EqualsValue( "SELECT") && !token.EqualsValue( "FROM") && !token.EqualsValue( "WHERE") && !token.EqualsValue( "GROUP") && !token.EqualsValue( "ORDER") && !token.EqualsValue( "UNION") && !token.EqualsValue( "EXCEPT") && !token.EqualsValue( "HAVING") && !token.EqualsValue( "INTERSECT") && !token.EqualsValue( "VALUES") && !token.EqualsValue( "LEFT") && !token.EqualsValue( "RIGHT") && !token.EqualsValue( "FULL") && !token.EqualsValue( "FOR") && !token.EqualsValue( "ON") && !token.EqualsValue( "UPDATE") && !token.EqualsValue( "INSERT") && !token.EqualsValue( "DELETE") && !token.EqualsValue( "CREATE") && !token.EqualsValue( "ALTER") && !token.EqualsValue( "DROP") && ( !conditionKeywords || !token.EqualsValue( "AND")) && ( !conditionKeywords || !token.EqualsValue( "OR")) && ( !conditionKeywords || !token.EqualsValue( "IS")) && ( !joinKeywords || !token.EqualsValue( "CROSS")) && ( !joinKeywords || !token.EqualsValue( "NATURAL")) && ( !joinKeywords || !token.EqualsValue( "INNER")) && ( !joinKeywords || !token.EqualsValue( "USING"))))
 				{
-					SqlNode node = new SqlNode(1016, token.Value() );
+					SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value() );
 					ParseWhitespace();
 					
 					if (nodeSubParse == null)
@@ -3585,7 +3585,7 @@ namespace Connections
 
 			if (token.Type() == 16)
 			{
-				SqlNode node = new SqlNode(1016, token.Value());
+				SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value());
 				ParseWhitespace();
 				
 				if (nodeSubParse == null)
@@ -3658,7 +3658,7 @@ namespace Connections
 		 */
 		private bool MatchSeparator()
 		{
-			return this.MatchToken(15, 1016, false);
+			return this.MatchToken(15, SqlNode.NODE_UNKNOWN, false);
 		}
 
 		/**
@@ -3666,7 +3666,7 @@ namespace Connections
 		 */
 		private bool MatchEquals()
 		{
-			return MatchToken(7, 1016, false);
+			return MatchToken(7, SqlNode.NODE_UNKNOWN, false);
 		}
 
 		/**
@@ -3674,7 +3674,7 @@ namespace Connections
 		 */
 		private bool MatchComma()
 		{
-			return MatchToken(1, 1019, false);
+			return MatchToken(1, SqlNode.NODE_COMMA, false);
 		}
 
 		/**
@@ -3695,7 +3695,7 @@ namespace Connections
 		 */
 		private bool MatchPeriod()
 		{
-			return MatchToken (5, 1016, false);
+			return MatchToken (5, SqlNode.NODE_UNKNOWN, false);
 		}
 
 		/**
@@ -3703,7 +3703,7 @@ namespace Connections
 		 */
 		private bool MatchOpenParen()
 		{
-			return this.MatchToken(11, 1016, false);
+			return this.MatchToken(11, SqlNode.NODE_UNKNOWN, false);
 		}
 
 		/**
@@ -3711,7 +3711,7 @@ namespace Connections
 		 */
 		private bool MatchCloseParen()
 		{
-			return this.MatchToken(13, 1016, false);
+			return this.MatchToken(13, SqlNode.NODE_UNKNOWN, false);
 		}
 
 		/**
@@ -3720,11 +3720,11 @@ namespace Connections
 		private bool MatchOpenBrace(int escapeFormat)
 		{
 			// Formats other than 1 do not mark the brace node.
-			bool result = this.MatchToken(10, 1016, false);
-			if (result && escapeFormat == 1)
+			bool result = this.MatchToken(10, SqlNode.NODE_UNKNOWN, false);
+			if (result && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return result;
 		}
@@ -3734,11 +3734,11 @@ namespace Connections
 		 */
 		private bool MatchCloseBrace(int escapeFormat)
 		{
-			bool result = this.MatchToken(12, 1016, false);
-			if (result && escapeFormat == 1)
+			bool result = this.MatchToken(12, SqlNode.NODE_UNKNOWN, false);
+			if (result && escapeFormat == SqlTranslator.UNADORN_TRANSLATION_NEEDED)
 			{
 				this.nodeSubParse.NodeValue = " ";
-				this.nodeSubParse.NodeType = 1020;
+				this.nodeSubParse.NodeType = SqlNode.NODE_WHITESPACE;
 			}
 			return result;
 		}
@@ -3762,7 +3762,7 @@ namespace Connections
 			// the whitespace.
 			if (this.scanner.NextToken().Type() == 6)
 			{
-				this.nodeSubParse = new SqlNode(1016, null);
+				this.nodeSubParse = new SqlNode(SqlNode.NODE_UNKNOWN, null);
 				success = true;
 			}
 
@@ -3783,7 +3783,7 @@ namespace Connections
 			// end of input this still builds a node from the end token.
 			TypedValue token = this.scanner.NextToken();
 
-			SqlNode nodeTemp = new SqlNode(1016, token.Value());
+			SqlNode nodeTemp = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value());
 
 			ParseWhitespace();
 			if (this.nodeSubParse == null)
@@ -3818,7 +3818,7 @@ namespace Connections
 				}
 				else
 				{
-					SqlNode node = new SqlNode(1016, token.Value() );
+					SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN, token.Value() );
 					ParseWhitespace();
 					
 					if (nodeSubParse == null)
@@ -3858,7 +3858,7 @@ namespace Connections
 			// a chain through SetNextSibling, built by recursion. The slot is null when there is none.
 			if (token.Type() == 17)
 			{
-				SqlNode node = new SqlNode(1020, token.Value() );
+				SqlNode node = new SqlNode(SqlNode.NODE_WHITESPACE, token.Value() );
 				ParseWhitespace();
 				if (this.nodeSubParse != null)
 				{
@@ -3869,7 +3869,7 @@ namespace Connections
 			}
 			else if (token.Type() == 2)
 			{
-				SqlNode node2 = new SqlNode(1021, token.Value() );
+				SqlNode node2 = new SqlNode(SqlNode.NODE_COMMENT, token.Value() );
 				ParseWhitespace();
 				if (this.nodeSubParse != null)
 				{
@@ -3930,7 +3930,7 @@ namespace Connections
 			// token or at end of input.
 			if (stringBuilder.Length > 0)
 			{
-				this.nodeSubParse = new SqlNode(1016, stringBuilder.ToString() );
+				this.nodeSubParse = new SqlNode(SqlNode.NODE_UNKNOWN, stringBuilder.ToString() );
 				flag = true;
 			}
 
@@ -3944,14 +3944,13 @@ namespace Connections
 		{
 			// Outer joins are always handled structurally when table tracking (bit 16) is on,
 			// whatever the translator says.
-			if (escapeType == 8208 && (processLevel & 16) != 0)
+			if (escapeType == SqlNode.NODE_OUTER_JOIN_ESCAPE && (processLevel & SqlStatement.PROCESS_TABLES) != 0)
 			{
-				return 2;
+				return SqlTranslator.FULL_TRANSLATION_NEEDED;
 			}
 			if (escapeTranslator == null)
 			{
-				// 0 when there is no translator.
-				return 0;
+				return SqlTranslator.NO_TRANSLATION_NEEDED;
 			}
 			return this.escapeTranslator.GetTranslationLevel(escapeType);
 		}

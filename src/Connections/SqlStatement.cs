@@ -237,22 +237,22 @@ namespace Connections
         /// </summary>
         internal bool HasSingleSelectStatement()
         {
-            if ((processLevel & 4) != 0)
+            if ((processLevel & PROCESS_FULL) != 0)
             {
                 SqlNode node = treeRoot;
-                if (node.NodeType == 1001)
+                if (node.NodeType == SqlNode.NODE_ROOT)
                 {
                     node = node.FirstChild();
                     int statementCount = 0;
                     while (node != null)
                     {
-                        if (node.NodeType == 1002)
+                        if (node.NodeType == SqlNode.NODE_STATEMENT_ROOT)
                         {
                             if (++statementCount > 1)
                             {
                                 return false;
                             }
-                            if (node.FirstChild() != null && node.FirstChild().NodeType != 1004)
+                            if (node.FirstChild() != null && node.FirstChild().NodeType != SqlNode.NODE_INSERT_STATEMENT)
                             {
                                 return false;
                             }
@@ -272,16 +272,16 @@ namespace Connections
         private bool IsCallStatement()
         {
             SqlNode node = treeRoot;
-            if (node.NodeType == 1001)
+            if (node.NodeType == SqlNode.NODE_ROOT)
             {
                 node = node.FirstChild();
-                if (node.NodeType == 1002)
+                if (node.NodeType == SqlNode.NODE_STATEMENT_ROOT)
                 {
                     node = node.FirstChild();
-                    if (node.NodeType == 1006)
+                    if (node.NodeType == SqlNode.NODE_UNKNOWN_STATEMENT)
                     {
                         node = node.FirstChild();
-                        if (node.NodeType == 8210 || node.NodeType == 8209)
+                        if (node.NodeType == SqlNode.NODE_CALL_FUNCTION_ESCAPE || node.NodeType == SqlNode.NODE_CALL_PROCEDURE_ESCAPE)
                         {
                             return true;
                         }
@@ -315,7 +315,7 @@ namespace Connections
         /// </summary>
         internal string GetSelectSql()
         {
-            if (this.GetStatementType() == 1)
+            if (this.GetStatementType() == SQL_DML_SELECT)
             {
                 SqlGenerator generator = new SqlGenerator();
                 return generator.GenerateSql(treeRoot);
@@ -383,7 +383,7 @@ namespace Connections
         {
             try
             {
-                if (type == 5)
+                if (type == SQL_DML_UPDATE_TABLE)
                 {
                     // The name=value list is split once and cached. Later calls reuse the cached
                     // split, so the tree is not re-walked for each index.
@@ -421,7 +421,7 @@ namespace Connections
                         }
                     }
                 }
-                else if (type == 4 && updateValuesRootNode != null)
+                else if (type == SQL_DML_INSERT_TABLE && updateValuesRootNode != null)
                 {
                     if (updateNames == null)
                     {
@@ -484,27 +484,27 @@ namespace Connections
             int flags = 0;
             mayHaveParameters = NeedsParameterMarkers(originalSQL, m_dialect);
             hasEscape = this.HasEscapeSyntax();
-            if ((processLevel & 4) != 0)
+            if ((processLevel & PROCESS_FULL) != 0)
             {
-                flags |= 4;
+                flags |= PROCESS_FULL;
             }
-            if ((processLevel & 8) != 0)
+            if ((processLevel & PROCESS_PREDICATES) != 0)
             {
-                flags |= 8;
+                flags |= PROCESS_PREDICATES;
             }
-            if ((processLevel & 16) != 0)
+            if ((processLevel & PROCESS_TABLES) != 0)
             {
-                flags |= 16;
+                flags |= PROCESS_TABLES;
             }
             if (mayHaveParameters)
             {
-                flags |= 1;
+                flags |= PROCESS_PARAMS;
             }
             if (hasEscape)
             {
-                if ((processLevel & 4) != 0 || (processLevel & 2) != 0)
+                if ((processLevel & PROCESS_FULL) != 0 || (processLevel & PROCESS_ESCAPES) != 0)
                 {
-                    flags |= 2;
+                    flags |= PROCESS_ESCAPES;
                 }
             }
             parser = new JdbcSqlParser(escapeTranslator, flags, intoIsOptional, m_dialect);
@@ -522,7 +522,7 @@ namespace Connections
 
         internal int CollectParameters(DatabaseVendor dialect)
         {
-            if (!mayHaveParameters || type == 2 || type == 7)
+            if (!mayHaveParameters || type == SQL_DDL_CREATE_TABLE || type == SQL_DDL_UNKNOWN_CREATE_STMT)
             {
                 return 0;
             }
@@ -536,7 +536,7 @@ namespace Connections
             int count = 0;
             for (SqlNode node = treeRoot.FirstChild(); node != null; node = node.NextSibling())
             {
-                if (node.NodeType == 1002)
+                if (node.NodeType == SqlNode.NODE_STATEMENT_ROOT)
                 {
                     count++;
                 }
@@ -597,7 +597,7 @@ namespace Connections
             {
                 SqlNode node = (SqlNode)parameterNodes[index];
                 node = node.PreviousSibling();
-                while (node != null && node.NodeType == 1020)
+                while (node != null && node.NodeType == SqlNode.NODE_WHITESPACE)
                 {
                     node = node.PreviousSibling();
                 }
@@ -624,42 +624,42 @@ namespace Connections
             if (this.IsCallStatement())
             {
                 isQuery = true;
-                type = 3;
+                type = SQL_DML_CALL;
             }
             else if (m_verb.Equals("select") || m_verb.Equals("with") || m_verb.Equals("xquery"))
             {
                 isQuery = true;
-                type = 1;
+                type = SQL_DML_SELECT;
             }
             else if (m_verb.Equals("insert"))
             {
                 isQuery = false;
-                type = 4;
+                type = SQL_DML_INSERT_TABLE;
             }
             else if (m_verb.Equals("update"))
             {
                 isQuery = false;
-                type = 5;
+                type = SQL_DML_UPDATE_TABLE;
             }
             else if (m_verb.Equals("delete"))
             {
                 isQuery = false;
-                type = 6;
+                type = SQL_DML_DELETE_TABLE;
             }
             else if (m_verb.Equals("create table"))
             {
                 isQuery = false;
-                type = 2;
+                type = SQL_DDL_CREATE_TABLE;
             }
             else if (m_verb.StartsWith("create"))
             {
                 isQuery = false;
-                type = 7;
+                type = SQL_DDL_UNKNOWN_CREATE_STMT;
             }
             else
             {
                 isQuery = false;
-                type = 0;
+                type = SQL_UNKNOWN;
             }
             return isQuery;
         }
@@ -671,7 +671,7 @@ namespace Connections
         /// </summary>
         internal int CollectCreateTableColumns()
         {
-            if (this.GetStatementType() != 2)
+            if (this.GetStatementType() != SQL_DDL_CREATE_TABLE)
             {
                 return -1;
             }
@@ -790,7 +790,7 @@ namespace Connections
         /// </summary>
         internal int CountSelectColumns()
         {
-            if (this.GetStatementType() != 1)
+            if (this.GetStatementType() != SQL_DML_SELECT)
             {
                 return -1;
             }
@@ -868,7 +868,7 @@ namespace Connections
         internal string GetTableName()
         {
             string tableName = null;
-            if (this.GetStatementType() == 1)
+            if (this.GetStatementType() == SQL_DML_SELECT)
             {
                 FromClauseCollector collector = new FromClauseCollector();
                 collector.CollectSpecificationObjects(treeRoot);
@@ -920,7 +920,7 @@ namespace Connections
         internal bool HasNodeType(int nodeType)
         {
             bool found = false;
-            if (this.GetStatementType() == 1)
+            if (this.GetStatementType() == SQL_DML_SELECT)
             {
                 NodeTypeFinder finder = new NodeTypeFinder();
                 try
@@ -959,7 +959,7 @@ namespace Connections
 
         internal bool HasOrderByClause()
         {
-            return this.HasNodeType(1012);
+            return this.HasNodeType(SqlNode.NODE_ORDERBY_CLAUSE);
         }
 
         internal bool HasWhereClause()
@@ -967,13 +967,13 @@ namespace Connections
             bool hasWhere = false;
             switch (this.GetStatementType())
             {
-                case 1:
-                case 5:
-                case 6:
+                case SQL_DML_SELECT:
+                case SQL_DML_UPDATE_TABLE:
+                case SQL_DML_DELETE_TABLE:
                     NodeTypeFinder finder = new NodeTypeFinder();
                     try
                     {
-                        SqlNode whereNode = finder.FindNodeOfType(treeRoot, 1009);
+                        SqlNode whereNode = finder.FindNodeOfType(treeRoot, SqlNode.NODE_WHERE_CLAUSE);
                         // A WHERE node only counts when it has a child, so an empty WHERE
                         // placeholder does not report a clause.
                         if (whereNode != null && whereNode.LeftMostChild != null)
@@ -985,14 +985,14 @@ namespace Connections
                     {
                     }
                     break;
-                case 2:
-                case 3:
+                case SQL_DDL_CREATE_TABLE:
+                case SQL_DML_CALL:
                     hasWhere = false;
                     break;
                 // Without a parse tree for these types, any occurrence of "where" in the
                 // lowercased raw text counts, including one inside a literal or a name.
-                case 0:
-                case 4:
+                case SQL_UNKNOWN:
+                case SQL_DML_INSERT_TABLE:
                     hasWhere = !(originalSQL.ToLower().IndexOf("where") == -1);
                     break;
             }
@@ -1001,17 +1001,17 @@ namespace Connections
 
         internal bool HasGroupByClause()
         {
-            return this.HasNodeType(1010);
+            return this.HasNodeType(SqlNode.NODE_GROUPBY_CLAUSE);
         }
 
         internal bool HasHavingClause()
         {
-            return this.HasNodeType(1013);
+            return this.HasNodeType(SqlNode.NODE_HAVING_CLAUSE);
         }
 
         internal bool HasIntoClause()
         {
-            return this.HasNodeType(1012);
+            return this.HasNodeType(SqlNode.NODE_ORDERBY_CLAUSE);
         }
 
         /// <summary>
@@ -1108,14 +1108,14 @@ namespace Connections
         {
             try
             {
-                if (this.GetStatementType() == 1)
+                if (this.GetStatementType() == SQL_DML_SELECT)
                 {
                     if (tableInfo == null)
                     {
                         // Level 20 is PROCESS_FULL (4) plus PROCESS_TABLES (16). It reparses the
                         // same text so that table information is gathered when the current level
                         // did not request it.
-                        SqlStatement tableStatement = new SqlStatement(this, 20);
+                        SqlStatement tableStatement = new SqlStatement(this, PROCESS_FULL | PROCESS_TABLES);
                         tableInfo = tableStatement.tableInfo;
                     }
                     if (tableInfo != null && tableInfo.Count > 0)
@@ -1156,7 +1156,7 @@ namespace Connections
         {
             try
             {
-                if (this.GetStatementType() == 1)
+                if (this.GetStatementType() == SQL_DML_SELECT)
                 {
                     int count = this.CountSelectColumns();
                     if (count > 0)

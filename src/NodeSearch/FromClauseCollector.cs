@@ -45,7 +45,7 @@ namespace NodeSearch
         {
             bool result = true;
             // Nodes of type 1020, and text starting with ';', are ignored entirely.
-            if (node.NodeValue != null && node.NodeType != 1020 && node.NodeValue[0] != ';')
+            if (node.NodeValue != null && node.NodeType != SqlNode.NODE_WHITESPACE && node.NodeValue[0] != ';')
             {
                 if (node.MatchesValue("FROM"))
                 {

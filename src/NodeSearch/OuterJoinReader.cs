@@ -88,12 +88,12 @@ namespace NodeSearch {
                 this.trCursor = this.trCursor.NextSibling();
                 // Kind 1023 is taken as the table reference itself; an outer-join node is entered
                 // one level down to reach its reference.
-                if (this.trCursor.NodeType == 1023) {
+                if (this.trCursor.NodeType == SqlNode.NODE_TABLE_REFERENCE) {
                     this.currentTableNameNode = this.trCursor;
                 } else if (this.IsOuterJoinOperator(this.trCursor.NodeType)) {
                     this.trCursor = this.trCursor.FirstChild();
                     this.currentTableNameNode = this.trCursor;
-                } else if (this.trCursor.NodeType == 1038) {
+                } else if (this.trCursor.NodeType == SqlNode.NODE_SEARCH_CONDITION) {
                     found = false;
                     this.currentTableNameNode = null;
                 }

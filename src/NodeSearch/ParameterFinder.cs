@@ -79,7 +79,7 @@ namespace NodeSearch
                             {
                                 node = node.GetParent();
                             }
-                            while (node.NodeType != 1047);
+                            while (node.NodeType != SqlNode.NODE_VALUE_EXPRESSION_ROOT);
                             if (node.NextSibling() == null)
                             {
                                 node = node.GetParent().FirstChild();
@@ -104,7 +104,7 @@ namespace NodeSearch
                             {
                                 node = node.GetParent();
                             }
-                            while (node.NodeType != 1047);
+                            while (node.NodeType != SqlNode.NODE_VALUE_EXPRESSION_ROOT);
                             bool checkOperand = false;
                             bool checkLowerBound = false;
                             bool checkUpperBound = false;
@@ -144,11 +144,11 @@ namespace NodeSearch
                                 // Steps from the operand to the lower bound. One extra step covers
                                 // a token between them, for example NOT.
                                 node = node.LeftMostChild.RightSibling.RightSibling;
-                                if (node.NodeType != 1047)
+                                if (node.NodeType != SqlNode.NODE_VALUE_EXPRESSION_ROOT)
                                 {
                                     node = node.RightSibling;
                                 }
-                                if (node.NodeType == 1047)
+                                if (node.NodeType == SqlNode.NODE_VALUE_EXPRESSION_ROOT)
                                 {
                                     text = this.BuildTypeQuery(node);
                                 }
@@ -171,7 +171,7 @@ namespace NodeSearch
                                 node = node.RightSibling;
                             }
                             node = node.RightSibling;
-                            if (node.NodeType == 1047)
+                            if (node.NodeType == SqlNode.NODE_VALUE_EXPRESSION_ROOT)
                             {
                                 text = this.BuildTypeQuery(node);
                             }
@@ -192,7 +192,7 @@ namespace NodeSearch
                             {
                                 node = node.GetParent();
                             }
-                            while (node.NodeType != 1047);
+                            while (node.NodeType != SqlNode.NODE_VALUE_EXPRESSION_ROOT);
                             // With no "in" or "not" after the marker, the marker is the tested
                             // value, so the tested operand types it.
                             if (node.RightSibling == null || (!node.RightSibling.MatchesValue("in") && !node.RightSibling.MatchesValue("not")))
@@ -234,7 +234,7 @@ namespace NodeSearch
                             // type 1019 are skipped and the last item is never examined.
                             while (checkList && node.RightSibling != null)
                             {
-                                if (node.NodeType != 1019)
+                                if (node.NodeType != SqlNode.NODE_COMMA)
                                 {
                                     text = this.BuildTypeQuery(node);
                                     if (text != null && text.IndexOf('?') == -1)
@@ -267,7 +267,7 @@ namespace NodeSearch
                     {
                         node = node.GetParent();
                     }
-                    while (node.NodeType != 1047);
+                    while (node.NodeType != SqlNode.NODE_VALUE_EXPRESSION_ROOT);
                     string patternText = null;
                     if (node.RightSibling != null && (node.RightSibling.MatchesValue("like") || node.RightSibling.MatchesValue("not")))
                     {
@@ -310,10 +310,10 @@ namespace NodeSearch
                 // A first child 1007 whose first grandchild is 1022 (a subquery) is emitted whole, in place of
                 // building a select.
                 SqlNode parent = node.FirstChild();
-                if (parent.NodeType == 1007)
+                if (parent.NodeType == SqlNode.NODE_PAREN_ROOT)
                 {
                     parent = parent.FirstChild().FirstChild();
-                    if (parent != null && parent.NodeType == 1022)
+                    if (parent != null && parent.NodeType == SqlNode.NODE_QUERY_EXP)
                     {
                         SqlGenerator generator = new SqlGenerator();
                         return generator.GenerateSql(parent);
@@ -329,7 +329,7 @@ namespace NodeSearch
                 {
                     node = node.GetParent();
                 }
-                while (node.NodeType != 1003);
+                while (node.NodeType != SqlNode.NODE_SELECT_STATEMENT);
                 node = node.FirstChild().FirstChild().NextSibling().NextSibling();
                 stringBuilder.Append(queryGenerator.GenerateSql(node, false));
                 return stringBuilder.ToString();
@@ -344,15 +344,15 @@ namespace NodeSearch
         {
             if (node != null)
             {
-                if (node.NodeType == 1018 && m_paramNodeToSearch == 1018)
+                if (node.NodeType == SqlNode.NODE_ANSI_PARAM && m_paramNodeToSearch == 1018)
                 {
                     m_paramNodes.Add(node);
                 }
-                else if (node.NodeType == 1049 && m_paramNodeToSearch == 1049)
+                else if (node.NodeType == SqlNode.NODE_AT_PARAM && m_paramNodeToSearch == 1049)
                 {
                     m_paramNodes.Add(node);
                 }
-                else if (node.NodeType == 1050 && m_paramNodeToSearch == 1050)
+                else if (node.NodeType == SqlNode.NODE_COLON_PARAM && m_paramNodeToSearch == 1050)
                 {
                     m_paramNodes.Add(node);
                 }

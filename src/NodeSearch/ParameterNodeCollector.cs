@@ -43,15 +43,15 @@ namespace NodeSearch
 
         internal override bool Visit(SqlNode node, int level)
         {
-            if (node.NodeType == 1018 && m_paramNodeToSearch == 1018)
+            if (node.NodeType == SqlNode.NODE_ANSI_PARAM && m_paramNodeToSearch == 1018)
             {
                 m_paramNodes.Add(node);
             }
-            else if (node.NodeType == 1049 && m_paramNodeToSearch == 1049)
+            else if (node.NodeType == SqlNode.NODE_AT_PARAM && m_paramNodeToSearch == 1049)
             {
                 m_paramNodes.Add(node);
             }
-            else if (node.NodeType == 1050 && m_paramNodeToSearch == 1050)
+            else if (node.NodeType == SqlNode.NODE_COLON_PARAM && m_paramNodeToSearch == 1050)
             {
                 m_paramNodes.Add(node);
             }

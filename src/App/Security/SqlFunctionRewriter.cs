@@ -4,6 +4,7 @@ using NodeSearch;
 using App.Encryption;
 using App.Resources;
 using ConnectionPooling;
+using Connections;
 
 namespace App.Security
 {
@@ -19,11 +20,12 @@ namespace App.Security
 
 		internal override int GetTranslationLevel(int type)
 		{
-			// Types 8208 and 8212 get translation level 1. All other types get level 2.
-			if (type == 8208 || type == 8212)
-				return 1;
+			// Outer joins and LIKE escapes get the unadorned level; all other types get full
+			// translation.
+			if (type == SqlNode.NODE_OUTER_JOIN_ESCAPE || type == SqlNode.NODE_ESCAPE_ESCAPE)
+				return UNADORN_TRANSLATION_NEEDED;
 			else
-				return 2;
+				return FULL_TRANSLATION_NEEDED;
 		}
 
 		//------------ Override Helper Class interface --------------------------
@@ -34,7 +36,7 @@ namespace App.Security
 			String desc = (id == null) ? null : id.ToString();
 			// CallStatement rebuilds "name args" as CALL NAME(args); {?=call} keeps its return marker.
 			String call = new CallStatement(desc + " " + function.getAllParameters(), 0, false).CallText();
-			return (function.GetEscapeType() == 8210) ? "? = " + call : call;
+			return (function.GetEscapeType() == SqlNode.NODE_CALL_FUNCTION_ESCAPE) ? "? = " + call : call;
 		}
 
 		internal override String TranslateRequest(DateTimeLiteral dt)
@@ -43,14 +45,14 @@ namespace App.Security
 
 			switch (((LiteralKind)dt).GetEscapeType())
 			{
-				case 0x2002: { // SQL_DATE_LITERAL
+				case SqlNode.NODE_DATE_ESCAPE: { // SQL_DATE_LITERAL
 						// For example, {d '2024-01-05'} becomes DATE('2024-01-05'), using the
 						// parts as parsed.
 						String Date = dt.GetYear() + "-" + dt.GetMonth() + "-" + dt.GetDay();
 						outbuf = "DATE('" + Date + "')";
 					}
 					break;
-				case 0x2001: { // SQL_TIME_LITERAL
+				case SqlNode.NODE_TIME_ESCAPE: { // SQL_TIME_LITERAL
 						// The server dialect separates time parts with dots: 13:45:00 becomes
 						// TIME('13.45.00').
 						String time = dt.GetHour() + "." + dt.GetMinute() + "." + dt.GetSecond();
