@@ -20,7 +20,7 @@ namespace AbortSpdu
 			{
 				throw OpenAccessException.FromCode(ErrorCode.SPDU_TYPE);
 			}
-			abortReason = ReadParameter(9);
+			abortReason = ReadParameter(SessionConstants.kTag_UserData);
 			spdu = new UAbortSpdu(abortReason);
 		}
 

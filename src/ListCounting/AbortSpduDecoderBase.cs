@@ -17,7 +17,7 @@ namespace ListCounting
 		/// </summary>
 		private void ReadHeaderParameter()
 		{
-			ReadParameter(1);
+			ReadParameter(SessionConstants.kTag_DisCon);
 		}
 	}
 }

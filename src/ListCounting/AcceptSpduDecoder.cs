@@ -20,8 +20,8 @@ namespace ListCounting
 		/// <summary>
 		/// These defaults are kept when the accept omits the functional units or protocol options.
 		/// </summary>
-		private int fuReq = 53;
-		private int protocolOptions = 14;
+		private int fuReq = SessionConstants.kFUREQ_DEFAULT;
+		private int protocolOptions = SessionConstants.kPROTO_DEFAULT;
 		internal AcceptSpduDecoder(Spdu header, Stream stream) : base(header, stream)
 		{
 			// The header must be kACCEPT, otherwise SPDU_TYPE.
@@ -56,25 +56,25 @@ namespace ListCounting
 				int tagValue = tag;
 				switch (tagValue)
 				{
-				case 2:
+				case SessionConstants.kTag_ProtocolOptions:
 					ReadProtocolOptions();
 					break;
-				case 3:
+				case SessionConstants.kTag_Requirements:
 					ReadFunctionalUnits();
 					break;
-				case 4:
+				case SessionConstants.kTag_MaxTduSize:
 					ReadMaxTduSizes();
 					break;
-				case 5:
+				case SessionConstants.kTag_Version:
 					ReadVersion();
 					break;
-				case 7:
+				case SessionConstants.kTag_CallingSelector:
 					ReadCallingSelector();
 					break;
-				case 8:
+				case SessionConstants.kTag_CalledSelector:
 					ReadCalledSelector();
 					break;
-				case 9:
+				case SessionConstants.kTag_UserData:
 					ReadUserDataLength();
 					done = true;
 					break;

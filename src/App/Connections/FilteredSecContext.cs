@@ -32,7 +32,7 @@ namespace App.Connections
 
     internal FilteredSecContext()
     {
-      securityContextState = 0;
+      securityContextState = STATE_CREATED;
     }
 
     ISecurityToken ISecurityContext.initSecContext(CredentialBase credential, string target, ISecurityToken token)
@@ -40,7 +40,7 @@ namespace App.Connections
       ISecurityToken result = null;
       switch (securityContextState)
       {
-      case 0:
+      case STATE_CREATED:
         // The first call must carry no token, and both GetUid and GetPwd must be non-null.
         if (token != null)
         {
@@ -56,9 +56,9 @@ namespace App.Connections
         request.SetMinVersion(1);
         request.SetMaxVersion(1);
         request.SetProperties(FilterAttributes(attributes));
-        securityContextState = 2;
+        securityContextState = STATE_INIT1;
         return result;
-      case 2:
+      case STATE_INIT1:
       {
         if (token == null || !(token is NegotiationToken))
         {
@@ -80,15 +80,15 @@ namespace App.Connections
         // is sent.
         switch ((int)acceptorState)
         {
-        case 6:
-          securityContextState = 4;
+        case STATE_ACCEPT_COMPLETE:
+          securityContextState = STATE_INIT_COMPLETE;
           return result;
         default:
           throw new AuthException(ErrorCode.AUTH_DEFECTIVE_TOKEN);
         }
       }
       // Once complete, further calls return null.
-      case 4:
+      case STATE_INIT_COMPLETE:
         return result;
       default:
         throw new AuthException(ErrorCode.AUTH_DEFECTIVE_TOKEN);
@@ -120,7 +120,7 @@ namespace App.Connections
 
     bool ISecurityContext.isEstablished()
     {
-      return securityContextState == 4;
+      return securityContextState == STATE_INIT_COMPLETE;
     }
 
     void System.IDisposable.Dispose()

@@ -18,7 +18,7 @@ namespace App.Connections
     {
         private static TransitionTable protoTable = new TransitionTable();
         private OpenAccessSession session_;
-        private byte[] buffer_ = new byte[0x400];
+        private byte[] buffer_ = new byte[kINTERNAL_BUFSIZE];
         private bool isIPV6Enabled = false;
         private const int kINTERNAL_BUFSIZE = 0x400;
         private const int kCANCEL_TAG = 1;
@@ -52,7 +52,7 @@ namespace App.Connections
         // Own monitor, not `this`: SspSession holds the session itself for a whole exchange, and a cancel from another thread must still get in.
         private readonly object stateLock_ = new object();
         // The cancel's own buffer: it sends and reads on the second channel while the request reads into buffer_.
-        private byte[] cancelBuffer_ = new byte[0x400];
+        private byte[] cancelBuffer_ = new byte[kINTERNAL_BUFSIZE];
         private byte[] expData_;
         private ByteTransform enc_;
 
@@ -676,7 +676,7 @@ namespace App.Connections
             Exception ex = new Exception("Vendor minor codeset id = " + reply.getVmcid().ToString() + "\n" + "Vendor exception = " + reply.getVendorException().ToString() + "\n" + "Completion status = " + reply.getCompletionStatus().ToString() + "\n" + "Exception id = " + reply.getExceptionId() + "\n");
             this.abortSource_ = AbortSource.USER;
             this.abortReason_ = AbortReason.SYSTEMEXCPT;
-            return OpenAccessException.FromErrorWithInner(new OpenAccessError(0x8ce), ex);
+            return OpenAccessException.FromErrorWithInner(new OpenAccessError((int)ErrorCode.SESMGR_USER_SYSTEMEXC), ex);
         }
 
         private Exception CreateUserException()
@@ -943,7 +943,7 @@ namespace App.Connections
 
                     case SessionConstants.SpduKind.kPABORT:
                         this.HandleAbort(stream, spdu);
-                        throw OpenAccessException.FromError(new OpenAccessError(0x2696));
+                        throw OpenAccessException.FromError(new OpenAccessError((int)ErrorCode.SESSION_PABORT));
 
                     case SessionConstants.SpduKind.kEXCRPT:
                         this.HandleExceptionReport(stream, spdu);
@@ -965,7 +965,7 @@ namespace App.Connections
                 case IiopMessage.MessageType.kMSG_ERROR:
                     this.abortSource_ = AbortSource.USER;
                     this.abortReason_ = AbortReason.MSGERROR;
-                    throw OpenAccessException.FromError(new OpenAccessError(0x269b));
+                    throw OpenAccessException.FromError(new OpenAccessError((int)ErrorCode.SESSION_MSGERR));
 
                 case IiopMessage.MessageType.kMSG_CLOSE:
                     this.UserAbort();
@@ -973,7 +973,7 @@ namespace App.Connections
 
                 case IiopMessage.MessageType.kMSG_REQUEST:
                 case IiopMessage.MessageType.kMSG_REPLY:
-                    throw OpenAccessException.FromError(new OpenAccessError(0x2690));
+                    throw OpenAccessException.FromError(new OpenAccessError((int)ErrorCode.SESSION_IIOP));
             }
         }
 
@@ -1113,7 +1113,7 @@ namespace App.Connections
         private void WriteCancelRequest(byte[] data, int requestId)
         {
             BinaryWriter writer = new BigEndianWriter(new MemoryStream(data));
-            writer.Write((byte) 1);
+            writer.Write((byte) kCANCEL_TAG);
             writer.Write(requestId);
         }
 
@@ -1122,10 +1122,10 @@ namespace App.Connections
             BinaryReader reader = new BigEndianReader(new MemoryStream(data), true);
             switch (reader.ReadByte())
             {
-                case 1:
+                case kCANCEL_TAG:
                     return reader.ReadInt32();
 
-                case 2:
+                case kCANCEL_ERR:
                     this.abortSource_ = AbortSource.REMOTE;
                     this.abortReason_ = (AbortReason) reader.ReadInt32();
                     throw OpenAccessException.FromError(new OpenAccessError(this.GetDiagnosticCode()));
@@ -1154,7 +1154,7 @@ namespace App.Connections
                     return gDiagAbort[i][0];
                 }
             }
-            return 0x8a0;
+            return (int)ErrorCode.SESMGR_SESSION_INTERNAL;
         }
 
         private class TransitionTable : Hashtable

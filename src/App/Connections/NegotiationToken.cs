@@ -109,51 +109,51 @@ namespace App.Connections
       // out.
       if (version_ is int)
       {
-        attributes.AddInteger(1, (int)version_);
+        attributes.AddInteger(ATTRIB_VERSION, (int)version_);
       }
       if (minVersion_ is int)
       {
-        attributes.AddInteger(2, (int)minVersion_);
+        attributes.AddInteger(ATTRIB_MINVERSION, (int)minVersion_);
       }
       if (maxVersion_ is int)
       {
-        attributes.AddInteger(3, (int)maxVersion_);
+        attributes.AddInteger(ATTRIB_MAXVERSION, (int)maxVersion_);
       }
       // properties_ must be set before streaming. A credential is written only when its entry
       // exists and does not hold a null value.
       ProtectedString value = (ProtectedString)properties_[HostUIDProvider.CredentialField.UID];
       if (value != null && !value.IsNull())
       {
-        attributes.AddEncryptedString(4, value);
+        attributes.AddEncryptedString(ATTRIB_UID, value);
       }
       value = (ProtectedString)properties_[HostUIDProvider.CredentialField.PWD];
       if (value != null && !value.IsNull())
       {
-        attributes.AddEncryptedString(5, value);
+        attributes.AddEncryptedString(ATTRIB_PWD, value);
       }
       value = (ProtectedString)properties_[HostUIDProvider.CredentialField.HUID];
       if (value != null && !value.IsNull())
       {
-        attributes.AddEncryptedString(6, value);
+        attributes.AddEncryptedString(ATTRIB_HUID, value);
       }
       value = (ProtectedString)properties_[HostUIDProvider.CredentialField.HPWD];
       if (value != null && !value.IsNull())
       {
-        attributes.AddEncryptedString(7, value);
+        attributes.AddEncryptedString(ATTRIB_HPWD, value);
       }
       // A non-null acceptorState_ must be a boxed int, or the cast throws.
       if (acceptorState_ != null)
       {
-        attributes.AddInteger(9, (int)acceptorState_);
+        attributes.AddInteger(ATTRIB_ACCEPTORSTATE, (int)acceptorState_);
       }
       value = (ProtectedString)properties_[HostUIDProvider.CredentialField.NEWPWD];
       if (value != null && !value.IsNull())
       {
-        attributes.AddEncryptedString(10, value);
+        attributes.AddEncryptedString(ATTRIB_NEWPWD, value);
       }
       if (promptEnabled_ != null)
       {
-        attributes.AddBoolean(11, (bool)promptEnabled_);
+        attributes.AddBoolean(ATTRIB_PROMPTENABLED, (bool)promptEnabled_);
       }
       // The attribute map is followed by an empty extension map; unstreamToken reads both, in this
       // same order.
@@ -170,32 +170,32 @@ namespace App.Connections
       AttributeMap extensions = new AttributeMap();
       attributes.Deserialize(stream);
       extensions.Deserialize(stream);
-      version_ = attributes.GetObject(1);
-      minVersion_ = attributes.GetObject(2);
-      maxVersion_ = attributes.GetObject(3);
+      version_ = attributes.GetObject(ATTRIB_VERSION);
+      minVersion_ = attributes.GetObject(ATTRIB_MINVERSION);
+      maxVersion_ = attributes.GetObject(ATTRIB_MAXVERSION);
       ProtectedString value;
-      if ((value = attributes.GetEncryptedString(4)) != null)
+      if ((value = attributes.GetEncryptedString(ATTRIB_UID)) != null)
       {
         properties_.Add(HostUIDProvider.CredentialField.UID, value);
       }
-      if ((value = attributes.GetEncryptedString(5)) != null)
+      if ((value = attributes.GetEncryptedString(ATTRIB_PWD)) != null)
       {
         properties_.Add(HostUIDProvider.CredentialField.PWD, value);
       }
-      if ((value = attributes.GetEncryptedString(6)) != null)
+      if ((value = attributes.GetEncryptedString(ATTRIB_HUID)) != null)
       {
         properties_.Add(HostUIDProvider.CredentialField.HUID, value);
       }
-      if ((value = attributes.GetEncryptedString(7)) != null)
+      if ((value = attributes.GetEncryptedString(ATTRIB_HPWD)) != null)
       {
         properties_.Add(HostUIDProvider.CredentialField.HPWD, value);
       }
-      acceptorState_ = attributes.GetObject(9);
-      if ((value = attributes.GetEncryptedString(10)) != null)
+      acceptorState_ = attributes.GetObject(ATTRIB_ACCEPTORSTATE);
+      if ((value = attributes.GetEncryptedString(ATTRIB_NEWPWD)) != null)
       {
         properties_.Add(HostUIDProvider.CredentialField.NEWPWD, value);
       }
-      promptEnabled_ = attributes.FindObject(11);
+      promptEnabled_ = attributes.FindObject(ATTRIB_PROMPTENABLED);
     }
   }
 }

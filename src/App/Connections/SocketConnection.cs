@@ -212,7 +212,7 @@ namespace App.Connections
                 catch (IOException e)
                 {
                     SocketException se = e.InnerException as SocketException;
-                    if (se != null && se.ErrorCode == 10060)
+                    if (se != null && se.ErrorCode == WinsockTcpClient.WSAETIMEDOUT)
                     {
                         // an invalid attempt to connect, a connection attempt
                         // failed because the connected party did not properly
@@ -337,8 +337,8 @@ namespace App.Connections
         public bool isTimeoutException(System.Exception ex)
         {
             return (ex.InnerException is SocketException &&
-                ((ex.InnerException as SocketException).ErrorCode == 10060 ||
-                    (ex.InnerException as SocketException).ErrorCode == 10035));
+                ((ex.InnerException as SocketException).ErrorCode == WinsockTcpClient.WSAETIMEDOUT ||
+                    (ex.InnerException as SocketException).ErrorCode == WinsockTcpClient.WSAEWOULDBLOCK));
         }
     }
 }

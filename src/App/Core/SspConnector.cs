@@ -53,15 +53,15 @@ namespace App.Core
 			}
 			// The count covers the version packet only when the version could be read.
 			writer.WriteInt(productVersion != null ? 6 : 5);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MINSSP, 7).WriteTo(writer);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MAXSSP, 9).WriteTo(writer);
-			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTTYPE, 16).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MINSSP, SUPPORTED_MINSSP).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_MAXSSP, SUPPORTED_MAXSSP).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTTYPE, DriverFlags.CLIENTTYPE_ADODOTNET).WriteTo(writer);
 			new IntegerPacket(SspAttribute.kSSP_ATTR_INFO_CLIENTVERSION, 1).WriteTo(writer);
 			if (productVersion != null)
 			{
 				productVersion.WriteTo(writer);
 			}
-			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_TYPES, 2047).WriteTo(writer);
+			new IntegerPacket(SspAttribute.kSSP_ATTR_REQUESTED_TYPES, SUPPORTED_TYPES).WriteTo(writer);
 		}
 
 		private static ProviderBase ReadServerAttributes(WireReader reader, ConnectionBase connection)
@@ -107,17 +107,17 @@ namespace App.Core
 				}
 				serverVersion = intAttr.data;
 				intAttr = (IntegerPacket)attributes[SspAttribute.kSSP_ATTR_SELECTED_SSP];
-				if (intAttr.data < 7 || intAttr.data > 9)
+				if (intAttr.data < SUPPORTED_MINSSP || intAttr.data > SUPPORTED_MAXSSP)
 				{
 					throw OpenAccessException.FromCode(ErrorCode.SSP_CONNECT_INCOMPATIBLE);
 				}
 				sspVersion = intAttr.data;
 				intAttr = (IntegerPacket)attributes[SspAttribute.kSSP_ATTR_SELECTED_TYPES];
-				if ((intAttr.data & 0x7FF) != 2047)
+				if ((intAttr.data & SUPPORTED_TYPES) != SUPPORTED_TYPES)
 				{
 					throw OpenAccessException.FromCode(ErrorCode.SSP_CONNECT_INCOMPATIBLE);
 				}
-				if ((intAttr.data | 0x7FF) != 2047)
+				if ((intAttr.data | SUPPORTED_TYPES) != SUPPORTED_TYPES)
 				{
 					throw OpenAccessException.FromCode(ErrorCode.SSP_CONNECT_INCOMPATIBLE);
 				}
@@ -188,15 +188,15 @@ namespace App.Core
 			{
 				throw OpenAccessException.FromCode(ErrorCode.SSP_CONNECT_INCOMPATIBLE);
 			}
-			if (sspVersion == 7)
+			if (sspVersion == DriverFlags.kSSPP_VERSION7)
 			{
 				return new Ssp7Provider(charset, serverVersion);
 			}
-			if (sspVersion == 8)
+			if (sspVersion == DriverFlags.kSSPP_VERSION8)
 			{
 				return new Version8Factory(charset, serverVersion);
 			}
-			if (sspVersion == 9)
+			if (sspVersion == DriverFlags.kSSPP_VERSION9)
 			{
 				return new AbortSpdu.Version9Factory(charset, serverVersion);
 			}

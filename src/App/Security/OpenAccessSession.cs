@@ -383,7 +383,7 @@ namespace App.Security {
 				} catch (OpenAccessException ac) {
 					// Error 10054 is the one error the session tries to reconnect from. Any other
 					// error, or a failed reconnect, is rethrown.
-					if (ac.Number != 10054 || !this.TryReconnect())
+					if (ac.Number != ExceptionFactory.CommunicationLinkFailureNumber || !this.TryReconnect())
 						throw;
 				}
 			}
