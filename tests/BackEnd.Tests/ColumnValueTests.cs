@@ -51,7 +51,7 @@ namespace BackEnd.Tests
             object[] expected = { true, (short)-7, 123456, "abc", "h\u00e9llo", new byte[] { 1, 2, 3 }, 1.5f, -2.25d,
                 new DateTime(2024, 2, 29), new TimeSpan(23, 59, 58), Stamp, -123.45m, 9000000000L };
 
-            // Row-major, an indicator before each value (protocol.md 3.6); row 2 is all NULL.
+            // Row-major, an indicator before each value; row 2 is all NULL.
             var stream = new MemoryStream();
             var w = Writer(stream);
             SspIndicator ok = SspIndicator.kSSP_INDICATOR_OK;

@@ -7,7 +7,7 @@ namespace BackEnd.Tests
 {
     public class WireEncodingTests
     {
-        // protocol.md §3.6: big-endian int32-counted strings (-1 null), int32 indicators, int16 date/time parts,
+        // Big-endian int32-counted strings (-1 null), int32 indicators, int16 date/time parts,
         // uint32 nanoseconds, self-delimiting BCD (ndigits, scale, packed digits + sign nibble).
         [Fact]
         public void WireWriterAndReaderRoundTripThePrimitivesInTheSettledLayout()

@@ -4,7 +4,7 @@ using BriveNia.SuiteAnalyticsConnect.ssp;
 
 namespace App.Core
 {
-	/// <summary>Reads SSP values big-endian from a stream (protocol.md 3.6); mirror of WireWriter.</summary>
+	/// <summary>Reads SSP values big-endian from a stream; mirror of WireWriter.</summary>
 	internal class WireReader
 	{
 		private readonly ServerEncoding encoding_;

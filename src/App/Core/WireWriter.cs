@@ -6,7 +6,7 @@ using ConnectionPooling;
 
 namespace App.Core
 {
-	/// <summary>Writes SSP values big-endian to a stream (protocol.md 3.6).</summary>
+	/// <summary>Writes SSP values big-endian to a stream.</summary>
 	internal class WireWriter
 	{
 		/// <summary>Fixed bytes opening the connect payload; the server echoes them.</summary>
