@@ -83,7 +83,7 @@ namespace App.Security
         /// Sets up the channel, authenticates and exchanges properties only on the first call.
         /// Later calls reuse the cached server attributes and only build a new connection object.
         /// </summary>
-        internal ServerConnection Login(bool asyncCapable, bool setEnv, ErrorsHandler sspSocket, OpenAccessSession session)
+        internal ServerConnection Login(bool asyncCapable, bool setEnv, ErrorsHandler errors, OpenAccessSession session)
         {
             ServerConnection  conn;
 
@@ -91,8 +91,8 @@ namespace App.Security
             {
                 // The channel must be unlocked and authenticated before any session info or
                 // connect properties are sent.
-                SetupChannel(GetNetSession(), sspSocket, session);
-                SendSessionInfo(sspSocket);
+                SetupChannel(GetNetSession(), errors, session);
+                SendSessionInfo(errors);
 
                 AttributeMap entityParams = BuildConnectProperties(ctxtAttr_);
 
@@ -113,7 +113,7 @@ namespace App.Security
                 // The message is queued and then sent. The reply fills attributeParam, so it can
                 // only be read after send returns.
                 base.Chain().AddCodec(msg);
-                base.Chain().send(GetNetSession(), sspSocket);
+                base.Chain().send(GetNetSession(), errors);
 
                 dsAttributes_ = attributeParam.GetAttributes();
 
@@ -125,20 +125,20 @@ namespace App.Security
                 SetActive(true);
             }
 
-            conn = new ServerConnection(this, ctxtAttr_, dsAttributes_, asyncCapable, sspSocket, session_);
+            conn = new ServerConnection(this, ctxtAttr_, dsAttributes_, asyncCapable, errors, session_);
 
             // An application ID is forwarded only when it is non-empty. A null or empty ID sends
             // nothing.
             if (!String.IsNullOrEmpty( ((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID))
             {
-                SendCloseRequest(((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID, sspSocket);
+                SendApplicationIdHash(((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID, errors);
             }
 
             if (setEnv)
             {
                 // Sends the OEM ID property with value 0 only when the caller asks for the
                 // environment to be set.
-                Dispatch(new ProtocolParameter[] { new ProtocolParameter(ConnectionPropertyId.kSSP_PID_OEMID, 0) }, GetNetSession(), sspSocket);
+                Dispatch(new ProtocolParameter[] { new ProtocolParameter(ConnectionPropertyId.kSSP_PID_OEMID, 0) }, GetNetSession(), errors);
             }
             if (TraceLog.EnableTrace > 0)
             {
@@ -149,12 +149,12 @@ namespace App.Security
         }
 
 
-        internal override void Process(ErrorsHandler sspSocket)
+        internal override void Process(ErrorsHandler errors)
         {
             netSession_.Disconnect(true);
         }
 
-        internal void SendCloseRequest(string value, ErrorsHandler sspSocket)
+        internal void SendApplicationIdHash(string value, ErrorsHandler errors)
         {
             // Only the 20-byte SHA-1 digest of the value is sent, never the raw text.
             byte[] hashAsByte = HashString(value, true);
@@ -162,19 +162,19 @@ namespace App.Security
 
             ProtocolParameter[] nameValue = new ProtocolParameter[] { pidClosedId };
 
-            Dispatch(nameValue, GetNetSession(), sspSocket);
+            Dispatch(nameValue, GetNetSession(), errors);
         }
 
         /// <summary>
-        /// When hashString is true, the text is encoded by the protocol provider. Otherwise only
+        /// When useServerEncoding is true, the text is encoded by the protocol provider. Otherwise only
         /// the low byte of each char is kept, so 'A' (0x41) becomes 0x41 and any char above 0xFF
         /// loses its high byte.
         /// </summary>
-        private byte[] HashString(string text, bool hashString)
+        private byte[] HashString(string text, bool useServerEncoding)
         {
             byte[] source;
 
-            if (hashString)
+            if (useServerEncoding)
             {
                 source = Ssp().EncodeString(text);
             }
@@ -239,7 +239,7 @@ namespace App.Security
         /// Handshake order: create the provider, queue the unlock message, request the supported
         /// auth methods, then authenticate.
         /// </summary>
-        private void SetupChannel(ConnectionBase session, ErrorsHandler sspSocket, OpenAccessSession session_)
+        private void SetupChannel(ConnectionBase session, ErrorsHandler errors, OpenAccessSession session_)
         {
             MessageBase msg;
             ProviderBase sspConn;
@@ -304,25 +304,25 @@ namespace App.Security
             msg = sspConn.PrepareCommand(this, attributeParams);
             base.Chain().AddCodec(msg);
             //Serialize message to server
-            base.Chain().send(session, sspSocket);
+            base.Chain().send(session, errors);
 
             // The reply map replaces the request map, so later reads see only server values.
             interParam = attributeParam.GetAttributes();
             
-            String[] supprotedModes = interParam.GetAllStrings(76);
+            String[] supportedModes = interParam.GetAllStrings(76);
             if (TraceLog.EnableTrace > 0)
             {
                 TraceLog.WriteLine("Following Authentication Methods are supported by Service :");
-                foreach (String mode in supprotedModes)
+                foreach (String mode in supportedModes)
                 {
                     TraceLog.WriteLine(mode);
                 }
             }
-            String dbatype = interParam.GetString(276);
+            String kerberosPrincipal = interParam.GetString(276);
             
             // Fails before any data-source traffic if none of the supported methods has a local
             // provider.
-            AuthenticateUser(sspSocket, supprotedModes, dbatype);
+            AuthenticateUser(errors, supportedModes, kerberosPrincipal);
             if (TraceLog.EnableTrace > 0)
             {
                 TraceLog.WriteLine("Authentication Complete.");
@@ -331,7 +331,7 @@ namespace App.Security
         }
 
 
-        private void AuthenticateUser(ErrorsHandler sspSocket, String[] supprotedModes, String dbatype)
+        private void AuthenticateUser(ErrorsHandler errors, String[] supportedModes, String kerberosPrincipal)
         {
             // The pooled table is given to the provider registry, while the credentials are kept
             // in a separate local table.
@@ -379,7 +379,7 @@ namespace App.Security
 
                 // The first registered provider that matches any server-supported mode is used.
                 // The using block disposes it even when authentication throws.
-                using (AuthMechanism authStrategy = new ProviderRegistry(hostUIDProvider).FindProviderForAny(supprotedModes))
+                using (AuthMechanism authStrategy = new ProviderRegistry(hostUIDProvider).FindProviderForAny(supportedModes))
                 {
                     if (authStrategy == null)
                     {
@@ -397,7 +397,7 @@ namespace App.Security
                     // server reply token becomes the input for the next round.
                     while (!authStrategy.IsEstablished())
                     {
-                        out_val = authStrategy.NegotiateToken((StringBuilder)null, dbatype, out_val, hostUIDPasswordTable);
+                        out_val = authStrategy.NegotiateToken((StringBuilder)null, kerberosPrincipal, out_val, hostUIDPasswordTable);
 
                         // A null token means nothing is sent this round, and the next round starts
                         // again with null.
@@ -405,7 +405,7 @@ namespace App.Security
                         {
                             PreparedQuery authMessage = Ssp().CreateAuthenticateCall(this, authStrategy, out_val, 0);
                             base.Chain().AddCodec(authMessage);
-                            base.Chain().send(GetNetSession(), sspSocket);
+                            base.Chain().send(GetNetSession(), errors);
 
                             out_val = authMessage.getInputToken();
                         }
@@ -420,7 +420,7 @@ namespace App.Security
             }
         }
 
-        private void SendSessionInfo(ErrorsHandler sspSocket)
+        private void SendSessionInfo(ErrorsHandler errors)
         {
             MessageBase msg;
 

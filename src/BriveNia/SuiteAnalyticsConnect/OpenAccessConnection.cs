@@ -319,7 +319,7 @@ namespace BriveNia.SuiteAnalyticsConnect
             // not open.
             set {
                 if ((session_ != null) ) {					
-                    session_.ConnectionContext.SendCloseRequest(value, session_.GetInfoHandler());
+                    session_.ConnectionContext.SendApplicationIdHash(value, session_.GetInfoHandler());
                     return;
                 }
                 throw global::ConnectionPooling.ExceptionFactory.CreateBadConnection();
