@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 namespace ConnectionPooling
 {
 	/// <summary>
-	/// Base for one metadata collection: a subclass prepares the queries, and GetSchema2 builds a
+	/// Base for one metadata collection: a subclass prepares the queries, and BuildSchema builds a
 	/// table with the collection's standard columns and fills it from those queries.
 	/// </summary>
 	internal abstract class SchemaCollectionBase : IDisposable
@@ -27,7 +27,7 @@ namespace ConnectionPooling
 		protected DbConnection m_connection;
 		protected SessionBase m_session;
 		/// <summary>
-		/// Null means no query is run and GetSchema2 returns a table with columns but no rows;
+		/// Null means no query is run and BuildSchema returns a table with columns but no rows;
 		/// ExecuteQueries throws on a null entry.
 		/// </summary>
 		protected QueryCommand[] m_queries;
@@ -56,7 +56,7 @@ namespace ConnectionPooling
 		}
 
 		/// <summary>
-		/// Must fill m_queries before columns are added; it runs first in GetSchema2 and may set
+		/// Must fill m_queries before columns are added; it runs first in BuildSchema and may set
 		/// m_supportsCatalog, which the column builders read.
 		/// </summary>
 		internal abstract void PrepareQueries();
@@ -92,7 +92,7 @@ namespace ConnectionPooling
 		/// shape the columns, and the columns exist before rows are copied, so MapValues can size
 		/// its target. A fresh table is built on every call.
 		/// </summary>
-		internal virtual DataTable GetSchema2()
+		internal virtual DataTable BuildSchema()
 		{
 			this.PrepareQueries();
 			this.CreateSchemaTable();

@@ -11,7 +11,7 @@ namespace ConnectionPooling
 		/// Returns true only when the tree holds more than one node of kind 1003. The counter is
 		/// not reset, so reusing an instance adds to the earlier count.
 		/// </summary>
-		internal bool CountSelectsIn(SqlNode root)
+		internal bool HasMultipleSelects(SqlNode root)
 		{
 			TreeWalker walker = new TreeWalker();
 			walker.SetVisitor(this);

@@ -203,8 +203,8 @@ namespace ConnectionPooling
 		/// </summary>
 		internal virtual string TranslateRequest(RowsetNode rowset)
 		{
-			string text = rowset.EscapeName;
-			string value = rowset.AltEscapeName;
+			string text = rowset.OptionName;
+			string value = rowset.OptionValue;
 			if (string.Compare(text, "ROWSETSIZE", ignoreCase: true) == 0)
 			{
 				try

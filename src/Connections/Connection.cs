@@ -71,7 +71,7 @@ namespace Connections
 			return state_;
 		}
 
-		internal void UpgradeToSsl()
+		internal void RevertToPlainStream()
 		{
 			Stream stream = endPoint_.getStream();
 			if (stream is SslStream)
@@ -118,7 +118,7 @@ namespace Connections
 			}
 			catch
 			{
-				Close2();
+				Close();
 				throw;
 			}
 			writer_ = new BinaryWriter(stream_);
@@ -126,7 +126,7 @@ namespace Connections
 			SetState(ConnectionState2.kSTA_XFER);
 		}
 
-		internal void Close2()
+		internal void Close()
 		{
 			try
 			{

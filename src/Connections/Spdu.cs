@@ -106,7 +106,7 @@ namespace Connections
 		/// validates that the selector length is 0, 6 or 18
 		/// </summary>
 		/// <param name="buf"></param>
-		internal void setSelector(byte[] buf)
+		internal void ValidateSelector(byte[] buf)
 		{
 			// Only lengths 0, 6 or 18 are accepted; the buffer is only checked, not stored.
 			if (buf.Length != kSELECTORLENV4 && buf.Length != kSELECTORLENV6 && buf.Length != 0)

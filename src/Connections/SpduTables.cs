@@ -34,9 +34,9 @@ namespace Connections
 			}
 			throw OpenAccessException.FromCode(ErrorCode.SPDU_TOKEN);
 		}
-		internal static int GetParameterLength(byte[] value)
+		internal static int GetHeaderLength(byte[] sessionKey)
 		{
-			return 2 + value.Length;
+			return 2 + sessionKey.Length;
 		}
 		internal static void ValidateTag(byte tag)
 		{

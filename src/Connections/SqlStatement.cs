@@ -124,7 +124,7 @@ namespace Connections
             escapeTranslator = translator;
         }
 
-        internal void RewriteTree()
+        internal void TraceTree()
         {
             DepthFirstWalker rewriter = new DepthFirstWalker();
             rewriter.Traverse(treeRoot);
@@ -212,7 +212,7 @@ namespace Connections
         /// Regeneration errors are swallowed and give an empty string. That makes ClassifyStatement
         /// treat the statement as type 0 (unknown).
         /// </summary>
-        internal string GetSqlText()
+        internal string GenerateVerb()
         {
             try
             {
@@ -618,7 +618,7 @@ namespace Connections
         internal bool ClassifyStatement()
         {
             bool isQuery;
-            string verb = this.GetSqlText();
+            string verb = this.GenerateVerb();
             // Lowercasing makes the verb comparisons below case-insensitive.
             m_verb = verb.ToLowerInvariant();
             if (this.IsCallStatement())
@@ -1099,7 +1099,7 @@ namespace Connections
             return true;
         }
 
-        internal ArrayList GetReferencedTables()
+        internal ArrayList GetParameterTypeQueries()
         {
             return new ParameterFinder(m_dialect).CollectParameterSets(treeRoot);
         }
@@ -1180,7 +1180,7 @@ namespace Connections
         /// This returns -1 when no translator is set; otherwise it returns the translator's row set
         /// size.
         /// </summary>
-        internal int GetEscapeTranslatorFlags()
+        internal int GetRowSetSize()
         {
             int flags = -1;
             if (escapeTranslator != null)

@@ -18,7 +18,7 @@ namespace NodeSearch
 			return false;
 		}
 
-		internal string EscapeName
+		internal string OptionName
 		{
 			get
 			{
@@ -26,7 +26,7 @@ namespace NodeSearch
 			}
 		}
 
-		internal string AltEscapeName
+		internal string OptionValue
 		{
 			get
 			{

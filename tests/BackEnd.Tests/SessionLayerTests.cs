@@ -68,7 +68,7 @@ namespace BackEnd.Tests
         // Runs the client connect while the test answers the CONNECT with reply(connectData).
         private static Task<ProviderBase> Connect(TcpListener server, IiopSession session, out TcpClient tcp, Func<byte[], byte[]> reply)
         {
-            Task<ProviderBase> client = Task.Run(() => SspConnector.createSsp(session, null));
+            Task<ProviderBase> client = Task.Run(() => SspConnector.CreateProvider(session, null));
             tcp = server.AcceptTcpClient();
             NetworkStream s = tcp.GetStream();
             s.ReadTimeout = 10000;

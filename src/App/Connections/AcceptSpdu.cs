@@ -18,8 +18,8 @@ namespace App.Connections
 		private int userDataLen;
 		internal AcceptSpdu(int functionalUnits, int options, byte[] calling, byte[] called, int maxSend, int maxRecv, int userDataLength) : base(SessionConstants.SpduKind.kACCEPT)
 		{
-			setSelector(calling);
-			setSelector(called);
+			ValidateSelector(calling);
+			ValidateSelector(called);
 			// The user data length must be 0 to 512, otherwise SPDU_USERDATALEN. A decoded length
 			// outside that range fails here.
 			ValidateUserDataLength(userDataLength);

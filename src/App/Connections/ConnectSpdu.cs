@@ -21,8 +21,8 @@ namespace App.Connections
 		private int userDataLen;
 		internal ConnectSpdu(int functionalUnits, int options, byte[] calling, byte[] called, int maxSend, int maxRecv, int userDataLength) : base(SessionConstants.SpduKind.kCONNECT)
 		{
-			setSelector(calling);
-			setSelector(called);
+			ValidateSelector(calling);
+			ValidateSelector(called);
 			// The user data length must be 0 to 512, otherwise SPDU_USERDATALEN is thrown before
 			// any field is set.
 			ValidateUserDataLength(userDataLength);

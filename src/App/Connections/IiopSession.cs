@@ -127,7 +127,7 @@ namespace App.Connections
                     }
                     else
                     {
-                        this.firstChannel_.Close2();
+                        this.firstChannel_.Close();
                     }
                 }
             }
@@ -136,7 +136,7 @@ namespace App.Connections
                 if (this.firstChannel_ != null)
                 {
                     this.Transition(SpduIndication.kSPABind, false);
-                    this.firstChannel_.Close2();
+                    this.firstChannel_.Close();
                 }
             }
             finally
@@ -249,7 +249,7 @@ namespace App.Connections
                 {
                     if (this.haveDataToken_)
                     {
-                        return new RequestStream((MessageHeader.ComputeTotalLength(this.iiopObjectKey_, this.iiopOperationTarget_) + SpduTables.GetParameterLength(this.sessionKey_)), this.isSSLEnabled, this.netAttributes_.Host);
+                        return new RequestStream((MessageHeader.ComputeTotalLength(this.iiopObjectKey_, this.iiopOperationTarget_) + SpduTables.GetHeaderLength(this.sessionKey_)), this.isSSLEnabled, this.netAttributes_.Host);
                     }
                     throw OpenAccessException.FromCode(ErrorCode.SESSION_PROTO);
                 }
@@ -575,7 +575,7 @@ namespace App.Connections
             this.ReadReply(this.firstChannel_, this.reqIdCnt_);
             this.Transition(SpduIndication.kSRELpos_cnf, false);
             this.Transition(SpduIndication.kTDISind, true);
-            this.firstChannel_.Close2();
+            this.firstChannel_.Close();
             this.firstChannel_ = null;
         }
 
@@ -592,7 +592,7 @@ namespace App.Connections
         private int ReceiveCancelReply()
         {
             this.ReadMessage(this.secondChannel_, out IiopMessage iiop);
-            this.secondChannel_.Close2();
+            this.secondChannel_.Close();
             if (iiop.GetMessageType() != IiopMessage.MessageType.kMSG_REPLY)
             {
                 throw OpenAccessException.FromCode(ErrorCode.SESMGR_SESSION_INTERNAL);
@@ -622,7 +622,7 @@ namespace App.Connections
             this.abortSource_ = AbortSource.REFUSE;
             this.abortReason_ = (AbortReason) refuse.getRefuseReason();
             this.Transition(SpduIndication.kSCONneg_cnf, false);
-            this.firstChannel_.Close2();
+            this.firstChannel_.Close();
             this.firstChannel_ = null;
             throw OpenAccessException.FromError(new OpenAccessError(this.GetDiagnosticCode()));
         }
@@ -635,7 +635,7 @@ namespace App.Connections
                 this.abortSource_ = AbortSource.REMOTE;
                 this.abortReason_ = (AbortReason) abort.getAbortReason();
                 this.Transition(SpduIndication.kSPABind, false);
-                this.firstChannel_.Close2();
+                this.firstChannel_.Close();
                 this.firstChannel_ = null;
             }
         }
@@ -651,7 +651,7 @@ namespace App.Connections
                     this.Transition(SpduIndication.kSPABind, false);
                     if (!((source == AbortSource.TRANSPORT) || (this.firstChannel_ == null)))
                     {
-                        this.firstChannel_.Close2();
+                        this.firstChannel_.Close();
                         this.firstChannel_ = null;
                     }
                 }
@@ -666,7 +666,7 @@ namespace App.Connections
             this.Transition(SpduIndication.kSUABind, false);
             this.abortSource_ = AbortSource.USER;
             this.abortReason_ = AbortReason.KILL;
-            this.firstChannel_.Close2();
+            this.firstChannel_.Close();
             this.firstChannel_ = null;
         }
 

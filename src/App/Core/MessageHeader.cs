@@ -600,7 +600,7 @@ namespace App.Core
 		/// </summary>
 		/// <returns> kNOREPLY if no response or kMUSTREPLY if response
 		/// </returns>
-		private byte getReplyNeeded()
+		private byte SetReplyFlag()
 		{
 			if (!iiop_.IsReply())
 			{
@@ -696,7 +696,7 @@ namespace App.Core
 		/// </summary>
 		private void  setRequestHeader()
 		{
-			getReplyNeeded();
+			SetReplyFlag();
 			// Service context and principal are always written as 0.
 			serviceContext_ = 0;
 			principal_ = 0;

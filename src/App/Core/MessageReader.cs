@@ -27,8 +27,8 @@ namespace App.Core
 			reader_ = new BigEndianReader(istream, true);
 			// The 4 byte protocol id must be consumed before the 8 byte header, since both come
 			// off the same stream in order.
-			getMessageHeader();
-			createIIOPFormat();
+			ReadProtocolId();
+			ReadMessageHeader();
 		}
 		
 		/// <summary> read the request or reply header that belongs to an IIOP message
@@ -42,7 +42,7 @@ namespace App.Core
 			// The request or reply header that follows is read in the byte order recorded on the
 			// message by the header flag.
 			reader_ = new BigEndianReader(istream, iiop.IsBigEndian());
-			createIIOP();
+			ReadRequestOrReplyHeader();
 		}
 		
 		/// <summary> return IIOP object contained in this object
@@ -64,7 +64,7 @@ namespace App.Core
 		/// <summary> read first 4 bytes of message and verify they represent a valid protocol id
 		/// 
 		/// </summary>
-		private void  getMessageHeader()
+		private void  ReadProtocolId()
 		{
 			byte[] header = new byte[4];
 			try
@@ -84,7 +84,7 @@ namespace App.Core
 		/// <summary> read next 8 bytes that make up the message header and create IIOPFormat object
 		/// 
 		/// </summary>
-		private void  createIIOPFormat()
+		private void  ReadMessageHeader()
 		{
 			// read next 8 bytes
 			byte major, minor, flag, type;
@@ -113,7 +113,7 @@ namespace App.Core
 		
 		/// <summary> read the rest of the header according to the message type of the IIOP object
 		/// </summary>
-		private void  createIIOP()
+		private void  ReadRequestOrReplyHeader()
 		{
 			// Close and error messages carry no further header, so nothing more is read for them.
 			switch (iiop_.GetMessageType())

@@ -21,7 +21,7 @@ namespace App.Core
 
 		private const int SUPPORTED_MAXSSP = 9;
 
-		public static ProviderBase createSsp(ConnectionBase netSession, OpenAccessSession session)
+		public static ProviderBase CreateProvider(ConnectionBase netSession, OpenAccessSession session)
 		{
 			Stream stream = null;
 			try

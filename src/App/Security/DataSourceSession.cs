@@ -244,7 +244,7 @@ namespace App.Security
             MessageBase msg;
             ProviderBase sspConn;
 
-            sspConn = SspConnector.createSsp(session, session_);
+            sspConn = SspConnector.CreateProvider(session, session_);
 
             SetSsp(sspConn);
 

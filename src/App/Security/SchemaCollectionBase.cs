@@ -109,11 +109,11 @@ namespace App.Security
         /// shouldReturnEmptySchema is set, a Clone() that keeps the columns but no rows. Callers
         /// therefore always get the expected shape.
         /// </summary>
-        internal override DataTable GetSchema2()
+        internal override DataTable BuildSchema()
         {
             try
             {
-                base.GetSchema2();
+                base.BuildSchema();
                 if (shouldReturnEmptySchema)
                 {
                     return m_schemaTable.Clone();

@@ -53,7 +53,7 @@ namespace App.Security
 					TraceLog.WriteLine("Client is switching back to normal stream.");
 				}
 				conCtxt_.GetNetSession().CreateRequest().SetSslEnabled(false);
-				((IiopSession)conCtxt_.GetNetSession()).firstChannel_.UpgradeToSsl();
+				((IiopSession)conCtxt_.GetNetSession()).firstChannel_.RevertToPlainStream();
 			}
 			LoadServerProperties(errors);
 			FetchDescriptors(errors);

@@ -294,7 +294,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 Columns = null;
             }
             else if (this.UserRequestCancel == false && AdvanceResultSet()) {
-                retVal = WaitForColumns();
+                retVal = SkipToResultWithColumns();
             }
 
             if (TraceLog.EnableTrace > 0)
@@ -1234,35 +1234,35 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// <summary>
         /// constructor
         /// </summary>
-        internal OpenAccessDataReader(OpenAccessCommand reader, OpenAccessConnection conn, CommandBehavior behavior, bool more2come)
+        internal OpenAccessDataReader(OpenAccessCommand command, OpenAccessConnection conn, CommandBehavior behavior, bool more2come)
         {
             this.connection = conn;
             this.connectionCloseCount = conn.CloseCount;
-            this.command = reader;
+            this.command = command;
             this.behavior = behavior;
             more2come_ = more2come;
             
             // Register the reader with the session.
             conn.session_.RegisterReader(this);
 
-            // Column set-up and WaitForColumns talk to the session, so they run under the session
-            // lock, the same lock Close and the chunked reads use.
+            // Column set-up and SkipToResultWithColumns talk to the session, so they run under the
+            // session lock, the same lock Close and the chunked reads use.
             lock (conn.session_) {
                 // Prepared columns from the command are used as they are. Otherwise the columns
                 // are taken from the command's current result set.
-                if (!reader.HasPreparedColumns())
+                if (!command.HasPreparedColumns())
                     SetColumnInformation ();
                 
                 else
-                    Columns = reader.GetPreparedColumns();
+                    Columns = command.GetPreparedColumns();
                 
                 // The command's count for the first result set is taken as the starting value.
                 // AdvanceResultSet adds the counts of the sets that follow.
-                rowsAffected_ = reader.RowsAffected;
+                rowsAffected_ = command.RowsAffected;
                 
                 // The constructor moves forward to the first result set that has columns. If there
                 // is none, Columns stays null, and FieldCount returns 0 while Read returns false.
-                WaitForColumns();
+                SkipToResultWithColumns();
             }
         }
 
@@ -1279,7 +1279,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// <summary>
         /// advances through the result sets until one with columns is found
         /// </summary>
-        internal bool WaitForColumns()
+        internal bool SkipToResultWithColumns()
         {
             bool result = true;
             // Result sets with no columns, such as ones that only carry a row count, are passed
