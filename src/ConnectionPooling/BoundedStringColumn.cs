@@ -34,7 +34,7 @@ namespace ConnectionPooling
 			{
 				// Any other negative indicator leaves no value to read and clears the stored
 				// value.
-				this.SetData((global::App.Resources.DataValue) null);
+				this.SetData(null);
 			}
 		}
 	}

@@ -45,7 +45,7 @@ namespace ConnectionPooling
 				{
 					// The offset is the byte position within the LOB, not within the buffer. Each
 					// call fills the buffer from index 0.
-					read = connection.session_.ReadLobChunk(lob, (long) offset, buffer, 0, buffer.Length);
+					read = connection.session_.ReadLobChunk(lob, offset, buffer, 0, buffer.Length);
 					if (read > 0)
 					{
 						// A stateful decoder carries a multi-byte character that is split across

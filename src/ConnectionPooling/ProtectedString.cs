@@ -484,7 +484,7 @@ sealed class ProtectedString {
 
                 unsafe
                  {
-                     char* all_name = (char*)(void*)(IntPtr)gch.AddrOfPinnedObject();
+                     char* all_name = (char*)(void*)gch.AddrOfPinnedObject();
                      for (int i = 0; i < length; i++)
                          all_name[i] = '\0';
                  }

@@ -34,7 +34,7 @@ internal static class SecurityHelper
          string version = ClientIdentity.NoIdentity.GetType().Assembly.GetName().Version.ToString();
          // AssemblyName and AssemblyPublicKeyToken must be set before the first call, or the
          // strong name is incomplete and the load fails.
-         string assemblyString = string.Format(CultureInfo.InvariantCulture, "{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", (object)AssemblyName, (object)version, (object)AssemblyPublicKeyToken);
+         string assemblyString = string.Format(CultureInfo.InvariantCulture, "{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", AssemblyName, version, AssemblyPublicKeyToken);
          try
          {
             s_helperAssembly = Assembly.Load(assemblyString);
@@ -88,19 +88,19 @@ internal static class SecurityHelper
          s_sspiType = s_helperAssembly.GetType("MiviTra.Security.SspiServices");
       }
       object createInstanceRetval = s_helperAssembly.CreateInstance("MiviTra.Security.SspiServices");
-      s_sspiType.InvokeMember("Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, createInstanceRetval, new object[2] { packageName, targetName }, CultureInfo.InvariantCulture);
+      s_sspiType.InvokeMember("Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, createInstanceRetval, new object[2] { packageName, targetName }, CultureInfo.InvariantCulture);
       return createInstanceRetval;
    }
 
    internal static byte[] GetSspiSecurityToken(object session, byte[] inputToken, int flags)
    {
       // Valid only after CreateSspiSession has run once, since the cached type is otherwise null.
-      return (byte[])s_sspiType.InvokeMember("GetSecurityToken", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, new object[2] { inputToken, flags }, CultureInfo.InvariantCulture);
+      return (byte[])s_sspiType.InvokeMember("GetSecurityToken", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, new object[2] { inputToken, flags }, CultureInfo.InvariantCulture);
    }
 
    internal static void CloseSspiSession(object session)
    {
-      s_sspiType.InvokeMember("Close", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, null, CultureInfo.InvariantCulture);
+      s_sspiType.InvokeMember("Close", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, null, CultureInfo.InvariantCulture);
    }
 
    internal static object CreateLsaSession(string servicePrincipalName)
@@ -111,34 +111,34 @@ internal static class SecurityHelper
          s_lsaServicesType = s_helperAssembly.GetType("MiviTra.Security.LsaServices");
       }
       object createInstanceRetval = s_helperAssembly.CreateInstance("MiviTra.Security.LsaServices");
-      s_lsaServicesType.InvokeMember("Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, createInstanceRetval, new object[1] { servicePrincipalName }, CultureInfo.InvariantCulture);
+      s_lsaServicesType.InvokeMember("Initialize", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, createInstanceRetval, new object[1] { servicePrincipalName }, CultureInfo.InvariantCulture);
       return createInstanceRetval;
    }
 
    internal static byte[] GetKerberosTicket(object session, int flags)
    {
       // Valid only after CreateLsaSession has run once, for the same reason as the SSPI calls.
-      return (byte[])s_lsaServicesType.InvokeMember("GetKerberosTicket", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, new object[1] { flags }, CultureInfo.InvariantCulture);
+      return (byte[])s_lsaServicesType.InvokeMember("GetKerberosTicket", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, new object[1] { flags }, CultureInfo.InvariantCulture);
    }
 
    internal static byte[] GetSessionKey(object session)
    {
-      return (byte[])s_lsaServicesType.InvokeMember("GetSessionKey", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, null, CultureInfo.InvariantCulture);
+      return (byte[])s_lsaServicesType.InvokeMember("GetSessionKey", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, null, CultureInfo.InvariantCulture);
    }
 
    internal static string GetDomainName(object session)
    {
-      return (string)s_lsaServicesType.InvokeMember("GetDomainName", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, null, CultureInfo.InvariantCulture);
+      return (string)s_lsaServicesType.InvokeMember("GetDomainName", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, null, CultureInfo.InvariantCulture);
    }
 
    internal static string GetClientName(object session)
    {
-      return (string)s_lsaServicesType.InvokeMember("GetClientName", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, null, CultureInfo.InvariantCulture);
+      return (string)s_lsaServicesType.InvokeMember("GetClientName", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, null, CultureInfo.InvariantCulture);
    }
 
    internal static void CloseLsaSession(object session)
    {
-      s_lsaServicesType.InvokeMember("Close", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, (Binder)null, session, null, CultureInfo.InvariantCulture);
+      s_lsaServicesType.InvokeMember("Close", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, session, null, CultureInfo.InvariantCulture);
    }
 
    /// <summary>

@@ -30,7 +30,7 @@ namespace ConnectionPooling
 			}
 			else
 			{
-				this.SetData((global::App.Resources.DataValue) null);
+				this.SetData(null);
 			}
 		}
 	}

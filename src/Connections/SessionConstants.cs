@@ -84,7 +84,7 @@ namespace Connections
 		/// <summary>
 		/// Example: expedited 0x4, type data 0x20, exception 0x10 and half duplex 0x1 give 0x35.
 		/// </summary>
-		internal const int kFUREQ_DEFAULT = (int) (kFUREQ_EXPEDITED | kFUREQ_TYPEDATA | kFUREQ_EXCEPTION | kFUREQ_HALFDUPLEX);
+		internal const int kFUREQ_DEFAULT = kFUREQ_EXPEDITED | kFUREQ_TYPEDATA | kFUREQ_EXCEPTION | kFUREQ_HALFDUPLEX;
 		/// <summary> protocol option
 		/// </summary>
 		internal const int kPROTO_NOOPT = 0x0;
@@ -94,7 +94,7 @@ namespace Connections
 		/// <summary>
 		/// Transport 0x2, interrupt 0x4 and dead 0x8 give 0xE.
 		/// </summary>
-		internal const int kPROTO_DEFAULT = (int) (kPROTO_TRANSPORT | kPROTO_INTERRUPT | kPROTO_DEAD);
+		internal const int kPROTO_DEFAULT = kPROTO_TRANSPORT | kPROTO_INTERRUPT | kPROTO_DEAD;
 		/// <summary>  class constants
 		/// </summary>
 		internal const int kTag_DisCon = 1;

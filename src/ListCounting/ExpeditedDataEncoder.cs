@@ -29,7 +29,7 @@ namespace ListCounting
 			byte[] userData = spdu.getUserData();
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)userData.Length);
+				GetDataOutput().Write((byte)userData.Length);
 				GetDataOutput().Write(userData, 0, userData.Length);
 			}
 			catch (IOException ex)

@@ -147,7 +147,7 @@ namespace AbortSpdu {
             } else {
                 // CHARACTER_OCTET_LENGTH is only set for character types, so fall back to the
                 // character length of the field.
-                octetLength = (int)length;
+                octetLength = length;
             }
 
             // The native type name drives the precision and scale below; without it the type is

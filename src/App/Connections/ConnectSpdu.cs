@@ -123,9 +123,9 @@ namespace ListCounting
 		{
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)5);
-				((BinaryWriter)GetDataOutput()).Write((byte)1);
-				((BinaryWriter)GetDataOutput()).Write((byte)1);
+				GetDataOutput().Write((byte)5);
+				GetDataOutput().Write((byte)1);
+				GetDataOutput().Write((byte)1);
 			}
 			catch (IOException ex)
 			{
@@ -139,9 +139,9 @@ namespace ListCounting
 		{
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)2);
-				((BinaryWriter)GetDataOutput()).Write((byte)1);
-				((BinaryWriter)GetDataOutput()).Write((byte)spdu.getProtocolOptions());
+				GetDataOutput().Write((byte)2);
+				GetDataOutput().Write((byte)1);
+				GetDataOutput().Write((byte)spdu.getProtocolOptions());
 			}
 			catch (IOException ex)
 			{
@@ -154,8 +154,8 @@ namespace ListCounting
 			short functionalUnits = (short)spdu.getFuReq();
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)3);
-				((BinaryWriter)GetDataOutput()).Write((byte)2);
+				GetDataOutput().Write((byte)3);
+				GetDataOutput().Write((byte)2);
 				GetDataOutput().Write(functionalUnits);
 			}
 			catch (IOException ex)
@@ -170,8 +170,8 @@ namespace ListCounting
 		{
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)4);
-				((BinaryWriter)GetDataOutput()).Write((byte)8);
+				GetDataOutput().Write((byte)4);
+				GetDataOutput().Write((byte)8);
 				GetDataOutput().Write(spdu.getMaxSendTduSize());
 				GetDataOutput().Write(spdu.getMaxRecvTduSize());
 			}
@@ -188,8 +188,8 @@ namespace ListCounting
 			byte[] selector = spdu.getCallingSelector();
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)7);
-				((BinaryWriter)GetDataOutput()).Write((byte)selector.Length);
+				GetDataOutput().Write((byte)7);
+				GetDataOutput().Write((byte)selector.Length);
 				GetDataOutput().Write(selector);
 			}
 			catch (IOException ex)
@@ -202,8 +202,8 @@ namespace ListCounting
 			byte[] selector = spdu.getCalledSelector();
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)8);
-				((BinaryWriter)GetDataOutput()).Write((byte)selector.Length);
+				GetDataOutput().Write((byte)8);
+				GetDataOutput().Write((byte)selector.Length);
 				GetDataOutput().Write(selector);
 			}
 			catch (IOException ex)
@@ -220,7 +220,7 @@ namespace ListCounting
 			short userDataLength = (short)spdu.getUserDataLen();
 			try
 			{
-				((BinaryWriter)GetDataOutput()).Write((byte)9);
+				GetDataOutput().Write((byte)9);
 				GetDataOutput().Write(userDataLength);
 			}
 			catch (IOException ex)

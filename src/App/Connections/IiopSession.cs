@@ -161,7 +161,7 @@ namespace App.Connections
                     int encryptedLength = this.enc_.Encrypt(null, request.GetBeginOffset(), length);
                     request.EnsureCapacity(request.GetBeginOffset() + encryptedLength);
                     this.enc_.Encrypt(request.GetBuffer(), request.GetBeginOffset(), length);
-                    request.Position = (long) (request.GetBeginOffset() + encryptedLength);
+                    request.Position = request.GetBeginOffset() + encryptedLength;
                 }
                 int capacity = checked((int) request.Length);
                 Spdu spdu2 = new Spdu(SessionConstants.SpduKind.kSINGLE_GDT, this.sessionKey_);

@@ -330,7 +330,7 @@ namespace App.Connections
         public void SetReceiveTimeout(int value)
         {
             // value must be in seconds, but we need milliseconds
-            long millis = (long)value * 1000L;
+            long millis = value * 1000L;
             socket_.ReceiveTimeout = (int)Math.Min(millis, Int32.MaxValue);
         }
 

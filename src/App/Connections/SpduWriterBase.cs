@@ -39,7 +39,7 @@ namespace App.Connections
 			byte[] sessionKey = spdu_.getSessionKey();
 			try
 			{
-				((BinaryWriter)dos_).Write((byte)sessionKey.Length);
+				dos_.Write((byte)sessionKey.Length);
 				if (sessionKey.Length != 0)
 				{
 					dos_.Write(sessionKey);
@@ -55,7 +55,7 @@ namespace App.Connections
 			sbyte tag = SpduTables.ToTag(spdu_.getSpduType());
 			try
 			{
-				((BinaryWriter)dos_).Write((byte)tag);
+				dos_.Write((byte)tag);
 			}
 			catch (IOException ex)
 			{

@@ -131,7 +131,7 @@ namespace App.Core
 		{
 			try
 			{
-				int _inputStrLen = (int)reader.ReadInt32(); // we get back the length of the string plus the null byte (\0)
+				int _inputStrLen = reader.ReadInt32(); // we get back the length of the string plus the null byte (\0)
 				
 				// The bytes read include the terminator byte, since the length on the wire counts
 				// it; the terminator is then dropped from the native bytes.

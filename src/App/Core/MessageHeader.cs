@@ -415,8 +415,8 @@ namespace App.Core
 		/// </summary>
 		private void  setIIOPversion()
 		{
-			majorVersion_ = (byte) 1;
-			minorVersion_ = (byte) 1;
+			majorVersion_ = 1;
+			minorVersion_ = 1;
 		}
 
 		/// <summary> set the correct IIOP message type for message being sent
@@ -462,7 +462,7 @@ namespace App.Core
 		private IiopMessage.MessageType getMessageType()
 		{
 			// Masking with 0xff keeps the type byte as an unsigned value in 0 to 255.
-			switch ((int) (msgType_ & 0xff))
+			switch (msgType_ & 0xff)
 			{
 				
 				case kMSG_REQUEST: 
@@ -648,8 +648,8 @@ namespace App.Core
 		private void  setMessageHeader()
 		{
 			// Outgoing messages always carry version 1.1.
-			majorVersion_ = (byte) 1;
-			minorVersion_ = (byte) 1;
+			majorVersion_ = 1;
+			minorVersion_ = 1;
 			populateFlag();
 			setMessageType();
 			

@@ -97,7 +97,7 @@ namespace App.Core
 				type = reader_.ReadByte();
 				// The message length is the last 4 bytes of the 12 byte prefix: 4 bytes of
 				// protocol id plus 8 bytes of header.
-				len = (int)reader_.ReadInt32();
+				len = reader_.ReadInt32();
 			}
 			catch (System.IO.IOException e)
 			{
@@ -157,7 +157,7 @@ namespace App.Core
 			{
 				// Every field below must be read in wire order; skipping or reordering one shifts
 				// all later fields.
-				serviceContext = (int)reader_.ReadInt32();
+				serviceContext = reader_.ReadInt32();
 				
 			}
 			catch (System.IO.IOException e)
@@ -168,7 +168,7 @@ namespace App.Core
 			//request id a ulong is an int for this egg
 			try
 			{
-				reqId = (int)reader_.ReadInt32();
+				reqId = reader_.ReadInt32();
 			}
 			catch (System.IO.IOException e)
 			{
@@ -201,8 +201,8 @@ namespace App.Core
 			{
 				// Principal length, data length and one pad byte close the request header,
 				// matching what the writer emits.
-				principalLen = (int)reader_.ReadInt32();
-				dataLen = (int)reader_.ReadInt32();
+				principalLen = reader_.ReadInt32();
+				dataLen = reader_.ReadInt32();
 				pad = reader_.ReadByte();
 			}
 			catch (System.IO.IOException e)
@@ -226,8 +226,8 @@ namespace App.Core
 			
 			try
 			{
-				serviceContext = (int)reader_.ReadInt32();
-				reqId = (int)reader_.ReadInt32();
+				serviceContext = reader_.ReadInt32();
+				reqId = reader_.ReadInt32();
 				replyStatus = (IiopMessage.ReplyStatus) reader_.ReadInt32();
 			}
 			catch (System.IO.IOException e)
@@ -242,7 +242,7 @@ namespace App.Core
             * the data length and the byte order follow
             * and are read here
             **********************************************/
-		    if ((Int32)iiop_.GetReplyStatus() == 0) 
+		    if (iiop_.GetReplyStatus() == 0) 
 			{
 
 			    int dataLen;
@@ -251,7 +251,7 @@ namespace App.Core
 			    
 				try
 			    {
-			        dataLen = (int)reader_.ReadInt32();
+			        dataLen = reader_.ReadInt32();
 			    }
 			    catch (System.IO.IOException e)
 			    {

@@ -67,10 +67,10 @@ namespace App.Core
 		{
 			try
 			{
-				((System.IO.BinaryWriter)dos_).Write(iiopFormat_.GetMajorVersion());
-				((System.IO.BinaryWriter)dos_).Write(iiopFormat_.GetMinorVersion());
-				((System.IO.BinaryWriter)dos_).Write(iiopFormat_.GetFlag());
-				((System.IO.BinaryWriter)dos_).Write(iiopFormat_.GetMsgType());
+				dos_.Write(iiopFormat_.GetMajorVersion());
+				dos_.Write(iiopFormat_.GetMinorVersion());
+				dos_.Write(iiopFormat_.GetFlag());
+				dos_.Write(iiopFormat_.GetMsgType());
 				// The message length is written as 4 bytes after the four header bytes, in big
 				// endian order.
 				dos_.Write(iiopFormat_.GetMsgLength());
@@ -87,7 +87,7 @@ namespace App.Core
 		private void  writeRequestHeader()
 		{
 			// Only request messages (type 0) can be written; anything else throws.
-			if ((int) iiop_.GetMessageType() == 0)
+			if (iiop_.GetMessageType() == 0)
 			{
 				writeRequestBodyHeader();
 			}
@@ -106,10 +106,10 @@ namespace App.Core
 				//write 12 bytes for 3 supporting header fields 
 				dos_.Write(iiopFormat_.GetServiceContext());
 				dos_.Write(iiop_.GetRequestId());
-				((System.IO.BinaryWriter)dos_).Write(iiopFormat_.GetReply());
-				((System.IO.BinaryWriter)dos_).Write( (byte) 0);
-				((System.IO.BinaryWriter)dos_).Write( (byte) 0);
-				((System.IO.BinaryWriter)dos_).Write( (byte) 0);
+				dos_.Write(iiopFormat_.GetReply());
+				dos_.Write( (byte) 0);
+				dos_.Write( (byte) 0);
+				dos_.Write( (byte) 0);
 				
 				// write the whole IIOP request message to output buffer
 				OctetSequence objectKey = new OctetSequence(iiop_.GetObjectKey());
@@ -122,7 +122,7 @@ namespace App.Core
 				
 				// length of the message data
 				dos_.Write(iiop_.GetDataLength());
-				((System.IO.BinaryWriter)dos_).Write( (byte) 0);
+				dos_.Write( (byte) 0);
 			}
 			catch (System.IO.IOException)
 			{

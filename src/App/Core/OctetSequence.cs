@@ -147,7 +147,7 @@ namespace App.Core
 
 			try
 			{				
-				int ss_len = (int)reader.ReadInt32();	// get the bytes to accomodate the length of the octet sequence
+				int ss_len = reader.ReadInt32();	// get the bytes to accomodate the length of the octet sequence
 				
 				// compute padding
 				int paddingSize = sizeOfOctetSequencePadding(ss_len);

@@ -56,7 +56,7 @@ namespace App.Core
 			try
 			{
 				// exception id UL
-				exceptionId = (int)dis_.ReadInt32();
+				exceptionId = dis_.ReadInt32();
 			}
 			catch (System.IO.IOException e)
 			{
@@ -64,12 +64,12 @@ namespace App.Core
 			}
 			
 			// Example: 0x12345678 gives a vmcid of 0x12345000 and a vendor code of 0x678.
-			vmcid = exceptionId & (Int32) (~ 0xFFF);
-			vendorException = exceptionId & (Int32) 0xFFF;
+			vmcid = exceptionId & ~0xFFF;
+			vendorException = exceptionId & 0xFFF;
 			
 			try
 			{
-				completionStatus = (int)dis_.ReadInt32();
+				completionStatus = dis_.ReadInt32();
 			}
 			catch (System.IO.IOException e)
 			{

@@ -56,7 +56,7 @@ namespace App.Resources
 			if (number >= 0)
 				return number >> bits;
 			else
-				return (number >> bits) + (2 << ~(int) bits);
+				return (number >> bits) + (2 << ~bits);
 		}
 
 		/// <summary>

@@ -316,7 +316,7 @@ namespace App.Resources
 					{
 						// BIGINT is carried as BCD on the wire and read back as a 64-bit integer
 						// instead of a Decimal.
-						w.SetValue((long)reader.ReadBigInt());
+						w.SetValue(reader.ReadBigInt());
 						w.ValueType = DataTypeCode.Int64;
 					}
 					else

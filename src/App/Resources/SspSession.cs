@@ -241,7 +241,7 @@ namespace App.Resources
 				SspReturnCode resultCode;
 				if (sspError == SspReturnCode.kSSP_RC_ERROR && session == errorAt)
 				{
-					resultCode = (SspReturnCode) sspError;
+					resultCode = sspError;
 				}
 				else
 				{

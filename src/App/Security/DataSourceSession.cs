@@ -129,9 +129,9 @@ namespace App.Security
 
             // An application ID is forwarded only when it is non-empty. A null or empty ID sends
             // nothing.
-            if (!String.IsNullOrEmpty( ((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID))
+            if (!String.IsNullOrEmpty( ((ConnectionSettings)session.GetOptions()).ApplicationID))
             {
-                SendApplicationIdHash(((ConnectionSettings)(ConnectionStringBuilderBase)((SessionBase)session).GetOptions()).ApplicationID, errors);
+                SendApplicationIdHash(((ConnectionSettings)session.GetOptions()).ApplicationID, errors);
             }
 
             if (setEnv)
@@ -357,21 +357,21 @@ namespace App.Security
                     hostUIDPasswordTable.Add(HostUIDProvider.CredentialField.PWD, info);
                 }
 
-                if (!((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).HostUser.IsNull())
+                if (!((ConnectionSettings)ctxtAttr_).HostUser.IsNull())
                 {
-                    info = ((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).HostUser;
+                    info = ((ConnectionSettings)ctxtAttr_).HostUser;
                     hostUIDPasswordTable.Add(HostUIDProvider.CredentialField.HUID, info);
                 }
 
-                if (!((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).HostPassword.IsNull())
+                if (!((ConnectionSettings)ctxtAttr_).HostPassword.IsNull())
                 {
-                    info = ((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).HostPassword;
+                    info = ((ConnectionSettings)ctxtAttr_).HostPassword;
                     hostUIDPasswordTable.Add(HostUIDProvider.CredentialField.HPWD, info);
                 }
 
-                if (!((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).NewPassword.IsNull())
+                if (!((ConnectionSettings)ctxtAttr_).NewPassword.IsNull())
                 {
-                    info = ((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).NewPassword;
+                    info = ((ConnectionSettings)ctxtAttr_).NewPassword;
                     hostUIDPasswordTable.Add(HostUIDProvider.CredentialField.NEWPWD, info);
                 }
 
@@ -397,7 +397,7 @@ namespace App.Security
                     // server reply token becomes the input for the next round.
                     while (!authStrategy.IsEstablished())
                     {
-                        out_val = authStrategy.NegotiateToken((StringBuilder)null, kerberosPrincipal, out_val, hostUIDPasswordTable);
+                        out_val = authStrategy.NegotiateToken(null, kerberosPrincipal, out_val, hostUIDPasswordTable);
 
                         // A null token means nothing is sent this round, and the next round starts
                         // again with null.
@@ -424,7 +424,7 @@ namespace App.Security
         {
             MessageBase msg;
 
-            string ds = ((ConnectionSettings)(ConnectionStringBuilderBase)ctxtAttr_).ServerDataSource;
+            string ds = ((ConnectionSettings)ctxtAttr_).ServerDataSource;
 
             // The data source name is sent only when it is configured.
             if (ds != null)

@@ -137,7 +137,7 @@ namespace App.Security
 				int read;
 				// A zero-length read asks the server only for the indicator, which carries the
 				// value's length.
-				global::App.Core.SspIndicator indicator = GetCollection().GetCommand().ReadLongData(this, 0, (byte[]) null, 0, 0, out read);
+				global::App.Core.SspIndicator indicator = GetCollection().GetCommand().ReadLongData(this, 0, null, 0, 0, out read);
 				length_ = indicator == global::App.Core.SspIndicator.kSSP_INDICATOR_NULL ? - 1 : indicator.IndicatorValue();
 			}
 			return (int) length_;

@@ -116,7 +116,7 @@ namespace App.Security {
             // returned only on success.
             try {
                 factory.Initialize(collection, restrictions, connection, Session , m_restrictionsTable);
-                dt = ((global::ConnectionPooling.SchemaCollectionBase)factory).BuildSchema() ;
+                dt = factory.BuildSchema() ;
             }
             finally {
                 factory.Dispose();

@@ -223,7 +223,7 @@ namespace App.Security
 
             GetQuery().GetCommand().CommandType = GetCommandType();
 
-            GetQuery().GetCommand().Transaction = GetConnection().GetCurrentTransaction() as DbTransaction;
+            GetQuery().GetCommand().Transaction = GetConnection().GetCurrentTransaction();
 
             AddRestrictionParameters();
         }

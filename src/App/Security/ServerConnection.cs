@@ -346,7 +346,7 @@ namespace App.Security
 		private void Logon(AttributeMap attributes, bool asyncCapable, ErrorsHandler errors)
 		{
 			AttributeMap obj = new AttributeMap();
-			if (attributes.ContainsValue(77, (object)"DBMSLogon(UID,PWD)"))
+			if (attributes.ContainsValue(77, "DBMSLogon(UID,PWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -363,7 +363,7 @@ namespace App.Security
 					obj.AddEncryptedString(3001, g2);
 				}
 			}
-			else if (attributes.ContainsValue(77, (object)"DBMSLogon(DBUID,DBPWD)"))
+			else if (attributes.ContainsValue(77, "DBMSLogon(DBUID,DBPWD)"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{
@@ -380,7 +380,7 @@ namespace App.Security
 					obj.AddEncryptedString(3006, g4);
 				}
 			}
-			else if (attributes.ContainsValue(77, (object)"OSIntegrated"))
+			else if (attributes.ContainsValue(77, "OSIntegrated"))
 			{
 				if (TraceLog.EnableTrace > 0)
 				{

@@ -43,7 +43,7 @@ namespace App.Security
 		{
 			String outbuf;
 
-			switch (((LiteralKind)dt).GetEscapeType())
+			switch (dt.GetEscapeType())
 			{
 				case SqlNode.NODE_DATE_ESCAPE: { // SQL_DATE_LITERAL
 						// For example, {d '2024-01-05'} becomes DATE('2024-01-05'), using the
@@ -170,7 +170,7 @@ namespace App.Security
 					// be passed to the server as
 					// posstr(<pattern2>,<pattern1>).  That is why we change the
 					// order and syntax here.
-					if (((FunctionNode)dt).GetParameterCount() == 3 && (!StringComparer.InvariantCultureIgnoreCase.Equals(dt.getParameter(2).ToString(), "IN")))
+					if (dt.GetParameterCount() == 3 && (!StringComparer.InvariantCultureIgnoreCase.Equals(dt.getParameter(2).ToString(), "IN")))
 						buf = "POSSTR(" + dt.getParameter(3) + "," + dt.getParameter(1) + ")";
 					else
 						buf = dt.GetOriginalText();

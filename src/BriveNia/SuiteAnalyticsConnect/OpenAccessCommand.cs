@@ -332,7 +332,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			OpenAccessParameter[] values = new OpenAccessParameter[restrictions.Length];
 			for (int i = 0; i < values.Length; i++) {
 				values[i] = new OpenAccessParameter("p" + (i + 1), OpenAccessDbType.VarChar);
-				values[i].Value = restrictions[i] == null ? (object)DBNull.Value : restrictions[i];
+				values[i].Value = restrictions[i] == null ? DBNull.Value : restrictions[i];
 				values[i].position = i + 1;
 			}
 			lock (session) {

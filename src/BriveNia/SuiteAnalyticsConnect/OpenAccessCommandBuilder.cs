@@ -263,7 +263,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 			bool generated = (e.StatementType == StatementType.Insert) && (null == e.Command);
 			RowUpdatingHandler(e);
 			if (generated) {
-				insertCommand = e.Command as OpenAccessCommand;
+				insertCommand = e.Command;
 			}
 		}
 
@@ -276,7 +276,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 					if (UpdateStatus.Continue == e.Status) {
 						if (null != e.Command) {
 							OpenAccessCommand selectCmdClon = insertCommand;
-							IDbCommand selectCmdInt = ((IDbCommand)selectCmdClon);
+							IDbCommand selectCmdInt = selectCmdClon;
 							if (e.Command == selectCmdInt) {
 								IDataParameterCollection outparms = selectCmdInt.Parameters;
 								ApplyReturnValues(outparms, e);

@@ -35,7 +35,7 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		public OpenAccessDataAdapter(string selectCommandText, OpenAccessConnection selectConnection)
 			: this() {
 			OpenAccessCommand selCmd = new OpenAccessCommand(selectCommandText, selectConnection);
-			SelectCommand = (OpenAccessCommand)selCmd;
+			SelectCommand = selCmd;
 		}
 
 		public event OpenAccessRowUpdatingEventHandler RowUpdating {

@@ -762,7 +762,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 
             // Decimal columns give the provider's decimal type. A column that is also an
             // Int64Accessor keeps its exposed type.
-            if ((object)Columns.GetColumn(ordinal) is DecimalAccessor && !((object)Columns.GetColumn(ordinal) is Int64Accessor) )
+            if (Columns.GetColumn(ordinal) is DecimalAccessor && !(Columns.GetColumn(ordinal) is Int64Accessor) )
                 return new OpenAccessDecimal(0).GetType();
             else
                 return Columns.GetColumn(ordinal).ExposedType;
@@ -1095,7 +1095,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                     throw ExceptionFactory.CreateDataReaderNoData();
                 // The same decimal rule as in GetProviderSpecificFieldType is used here, so the
                 // value and its reported type agree.
-                if ((object)Columns.GetColumn(ordinal) is DecimalAccessor && !((object)Columns.GetColumn(ordinal) is Int64Accessor))
+                if (Columns.GetColumn(ordinal) is DecimalAccessor && !(Columns.GetColumn(ordinal) is Int64Accessor))
                     retVal = ((DecimalAccessor)(object)Columns.GetColumn(ordinal)).GetData().GetOpenAccessDecimal();
                 else
                     retVal = Columns.GetColumn(ordinal).GetData().GetObject();
@@ -1169,7 +1169,7 @@ namespace BriveNia.SuiteAnalyticsConnect
                 retVal = Math.Min(values.Length, Columns.GetCount());
                 for (int i = 0; i < retVal; i++)
                 {
-                    if ((object)Columns.GetColumn(i) is DecimalAccessor && !((object)Columns.GetColumn(i) is Int64Accessor))
+                    if (Columns.GetColumn(i) is DecimalAccessor && !(Columns.GetColumn(i) is Int64Accessor))
                         values[i] = Columns.GetColumn(i).GetData().GetOpenAccessDecimal();
                     else
                         values[i] = Columns.GetColumn(i).GetData().GetObject();

@@ -35,7 +35,7 @@ namespace BriveNia.SuiteAnalyticsConnect
         /// <summary>
         /// An error whose text is the err.msg.&lt;number&gt; resource.
         /// </summary>
-        internal OpenAccessError(int number) : this(number, (string[])null)
+        internal OpenAccessError(int number) : this(number, null)
         {
         }
 
