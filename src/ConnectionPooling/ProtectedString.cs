@@ -474,8 +474,7 @@ sealed class ProtectedString {
             
             // The StringBuilder takes its own copy before the finally block zeroes the pinned
             // string, so the caller gets the text while the placeholder is wiped.
-            StringBuilder sb = new StringBuilder(clearText);
-            return sb;
+            return new StringBuilder(clearText);
         }
         finally
         {

@@ -255,8 +255,7 @@ namespace ConnectionPooling
         internal DataTable GetSchema(DbConnection connection, string collectionName, string[] restrictionValues) {
             // The metadata factory is obtained per call from the session factory, for this
             // session.
-            var w = m_sessionFactory.GetMetaDataFactory(this);
-            return w.GetSchema(collectionName, restrictionValues, connection, this);
+            return m_sessionFactory.GetMetaDataFactory(this).GetSchema(collectionName, restrictionValues, connection, this);
         }
 
         

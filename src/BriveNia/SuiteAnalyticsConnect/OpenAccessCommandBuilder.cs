@@ -275,11 +275,8 @@ namespace BriveNia.SuiteAnalyticsConnect {
 				try {
 					if (UpdateStatus.Continue == e.Status) {
 						if (null != e.Command) {
-							OpenAccessCommand selectCmdClon = insertCommand;
-							IDbCommand selectCmdInt = selectCmdClon;
-							if (e.Command == selectCmdInt) {
-								IDataParameterCollection outparms = selectCmdInt.Parameters;
-								ApplyReturnValues(outparms, e);
+							if (e.Command == insertCommand) {
+								ApplyReturnValues(insertCommand.Parameters, e);
 							}
 						}
 					}

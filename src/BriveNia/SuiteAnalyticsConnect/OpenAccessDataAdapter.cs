@@ -28,20 +28,18 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		public OpenAccessDataAdapter(string selectCommandText, string selectConnectionString)
 			: this() {
 			OpenAccessConnection conn = new OpenAccessConnection(selectConnectionString);
-			OpenAccessCommand selCmd = new OpenAccessCommand(selectCommandText, conn);
-			SelectCommand = selCmd;
+			SelectCommand = new OpenAccessCommand(selectCommandText, conn);
 		}
 
 		public OpenAccessDataAdapter(string selectCommandText, OpenAccessConnection selectConnection)
 			: this() {
-			OpenAccessCommand selCmd = new OpenAccessCommand(selectCommandText, selectConnection);
-			SelectCommand = selCmd;
+			SelectCommand = new OpenAccessCommand(selectCommandText, selectConnection);
 		}
 
 		public event OpenAccessRowUpdatingEventHandler RowUpdating {
 			add {
 				// When a handler targeting an OpenAccessCommandBuilder is added while a handler is
-				// already registered, the delegate that s.A returns for the registered handler is
+				// already registered, the delegate that DelegateUtility.FindBuilder returns for the registered handler is
 				// removed first. The new handler is then added.
 				OpenAccessRowUpdatingEventHandler handler = (OpenAccessRowUpdatingEventHandler)this.Events[EventRowUpdating];
 				if ((handler != null) && (value != null) && (value.Target is OpenAccessCommandBuilder)) {
