@@ -166,9 +166,9 @@ namespace App.Security
         }
 
         /// <summary>
-        /// When useServerEncoding is true, the text is encoded by the protocol provider. Otherwise only
-        /// the low byte of each char is kept, so 'A' (0x41) becomes 0x41 and any char above 0xFF
-        /// loses its high byte.
+        /// When useServerEncoding is true, the text is encoded by the protocol provider. Otherwise
+        /// only the low byte of each char is kept, so 'A' (0x41) becomes 0x41 and any char above
+        /// 0xFF loses its high byte.
         /// </summary>
         private byte[] HashString(string text, bool useServerEncoding)
         {

@@ -39,8 +39,8 @@ namespace BriveNia.SuiteAnalyticsConnect {
 		public event OpenAccessRowUpdatingEventHandler RowUpdating {
 			add {
 				// When a handler targeting an OpenAccessCommandBuilder is added while a handler is
-				// already registered, the delegate that DelegateUtility.FindBuilder returns for the registered handler is
-				// removed first. The new handler is then added.
+				// already registered, the delegate that DelegateUtility.FindBuilder returns for the
+				// registered handler is removed first. The new handler is then added.
 				OpenAccessRowUpdatingEventHandler handler = (OpenAccessRowUpdatingEventHandler)this.Events[EventRowUpdating];
 				if ((handler != null) && (value != null) && (value.Target is OpenAccessCommandBuilder)) {
 
