@@ -317,8 +317,8 @@ namespace App.Security
         /// Builds one filter clause, "col = ?" per restriction that has both a value and a name.
         /// The flag _conditionPrecedes is set once a condition is written, so " AND " is written
         /// before the next one. Without the WHERE keyword, the first condition is also prefixed
-        /// with " AND ", so the result can be appended to an existing WHERE. When no restriction applies, the
-        /// result is empty, even if WHERE was requested.
+        /// with " AND ", so the result can be appended to an existing WHERE. When no restriction
+        /// applies, the result is empty, even if WHERE was requested.
         /// </summary>
         protected virtual String BuildRestrictionClause(Boolean includeWhereKeyword)
         {

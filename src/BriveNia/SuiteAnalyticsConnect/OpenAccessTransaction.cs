@@ -100,8 +100,8 @@ namespace BriveNia.SuiteAnalyticsConnect
                 {
                     connection.CommitLocalTransaction();
                 }
-                // Connection is nulled before Dispose, so commit skips RollbackLocalTransaction. Only rollback
-                // and plain dispose reset the session.
+                // Connection is nulled before Dispose, so commit skips RollbackLocalTransaction. Only
+                // rollback and plain dispose reset the session.
                 connection = null;
                 Dispose(true);
             }
