@@ -11,7 +11,7 @@ namespace App.Resources {
         internal OpenAccessType OpenAccessType;
         internal Type BaseType;
         private const int dbTypeCount = 25;
-        private static OpenAccessTypeMap[] OpenAccessTypeMetaType;
+        private static OpenAccessTypeMap[] DbTypeMetaType;
         private const int OpenAccessDbTypeCount = 23;
         private static OpenAccessTypeMap[] OpenAccessDbTypeMetaType;
         internal const string footprint = "$Revision$";
@@ -20,7 +20,7 @@ namespace App.Resources {
         {
             // Slots in this table are indexed by the numeric DbType value, so DbType values 0
             // through 24 resolve here and anything from 25 upward is rejected by FromDbType.
-            OpenAccessTypeMetaType = new OpenAccessTypeMap[dbTypeCount];
+            DbTypeMetaType = new OpenAccessTypeMap[dbTypeCount];
             OpenAccessDbTypeMetaType = new OpenAccessTypeMap[OpenAccessDbTypeCount];
             // Slot 0 stays null so that FromOpenAccessDbType can reject it. Each later slot must
             // sit at the number (short)TypeMapping.ToAccessType returns for its type, because both
@@ -51,35 +51,35 @@ namespace App.Resources {
             // This table must be filled after the one above, since most slots copy references from
             // it and would otherwise copy nulls. Slots 0 and 1 are separate instances, not the
             // VarChar and VarBinary entries held above.
-            OpenAccessTypeMetaType[0] = new OpenAccessTypeMap(OpenAccessType.VarChar, true);
-            OpenAccessTypeMetaType[1] = new OpenAccessTypeMap(OpenAccessType.VarBinary, true);
+            DbTypeMetaType[0] = new OpenAccessTypeMap(OpenAccessType.VarChar, true);
+            DbTypeMetaType[1] = new OpenAccessTypeMap(OpenAccessType.VarBinary, true);
             // Shared slots are the same object as the entry above, so changing a field through one
             // lookup changes it for the other. Several DbType values widen to a larger server
             // type. SByte and Int16 map to SmallInt, UInt16 to Int, and UInt32, UInt64, VarNumeric
             // and Currency all map to Decimal. Guid maps to Binary and Object to Blob.
-            OpenAccessTypeMetaType[2] = OpenAccessDbTypeMetaType[0x10];
-            OpenAccessTypeMetaType[3] = OpenAccessDbTypeMetaType[0x11];
-            OpenAccessTypeMetaType[4] = OpenAccessDbTypeMetaType[2];
-            OpenAccessTypeMetaType[5] = OpenAccessDbTypeMetaType[7];
-            OpenAccessTypeMetaType[6] = OpenAccessDbTypeMetaType[9];
-            OpenAccessTypeMetaType[7] = OpenAccessDbTypeMetaType[2];
-            OpenAccessTypeMetaType[8] = OpenAccessDbTypeMetaType[6];
-            OpenAccessTypeMetaType[9] = OpenAccessDbTypeMetaType[12];
-            OpenAccessTypeMetaType[10] = OpenAccessDbTypeMetaType[4];
-            OpenAccessTypeMetaType[11] = OpenAccessDbTypeMetaType[3];
-            OpenAccessTypeMetaType[12] = OpenAccessDbTypeMetaType[15];
-            OpenAccessTypeMetaType[13] = OpenAccessDbTypeMetaType[0x12];
-            OpenAccessTypeMetaType[14] = OpenAccessDbTypeMetaType[4];
-            OpenAccessTypeMetaType[15] = OpenAccessDbTypeMetaType[5];
-            OpenAccessTypeMetaType[0x10] = OpenAccessDbTypeMetaType[0x15];
-            OpenAccessTypeMetaType[0x11] = OpenAccessDbTypeMetaType[8];
-            OpenAccessTypeMetaType[0x12] = OpenAccessDbTypeMetaType[3];
-            OpenAccessTypeMetaType[0x13] = OpenAccessDbTypeMetaType[2];
-            OpenAccessTypeMetaType[20] = OpenAccessDbTypeMetaType[2];
-            OpenAccessTypeMetaType[0x15] = OpenAccessDbTypeMetaType[2];
-            OpenAccessTypeMetaType[0x16] = OpenAccessDbTypeMetaType[1];
-            OpenAccessTypeMetaType[0x17] = OpenAccessDbTypeMetaType[0x14];
-            OpenAccessTypeMetaType[0x18] = OpenAccessDbTypeMetaType[0x13];
+            DbTypeMetaType[2] = OpenAccessDbTypeMetaType[0x10];
+            DbTypeMetaType[3] = OpenAccessDbTypeMetaType[0x11];
+            DbTypeMetaType[4] = OpenAccessDbTypeMetaType[2];
+            DbTypeMetaType[5] = OpenAccessDbTypeMetaType[7];
+            DbTypeMetaType[6] = OpenAccessDbTypeMetaType[9];
+            DbTypeMetaType[7] = OpenAccessDbTypeMetaType[2];
+            DbTypeMetaType[8] = OpenAccessDbTypeMetaType[6];
+            DbTypeMetaType[9] = OpenAccessDbTypeMetaType[12];
+            DbTypeMetaType[10] = OpenAccessDbTypeMetaType[4];
+            DbTypeMetaType[11] = OpenAccessDbTypeMetaType[3];
+            DbTypeMetaType[12] = OpenAccessDbTypeMetaType[15];
+            DbTypeMetaType[13] = OpenAccessDbTypeMetaType[0x12];
+            DbTypeMetaType[14] = OpenAccessDbTypeMetaType[4];
+            DbTypeMetaType[15] = OpenAccessDbTypeMetaType[5];
+            DbTypeMetaType[0x10] = OpenAccessDbTypeMetaType[0x15];
+            DbTypeMetaType[0x11] = OpenAccessDbTypeMetaType[8];
+            DbTypeMetaType[0x12] = OpenAccessDbTypeMetaType[3];
+            DbTypeMetaType[0x13] = OpenAccessDbTypeMetaType[2];
+            DbTypeMetaType[20] = OpenAccessDbTypeMetaType[2];
+            DbTypeMetaType[0x15] = OpenAccessDbTypeMetaType[2];
+            DbTypeMetaType[0x16] = OpenAccessDbTypeMetaType[1];
+            DbTypeMetaType[0x17] = OpenAccessDbTypeMetaType[0x14];
+            DbTypeMetaType[0x18] = OpenAccessDbTypeMetaType[0x13];
         }
 
         internal OpenAccessTypeMap(OpenAccessType type, bool flag)
@@ -216,11 +216,11 @@ namespace App.Resources {
         internal static OpenAccessTypeMap FromDbType(DbType dbType)
         {
             int index = (int) dbType;
-            if ((index < 0) || (index >= OpenAccessTypeMetaType.Length))
+            if ((index < 0) || (index >= DbTypeMetaType.Length))
             {
                 throw ExceptionFactory.CreateInvalidParameterDbType();
             }
-            return OpenAccessTypeMetaType[(int) dbType];
+            return DbTypeMetaType[(int) dbType];
         }
 
         /// <summary>
@@ -247,74 +247,74 @@ namespace App.Resources {
                 switch (Type.GetTypeCode(type))
                 {
                     case TypeCode.Boolean:
-                        return OpenAccessTypeMetaType[3];
+                        return DbTypeMetaType[3];
 
                     case TypeCode.Char:
                         // A single char uses the SmallInt entry, while char[] is sent as VarChar.
-                        return OpenAccessTypeMetaType[10];
+                        return DbTypeMetaType[10];
 
                     case TypeCode.SByte:
-                        return OpenAccessTypeMetaType[14];
+                        return DbTypeMetaType[14];
 
                     case TypeCode.Byte:
-                        return OpenAccessTypeMetaType[2];
+                        return DbTypeMetaType[2];
 
                     case TypeCode.Int16:
-                        return OpenAccessTypeMetaType[10];
+                        return DbTypeMetaType[10];
 
                     case TypeCode.UInt16:
                         // Unsigned values move to a wider signed or decimal type so their full
                         // range fits. For example, a uint of 4294967295 goes out as Decimal and a
                         // ushort as Int.
-                        return OpenAccessTypeMetaType[0x12];
+                        return DbTypeMetaType[0x12];
 
                     case TypeCode.Int32:
-                        return OpenAccessTypeMetaType[11];
+                        return DbTypeMetaType[11];
 
                     case TypeCode.UInt32:
-                        return OpenAccessTypeMetaType[0x13];
+                        return DbTypeMetaType[0x13];
 
                     case TypeCode.Int64:
-                        return OpenAccessTypeMetaType[12];
+                        return DbTypeMetaType[12];
 
                     case TypeCode.UInt64:
-                        return OpenAccessTypeMetaType[20];
+                        return DbTypeMetaType[20];
 
                     case TypeCode.Single:
-                        return OpenAccessTypeMetaType[15];
+                        return DbTypeMetaType[15];
 
                     case TypeCode.Double:
-                        return OpenAccessTypeMetaType[8];
+                        return DbTypeMetaType[8];
 
                     case TypeCode.Decimal:
-                        return OpenAccessTypeMetaType[7];
+                        return DbTypeMetaType[7];
 
                     case TypeCode.DateTime:
-                        return OpenAccessTypeMetaType[6];
+                        return DbTypeMetaType[6];
 
                     case TypeCode.String:
                         // A CLR string resolves to the AnsiString VarChar slot, not the NVarChar
                         // entry returned for DbType.String.
-                        return OpenAccessTypeMetaType[0];
+                        return DbTypeMetaType[0];
 
                     case TypeCode.Object:
                         // Only exact type matches succeed here, so subclasses and other object
                         // types fall through.
                         if (type == typeof(char[]))
                         {
-                            return OpenAccessTypeMetaType[0];
+                            return DbTypeMetaType[0];
                         }
                         if (type == typeof(byte[]))
                         {
-                            return OpenAccessTypeMetaType[1];
+                            return DbTypeMetaType[1];
                         }
                         if (type == typeof(Guid))
                         {
-                            return OpenAccessTypeMetaType[9];
+                            return DbTypeMetaType[9];
                         }
                         if (type == typeof(TimeSpan))
                         {
-                            return OpenAccessTypeMetaType[0x11];
+                            return DbTypeMetaType[0x11];
                         }
                         // Streams are sent as LOBs: a TextReader as Clob, a Stream as Blob.
                         if (value is TextReader)
@@ -334,65 +334,65 @@ namespace App.Resources {
             // and throw.
             if (type == typeof(string[]))
             {
-                return OpenAccessTypeMetaType[0x10];
+                return DbTypeMetaType[0x10];
             }
             if (type == typeof(sbyte[]))
             {
-                return OpenAccessTypeMetaType[14];
+                return DbTypeMetaType[14];
             }
             // In array mode a byte[] is a column of single bytes, not one binary value. byte[][]
             // carries binary values.
             if (type == typeof(byte[]))
             {
-                return OpenAccessTypeMetaType[2];
+                return DbTypeMetaType[2];
             }
             if (type == typeof(short[]))
             {
-                return OpenAccessTypeMetaType[10];
+                return DbTypeMetaType[10];
             }
             if (type == typeof(ushort[]))
             {
-                return OpenAccessTypeMetaType[0x12];
+                return DbTypeMetaType[0x12];
             }
             if (type == typeof(int[]))
             {
-                return OpenAccessTypeMetaType[11];
+                return DbTypeMetaType[11];
             }
             if (type == typeof(uint[]))
             {
-                return OpenAccessTypeMetaType[0x13];
+                return DbTypeMetaType[0x13];
             }
             if (type == typeof(long[]))
             {
-                return OpenAccessTypeMetaType[12];
+                return DbTypeMetaType[12];
             }
             if (type == typeof(ulong[]))
             {
-                return OpenAccessTypeMetaType[20];
+                return DbTypeMetaType[20];
             }
             if (type == typeof(decimal[]))
             {
-                return OpenAccessTypeMetaType[7];
+                return DbTypeMetaType[7];
             }
             if (type == typeof(bool[]))
             {
-                return OpenAccessTypeMetaType[3];
+                return DbTypeMetaType[3];
             }
             if (type == typeof(byte[][]))
             {
-                return OpenAccessTypeMetaType[1];
+                return DbTypeMetaType[1];
             }
             if (type == typeof(DateTime[]))
             {
-                return OpenAccessTypeMetaType[6];
+                return DbTypeMetaType[6];
             }
             if (type == typeof(float[]))
             {
-                return OpenAccessTypeMetaType[15];
+                return DbTypeMetaType[15];
             }
             if (type == typeof(double[]))
             {
-                return OpenAccessTypeMetaType[8];
+                return DbTypeMetaType[8];
             }
             throw ExceptionFactory.CreateArgument();
         }
