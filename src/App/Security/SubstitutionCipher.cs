@@ -10,8 +10,8 @@ namespace App.Security
         private const int Increment = 29573;
         private const int Modulus = 139968;
 
-        private int[] sqlnk3_ = new int[256];
-        private int[] sqlnk4_ = new int[256];
+        private int[] encryptTable_ = new int[256];
+        private int[] decryptTable_ = new int[256];
 
         internal SubstitutionCipher(byte[] key)
         {
@@ -26,7 +26,7 @@ namespace App.Security
                 int end = offset + length;
                 for (int i = offset; i < end; i++)
                 {
-                    bytes[i] = (byte)sqlnk3_[bytes[i]];
+                    bytes[i] = (byte)encryptTable_[bytes[i]];
                 }
             }
             return length;
@@ -39,7 +39,7 @@ namespace App.Security
                 int end = offset + length;
                 for (int i = offset; i < end; i++)
                 {
-                    bytes[i] = (byte)sqlnk4_[bytes[i]];
+                    bytes[i] = (byte)decryptTable_[bytes[i]];
                 }
             }
             return length;
@@ -53,22 +53,22 @@ namespace App.Security
             {
                 value = (Multiplier * value + Increment) % Modulus;
                 randoms[i] = value;
-                sqlnk3_[i] = i;
+                encryptTable_[i] = i;
             }
 
             // shuffle the forward table
             for (int i = 0; i <= 255; i++)
             {
                 int j = randoms[i] % 256;
-                int temp = sqlnk3_[i];
-                sqlnk3_[i] = sqlnk3_[j];
-                sqlnk3_[j] = temp;
+                int temp = encryptTable_[i];
+                encryptTable_[i] = encryptTable_[j];
+                encryptTable_[j] = temp;
             }
 
             // build the inverse table
             for (int i = 0; i <= 255; i++)
             {
-                sqlnk4_[sqlnk3_[i]] = i;
+                decryptTable_[encryptTable_[i]] = i;
             }
         }
     }

@@ -943,7 +943,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 				case ICredential.kRSRVC_TYPE_NUMERIC:
 				case ICredential.kRSRVC_TYPE_DECIMAL:
 				{
-					bool isString = false;
+					bool useSqlDecimal = false;
 					string strValue = string.Empty;
 					object arrElement = GetValueAt(arrayIndex);
 					if (arrElement is string)
@@ -953,12 +953,12 @@ namespace BriveNia.SuiteAnalyticsConnect
 					else if (arrElement is OpenAccessDecimal)
 					{
 						strValue = ((OpenAccessDecimal)arrElement).ToString();
-						isString = true;
+						useSqlDecimal = true;
 					}
 					else if (arrElement is SqlDecimal)
 					{
 						strValue = ((SqlDecimal)arrElement).ToString();
-						isString = true;
+						useSqlDecimal = true;
 					}
 					else
 					{
@@ -966,26 +966,26 @@ namespace BriveNia.SuiteAnalyticsConnect
 						// cannot be converted to decimal.
 						strValue = Convert.ToDecimal(arrElement).ToString();
 					}
-					string fakeStr = strValue;
-					int factScale = 0;
-					// factScale counts the digits after the culture's decimal separator. Example:
-					// "123.45" has the separator at index 3 and length 6, so factScale is 6 - 3 -
-					// 1 = 2. With no separator it stays 0.
+					string paddedText = strValue;
+					int fractionDigits = 0;
+					// fractionDigits counts the digits after the culture's decimal separator.
+					// Example: "123.45" has the separator at index 3 and length 6, so
+					// fractionDigits is 6 - 3 - 1 = 2. With no separator it stays 0.
 					if (strValue.IndexOf(LocaleSettings.culture.NumberFormat.NumberDecimalSeparator) != -1)
 					{
-						factScale = strValue.Length - strValue.IndexOf(LocaleSettings.culture.NumberFormat.NumberDecimalSeparator) - 1;
+						fractionDigits = strValue.Length - strValue.IndexOf(LocaleSettings.culture.NumberFormat.NumberDecimalSeparator) - 1;
 					}
-					if (Scale != 0 && Scale > factScale)
+					if (Scale != 0 && Scale > fractionDigits)
 					{
-						fakeStr = strValue.PadRight(strValue.Length + Scale - factScale, '9');
+						paddedText = strValue.PadRight(strValue.Length + Scale - fractionDigits, '9');
 					}
 					object retValue = null;
-					if (isString)
+					if (useSqlDecimal)
 					{
 						// Parsing and then reformatting must give back the exact padded text. If
 						// it does not, the value cannot be held at the requested scale, so it is
 						// rejected as an overflow instead of being silently changed.
-						if (!string.Equals(SqlDecimal.Parse(fakeStr).ToString(), fakeStr))
+						if (!string.Equals(SqlDecimal.Parse(paddedText).ToString(), paddedText))
 						{
 							throw ConnectionPooling.ExceptionFactory.CreateOverflow();
 						}
@@ -993,7 +993,7 @@ namespace BriveNia.SuiteAnalyticsConnect
 						// The rounding runs only when the value has more fractional digits than
 						// Scale. A Scale of 0 means no scale was requested, so the value is sent
 						// unrounded.
-						if (Scale != 0 && Scale < factScale)
+						if (Scale != 0 && Scale < fractionDigits)
 						{
 							retValue = SqlDecimal.Round((SqlDecimal)retValue, Scale);
 						}
@@ -1003,12 +1003,12 @@ namespace BriveNia.SuiteAnalyticsConnect
 						decimal refDecimal;
 						if (decimal.TryParse(strValue, out refDecimal))
 						{
-							if (!string.Equals(decimal.Parse(fakeStr).ToString(), fakeStr))
+							if (!string.Equals(decimal.Parse(paddedText).ToString(), paddedText))
 							{
 								throw ConnectionPooling.ExceptionFactory.CreateOverflow();
 							}
 							retValue = decimal.Parse(strValue);
-							if (Scale != 0 && Scale < factScale)
+							if (Scale != 0 && Scale < fractionDigits)
 							{
 								retValue = decimal.Round((decimal)retValue, Scale);
 							}
