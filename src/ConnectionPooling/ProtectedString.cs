@@ -456,12 +456,12 @@ sealed class ProtectedString {
                             }
                                unsafe
                                 {
-                                 char* better_named_all_name = (char*)(void*)ptr;
-                                 char* anotherPtr = (char*)(void*)gch.AddrOfPinnedObject();
+                                 char* bstrChars = (char*)(void*)ptr;
+                                 char* pinnedChars = (char*)(void*)gch.AddrOfPinnedObject();
                                  // Copies exactly length chars from the BSTR, which holds
                                  // secure.Length characters, so it stays inside both buffers.
                                  for (int i = 0; i < length; i++)
-                                     anotherPtr[i] = better_named_all_name[i];
+                                     pinnedChars[i] = bstrChars[i];
                              }
                 },
                 (object obj, bool exceptionThrown) =>
@@ -483,9 +483,9 @@ sealed class ProtectedString {
 
                 unsafe
                  {
-                     char* all_name = (char*)(void*)gch.AddrOfPinnedObject();
+                     char* pinnedChars = (char*)(void*)gch.AddrOfPinnedObject();
                      for (int i = 0; i < length; i++)
-                         all_name[i] = '\0';
+                         pinnedChars[i] = '\0';
                  }
                 gch.Free();
             }
