@@ -809,10 +809,10 @@ namespace Connections
 
 				// The table count is saved so that entries added by a failed structured parse can
 				// be removed before the token-list fallback.
-				int num = 0;
+				int tableCount = 0;
 				if (this.tableInfo != null)
 				{
-					num = this.tableInfo.Count;
+					tableCount = this.tableInfo.Count;
 				}
 				node.AppendChild(this.nodeSubParse);
 				// A structured FROM (outer join escape or table reference list) is only tried with
@@ -827,7 +827,7 @@ namespace Connections
 				{
 					if (this.tableInfo != null)
 					{
-						this.tableInfo.RemoveRange(num, this.tableInfo.Count - num);
+						this.tableInfo.RemoveRange(tableCount, this.tableInfo.Count - tableCount);
 					}
 					if ( this.ParseTokenList() )
 					{
@@ -896,7 +896,7 @@ namespace Connections
 			this.nodeSubParse = null;
 
 			// Every failed alternative rewinds the scanner to this position.
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			SqlNode node = new SqlNode(SqlNode.NODE_PREDICATE_ROOT);
 
@@ -923,7 +923,7 @@ namespace Connections
 				{
 					// A parenthesized condition is tried next, for example "(a = 1 OR b = 2) AND c
 					// = 3".
-					this.scanner.scanPosition = num;
+					this.scanner.scanPosition = startPosition;
 					if (MatchOpenParen())
 					{
 						node.AppendChild(this.nodeSubParse);
@@ -946,7 +946,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				// Fallback: raw tokens. The result is the token chain, not a 1041 node.
 				if ( this.ParseTokens(true, false, null))
 				{
@@ -954,7 +954,7 @@ namespace Connections
 				}
 				else
 				{
-					this.scanner.scanPosition = num;
+					this.scanner.scanPosition = startPosition;
 				}
 			}
 			else
@@ -1014,7 +1014,7 @@ namespace Connections
 		{
 			bool success = false;
 			
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
@@ -1049,7 +1049,7 @@ namespace Connections
 			else
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1063,7 +1063,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			SqlNode node = new SqlNode(SqlNode.NODE_PREDICATE_TYPE_ROOT);
 
@@ -1076,7 +1076,7 @@ namespace Connections
 			}
 			else
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				if ( this.ParseBetween() )
 				{
 					node.AppendChild(this.nodeSubParse);
@@ -1084,7 +1084,7 @@ namespace Connections
 				}
 				else
 				{
-					this.scanner.scanPosition = num;
+					this.scanner.scanPosition = startPosition;
 					if ( this.ParseInList() )
 					{
 						node.AppendChild(this.nodeSubParse);
@@ -1092,7 +1092,7 @@ namespace Connections
 					}
 					else
 					{
-						this.scanner.scanPosition = num;
+						this.scanner.scanPosition = startPosition;
 						if ( this.ParseLike() )
 						{
 							node.AppendChild(this.nodeSubParse);
@@ -1109,7 +1109,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			else
 			{
@@ -1126,7 +1126,7 @@ namespace Connections
 		private bool ParseIsNull()
 		{
 			bool success = false;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The operand stops at the keyword IS, so "a.b is not null" splits into "a.b" and "is
 			// not null".
@@ -1158,7 +1158,7 @@ namespace Connections
 			else
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1169,7 +1169,7 @@ namespace Connections
 		private bool ParseComparison()
 		{
 			bool success = false;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The left operand stops at a comparison operator (type 3) or "=" (type 7). The right
 			// operand stops at ")" (type 13), or at the end of the tokens it can read.
@@ -1195,7 +1195,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -1207,7 +1207,7 @@ namespace Connections
 		private bool ParseBetween()
 		{
 			bool success = false;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The left operand stops before NOT or BETWEEN. The lower bound stops before AND, so
 			// the AND is read as part of BETWEEN and not as a logical AND.
@@ -1244,7 +1244,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -1257,7 +1257,7 @@ namespace Connections
 		{
 			bool success = false;
 			SqlNode node = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The left operand stops before IN or NOT.
 			object[] what = { "in", "not" };
@@ -1326,7 +1326,7 @@ namespace Connections
 			}
 			else
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1338,7 +1338,7 @@ namespace Connections
 		{
 			bool success = false;
 			SqlNode node = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			object[] what = { "like", "not" };
 			if ( this.ParseOperand(what) )
@@ -1375,7 +1375,7 @@ namespace Connections
 			}
 			else
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1387,7 +1387,7 @@ namespace Connections
 		{
 			bool success = false;
 			this.nodeSubParse = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			SqlNode node = new SqlNode(SqlNode.NODE_VALUE_EXPRESSION_ROOT);
 
@@ -1399,7 +1399,7 @@ namespace Connections
 			}
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			else
 			{
@@ -1484,7 +1484,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if ( MatchFor() )
 			{
@@ -1534,7 +1534,7 @@ namespace Connections
 			if (!success)
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1870,7 +1870,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if ( MatchOpenParen() )
 			{
@@ -1896,7 +1896,7 @@ namespace Connections
 			if (!success)
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -1910,7 +1910,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if ( MatchOpenParen() )
 			{
@@ -1934,7 +1934,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -1954,17 +1954,17 @@ namespace Connections
 				return false;
 			}
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// A cheap look at "{" with format 0, so no format marking is done. The scanner is then
 			// rewound so each escape parser reads the brace itself with its own format.
 			if ( this.MatchOpenBrace(0) )
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			else
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				return false;
 			}
 			// The order matters. "? = call" and "call" come first, and the extension escape comes
@@ -1975,7 +1975,7 @@ namespace Connections
 			}
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -1990,7 +1990,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// Form: {EXT <rowset option> <number>}. It is always parsed structurally, whatever
 			// format the translator reports.
@@ -2022,7 +2022,7 @@ namespace Connections
 
 			if (!flag)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return flag;
@@ -2076,7 +2076,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The format comes from the translator. 0 means no translator. 2 means parse the value
 			// as a string literal. Any other value collects the body as raw text.
@@ -2099,7 +2099,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2114,7 +2114,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			int escapeType = this.GetEscapeFormat(SqlNode.NODE_DATE_ESCAPE);
 			if (this.MatchOpenBrace(escapeType))
@@ -2134,7 +2134,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2148,7 +2148,7 @@ namespace Connections
 			bool success = false;
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			int escapeType = this.GetEscapeFormat(SqlNode.NODE_TIMESTAMP_ESCAPE);
 			if (this.MatchOpenBrace(escapeType))
@@ -2168,7 +2168,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2183,7 +2183,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			int escapeType = this.GetEscapeFormat(SqlNode.NODE_ESCAPE_ESCAPE);
 
@@ -2205,7 +2205,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2218,7 +2218,7 @@ namespace Connections
 		{
 			bool success = false;
 			this.nodeSubParse = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// With format 2 the value must be exactly one string literal followed by "}". Other
 			// formats take everything up to the closing brace or the end of input, and always
@@ -2246,7 +2246,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2261,7 +2261,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			int escapeType = this.GetEscapeFormat(SqlNode.NODE_FUNCTION_ESCAPE);
 
@@ -2305,7 +2305,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2321,14 +2321,14 @@ namespace Connections
 			this.nodeSubParse = null;
 
 			SqlNode node;
-			int num;
+			int escapeFormat;
 
 			// The start position is saved so that "{? = call ...}" can be retried as "{call ...}".
-			int num2 = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
-			num = this.GetEscapeFormat(SqlNode.NODE_CALL_FUNCTION_ESCAPE);
+			escapeFormat = this.GetEscapeFormat(SqlNode.NODE_CALL_FUNCTION_ESCAPE);
 
-			if (this.MatchOpenBrace(num))
+			if (this.MatchOpenBrace(escapeFormat))
 			{
 				node = new SqlNode(SqlNode.NODE_CALL_FUNCTION_ESCAPE);
 				node.AppendChild(this.nodeSubParse);
@@ -2341,7 +2341,7 @@ namespace Connections
 						if ( MatchCall () )
 						{
 							node.AppendChild(this.nodeSubParse);
-							if (this.ParseCallEscapeBody(node, num))
+							if (this.ParseCallEscapeBody(node, escapeFormat))
 							{
 								this.nodeSubParse = node;
 								success = true;
@@ -2353,19 +2353,19 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num2;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 				// This second attempt uses the format for 8209, which can differ from the format
 				// for 8210.
-				num = this.GetEscapeFormat(SqlNode.NODE_CALL_PROCEDURE_ESCAPE);
-				if (this.MatchOpenBrace(num))
+				escapeFormat = this.GetEscapeFormat(SqlNode.NODE_CALL_PROCEDURE_ESCAPE);
+				if (this.MatchOpenBrace(escapeFormat))
 				{
 					node = new SqlNode(SqlNode.NODE_CALL_PROCEDURE_ESCAPE);
 					node.AppendChild(this.nodeSubParse);
 					if ( MatchCall () )
 					{
 						node.AppendChild(this.nodeSubParse);
-						if (this.ParseCallEscapeBody(node, num))
+						if (this.ParseCallEscapeBody(node, escapeFormat))
 						{
 							this.nodeSubParse = node;
 							success = true;
@@ -2376,7 +2376,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num2;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2389,7 +2389,7 @@ namespace Connections
 		{
 			bool success = false;
 			this.nodeSubParse = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if (escapeFormat == SqlTranslator.FULL_TRANSLATION_NEEDED)
 			{
@@ -2419,7 +2419,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2439,7 +2439,7 @@ namespace Connections
             // always is.
             this.parsingOJEscape = true;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// When bit 16 is set, GetEscapeFormat forces format 2 here, so the join inside the
 			// escape is always parsed structurally.
@@ -2479,7 +2479,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
             this.parsingOJEscape = false;
@@ -2579,7 +2579,7 @@ namespace Connections
 		{
 			bool result = false;
 			this.nodeSubParse = null;
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			SqlNode node = new SqlNode(SqlNode.NODE_UNKNOWN);
 
@@ -2620,7 +2620,7 @@ namespace Connections
 
 			if (!result)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return result;
@@ -2634,7 +2634,7 @@ namespace Connections
 			bool success = false;
 			this.nodeSubParse = null;
 			
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if ( this.ParseTableName() )
 			{
@@ -2681,7 +2681,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2705,7 +2705,7 @@ namespace Connections
 			// restored before returning.
 			SqlNode nodeTemp = this.nodeSubParse;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The token is consumed so its text can be compared. The position is rewound below.
 			if ( MatchToken(9, SqlNode.NODE_UNKNOWN, false) )
@@ -2717,7 +2717,7 @@ namespace Connections
 			}
 
 			this.nodeSubParse = nodeTemp;
-			this.scanner.scanPosition = num;
+			this.scanner.scanPosition = startPosition;
 			return success;
 		}
 
@@ -2759,7 +2759,7 @@ namespace Connections
 
 			SqlNode node = new SqlNode(SqlNode.NODE_SEARCH_CONDITION);
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// The ON condition is kept as a flat token list.
 			if ( this.ParseTokens(true, false, null))
@@ -2771,7 +2771,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				// On failure the empty 1038 node is left in the slot, but false is still returned.
 				this.nodeSubParse = node;
 			}
@@ -2789,7 +2789,7 @@ namespace Connections
 
 			SqlNode node = new SqlNode(SqlNode.NODE_PAREN_ROOT);
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// With no "(", this succeeds with an empty 1007 node, so "{fn now}" is valid. "()"
 			// gives a node with only the two parentheses.
@@ -2824,7 +2824,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -2952,7 +2952,7 @@ namespace Connections
 			bool success = false;
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// Markers are only recognized with bit 1. The three token types map to node types
 			// 1018, 1049 and 1050.
@@ -2964,7 +2964,7 @@ namespace Connections
 			if (!success)
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
@@ -2978,7 +2978,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// Two separate keywords are matched. The "by" node becomes a child of the "group"
 			// node.
@@ -2995,7 +2995,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -3050,7 +3050,7 @@ namespace Connections
 
 			this.nodeSubParse = null;
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			if ( this.MatchKeyword ("order", false))
 			{
@@ -3065,7 +3065,7 @@ namespace Connections
 
 			if (!success)
 			{
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 				this.nodeSubParse = null;
 			}
 			return success;
@@ -3752,7 +3752,7 @@ namespace Connections
 			this.nodeSubParse = null;
 
 
-			int num = this.scanner.scanPosition;
+			int startPosition = this.scanner.scanPosition;
 
 			// Trailing whitespace is skipped. The end node that replaces it holds null text, so
 			// that whitespace is dropped from the tree.
@@ -3769,7 +3769,7 @@ namespace Connections
 			if (!success)
 			{
 				this.nodeSubParse = null;
-				this.scanner.scanPosition = num;
+				this.scanner.scanPosition = startPosition;
 			}
 			return success;
 		}
