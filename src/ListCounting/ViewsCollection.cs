@@ -69,7 +69,7 @@ namespace AbortSpdu {
         private const int c_characterMaximumLength = 7;
         private const int c_characterOctetLength = 16;
         private const int c_nativeDataType = 5;
-        private const int c_numericPrecision = 10;
+        private const int c_numericPrecision = 7;
         private const int c_numericScale = 9;
         private const int c_description = 12;
         private const int c_hasDefault = 13;

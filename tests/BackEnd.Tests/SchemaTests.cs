@@ -44,7 +44,7 @@ namespace BackEnd.Tests
 
 		private static void DropObjects(OpenAccessConnection connection)
 		{
-			Execute(connection, "DROP VIEW IF EXISTS gs_view", "DROP TABLE IF EXISTS gs_child", "DROP TABLE IF EXISTS gs_parent CASCADE", "DROP PROCEDURE IF EXISTS gs_proc(integer, varchar)");
+			Execute(connection, "DROP VIEW IF EXISTS gs_view", "DROP TABLE IF EXISTS gs_child", "DROP TABLE IF EXISTS gs_parent CASCADE", "DROP PROCEDURE IF EXISTS gs_proc(integer, varchar)", "DROP FUNCTION IF EXISTS gs_half(numeric)");
 		}
 
 		private static string[] Column(DataTable table, string name)
@@ -168,6 +168,11 @@ namespace BackEnd.Tests
 
 					DataTable parameters = connection.GetSchema("VS.Parameters", new[] { null, null, "gs_proc" });
 					Assert.Equal(new[] { "a:INPUT:Int", "b:INOUT:Unknown" }, parameters.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["Direction"] + ":" + r["NativeDataType"]));
+
+					// A numeric parameter's precision is its COLUMN_SIZE (28 when the type has no typmod), not its radix.
+					Execute(connection, "CREATE FUNCTION gs_half(x numeric) RETURNS numeric LANGUAGE sql AS $$ SELECT x / 2 $$");
+					DataRow numeric = connection.GetSchema("VS.Parameters", new[] { null, null, "gs_half" }).Rows.Cast<DataRow>().Single(r => "x".Equals(r["Name"]));
+					Assert.Equal(new object[] { "Decimal", (short)28 }, new[] { numeric["NativeDataType"], numeric["Precision"] });
 				}
 				finally
 				{
