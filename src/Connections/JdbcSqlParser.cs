@@ -1276,6 +1276,7 @@ namespace Connections
 					if ( this.ParseSubquery() )
 					{
 						node.AppendChild(this.nodeSubParse);
+						success = true;
 					}
 					else if ( MatchOpenParen() )
 					{

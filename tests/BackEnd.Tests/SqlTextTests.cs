@@ -47,6 +47,13 @@ namespace BackEnd.Tests
             Assert.Equal(sent, Sent(statement));
         }
 
+        [Fact]
+        public void InWithASubqueryParsesAsAnInPredicate()
+        {
+            SqlStatement statement = new SqlStatement("SELECT a FROM t WHERE b IN (SELECT c FROM u)", SqlStatement.PROCESS_FULL | SqlStatement.PROCESS_PREDICATES, '"', false, new SqlFunctionRewriter(), DatabaseVendor.Ansi);
+            Assert.True(statement.HasNodeType(SqlNode.NODE_IN_PREDICATE_ROOT));
+        }
+
         [Theory]
         [InlineData("SELECT a FROM t", SqlStatement.SQL_DML_SELECT)]
         [InlineData("insert into t values (?)", SqlStatement.SQL_DML_INSERT_TABLE)]
