@@ -326,11 +326,14 @@ sealed class ProtectedString {
 
     /// <summary>
     /// The characters are copied out through a List and an array that are wiped in finally, so only
-    /// the returned bytes keep the secret. This throws if secure is null in secure mode, and passes
-    /// a null string to GetBytes in plain mode.
+    /// the returned bytes keep the secret. A null stored value yields an empty array in either mode.
     /// </summary>
     public Byte[] GetEncodedByteArray(Encoding encode)
     {
+        if (IsNull())
+        {
+            return new byte[0];
+        }
         if(isSecure)
         {
              if (TraceLog.EnableTrace > 0)

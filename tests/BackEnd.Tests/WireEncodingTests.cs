@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Text;
+using App.Connections;
 using App.Core;
+using ConnectionPooling;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -46,6 +49,26 @@ namespace BackEnd.Tests
             Assert.Equal(-123.45m, reader.ReadDecimal());
             Assert.Equal(7L, reader.ReadBigInt());
             Assert.Equal(stream.Length, reader.GetPosition());
+        }
+
+        [Fact]
+        public void EmptyProtectedStringEncodesAsNoBytes()
+        {
+            Assert.Empty(new ProtectedString("").GetEncodedByteArray(Encoding.UTF8));
+        }
+
+        // The request header read back holds the body length that the writer put in the message header.
+        [Fact]
+        public void RequestMessageReadBackKeepsItsMessageLength()
+        {
+            MemoryStream stream = new MemoryStream();
+            new RequestMessage(7, 5, new byte[] { 1, 2, 3 }, Encoding.ASCII.GetBytes("op")).encode(stream);
+            stream.Write(new byte[5]);
+            stream.Position = 0;
+            MessageHeader header = new MessageReader(stream).getIIOPFormat();
+            MessageReader request = new MessageReader(stream, header.GetIiop());
+            Assert.Equal(header.GetMsgLength(), request.getIIOPFormat().GetMsgLength());
+            Assert.Equal(5, request.getIIOP().GetDataLength());
         }
     }
 }

@@ -181,8 +181,6 @@ namespace App.Core
 			
 			msg.IsBigEndian();
 			iiop_ = msg;
-			setMessageHeader();
-			setRequestHeader();
 			if (serviceContext != 0)
 			{
 				throw OpenAccessException.FromCode(ErrorCode.IIOP_SERVICECNTXT);
@@ -201,7 +199,9 @@ namespace App.Core
 			msg.SetObjectKey(keyOctetSeq.getOctetSequence());
 			msg.SetOperation(opName.getNativeString());
 			msg.SetDataLength(dataLen);
-			
+			// The length is computed once the key, operation and data length read above are set.
+			setMessageHeader();
+			setRequestHeader();
 		}
 		
 		/// <summary> this method returns the number of bytes needed to create a IIOP object that contains
